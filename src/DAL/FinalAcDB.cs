@@ -18,7 +18,7 @@ namespace DataAccess
             try
             {
                 DataBase dataBase = new DataBase(this._loginModel);
-                string strTNo = dataBase.GetEntrydt();
+                DateTime strTNo = dataBase.GetEntrydt();
 
                 dataBase.prepareDsForUpdation(ds, entry, strTNo, "");
 

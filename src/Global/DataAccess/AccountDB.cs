@@ -8,22 +8,12 @@ using Common;
  
 namespace DataAccess
 {
-   public class AccountDB
+   public partial class AccountDB
     {
        /// <summary>
        /// LoginModel to assimilate all data of the user who is logged in currently      
        /// </summary>
        private Common.Model.LoginModel _loginModel { get; set; }
-
-       /// <summary>
-       /// Doubles single quotes so that a value can be placed inside a SQL string literal
-       /// </summary>
-       /// <param name="value"></param>
-       /// <returns></returns>
-       private static string EscapeSql(string value)
-       {
-           return value == null ? null : value.Replace("'", "''");
-       }
 
        /// <summary>
        /// Get the MultiColumnDayBook for the specified date range

@@ -237,7 +237,7 @@ namespace DataAccess
             postData.ConstructorParameters = ConvertTOCarrier(ConstructorParams);
             postData.Settings = new UISettings {
                 ActivePhId = Common.Settings.companyInfo.ActivePHID, 
-                AisCustId = Common.Settings.companyInfo.aiscustomerID, 
+                PridalinCustId = Common.Settings.companyInfo.aiscustomerID, 
                 Today = _loginModel.UserModel.today, 
                 LocId = _loginModel.LocModel.locationID, 
                 SecID = _loginModel.LocModel.SecID, 
