@@ -1,8 +1,43 @@
+using System;
 using System.Data;
+using System.Linq;
 
 namespace Common
 {
     // The typed DataSets of the product: each declares the tables that its data-access class loads and saves.
+
+    /// <summary>
+    /// Declares the tables of the typed DataSets. Every table has its key and the columns the save path fills
+    /// (R, T, SlNo, PhId, EDT, TNo); a fact table also mid, LocId, uid and BID. A column is "Name" (text)
+    /// or "Name:Type" with a System type name.
+    /// </summary>
+    internal static class Schema
+    {
+        internal static DataTable Table(DataSet ds, string name, string key, params string[] columns)
+        {
+            DataTable dt = ds.Tables.Add(name);
+            dt.PrimaryKey = new[] { dt.Columns.Add(key, typeof(string)) };
+            foreach (string column in columns.Concat(new[] { "R:Int16", "T:Int16", "SlNo:Int32", "PhId", "EDT:DateTime", "TNo" }))
+            {
+                string[] part = column.Split(':');
+                if (!dt.Columns.Contains(part[0]))
+                    dt.Columns.Add(part[0], part.Length == 1 ? typeof(string) : Type.GetType("System." + part[1]));
+            }
+            dt.Columns["R"].DefaultValue = (short)0;
+            dt.Columns["T"].DefaultValue = (short)0;
+            return dt;
+        }
+
+        internal static DataTable FactTable(DataSet ds, string name, string key, params string[] columns)
+        {
+            return Table(ds, name, key, columns.Concat(new[] { "mid", "LocId", "uid", "BID" }).ToArray());
+        }
+
+        internal static DataTable LogMast(DataSet ds)
+        {
+            return FactTable(ds, "LogMast", "LogMastId", "FactTableId", "FactTblName", "LogDesc", "AuthDeviceId");
+        }
+    }
 
     public class AcUnicodeDS : DataSet
     {
@@ -128,7 +163,9 @@ namespace Common
     {
         public HolidayMDS()
         {
-            Tables.Add("HoliDayMast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "HoliDayMast", "HoliDayMastID", "FromDt:DateTime", "ToDt:DateTime", "Remark");
+            Schema.Table(this, "HoliDayDet", "HoliDayDetID", "HoliDayMastID", "Dt:DateTime", "IsGeneralHoliday:Int16", "Remark");
+            Schema.LogMast(this);
         }
     }
 

@@ -164,7 +164,10 @@ namespace SqlServerStandIn
             if (CommandType != CommandType.StoredProcedure)
                 return inner.ExecuteNonQuery();
             using (DbDataReader reader = inner.ExecuteReader())
-                readOutputs(reader);
+            {
+                if (reader.Read())
+                    readOutputs(reader);
+            }
             return -1;
         }
 
@@ -190,11 +193,9 @@ namespace SqlServerStandIn
             return inner.ExecuteReader(behavior);
         }
 
-        /// <summary>A function's OUT values come back as the columns of its row.</summary>
+        /// <summary>A function's OUT values come back as the columns of its row (the reader is on it).</summary>
         private void readOutputs(DbDataReader reader)
         {
-            if (reader.IsClosed || (!reader.HasRows))
-                return;
             foreach (NpgsqlParameter p in inner.Parameters)
             {
                 if (p.Direction == ParameterDirection.Input)

@@ -60,7 +60,7 @@ namespace SqlServerStandIn
                     else if (c == ')' && depth-- == 0) { end = i; break; }
                     else if (c == ';' && depth == 0) { end = i; break; }
                 }
-                code = code.Substring(0, m.Index) + "SELECT" + m.Groups[1].Value + code.Substring(m.Index + m.Length, end - m.Index - m.Length).TrimEnd()
+                code = code.Substring(0, m.Index) + "SELECT" + m.Groups[1].Value + " " + code.Substring(m.Index + m.Length, end - m.Index - m.Length).TrimEnd()
                        + " LIMIT " + m.Groups[2].Value + code.Substring(end);
             }
             return code;
