@@ -97,7 +97,7 @@ BEGIN
     FOR c IN SELECT * FROM Control LOOP
         IF to_regclass(c.TableName) IS NOT NULL THEN
             EXECUTE format('SELECT max(substring(%I::text FROM ''(\d+)$'')::numeric) FROM %I WHERE %I::text LIKE %L',
-                           c.TableName || 'id', c.TableName, c.TableName || 'id', c.TblPrefix || '%') INTO highest;
+                           lower(c.TableName) || 'id', lower(c.TableName), lower(c.TableName) || 'id', c.TblPrefix || '%') INTO highest;
             UPDATE Control SET LastNo = greatest(LastNo, coalesce(highest, 0)) WHERE ControlID = c.ControlID;
         END IF;
     END LOOP;
