@@ -30,7 +30,7 @@ namespace Example
             saveHoliday(holidayMDB, loginModel, new DateTime(year, 8, 14), new DateTime(year, 8, 15), "Independence Day");
 
             Console.WriteLine("Holidays of " + year + ":");
-            foreach (DataRow dr in holidayMDB.GetHolidayRanges("FromDt >= '" + year + "-01-01'").Tables[0].Rows)
+            foreach (DataRow dr in holidayMDB.GetHolidayRanges("FromDt >= '" + year + "-01-01' AND FromDt < '" + (year + 1) + "-01-01'").Tables[0].Rows)
                 Console.WriteLine("  " + ((DateTime)dr["From"]).ToString("dd-MM-yyyy") + " to " + ((DateTime)dr["To"]).ToString("dd-MM-yyyy"));
 
             saveHoliday(holidayMDB, loginModel, new DateTime(year, 8, 14), new DateTime(year, 8, 15), "Independence Day");

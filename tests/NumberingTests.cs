@@ -40,6 +40,15 @@ namespace DataAccess.Tests
             string prefix = controlDB.getTblPrefix(table);
             Assert.Equal(new[] { prefix + "1", prefix + "2", "3", "1" }, new[] { first, second, small, sequence });
             Assert.Equal(3m, controlDB.getByName(table).Tables[0].Rows[0]["LastNo"]);
+
+            DataTable agent = new DataTable();
+            agent.Columns.Add("id");
+            agent.Columns.Add("LastNo");
+            agent.Rows.Add(table, "40");
+            DataBase db = new DataBase(TestDb.Login);
+            using (IDbConnection cn = db.GetConnection())
+                Assert.Equal("SUCCESS", controlDB.updateAgentControl(agent, cn));
+            Assert.Equal(prefix + "41", controlDB.NewPrimaryId(table));
         }
 
         [Fact]
@@ -47,7 +56,7 @@ namespace DataAccess.Tests
         {
             controlDB.NewPrimaryId("HoliDayMast");
             string prefix = controlDB.getTblPrefix("HoliDayMast");
-            string highest = prefix + "900" + new Random().Next(100000, 999999);
+            string highest = prefix + ((decimal)controlDB.getByName("HoliDayMast").Tables[0].Rows[0]["LastNo"] + 1000);
             HolidayMDBTests.SaveHoliday(new DateTime(2096, 1, 1), new DateTime(2096, 1, 1), "#L1");
             TestDb.Execute("UPDATE HoliDayMast SET HoliDayMastID = '" + highest + "' WHERE FromDt = '2096-01-01' AND HoliDayMastID NOT LIKE '" + prefix + "%'");
 

@@ -17,6 +17,7 @@ namespace SqlServerStandIn
         private static readonly HashSet<string> reserved = new HashSet<string>(new[] { "from", "to", "user", "order", "group", "desc", "asc", "end", "default", "check", "table", "all", "where", "select", "new", "old", "limit", "offset", "column" });
         private static readonly Regex bracketName = new Regex(@"\[([^\]\u0001]+)\]", Options);
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
+        private static readonly Regex numberGluedToKeyword = new Regex(@"(?<![\w.])(\d+(?:\.\d+)?)(?=(?:where|and|or|order|group|from|then|else|end|when)\b)", Options);
         private static readonly Regex top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text.</summary>
@@ -40,6 +41,7 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, @"\bISNULL\s*\(", "COALESCE(", Options);
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
             code = moveTopToLimit(code);
+            code = numberGluedToKeyword.Replace(code, "$1 ");
             if (rowLock && Regex.IsMatch(code, @"^\s*SELECT\b", Options))
                 code = code.TrimEnd().TrimEnd(';') + " FOR UPDATE";
 
