@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using DataAccess;
 using Xunit;
@@ -21,9 +22,13 @@ namespace DataAccess.Tests
                 second = TranDB.getTranNoByCon(cn, TestDb.Login);
             }
             string clock = TranDB.getTranNo(TestDb.Login);
+            string byKey = TranDB.getTranNo("DefaultDB", TestDb.Login);
+            string byConnectionString = TranDB.getTranNo(DataBase.getDefaultProviderName(), ConfigurationManager.ConnectionStrings["DefaultDB"].ConnectionString, TestDb.Login);
 
             Assert.StartsWith("A" + DateTime.UtcNow.AddHours(5.5).ToString("yy"), first);
             Assert.True(string.CompareOrdinal(first, second) < 0);
+            Assert.True(string.CompareOrdinal(second, byKey) < 0);
+            Assert.True(string.CompareOrdinal(byKey, byConnectionString) < 0);
             Assert.StartsWith("A" + db.GetEntrydt().ToString("yy") + db.GetEntrydt().DayOfYear.ToString().PadLeft(3, '0'), clock);
         }
 

@@ -1783,7 +1783,8 @@ namespace DataAccess
         /// </summary>
         public static string getDefaultProviderName()
         {
-            return "System.Data.SqlClient";
+            ConnectionStringSettings defaultDB = DBConnectionInfo.Instance == null ? null : ConfigurationManager.ConnectionStrings[DBConnectionInfo.Instance.KeyName];
+            return defaultDB == null || string.IsNullOrEmpty(defaultDB.ProviderName) ? "System.Data.SqlClient" : defaultDB.ProviderName;
         }
 
         /// <summary>
