@@ -107,7 +107,7 @@ namespace Common
     {
         public CommentMastDS()
         {
-            Tables.Add("CommentMast");
+            Schema.FactTable(this, "CommentMast", "CommentMastId", "Dt:DateTime", "Note", "UN", "FactTableId");
         }
     }
 
@@ -115,7 +115,7 @@ namespace Common
     {
         public CompanyDS()
         {
-            Tables.Add("Company");
+            Schema.FactTable(this, "Company", "CompanyId", "CompanyName", "ActivePhID", "AddLockDt:DateTime", "EditLockDt:DateTime", "LnMrtFdt:DateTime", "LnMrtTdt:DateTime");
         }
     }
 
@@ -155,7 +155,7 @@ namespace Common
     {
         public FormDS()
         {
-            Tables.Add("Form");
+            Schema.FactTable(this, "Form", "FormId", "Remark");
         }
     }
 
@@ -173,7 +173,7 @@ namespace Common
     {
         public InstallerNoteDS()
         {
-            Tables.Add("InstallerNote");
+            Schema.Table(this, "InstallerNote", "InstallerNoteId", "ModuleId", "DevDesc");
         }
     }
 
@@ -189,7 +189,8 @@ namespace Common
     {
         public KindDS()
         {
-            Tables.Add("LocKind"); Tables.Add("LogMast");
+            Schema.FactTable(this, "LocKind", "LocKindId", "Name", "Type:Int16");
+            Schema.LogMast(this);
         }
     }
 
@@ -197,7 +198,7 @@ namespace Common
     {
         public LangDictDS()
         {
-            Tables.Add("LangDict");
+            Schema.FactTable(this, "LangDict", "LangDictId", "EngWord", "LangWord", "Lang");
         }
     }
 
@@ -205,7 +206,11 @@ namespace Common
     {
         public LocDS()
         {
-            Tables.Add("locSec"); Tables.Add("LogMast");
+            Schema.FactTable(this, "locSec", "LocSecId", "Name", "MailName", "BrPfix", "ShortName", "AcActId", "LocKindId", "IsLoc:Int16", "IsSec:Int16",
+                "IsHo:Int16", "IsCore:Int16", "IsExtention:Int16", "IsOnline:Int16", "IsAllLoc:Int16", "IsAllSec:Int16", "BookBeginDt:DateTime",
+                "DayBeginDt:DateTime", "DayEndDt:DateTime", "YearStartDt:DateTime", "YearEndDt:DateTime", "GSTNo", "SDID", "SDSlNo:Int32", "VillageId",
+                "MobileNo", "Email", "PhoneNo", "DoorNo", "Add1", "Add2", "Add3", "Post", "Pincode");
+            Schema.LogMast(this);
         }
     }
 
@@ -269,7 +274,7 @@ namespace Common
     {
         public PinMastDS()
         {
-            Tables.Add("PinMast");
+            Schema.FactTable(this, "PinMast", "PinMastId", "PinCode", "Post", "PostK", "DistrictId");
         }
     }
 
@@ -285,7 +290,8 @@ namespace Common
     {
         public PlaceMastDS()
         {
-            Tables.Add("PlaceMast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "PlaceMast", "PlaceMastId", "PlaceName", "PlaceNameK", "PlaceParentId", "Type:Int16", "Code");
+            Schema.LogMast(this);
         }
     }
 
@@ -325,7 +331,7 @@ namespace Common
     {
         public SupportLogDS()
         {
-            Tables.Add("SupportLog");
+            Schema.FactTable(this, "SupportLog", "SupportLogId", "Dt:DateTime", "Description");
         }
     }
 
@@ -341,7 +347,8 @@ namespace Common
     {
         public TaxActDS()
         {
-            Tables.Add("TaxAct"); Tables.Add("LogMast");
+            Schema.FactTable(this, "TaxAct", "TaxActId", "TaxCode", "Name", "Remarks", "GS");
+            Schema.LogMast(this);
         }
     }
 
@@ -349,7 +356,7 @@ namespace Common
     {
         public TemplePartyMastDS()
         {
-            Tables.Add("PartyMastTemple");
+            Schema.FactTable(this, "PartyMastTemple", "PartyMastTempleId", "PartyNo", "Name");
         }
     }
 
@@ -429,8 +436,8 @@ namespace Common
     {
         public VehicleMastDS()
         {
-            Tables.Add(VehicleMastDataTable.TableName);
-            Tables.Add(LogMastDataTable.TableName);
+            Schema.FactTable(this, VehicleMastDataTable.TableName, "VehicleMastId", "VehicleNo", "VehicleName", "MenuItemId");
+            Schema.LogMast(this);
         }
 
         public static class VehicleMastDataTable

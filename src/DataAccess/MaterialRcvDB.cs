@@ -59,7 +59,7 @@ namespace DataAccess
         {
             DataSet ds;
             DataBase d = new DataBase(this._loginModel);
-            string cmdString = "SELECT PartyMastTempleId,PartyNo,Name FROM dbo.PartyMastTemple WHERE R = 0";
+            string cmdString = "SELECT PartyMastTempleId,PartyNo,Name FROM dbo.PartyMastTemple WHERE R = 0 AND " + condi;
 
             using (IDbConnection connection = d.GetConnection())
             {
@@ -78,14 +78,14 @@ namespace DataAccess
         {
             string newno = TranDB.getTranNo(_loginModel);
             DataRow dr = ds.Tables["PartyMastTemple"].Rows[0];
-            dr["TranNo"] = newno;
+            dr["TNo"] = newno;
         }
 
         public DataSet getPlaceByPartyId(string paraPartyMastId)
         {
           
             DataBase d = new DataBase(this._loginModel);
-            string cmdString = " SELECT addressTemple.PlaceMastId,Village.PlaceName FROM addresstemple INNER JOIN Village  ON address.PlaceMastId = Village.PlaceMastId  WHERE addresstemple.R = 0 AND addresstemple.T = 0 AND addresstemple.PartyMastId = '" + TranDB.escapeQuote(paraPartyMastId) + "'";
+            string cmdString = " SELECT addressTemple.PlaceMastId,Village.PlaceName FROM addresstemple INNER JOIN Village  ON addresstemple.PlaceMastId = Village.PlaceMastId  WHERE addresstemple.R = 0 AND addresstemple.T = 0 AND addresstemple.PartyMastId = '" + TranDB.escapeQuote(paraPartyMastId) + "'";
             DataSet ds;
             using (IDbConnection connection = d.GetConnection())
             {

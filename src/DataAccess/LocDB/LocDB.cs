@@ -526,8 +526,8 @@ namespace DataAccess
             {
                 qry =
                     "SELECT LocSecId, LTRIM(BrPfix) + '-' + name AS Name  FROM LocSec " + Settings.dbNoLockString +
-                    " WHERE R = 0 AND T = 0 And" + "(LocSec.ISLoc = 1 and  locSec." +
-                    _loginModel.UserModel.sDIDTranFilter + ") Or IsSec = 1 ";
+                    " WHERE R = 0 AND T = 0 And" + "((LocSec.ISLoc = 1 and  locSec." +
+                    _loginModel.UserModel.sDIDTranFilter + ") Or IsSec = 1) ";
             }
             else
             {
@@ -1184,7 +1184,7 @@ namespace DataAccess
         public DataSet getLocationDetail(string strLocSecID)
         {
             var qry =
-                "Select Name, MailName,BrPfix,MobileNo,Email,IsHO,MobileNo,PhoneCode,PhoneNo,DoorNo,Add1, Add2,Add3,Post,Pincode,BookBeginDt,ShortName, isnull(DistrictName,'') as DistrictName,isnull(StateName,'') as StateName,isnull(TalukName,'') as TalukName,SDID,SDSlNo"
+                "Select Name, MailName,BrPfix,MobileNo,Email,IsHO,MobileNo,PhoneCode,PhoneNo,DoorNo,Add1, Add2,Add3,Post,Pincode,BookBeginDt,ShortName, isnull(DistrictName,'') as DistrictName,isnull(village.StateName,'') as StateName,isnull(TalukName,'') as TalukName,SDID,SDSlNo"
                 + " from locsec  left join village on locsec.villageid =  village.villageid where locsecid = '" + escapeSql(strLocSecID) + "'";
 
             DataSet ds;

@@ -1,0 +1,230 @@
+using System;
+using System.Data;
+using System.Linq;
+using Common;
+using Common.Model;
+using DataAccess;
+using Xunit;
+
+namespace DataAccess.Tests
+{
+    /// <summary>Rows of the tests of the locations, places and small masters.</summary>
+    internal static class Rows
+    {
+        /// <summary>A row with the given column, value pairs.</summary>
+        internal static DataRow Add(DataTable table, params object[] pairs)
+        {
+            DataRow row = table.NewRow();
+            for (int i = 0; i < pairs.Length; i += 2)
+                row[(string)pairs[i]] = pairs[i + 1] ?? DBNull.Value;
+            table.Rows.Add(row);
+            return row;
+        }
+
+        /// <summary>A new entry as the business layer makes it: the fact row with a new id and transaction number, and its log row.</summary>
+        internal static string Entry(DataSet ds, string table, params object[] pairs)
+        {
+            string id = TestDb.NewId();
+            DataRow row = Add(ds.Tables[table], new object[] { ds.Tables[table].PrimaryKey[0].ColumnName, id }.Concat(pairs).ToArray());
+            row["TNo"] = TranDB.getTranNo(TestDb.Login);
+            if (ds.Tables[table].Columns.Contains("LocId"))
+                row["LocId"] = "#L1";
+            if (ds.Tables.Contains("LogMast"))
+                Add(ds.Tables["LogMast"], "LogMastId", TestDb.NewId(), "FactTableId", id, "FactTblName", table, "LocId", "#L1");
+            return id;
+        }
+
+        /// <summary>Inserts a row into a table of the database.</summary>
+        internal static void Insert(string table, params object[] pairs)
+        {
+            string columns = "", values = "";
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                columns += (i == 0 ? "" : ", ") + pairs[i];
+                object v = pairs[i + 1];
+                values += (i == 0 ? "" : ", ") + (v == null ? "NULL" : v is DateTime ? "'" + ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss") + "'"
+                    : v is string ? "'" + ((string)v).Replace("'", "''") + "'" : v.ToString());
+            }
+            TestDb.Execute("INSERT INTO " + table + " (" + columns + ") VALUES (" + values + ")");
+        }
+
+        internal static object[] Column(DataSet ds, string column)
+        {
+            return ds.Tables[0].Rows.Cast<DataRow>().Select(r => r[column]).ToArray();
+        }
+
+        /// <summary>The values of a column, in order, to compare with Sorted(...).</summary>
+        internal static string[] Set(DataSet ds, string column)
+        {
+            return Sorted(Column(ds, column).Select(v => v.ToString()).ToArray());
+        }
+
+        internal static string[] Sorted(params string[] values)
+        {
+            return values.OrderBy(v => v, StringComparer.Ordinal).ToArray();
+        }
+    }
+
+    [Collection("db")]
+    public class LocDBTests
+    {
+        private readonly string sd = TestDb.NewId();
+        private readonly LoginModel login;
+        private readonly LocDB locDB;
+
+        public LocDBTests()
+        {
+            login = new LoginModel { UserId = "#ADMIN", SDID = sd };
+            login.LocModel.locationID = "#L1";
+            login.UserModel.sDIDTranFilter = "SDID = '" + sd + "'";
+            locDB = new LocDB(login);
+        }
+
+        private string location(string pfix, string name, params object[] more)
+        {
+            string id = TestDb.NewId();
+            Rows.Insert("LocSec", new object[] { "LocSecId", id, "BrPfix", " " + pfix, "Name", name, "SDID", sd }.Concat(more).ToArray());
+            return id;
+        }
+
+        private static LocDS newLocation(string name, int startYear)
+        {
+            LocDS ds = new LocDS();
+            Rows.Entry(ds, "locSec", "Name", name, "BrPfix", "N1", "IsLoc", 1, "AcActId", "#BRDIV", "EDT", DateTime.Now,
+                "YearStartDt", new DateTime(startYear, 4, 1), "YearEndDt", new DateTime(startYear + 1, 3, 31));
+            return ds;
+        }
+
+        [Fact]
+        public void ASavedLocationIsLoadedAndOpensItsFinancialYearOnce()
+        {
+            LocDS first = newLocation("Kochi", 2081), second = newLocation("Thrissur", 2081);
+            string id = first.Tables["locSec"].Rows[0]["LocSecId"].ToString();
+            Assert.True(locDB.post(first, EntryEnum.Insert));
+            Assert.True(locDB.post(second, EntryEnum.Insert));
+
+            LocDS loaded = new LocDS();
+            locDB.fillByID(loaded, id);
+            Assert.Equal("Kochi", loaded.Tables["locSec"].Rows[0]["Name"]);
+            Assert.Equal(id, loaded.Tables["LogMast"].Rows[0]["LogDesc"]);
+            Assert.Equal("#L1", TestDb.Scalar("SELECT LocId FROM FinPeriod WHERE FinPeriodId = '#F8182' AND YearEndDt = '2082-03-31'"));
+            Assert.Equal("N1-Kochi", locDB.getLocSecByID(id).Tables[0].Rows[0]["Name"]);
+            Assert.Equal("N1", locDB.getBrPfix(id));
+
+            loaded.Tables["locSec"].Rows[0]["Name"] = "Cochin";
+            Assert.True(locDB.post(loaded, EntryEnum.Modify));
+            Assert.Equal("Cochin", locDB.getNameByID(id));
+            Assert.Contains("Kochi", (string)TestDb.Scalar("SELECT xmlDs FROM BackLog WHERE FactId = '" + id + "'"));
+        }
+
+        [Fact]
+        public void TheHeadOfficeKeepsItsEntriesWhereABranchQueuesThemForIt()
+        {
+            string ho = location("HO", "Head office", "AcActId", "#HOAC", "IsLoc", 1);
+            string branch = location("BR", "Branch", "AcActId", "#BRDIV", "IsLoc", 1);
+            Assert.True(locDB.isHeadOffice(ho));
+            Assert.False(locDB.isHeadOffice(branch));
+            Assert.Contains("HO-Head office", Rows.Column(locDB.getHoLocations(), "Name"));
+            Assert.Equal(new object[] { branch }, Rows.Column(locDB.getBranchLocations(), "LocSecId"));
+
+            string phid = Settings.companyInfo.ActivePHID;
+            Settings.companyInfo.IsVPNUpdate = true;
+            try
+            {
+                foreach (string place in new[] { ho, branch })
+                {
+                    Settings.companyInfo.ActivePHID = place;
+                    LocDS ds = newLocation("Queued from " + place, 2081);
+                    locDB.post(ds, EntryEnum.Insert);
+                    Assert.Equal(place == ho ? 0 : 1, TestDb.Scalar("SELECT COUNT(*) FROM DataForHO WHERE FactTable = 'locSec' AND FactTableId = '" + ds.Tables["locSec"].Rows[0]["LocSecId"] + "'"));
+                }
+            }
+            finally
+            {
+                Settings.companyInfo.IsVPNUpdate = false;
+                Settings.companyInfo.ActivePHID = phid;
+            }
+        }
+
+        [Fact]
+        public void ListsTheLocationsAndSectionsOfTheShard()
+        {
+            string core = location("C1", "Core", "IsLoc", 1, "IsCore", 1);
+            string ext = location("E1", "Extension", "IsLoc", 0, "IsExtention", 1);
+            string sec = location("S1", "Loans", "IsLoc", 0, "IsSec", 1);
+            string closed = location("S2", "Closed", "IsLoc", 0, "IsSec", 1, "R", 2);
+            string filter = "SDID = '" + sd + "'";
+
+            Assert.Equal(new object[] { core }, Rows.Column(locDB.getLocations(filter), "LocSecId"));
+            Assert.Equal(new object[] { core }, Rows.Column(locDB.getCoreLocationsPfix(), "LocSecId"));
+            Assert.Equal(new object[] { "S1-Loans" }, Rows.Column(locDB.getLocSecListByCondi(filter + " AND IsSec = 1"), "BrPfix").Select(p => ((string)p).Trim() + "-Loans").ToArray());
+            object[] withExtensions = Rows.Column(locDB.getLocationsIncludeExtentionCounter(), "LocSecId");
+            Assert.Contains(ext, withExtensions);
+            Assert.DoesNotContain(sec, withExtensions);
+            object[] sections = Rows.Column(locDB.getSections(), "LocSecId");
+            Assert.Contains(sec, sections);
+            Assert.DoesNotContain(closed, sections);
+            // the shard's locations and every section, but not a deleted section
+            object[] both = Rows.Column(locDB.getLocationAndSections(), "LocSecId");
+            Assert.Contains(core, both);
+            Assert.Contains(sec, both);
+            Assert.DoesNotContain(ext, both);
+            Assert.DoesNotContain(closed, both);
+            Assert.Equal(1, locDB.getIsCore(core));
+            Assert.Equal("'" + core + "'", locDB.getLocationListInStringBySDIDString(filter));
+        }
+
+        [Fact]
+        public void EntryAndViewRightsComeFromTheUsersOwnListOrElseFromTheHomeLocation()
+        {
+            string home = location("H", "Home", "IsLoc", 1), own = location("O", "Own", "IsLoc", 1), other = location("X", "Other", "IsLoc", 1);
+            string user = TestDb.NewId(), picky = TestDb.NewId();
+            Rows.Insert("AppUser", "AppUserID", user, "IsSelectedEntry", 0, "IsSelectedView", 0);
+            Rows.Insert("AppUser", "AppUserID", picky, "IsSelectedEntry", 1, "IsSelectedView", 1);
+            Rows.Insert("UserLS", "UserLSId", TestDb.NewId(), "LocSecId", own, "AppUserID", picky);
+            Rows.Insert("UserLSView", "UserLSViewId", TestDb.NewId(), "LocSecId", own, "AppUserID", picky);
+            foreach (string right in new[] { home, other })
+                Rows.Insert("LocRight", "LocRightId", TestDb.NewId(), "LocSecId", home, "SecId", right);
+            Rows.Insert("LocView", "LocViewId", TestDb.NewId(), "LocSecId", home, "SecId", other);
+            Rows.Insert("LocEntRt", "LocEntRtId", TestDb.NewId(), "LocSecId", home, "SecId", other, "EntRtCode", "#LOAN");
+            Rows.Insert("LocEntRt", "LocEntRtId", TestDb.NewId(), "LocSecId", home, "SecId", "#ALL", "EntRtCode", "#DEP");
+            login.UserModel.homeLocId = home;
+
+            Assert.Equal(Rows.Sorted(home, other), Rows.Set(locDB.getEntryLocationsByUserID(user), "EntryLocID"));
+            Assert.Equal(new object[] { "O-Own" }, Rows.Column(locDB.getEntryLocationsByUserID(picky, home), "Name"));
+            Assert.Equal(new object[] { other }, Rows.Column(locDB.getViewLocationsByUserID(user), "ViewLocID"));
+            Assert.Equal(new object[] { own }, Rows.Column(locDB.getViewLocationsByUserID(picky), "ViewLocID"));
+            Assert.Equal(Rows.Sorted(home, other), Rows.Set(locDB.getEntryViewLocationsByLocID(home), "ViewLocID"));
+            Assert.Equal(new object[] { "X-Other" }, Rows.Column(locDB.getEntityRightViewLocations(home, "#LOAN"), "Name"));
+            Assert.Equal(new object[] { "ALL" }, Rows.Column(locDB.getEntityRightViewLocations(home, "#DEP"), "Name"));
+
+            login.LocModel.locationID = home;
+            Assert.Equal(1, locDB.isEntryLocSecRight(user, other));
+            Assert.Equal(0, locDB.isEntryLocSecRight(picky, other));
+            Assert.Equal(1, locDB.isEntryLocSecRight(picky, own));
+        }
+
+        [Fact]
+        public void GivesTheDatesOfALocationAndTheEarliestBookOfTheShard()
+        {
+            string a = location("A", "A", "BookBeginDt", new DateTime(2001, 4, 1), "YearStartDt", new DateTime(2024, 4, 1), "YearEndDt", new DateTime(2025, 3, 31));
+            location("B", "B", "BookBeginDt", new DateTime(1999, 4, 1));
+            Rows.Insert("LocAcBegin", "LocAcBeginId", TestDb.NewId(), "LocSecId", a, "AcMastId", "#CASH", "Dt", new DateTime(2010, 1, 2));
+
+            Assert.Equal(new DateTime(2001, 4, 1), DateTime.Parse(locDB.getBookBeginingDateByLocID(a)));
+            Assert.Equal(new DateTime(1999, 4, 1), DateTime.Parse(locDB.getBookBeginingDateByLocID("#all")));
+            Assert.Equal(new DateTime(1999, 4, 1), DateTime.Parse(locDB.getMinBookBeginingDate()));
+            Assert.Equal(new DateTime(2025, 3, 31), DateTime.Parse(locDB.getYearEndDate(a)));
+            Assert.Equal(string.Empty, locDB.getDayBeginDate(a));
+            Assert.Equal(new DateTime(2010, 1, 2), DateTime.Parse(locDB.getLocAcBeginDtByAcMastIdandLocId("#CASH", a, null)));
+            Assert.Equal(string.Empty, locDB.getLocAcBeginDtByAcMastIdandLocId("#BANK", a, null));
+        }
+
+        [Fact]
+        public void ShardIdsAreTheSerialNumbersInBase32()
+        {
+            Assert.Equal("A", locDB.getSDIDBySDSlNo(0));
+            Assert.Equal("BB", locDB.getSDIDBySDSlNo(33));
+        }
+    }
+}
