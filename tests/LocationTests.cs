@@ -227,4 +227,135 @@ namespace DataAccess.Tests
             Assert.Equal("BB", locDB.getSDIDBySDSlNo(33));
         }
     }
+
+    [Collection("db")]
+    public class LocKindDBTests
+    {
+        [Fact]
+        public void SavedKindsAreListedByNameAndOnlyTypeTwoIsPickedForALocation()
+        {
+            LocKindDB kindDB = new LocKindDB(TestDb.Login);
+            string tag = TestDb.NewId();
+            KindDS zeta = new KindDS(), alpha = new KindDS();
+            string zetaId = Rows.Entry(zeta, "LocKind", "Name", "Zeta " + tag, "Type", 2);
+            string alphaId = Rows.Entry(alpha, "LocKind", "Name", "Alpha " + tag, "Type", 1);
+            Assert.True(kindDB.post(zeta, EntryEnum.Insert));
+            Assert.True(kindDB.post(alpha, EntryEnum.Insert));
+
+            Assert.Equal(new object[] { alphaId, zetaId }, Rows.Column(kindDB.getKindListByCondi("Name LIKE '%" + tag + "'"), "locKindId"));
+            Assert.Single(kindDB.getentityproperty(zetaId).Tables[0].Rows);
+            object[] picked = Rows.Column(new LocDB(TestDb.Login).getKind(), "lockindId");
+            Assert.Contains(zetaId, picked);
+            Assert.DoesNotContain(alphaId, picked);
+
+            KindDS loaded = new KindDS();
+            kindDB.fillByID(loaded, zetaId);
+            loaded.Tables["LocKind"].Rows[0]["Name"] = "Omega " + tag;
+            Assert.True(kindDB.post(loaded, EntryEnum.Modify));
+            Assert.Equal("Omega " + tag, TestDb.Scalar("SELECT LogDesc FROM LogMast WHERE FactTableId = '" + zetaId + "'"));
+        }
+    }
+
+    [Collection("db")]
+    public class CompanyDBTests
+    {
+        private readonly CompanyDB companyDB = new CompanyDB(TestDb.Login);
+
+        [Fact]
+        public void TheCompanyRowIsSavedOverItsBackLogAndReadBack()
+        {
+            CompanyDS ds = new CompanyDS();
+            companyDB.fillByID(ds, "#COMPANY");
+            DataRow row = ds.Tables["Company"].Rows[0];
+            DateTime lockDt = new DateTime(2090, 1, 1).AddDays(new Random().Next(3000));
+            row["EDT"] = DateTime.Now;
+            row["AddLockDt"] = lockDt;
+            object backLogs = TestDb.Scalar("SELECT COUNT(*) FROM BackLog WHERE FactId = '#COMPANY'");
+
+            Assert.True(companyDB.post(ds, EntryEnum.Modify));
+            Assert.Equal(lockDt, companyDB.getCompanyInfo().Tables[0].Rows[0]["AddLockDt"]);
+            Assert.Equal(lockDt, companyDB.getCompanyListByCondi("CompanyId = '#COMPANY'").Tables[0].Rows[0]["AddLockDt"]);
+            Assert.Equal("01", companyDB.getActivePhID());
+            Assert.Equal((int)backLogs + 1, TestDb.Scalar("SELECT COUNT(*) FROM BackLog WHERE FactId = '#COMPANY'"));
+        }
+
+        [Fact]
+        public void TheYearSwitchSetsTheLocationsYearAndOpensTheYearOnce()
+        {
+            string loc = TestDb.NewId(), phid = Settings.companyInfo.ActivePHID;
+            Rows.Insert("LocSec", "LocSecId", loc, "Name", "Branch");
+            LoginModel login = new LoginModel { UserId = "#ADMIN" };
+            login.LocModel.locationID = loc;
+            login.LocModel.yearStartDt = "2083-04-01";
+            login.LocModel.yearEndDt = "2084-03-31";
+            Settings.companyInfo.ActivePHID = loc;
+            try
+            {
+                Assert.True(new CompanyDB(login).post());
+                Assert.True(new CompanyDB(login).post());
+            }
+            finally
+            {
+                Settings.companyInfo.ActivePHID = phid;
+            }
+
+            Assert.Equal(new DateTime(2083, 4, 1), DateTime.Parse(new LocDB(login).getYearStartDate(loc)));
+            Assert.NotEqual(string.Empty, companyDB.getLastEdtByLocSecID(loc));
+            Assert.Equal(1, TestDb.Scalar("SELECT COUNT(*) FROM FinPeriod WHERE FinPeriodId = '#F8384' AND YearEndDt = '2084-03-31'"));
+        }
+
+        [Fact]
+        public void TheLastEntryAndTheLastSentNumbersAreTheLatestOnes()
+        {
+            string loc = TestDb.NewId(), fact = TestDb.NewId(), phid = Settings.companyInfo.ActivePHID;
+            foreach (DateTime edt in new[] { new DateTime(2030, 2, 7, 9, 0, 0), new DateTime(2030, 1, 5, 10, 0, 0) })
+                Rows.Insert("LogMast", "LogMastId", TestDb.NewId(), "FactTableId", fact, "LocId", loc, "EDT", edt);
+            foreach (int day in new[] { 3, 9 })
+                Rows.Insert("Trig_curAC", "Trig_curACId", TestDb.NewId(), "LocId", loc, "YearStartYr", 2029, "LastEdt", new DateTime(2030, 3, day));
+            Rows.Insert("Trig_curAC", "Trig_curACId", TestDb.NewId(), "LocId", loc, "YearStartYr", 2030, "LastEdt", new DateTime(2030, 4, 20));
+            TestDb.Execute("UPDATE Company SET LastSendTNo = 'A30038' WHERE CompanyId = '#COMPANY'");
+
+            Settings.companyInfo.ActivePHID = loc;
+            try
+            {
+                Assert.Equal("07/02/2030", companyDB.getLastEntryDt());
+            }
+            finally
+            {
+                Settings.companyInfo.ActivePHID = phid;
+            }
+            Assert.Equal(new DateTime(2030, 3, 9), DateTime.Parse(companyDB.getTransactionLastEdtByLocSecID(loc, "2029")));
+            Assert.Equal(2, companyDB.getLogMastDetByFactTableId(fact).Tables[0].Rows.Count);
+            Assert.Equal("A30038", companyDB.getLastSendTNo(null));
+            Assert.Equal(TestDb.Scalar("SELECT SendTno FROM Company"), companyDB.getSendTno());
+        }
+
+        [Fact]
+        public void TheProfitTransferIsDueWhereVouchersCameAfterTheYearsTransfer()
+        {
+            string due = TestDb.NewId(), done = TestDb.NewId(), never = TestDb.NewId();
+            foreach (string loc in new[] { due, done, never })
+                Rows.Insert("Voucher", "VoucherId", TestDb.NewId(), "LocId", loc, "Dt", new DateTime(2085, 5, 1), "EDT", new DateTime(2085, 6, 1));
+            Rows.Insert("YWise", "YWiseId", TestDb.NewId(), "LocId", due, "Dt", new DateTime(2086, 3, 31), "EDT", new DateTime(2085, 5, 15));
+            Rows.Insert("YWise", "YWiseId", TestDb.NewId(), "LocId", done, "Dt", new DateTime(2086, 3, 31), "EDT", new DateTime(2085, 7, 1));
+
+            Assert.Equal(Rows.Sorted(due, never), Rows.Set(companyDB.getPLTransfer(due + "','" + done + "','" + never), "LocSecId"));
+        }
+
+        [Fact]
+        public void VersionsAndMoratoriumDatesAreReadAndTheMinorVersionDatesWritten()
+        {
+            TestDb.Execute("UPDATE Company SET MajorVer = '11', ScriptVer = '11.4', VersionDt = '2024-05-01', OldVersionDt = '2023-05-01', LnMrtFdt = '2020-03-01'");
+            Assert.Equal("11", companyDB.getMajorVer("CompanyId = '#COMPANY'"));
+            Assert.Equal("11.4", companyDB.getScriptVer("CompanyId = '#COMPANY'"));
+            Assert.Equal(new DateTime(2024, 5, 1), DateTime.Parse(companyDB.getVersionDt()));
+            Assert.Equal(new DateTime(2023, 5, 1), DateTime.Parse(companyDB.getOldVersionDt()));
+            Assert.Equal(new DateTime(2020, 3, 1), companyDB.getLoanMoratariumDateList().Tables[0].Rows[0]["LnMrtFdt"]);
+
+            Assert.Equal("OK", companyDB.updateCompanyMinorVerDt("2024-06-01", 1));
+            Assert.Equal("OK", companyDB.updateCompanyMinorVerDt("2024-06-02", 2));
+            Assert.Equal(new DateTime(2024, 6, 2), TestDb.Scalar("SELECT RptVersionDt FROM Company WHERE DLLVersionDt = '2024-06-01'"));
+            Assert.StartsWith("ERR_", companyDB.updateCompanyMinorVerDt("not a date", 1));
+        }
+    }
 }

@@ -18,6 +18,7 @@ namespace SqlServerStandIn
         private static readonly Regex bracketName = new Regex(@"\[([^\]\u0001]+)\]", Options);
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
         private static readonly Regex numberGluedToKeyword = new Regex(@"(?<![\w.])(\d+(?:\.\d+)?)(?=(?:where|and|or|order|group|from|then|else|end|when)\b)", Options);
+        private static readonly Regex updateSet = new Regex(@"^(\s*UPDATE\s+(\w+)\s+SET\b)(.*?)(?=\bWHERE\b|\bFROM\b|$)", Options | RegexOptions.Singleline);
         private static readonly Regex top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text.</summary>
@@ -40,6 +41,8 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
             code = Regex.Replace(code, @"\bISNULL\s*\(", "COALESCE(", Options);
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
+            // UPDATE t SET t.col = ...: the target's columns are not qualified
+            code = updateSet.Replace(code, m => m.Groups[1].Value + Regex.Replace(m.Groups[3].Value, @"\b" + m.Groups[2].Value + @"\.(?=\w+\s*=)", "", Options));
             code = moveTopToLimit(code);
             code = numberGluedToKeyword.Replace(code, "$1 ");
             if (rowLock && Regex.IsMatch(code, @"^\s*SELECT\b", Options))
