@@ -27,7 +27,7 @@ namespace DataAccess
             try
             {
                 DataBase dataBase = new DataBase(_loginModel);
-                replanceTranNo(formDS);
+                if (entry != Common.EntryEnum.Modify) replanceTranNo(formDS);
                 dataBase.prepareDsForUpdation(formDS, "Form", entry);
                 using (IDbConnection dbConnection = dataBase.GetConnection())
                 {
