@@ -9,7 +9,7 @@ using Xunit;
 namespace DataAccess.Tests
 {
     /// <summary>Rows of the tests of the locations, places and small masters.</summary>
-    internal static class Rows
+    internal static class MasterRows
     {
         /// <summary>A row with the given column, value pairs.</summary>
         internal static DataRow Add(DataTable table, params object[] pairs)
@@ -83,14 +83,14 @@ namespace DataAccess.Tests
         private string location(string pfix, string name, params object[] more)
         {
             string id = TestDb.NewId();
-            Rows.Insert("LocSec", new object[] { "LocSecId", id, "BrPfix", " " + pfix, "Name", name, "SDID", sd }.Concat(more).ToArray());
+            MasterRows.Insert("LocSec", new object[] { "LocSecId", id, "BrPfix", " " + pfix, "Name", name, "SDID", sd }.Concat(more).ToArray());
             return id;
         }
 
         private static LocDS newLocation(string name, int startYear)
         {
             LocDS ds = new LocDS();
-            Rows.Entry(ds, "locSec", "Name", name, "BrPfix", "N1", "IsLoc", 1, "AcActId", "#BRDIV", "EDT", DateTime.Now,
+            MasterRows.Entry(ds, "locSec", "Name", name, "BrPfix", "N1", "IsLoc", 1, "AcActId", "#BRDIV", "EDT", DateTime.Now,
                 "YearStartDt", new DateTime(startYear, 4, 1), "YearEndDt", new DateTime(startYear + 1, 3, 31));
             return ds;
         }
@@ -124,8 +124,8 @@ namespace DataAccess.Tests
             string branch = location("BR", "Branch", "AcActId", "#BRDIV", "IsLoc", 1);
             Assert.True(locDB.isHeadOffice(ho));
             Assert.False(locDB.isHeadOffice(branch));
-            Assert.Contains("HO-Head office", Rows.Column(locDB.getHoLocations(), "Name"));
-            Assert.Equal(new object[] { branch }, Rows.Column(locDB.getBranchLocations(), "LocSecId"));
+            Assert.Contains("HO-Head office", MasterRows.Column(locDB.getHoLocations(), "Name"));
+            Assert.Equal(new object[] { branch }, MasterRows.Column(locDB.getBranchLocations(), "LocSecId"));
 
             string phid = Settings.companyInfo.ActivePHID;
             Settings.companyInfo.IsVPNUpdate = true;
@@ -155,17 +155,17 @@ namespace DataAccess.Tests
             string closed = location("S2", "Closed", "IsLoc", 0, "IsSec", 1, "R", 2);
             string filter = "SDID = '" + sd + "'";
 
-            Assert.Equal(new object[] { core }, Rows.Column(locDB.getLocations(filter), "LocSecId"));
-            Assert.Equal(new object[] { core }, Rows.Column(locDB.getCoreLocationsPfix(), "LocSecId"));
-            Assert.Equal(new object[] { "S1-Loans" }, Rows.Column(locDB.getLocSecListByCondi(filter + " AND IsSec = 1"), "BrPfix").Select(p => ((string)p).Trim() + "-Loans").ToArray());
-            object[] withExtensions = Rows.Column(locDB.getLocationsIncludeExtentionCounter(), "LocSecId");
+            Assert.Equal(new object[] { core }, MasterRows.Column(locDB.getLocations(filter), "LocSecId"));
+            Assert.Equal(new object[] { core }, MasterRows.Column(locDB.getCoreLocationsPfix(), "LocSecId"));
+            Assert.Equal(new object[] { "S1-Loans" }, MasterRows.Column(locDB.getLocSecListByCondi(filter + " AND IsSec = 1"), "BrPfix").Select(p => ((string)p).Trim() + "-Loans").ToArray());
+            object[] withExtensions = MasterRows.Column(locDB.getLocationsIncludeExtentionCounter(), "LocSecId");
             Assert.Contains(ext, withExtensions);
             Assert.DoesNotContain(sec, withExtensions);
-            object[] sections = Rows.Column(locDB.getSections(), "LocSecId");
+            object[] sections = MasterRows.Column(locDB.getSections(), "LocSecId");
             Assert.Contains(sec, sections);
             Assert.DoesNotContain(closed, sections);
             // the shard's locations and every section, but not a deleted section
-            object[] both = Rows.Column(locDB.getLocationAndSections(), "LocSecId");
+            object[] both = MasterRows.Column(locDB.getLocationAndSections(), "LocSecId");
             Assert.Contains(core, both);
             Assert.Contains(sec, both);
             Assert.DoesNotContain(ext, both);
@@ -179,24 +179,24 @@ namespace DataAccess.Tests
         {
             string home = location("H", "Home", "IsLoc", 1), own = location("O", "Own", "IsLoc", 1), other = location("X", "Other", "IsLoc", 1);
             string user = TestDb.NewId(), picky = TestDb.NewId();
-            Rows.Insert("AppUser", "AppUserID", user, "IsSelectedEntry", 0, "IsSelectedView", 0);
-            Rows.Insert("AppUser", "AppUserID", picky, "IsSelectedEntry", 1, "IsSelectedView", 1);
-            Rows.Insert("UserLS", "UserLSId", TestDb.NewId(), "LocSecId", own, "AppUserID", picky);
-            Rows.Insert("UserLSView", "UserLSViewId", TestDb.NewId(), "LocSecId", own, "AppUserID", picky);
+            MasterRows.Insert("AppUser", "AppUserID", user, "IsSelectedEntry", 0, "IsSelectedView", 0);
+            MasterRows.Insert("AppUser", "AppUserID", picky, "IsSelectedEntry", 1, "IsSelectedView", 1);
+            MasterRows.Insert("UserLS", "UserLSId", TestDb.NewId(), "LocSecId", own, "AppUserID", picky);
+            MasterRows.Insert("UserLSView", "UserLSViewId", TestDb.NewId(), "LocSecId", own, "AppUserID", picky);
             foreach (string right in new[] { home, other })
-                Rows.Insert("LocRight", "LocRightId", TestDb.NewId(), "LocSecId", home, "SecId", right);
-            Rows.Insert("LocView", "LocViewId", TestDb.NewId(), "LocSecId", home, "SecId", other);
-            Rows.Insert("LocEntRt", "LocEntRtId", TestDb.NewId(), "LocSecId", home, "SecId", other, "EntRtCode", "#LOAN");
-            Rows.Insert("LocEntRt", "LocEntRtId", TestDb.NewId(), "LocSecId", home, "SecId", "#ALL", "EntRtCode", "#DEP");
+                MasterRows.Insert("LocRight", "LocRightId", TestDb.NewId(), "LocSecId", home, "SecId", right);
+            MasterRows.Insert("LocView", "LocViewId", TestDb.NewId(), "LocSecId", home, "SecId", other);
+            MasterRows.Insert("LocEntRt", "LocEntRtId", TestDb.NewId(), "LocSecId", home, "SecId", other, "EntRtCode", "#LOAN");
+            MasterRows.Insert("LocEntRt", "LocEntRtId", TestDb.NewId(), "LocSecId", home, "SecId", "#ALL", "EntRtCode", "#DEP");
             login.UserModel.homeLocId = home;
 
-            Assert.Equal(Rows.Sorted(home, other), Rows.Set(locDB.getEntryLocationsByUserID(user), "EntryLocID"));
-            Assert.Equal(new object[] { "O-Own" }, Rows.Column(locDB.getEntryLocationsByUserID(picky, home), "Name"));
-            Assert.Equal(new object[] { other }, Rows.Column(locDB.getViewLocationsByUserID(user), "ViewLocID"));
-            Assert.Equal(new object[] { own }, Rows.Column(locDB.getViewLocationsByUserID(picky), "ViewLocID"));
-            Assert.Equal(Rows.Sorted(home, other), Rows.Set(locDB.getEntryViewLocationsByLocID(home), "ViewLocID"));
-            Assert.Equal(new object[] { "X-Other" }, Rows.Column(locDB.getEntityRightViewLocations(home, "#LOAN"), "Name"));
-            Assert.Equal(new object[] { "ALL" }, Rows.Column(locDB.getEntityRightViewLocations(home, "#DEP"), "Name"));
+            Assert.Equal(MasterRows.Sorted(home, other), MasterRows.Set(locDB.getEntryLocationsByUserID(user), "EntryLocID"));
+            Assert.Equal(new object[] { "O-Own" }, MasterRows.Column(locDB.getEntryLocationsByUserID(picky, home), "Name"));
+            Assert.Equal(new object[] { other }, MasterRows.Column(locDB.getViewLocationsByUserID(user), "ViewLocID"));
+            Assert.Equal(new object[] { own }, MasterRows.Column(locDB.getViewLocationsByUserID(picky), "ViewLocID"));
+            Assert.Equal(MasterRows.Sorted(home, other), MasterRows.Set(locDB.getEntryViewLocationsByLocID(home), "ViewLocID"));
+            Assert.Equal(new object[] { "X-Other" }, MasterRows.Column(locDB.getEntityRightViewLocations(home, "#LOAN"), "Name"));
+            Assert.Equal(new object[] { "ALL" }, MasterRows.Column(locDB.getEntityRightViewLocations(home, "#DEP"), "Name"));
 
             login.LocModel.locationID = home;
             Assert.Equal(1, locDB.isEntryLocSecRight(user, other));
@@ -209,7 +209,7 @@ namespace DataAccess.Tests
         {
             string a = location("A", "A", "BookBeginDt", new DateTime(2001, 4, 1), "YearStartDt", new DateTime(2024, 4, 1), "YearEndDt", new DateTime(2025, 3, 31));
             location("B", "B", "BookBeginDt", new DateTime(1999, 4, 1));
-            Rows.Insert("LocAcBegin", "LocAcBeginId", TestDb.NewId(), "LocSecId", a, "AcMastId", "#CASH", "Dt", new DateTime(2010, 1, 2));
+            MasterRows.Insert("LocAcBegin", "LocAcBeginId", TestDb.NewId(), "LocSecId", a, "AcMastId", "#CASH", "Dt", new DateTime(2010, 1, 2));
 
             Assert.Equal(new DateTime(2001, 4, 1), DateTime.Parse(locDB.getBookBeginingDateByLocID(a)));
             Assert.Equal(new DateTime(1999, 4, 1), DateTime.Parse(locDB.getBookBeginingDateByLocID("#all")));
@@ -237,14 +237,14 @@ namespace DataAccess.Tests
             LocKindDB kindDB = new LocKindDB(TestDb.Login);
             string tag = TestDb.NewId();
             KindDS zeta = new KindDS(), alpha = new KindDS();
-            string zetaId = Rows.Entry(zeta, "LocKind", "Name", "Zeta " + tag, "Type", 2);
-            string alphaId = Rows.Entry(alpha, "LocKind", "Name", "Alpha " + tag, "Type", 1);
+            string zetaId = MasterRows.Entry(zeta, "LocKind", "Name", "Zeta " + tag, "Type", 2);
+            string alphaId = MasterRows.Entry(alpha, "LocKind", "Name", "Alpha " + tag, "Type", 1);
             Assert.True(kindDB.post(zeta, EntryEnum.Insert));
             Assert.True(kindDB.post(alpha, EntryEnum.Insert));
 
-            Assert.Equal(new object[] { alphaId, zetaId }, Rows.Column(kindDB.getKindListByCondi("Name LIKE '%" + tag + "'"), "locKindId"));
+            Assert.Equal(new object[] { alphaId, zetaId }, MasterRows.Column(kindDB.getKindListByCondi("Name LIKE '%" + tag + "'"), "locKindId"));
             Assert.Single(kindDB.getentityproperty(zetaId).Tables[0].Rows);
-            object[] picked = Rows.Column(new LocDB(TestDb.Login).getKind(), "lockindId");
+            object[] picked = MasterRows.Column(new LocDB(TestDb.Login).getKind(), "lockindId");
             Assert.Contains(zetaId, picked);
             Assert.DoesNotContain(alphaId, picked);
 
@@ -283,7 +283,7 @@ namespace DataAccess.Tests
         public void TheYearSwitchSetsTheLocationsYearAndOpensTheYearOnce()
         {
             string loc = TestDb.NewId(), phid = Settings.companyInfo.ActivePHID;
-            Rows.Insert("LocSec", "LocSecId", loc, "Name", "Branch");
+            MasterRows.Insert("LocSec", "LocSecId", loc, "Name", "Branch");
             LoginModel login = new LoginModel { UserId = "#ADMIN" };
             login.LocModel.locationID = loc;
             login.LocModel.yearStartDt = "2083-04-01";
@@ -309,10 +309,10 @@ namespace DataAccess.Tests
         {
             string loc = TestDb.NewId(), fact = TestDb.NewId(), phid = Settings.companyInfo.ActivePHID;
             foreach (DateTime edt in new[] { new DateTime(2030, 2, 7, 9, 0, 0), new DateTime(2030, 1, 5, 10, 0, 0) })
-                Rows.Insert("LogMast", "LogMastId", TestDb.NewId(), "FactTableId", fact, "LocId", loc, "EDT", edt);
+                MasterRows.Insert("LogMast", "LogMastId", TestDb.NewId(), "FactTableId", fact, "LocId", loc, "EDT", edt);
             foreach (int day in new[] { 3, 9 })
-                Rows.Insert("Trig_curAC", "Trig_curACId", TestDb.NewId(), "LocId", loc, "YearStartYr", 2029, "LastEdt", new DateTime(2030, 3, day));
-            Rows.Insert("Trig_curAC", "Trig_curACId", TestDb.NewId(), "LocId", loc, "YearStartYr", 2030, "LastEdt", new DateTime(2030, 4, 20));
+                MasterRows.Insert("Trig_curAC", "Trig_curACId", TestDb.NewId(), "LocId", loc, "YearStartYr", 2029, "LastEdt", new DateTime(2030, 3, day));
+            MasterRows.Insert("Trig_curAC", "Trig_curACId", TestDb.NewId(), "LocId", loc, "YearStartYr", 2030, "LastEdt", new DateTime(2030, 4, 20));
             TestDb.Execute("UPDATE Company SET LastSendTNo = 'A30038' WHERE CompanyId = '#COMPANY'");
 
             Settings.companyInfo.ActivePHID = loc;
@@ -335,11 +335,11 @@ namespace DataAccess.Tests
         {
             string due = TestDb.NewId(), done = TestDb.NewId(), never = TestDb.NewId();
             foreach (string loc in new[] { due, done, never })
-                Rows.Insert("Voucher", "VoucherId", TestDb.NewId(), "LocId", loc, "Dt", new DateTime(2085, 5, 1), "EDT", new DateTime(2085, 6, 1));
-            Rows.Insert("YWise", "YWiseId", TestDb.NewId(), "LocId", due, "Dt", new DateTime(2086, 3, 31), "EDT", new DateTime(2085, 5, 15));
-            Rows.Insert("YWise", "YWiseId", TestDb.NewId(), "LocId", done, "Dt", new DateTime(2086, 3, 31), "EDT", new DateTime(2085, 7, 1));
+                MasterRows.Insert("Voucher", "VoucherId", TestDb.NewId(), "LocId", loc, "Dt", new DateTime(2085, 5, 1), "EDT", new DateTime(2085, 6, 1));
+            MasterRows.Insert("YWise", "YWiseId", TestDb.NewId(), "LocId", due, "Dt", new DateTime(2086, 3, 31), "EDT", new DateTime(2085, 5, 15));
+            MasterRows.Insert("YWise", "YWiseId", TestDb.NewId(), "LocId", done, "Dt", new DateTime(2086, 3, 31), "EDT", new DateTime(2085, 7, 1));
 
-            Assert.Equal(Rows.Sorted(due, never), Rows.Set(companyDB.getPLTransfer(due + "','" + done + "','" + never), "LocSecId"));
+            Assert.Equal(MasterRows.Sorted(due, never), MasterRows.Set(companyDB.getPLTransfer(due + "','" + done + "','" + never), "LocSecId"));
         }
 
         [Fact]

@@ -18,13 +18,13 @@ namespace DataAccess.Tests
             foreach (string id in new[] { a, b })
             {
                 FormDS ds = new FormDS();
-                Rows.Add(ds.Tables["Form"], "FormId", id, "Remark", "Form " + id, "LocId", "#L1");
+                MasterRows.Add(ds.Tables["Form"], "FormId", id, "Remark", "Form " + id, "LocId", "#L1");
                 Assert.True(formDB.post(ds, EntryEnum.Insert));
             }
 
             Assert.Equal(a, formDB.getFormIDIsExist(a));
             Assert.Equal(string.Empty, formDB.getFormIDIsExist("F" + TestDb.NewId()));
-            Assert.Equal(Rows.Sorted(a, b), Rows.Set(formDB.getByCondi("FormId IN ('" + a + "','" + b + "')"), "FormName"));
+            Assert.Equal(MasterRows.Sorted(a, b), MasterRows.Set(formDB.getByCondi("FormId IN ('" + a + "','" + b + "')"), "FormName"));
 
             FormDS loaded = new FormDS();
             formDB.fillByID(loaded, a);
@@ -45,7 +45,7 @@ namespace DataAccess.Tests
             foreach (string[] w in new[] { new[] { word, "Vellam", "ML" }, new[] { "Rice " + word, "Ari", "ML" } })
             {
                 LangDictDS ds = new LangDictDS();
-                Rows.Entry(ds, "LangDict", "EngWord", w[0], "LangWord", w[1], "Lang", w[2]);
+                MasterRows.Entry(ds, "LangDict", "EngWord", w[0], "LangWord", w[1], "Lang", w[2]);
                 Assert.True(langDictDB.post(ds, EntryEnum.ADD));
             }
 
@@ -53,7 +53,7 @@ namespace DataAccess.Tests
             try
             {
                 Assert.Equal("Vellam", langDictDB.getWordByEnglisth(word));
-                Assert.Equal(2, Rows.Column(langDictDB.getLangDictList(), "EngWord").Count(e => ((string)e).EndsWith(word)));
+                Assert.Equal(2, MasterRows.Column(langDictDB.getLangDictList(), "EngWord").Count(e => ((string)e).EndsWith(word)));
             }
             finally
             {
@@ -63,7 +63,7 @@ namespace DataAccess.Tests
             Assert.Equal(string.Empty, langDictDB.getByWord(word, "HI"));
 
             LangDictDS again = new LangDictDS();
-            Rows.Entry(again, "LangDict", "EngWord", word, "LangWord", "Neer", "Lang", "ML");
+            MasterRows.Entry(again, "LangDict", "EngWord", word, "LangWord", "Neer", "Lang", "ML");
             Assert.Equal("DUPLICATE : THIS ENGLISH WORD ALREADY FOUND", Assert.ThrowsAny<Exception>(() => langDictDB.post(again, EntryEnum.ADD)).Message);
         }
     }
@@ -77,14 +77,14 @@ namespace DataAccess.Tests
             CommentMastDB commentDB = new CommentMastDB(TestDb.Login);
             string fact = TestDb.NewId();
             CommentMastDS later = new CommentMastDS(), earlier = new CommentMastDS(), proposed = new CommentMastDS();
-            string laterId = Rows.Entry(later, "CommentMast", "Dt", new DateTime(2088, 3, 2), "Note", "Paid", "UN", "#ADMIN", "FactTableId", fact);
-            Rows.Entry(earlier, "CommentMast", "Dt", new DateTime(2088, 3, 1), "Note", "Called", "UN", "#ADMIN", "FactTableId", fact);
-            Rows.Entry(proposed, "CommentMast", "Dt", new DateTime(2088, 3, 3), "Note", "Waiting", "UN", "#ADMIN", "FactTableId", fact);
+            string laterId = MasterRows.Entry(later, "CommentMast", "Dt", new DateTime(2088, 3, 2), "Note", "Paid", "UN", "#ADMIN", "FactTableId", fact);
+            MasterRows.Entry(earlier, "CommentMast", "Dt", new DateTime(2088, 3, 1), "Note", "Called", "UN", "#ADMIN", "FactTableId", fact);
+            MasterRows.Entry(proposed, "CommentMast", "Dt", new DateTime(2088, 3, 3), "Note", "Waiting", "UN", "#ADMIN", "FactTableId", fact);
             Assert.True(commentDB.post(later, EntryEnum.Insert));
             Assert.True(commentDB.post(earlier, EntryEnum.Insert));
             Assert.True(commentDB.postEntryMode(proposed, EntryEnum.Insert, 1));
 
-            Assert.Equal(new object[] { "Called", "Paid" }, Rows.Column(commentDB.getCommentList(fact), "Note"));
+            Assert.Equal(new object[] { "Called", "Paid" }, MasterRows.Column(commentDB.getCommentList(fact), "Note"));
             Assert.Equal("Paid", commentDB.getentityproperty(laterId).Tables[0].Rows[0]["Note"]);
             CommentMastDS loaded = new CommentMastDS();
             commentDB.fillByID(loaded, laterId);
@@ -103,12 +103,12 @@ namespace DataAccess.Tests
             foreach (string id in ids)
             {
                 InstallerNoteDS ds = new InstallerNoteDS();
-                Rows.Add(ds.Tables["InstallerNote"], "InstallerNoteId", id, "ModuleId", "#ACC", "DevDesc", "Note " + id);
+                MasterRows.Add(ds.Tables["InstallerNote"], "InstallerNoteId", id, "ModuleId", "#ACC", "DevDesc", "Note " + id);
                 Assert.True(noteDB.post(ds, EntryEnum.Insert));
             }
 
             Assert.Equal(ids[1], noteDB.getLastInstallerNoteId());
-            Assert.Contains(ids[0], Rows.Column(noteDB.getInstallerNoteList(), "InstallerNoteId"));
+            Assert.Contains(ids[0], MasterRows.Column(noteDB.getInstallerNoteList(), "InstallerNoteId"));
             Assert.Equal("Note " + ids[0], noteDB.getEntityProperty(ids[0]).Tables[0].Rows[0]["DevDesc"]);
             Assert.Equal("#ACC", noteDB.fillDsByID(ids[1]).Tables[0].Rows[0]["ModuleId"]);
             InstallerNoteDS loaded = new InstallerNoteDS();
@@ -125,13 +125,13 @@ namespace DataAccess.Tests
         {
             IFSCCodeDB ifscDB = new IFSCCodeDB(TestDb.Login);
             string tag = TestDb.NewId().Substring(0, 12).ToUpper();
-            Rows.Insert("IFSCCodeList", "IFSCMastId", "FDRL" + tag, "BKName", "Federal", "BranchName", "Aluva " + tag, "MICRCode", "M" + tag, "City", "Aluva");
-            Rows.Insert("IFSCCodeList", "IFSCMastId", "SBIN" + tag, "BKName", "State Bank", "BranchName", "Kalady " + tag, "MICRCode", "N" + tag, "City", "Kalady");
+            MasterRows.Insert("IFSCCodeList", "IFSCMastId", "FDRL" + tag, "BKName", "Federal", "BranchName", "Aluva " + tag, "MICRCode", "M" + tag, "City", "Aluva");
+            MasterRows.Insert("IFSCCodeList", "IFSCMastId", "SBIN" + tag, "BKName", "State Bank", "BranchName", "Kalady " + tag, "MICRCode", "N" + tag, "City", "Kalady");
             string column;
 
-            Assert.Equal(new object[] { "FDRL" + tag }, Rows.Column(ifscDB.getIFSCCODELIST("fdrl" + tag, "1 = 1", out column), "IFSCMastId"));
+            Assert.Equal(new object[] { "FDRL" + tag }, MasterRows.Column(ifscDB.getIFSCCODELIST("fdrl" + tag, "1 = 1", out column), "IFSCMastId"));
             Assert.Equal("IFSCMASTID", column);
-            Assert.Equal(new object[] { "SBIN" + tag }, Rows.Column(ifscDB.getIFSCCODELIST("Kalady " + tag, "City = 'Kalady'", out column), "IFSCMastId"));
+            Assert.Equal(new object[] { "SBIN" + tag }, MasterRows.Column(ifscDB.getIFSCCODELIST("Kalady " + tag, "City = 'Kalady'", out column), "IFSCMastId"));
             Assert.Equal("BRANCHNAME", column);
             Assert.Empty(ifscDB.getIFSCCODELIST("Kalady " + tag, "City = 'Aluva'", out column).Tables[0].Rows);
             Assert.Equal(string.Empty, column);
@@ -148,7 +148,7 @@ namespace DataAccess.Tests
         private static string saveTaxAct(string code, string name, string gs)
         {
             TaxActDS ds = new TaxActDS();
-            string id = Rows.Entry(ds, "TaxAct", "TaxCode", code, "Name", name, "GS", gs);
+            string id = MasterRows.Entry(ds, "TaxAct", "TaxCode", code, "Name", name, "GS", gs);
             new TaxActDB(TestDb.Login).post(ds, EntryEnum.Insert);
             return id;
         }
@@ -158,14 +158,14 @@ namespace DataAccess.Tests
         {
             string tag = TestDb.NewId();
             string rice = saveTaxAct("1006" + tag, "Rice", "G"), repair = saveTaxAct("9987" + tag, "Repair", "S");
-            Rows.Insert("ItMast", "ItMastId", tag, "TaxActId", rice);
+            MasterRows.Insert("ItMast", "ItMastId", tag, "TaxActId", rice);
 
-            Assert.Equal(new object[] { repair, rice }, Rows.Column(taxActDB.getTaxAcActList("TaxCode LIKE '%" + tag + "'"), "TaxActID"));
-            Assert.Equal(new object[] { repair, rice }, Rows.Column(taxActDB.getTaxAcActListByCondi("TaxCode LIKE '%" + tag + "'"), "TaxActId"));
-            object[] hsn = Rows.Column(taxActDB.getHSNCodeList(), "TaxActId");
+            Assert.Equal(new object[] { repair, rice }, MasterRows.Column(taxActDB.getTaxAcActList("TaxCode LIKE '%" + tag + "'"), "TaxActID"));
+            Assert.Equal(new object[] { repair, rice }, MasterRows.Column(taxActDB.getTaxAcActListByCondi("TaxCode LIKE '%" + tag + "'"), "TaxActId"));
+            object[] hsn = MasterRows.Column(taxActDB.getHSNCodeList(), "TaxActId");
             Assert.Contains(rice, hsn);
             Assert.DoesNotContain(repair, hsn);
-            Assert.Contains(repair, Rows.Column(taxActDB.getTaxAcAct(), "TaxActID"));
+            Assert.Contains(repair, MasterRows.Column(taxActDB.getTaxAcAct(), "TaxActID"));
             Assert.Equal("1006" + tag, taxActDB.getTaxCodeByTaxActId(rice));
             Assert.Equal("Repair", taxActDB.getTaxActName(repair));
             Assert.Equal(rice, taxActDB.getItemTaxActId(tag));
@@ -179,12 +179,12 @@ namespace DataAccess.Tests
         public void TheGstRateHistoryIsNewestFirstWithItsTaxAccounts()
         {
             string tag = TestDb.NewId(), act = saveTaxAct("1006" + tag, "Rice", "G");
-            Rows.Insert("Account", "AcMastId", "IN" + tag, "Account", "Input GST");
-            Rows.Insert("Account", "AcMastId", "OUT" + tag, "Account", "Output GST");
-            Rows.Insert("VatClass", "VatClassId", "H" + tag, "Name", "GST");
-            Rows.Insert("VatClass", "VatClassId", "C" + tag, "Name", "GST 5%", "InputTaxAcMastId", "IN" + tag, "OutputTaxAcMastId", "OUT" + tag);
+            MasterRows.Insert("Account", "AcMastId", "IN" + tag, "Account", "Input GST");
+            MasterRows.Insert("Account", "AcMastId", "OUT" + tag, "Account", "Output GST");
+            MasterRows.Insert("VatClass", "VatClassId", "H" + tag, "Name", "GST");
+            MasterRows.Insert("VatClass", "VatClassId", "C" + tag, "Name", "GST 5%", "InputTaxAcMastId", "IN" + tag, "OutputTaxAcMastId", "OUT" + tag);
             foreach (int year in new[] { 2017, 2022 })
-                Rows.Insert("ItVatGrpDet", "ItVatGrpDetId", TestDb.NewId(), "TaxActId", act, "TaxRate", year - 2012, "WefDt", new DateTime(year, 7, 1),
+                MasterRows.Insert("ItVatGrpDet", "ItVatGrpDetId", TestDb.NewId(), "TaxActId", act, "TaxRate", year - 2012, "WefDt", new DateTime(year, 7, 1),
                     "VatClassHeadId", "H" + tag, "VatClassId", "C" + tag);
 
             DataTable rates = taxActDB.getGstTaxSettingList(act).Tables[0];
@@ -203,17 +203,17 @@ namespace DataAccess.Tests
             string tag = TestDb.NewId();
             foreach (object[] r in new[] { new object[] { "A", 2, 0 }, new object[] { "B", 1, 0 }, new object[] { "C", 2, 1 } })
             {
-                Rows.Insert("TaxSection", "TaxSectionId", r[0] + tag, "SectionName", "194" + r[0], "Type", r[1], "R", r[2]);
-                Rows.Insert("TDSNature", "TDSNatureId", r[0] + tag, "TDSNname", "Nature " + r[0], "TDSNEntityId", tag, "Type", r[1], "R", r[2]);
-                Rows.Insert("TDSPartyClass", "TDSPartyClassId", r[0] + tag, "ClassName", "Class " + r[0], "TDSPartyTypeCode", "C", "Type", r[1], "R", r[2]);
-                Rows.Insert("GodCategory", "GodCategoryId", r[0] + tag, "Name", "Godown " + r[0], "T", (int)r[1] == 1 ? 1 : 0, "R", r[2]);
+                MasterRows.Insert("TaxSection", "TaxSectionId", r[0] + tag, "SectionName", "194" + r[0], "Type", r[1], "R", r[2]);
+                MasterRows.Insert("TDSNature", "TDSNatureId", r[0] + tag, "TDSNname", "Nature " + r[0], "TDSNEntityId", tag, "Type", r[1], "R", r[2]);
+                MasterRows.Insert("TDSPartyClass", "TDSPartyClassId", r[0] + tag, "ClassName", "Class " + r[0], "TDSPartyTypeCode", "C", "Type", r[1], "R", r[2]);
+                MasterRows.Insert("GodCategory", "GodCategoryId", r[0] + tag, "Name", "Godown " + r[0], "T", (int)r[1] == 1 ? 1 : 0, "R", r[2]);
             }
             string mine = " TaxSectionId LIKE '%" + tag + "'";
 
-            Assert.Equal(new object[] { "A" + tag }, Rows.Column(new TaxSectionDB(TestDb.Login).getTaxSectionList(mine), "TaxSectionID"));
-            Assert.Equal(new object[] { "A" + tag }, Rows.Column(new TDSNatureDB(TestDb.Login).getByTDSNentityID(tag), "TDSNatureID"));
-            Assert.Equal(new object[] { "A" + tag }, Rows.Column(new TDSPartyClassDB(TestDb.Login).getTDSPartyClassList(mine.Replace("TaxSectionId", "TDSPartyClassId")), "TDSPartyClassID"));
-            Assert.Equal(new object[] { "A" + tag }, Rows.Column(new GodDB(TestDb.Login).getGodCategory(), "GodCategoryid").Where(i => ((string)i).EndsWith(tag)).ToArray());
+            Assert.Equal(new object[] { "A" + tag }, MasterRows.Column(new TaxSectionDB(TestDb.Login).getTaxSectionList(mine), "TaxSectionID"));
+            Assert.Equal(new object[] { "A" + tag }, MasterRows.Column(new TDSNatureDB(TestDb.Login).getByTDSNentityID(tag), "TDSNatureID"));
+            Assert.Equal(new object[] { "A" + tag }, MasterRows.Column(new TDSPartyClassDB(TestDb.Login).getTDSPartyClassList(mine.Replace("TaxSectionId", "TDSPartyClassId")), "TDSPartyClassID"));
+            Assert.Equal(new object[] { "A" + tag }, MasterRows.Column(new GodDB(TestDb.Login).getGodCategory(), "GodCategoryid").Where(i => ((string)i).EndsWith(tag)).ToArray());
         }
     }
 
@@ -233,7 +233,7 @@ namespace DataAccess.Tests
                 t.Columns.Add(c, typeof(decimal));
             t.Columns.Add("R", typeof(short)).DefaultValue = (short)0;
             t.Columns.Add("T", typeof(short)).DefaultValue = (short)0;
-            Rows.Add(t, "DenomiId", TestDb.NewId(), "LocId", locId, "Dt", dt, "OpCash", opCash, "OpDenomiCash", opCash, "ClCash", clCash, "ClDenomiCash", clCash,
+            MasterRows.Add(t, "DenomiId", TestDb.NewId(), "LocId", locId, "Dt", dt, "OpCash", opCash, "OpDenomiCash", opCash, "ClCash", clCash, "ClDenomiCash", clCash,
                 "TNo", TranDB.getTranNo(TestDb.Login));
             return ds;
         }
@@ -249,7 +249,7 @@ namespace DataAccess.Tests
             string id = first.Tables["Denomi"].Rows[0]["DenomiId"].ToString();
 
             Assert.Equal(250m, denomiDB.getDenomination("2087-05-01", loc).Tables[0].Rows[0]["ClCash"]);
-            Assert.Equal(new object[] { 75m, 250m }, Rows.Column(denomiDB.getDenominationList("LocId = '" + loc + "'"), "ClCash"));
+            Assert.Equal(new object[] { 75m, 250m }, MasterRows.Column(denomiDB.getDenominationList("LocId = '" + loc + "'"), "ClCash"));
             Assert.Equal(100m, denomiDB.getentityproperty(id).Tables[0].Rows[0]["OpCash"]);
             DataSet again = denomination(loc, new DateTime(2087, 5, 1), 1, 1);
             Assert.Equal("DUPLICATE ENTRY", Assert.Throws<DALException>(() => denomiDB.post(again, EntryEnum.New)).InnerException.Message);
@@ -264,15 +264,15 @@ namespace DataAccess.Tests
         {
             WatchDogDB watchDogDB = new WatchDogDB(TestDb.Login);
             string fact = TestDb.NewId(), loc = TestDb.NewId(), older = TestDb.NewId(), newer = TestDb.NewId();
-            Rows.Insert("LocSec", "LocSecId", loc, "Name", "Aluva");
-            Rows.Insert("WatchDog", "WatchDogId", older, "FactId", fact, "PhId", loc, "Description", "Back-dated", "Dt", new DateTime(2089, 1, 1));
-            Rows.Insert("WatchDog", "WatchDogId", newer, "FactId", fact, "PhId", loc, "Description", "Edited", "Dt", new DateTime(2089, 1, 2));
+            MasterRows.Insert("LocSec", "LocSecId", loc, "Name", "Aluva");
+            MasterRows.Insert("WatchDog", "WatchDogId", older, "FactId", fact, "PhId", loc, "Description", "Back-dated", "Dt", new DateTime(2089, 1, 1));
+            MasterRows.Insert("WatchDog", "WatchDogId", newer, "FactId", fact, "PhId", loc, "Description", "Edited", "Dt", new DateTime(2089, 1, 2));
 
             DataSet list = watchDogDB.getWatchDogEventByCondi("FactId = '" + fact + "'");
-            Assert.Equal(new object[] { newer, older }, Rows.Column(list, "WatchDogID"));
+            Assert.Equal(new object[] { newer, older }, MasterRows.Column(list, "WatchDogID"));
             Assert.Equal("Aluva", list.Tables[0].Rows[0]["locsecName"]);
             Assert.True(watchDogDB.updateVerified(newer));
-            Assert.Equal(new object[] { older, newer }, Rows.Column(watchDogDB.getWatchDogEventByCondi("FactId = '" + fact + "'"), "WatchDogID"));
+            Assert.Equal(new object[] { older, newer }, MasterRows.Column(watchDogDB.getWatchDogEventByCondi("FactId = '" + fact + "'"), "WatchDogID"));
             Assert.Equal((short)1, watchDogDB.getById(newer).Tables[0].Rows[0]["Verified"]);
         }
     }
@@ -285,8 +285,8 @@ namespace DataAccess.Tests
         {
             SupportLogDB supportLogDB = new SupportLogDB(TestDb.Login);
             SupportLogDS added = new SupportLogDS(), other = new SupportLogDS();
-            string id = Rows.Entry(added, "SupportLog", "Dt", DateTime.Today, "Description", "Printer setup");
-            string otherId = Rows.Entry(other, "SupportLog", "Dt", DateTime.Today, "Description", "Not kept");
+            string id = MasterRows.Entry(added, "SupportLog", "Dt", DateTime.Today, "Description", "Printer setup");
+            string otherId = MasterRows.Entry(other, "SupportLog", "Dt", DateTime.Today, "Description", "Not kept");
 
             Assert.True(supportLogDB.post(added, EntryEnum.NEW));
             Assert.True(supportLogDB.post(other, EntryEnum.Insert));
@@ -304,15 +304,15 @@ namespace DataAccess.Tests
             VehicleMastDB vehicleDB = new VehicleMastDB(TestDb.Login);
             string tag = TestDb.NewId();
             VehicleMastDS van = new VehicleMastDS(), bus = new VehicleMastDS(), car = new VehicleMastDS();
-            string vanId = Rows.Entry(van, "VehicleMast", "VehicleNo", "KL07" + tag, "VehicleName", "Van");
-            string busId = Rows.Entry(bus, "VehicleMast", "VehicleNo", "KL08" + tag, "VehicleName", "Bus");
-            Rows.Entry(car, "VehicleMast", "VehicleNo", "KL09" + tag, "VehicleName", "Car");
+            string vanId = MasterRows.Entry(van, "VehicleMast", "VehicleNo", "KL07" + tag, "VehicleName", "Van");
+            string busId = MasterRows.Entry(bus, "VehicleMast", "VehicleNo", "KL08" + tag, "VehicleName", "Bus");
+            MasterRows.Entry(car, "VehicleMast", "VehicleNo", "KL09" + tag, "VehicleName", "Car");
             Assert.True(vehicleDB.post(van, EntryEnum.Insert));
             Assert.True(vehicleDB.post(bus, EntryEnum.Insert));
             Assert.True(vehicleDB.postEntryMode(car, EntryEnum.Insert, 1));
 
-            Assert.Equal(new object[] { busId, vanId }, Rows.Column(vehicleDB.getVehicleListByCondi("VehicleNo LIKE '%" + tag + "'"), "VehicleMastId"));
-            Assert.Contains(vanId, Rows.Column(vehicleDB.getVehicleList(), "VehicleMastId"));
+            Assert.Equal(new object[] { busId, vanId }, MasterRows.Column(vehicleDB.getVehicleListByCondi("VehicleNo LIKE '%" + tag + "'"), "VehicleMastId"));
+            Assert.Contains(vanId, MasterRows.Column(vehicleDB.getVehicleList(), "VehicleMastId"));
             Assert.Equal("KL07" + tag, vehicleDB.getentityproperty(vanId).Tables[0].Rows[0]["VehicleNo"]);
             Assert.Equal("Bus", vehicleDB.getVehicleNameByID(busId));
             VehicleMastDS loaded = new VehicleMastDS();
@@ -329,19 +329,19 @@ namespace DataAccess.Tests
         {
             StudentAcnoDB studentDB = new StudentAcnoDB(TestDb.Login);
             string parent = TestDb.NewId(), course = TestDb.NewId();
-            Rows.Insert("Student", "AcMastId", TestDb.NewId(), "AcParentId", parent, "LocId", "#L1", "Account", "ST/2", "Name", "Anu Joseph", "Pfix", "ST", "VcNo", 2, "RollNo", 12, "RollSfix", "A");
-            Rows.Insert("Student", "AcMastId", TestDb.NewId(), "AcParentId", parent, "LocId", "#L1", "Account", "ST/1", "Name", "Biju Joseph", "Pfix", "ST", "VcNo", 1, "RollNo", 7, "RollSfix", "B");
-            Rows.Insert("CourseMast", "CourseMastId", course, "Name", "BSc", "Code", course);
+            MasterRows.Insert("Student", "AcMastId", TestDb.NewId(), "AcParentId", parent, "LocId", "#L1", "Account", "ST/2", "Name", "Anu Joseph", "Pfix", "ST", "VcNo", 2, "RollNo", 12, "RollSfix", "A");
+            MasterRows.Insert("Student", "AcMastId", TestDb.NewId(), "AcParentId", parent, "LocId", "#L1", "Account", "ST/1", "Name", "Biju Joseph", "Pfix", "ST", "VcNo", 1, "RollNo", 7, "RollSfix", "B");
+            MasterRows.Insert("CourseMast", "CourseMastId", course, "Name", "BSc", "Code", course);
             string column;
 
             DataSet byAccount = studentDB.getListByAccountOrName(parent, "#L1", "ST/", out column, 0);
             Assert.Equal("ACCOUNT", column);
-            Assert.Equal(new object[] { "7B", "12A" }, Rows.Column(byAccount, "Roll"));
+            Assert.Equal(new object[] { "7B", "12A" }, MasterRows.Column(byAccount, "Roll"));
             Assert.Equal(2, studentDB.getListByAccountOrName(parent, null, "Joseph", out column, 1).Tables[0].Rows.Count);
             Assert.Equal("NAME", column);
             Assert.Empty(studentDB.getListByAccountOrName(parent, null, "Joseph", out column, 0).Tables[0].Rows);
             Assert.Equal(string.Empty, column);
-            Assert.Equal(new object[] { "ST/1", "ST/2" }, Rows.Column(studentDB.getSubNumberListByCondi("student.AcParentId = '" + parent + "'"), "Account"));
+            Assert.Equal(new object[] { "ST/1", "ST/2" }, MasterRows.Column(studentDB.getSubNumberListByCondi("student.AcParentId = '" + parent + "'"), "Account"));
             Assert.Equal("BSc", studentDB.getCourse("code = '" + course + "'").Tables[0].Rows[0]["Name"]);
         }
     }

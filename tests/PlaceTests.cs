@@ -15,7 +15,7 @@ namespace DataAccess.Tests
         internal static string SavePlace(string name, string parentId, int type, string code = null)
         {
             PlaceMastDS ds = new PlaceMastDS();
-            string id = Rows.Entry(ds, "PlaceMast", "PlaceName", name, "PlaceParentId", parentId, "Type", type, "Code", code);
+            string id = MasterRows.Entry(ds, "PlaceMast", "PlaceName", name, "PlaceParentId", parentId, "Type", type, "Code", code);
             new PlaceMastDB(TestDb.Login).post(ds, EntryEnum.ADD);
             return id;
         }
@@ -40,11 +40,11 @@ namespace DataAccess.Tests
             DataRow village = placeMastDB.getVillageList(p[4]).Tables[0].Rows[0];
             Assert.Equal(new object[] { "Taluk " + name, "District " + name, "State " + name, "Country " + name },
                 new[] { village["TalukName"], village["DistrictName"], village["StateName"], village["CountryName"] });
-            Assert.Equal(new object[] { second, p[4] }, Rows.Column(placeMastDB.getVillageListByTalukID(p[3]), "villageId"));
-            Assert.Equal(new object[] { p[1] }, Rows.Column(placeMastDB.getStateListByCountryID(p[0]), "StateId"));
-            Assert.Equal(new object[] { p[2] }, Rows.Column(placeMastDB.getDistrictListByStateID(p[1]), "DistrictId"));
-            Assert.Equal(new object[] { p[3] }, Rows.Column(placeMastDB.getTalukListByState("District.PlaceParentId = '" + p[1] + "'"), "talukid"));
-            Assert.Contains(p[0], Rows.Column(placeMastDB.getCountryList(), "countryid"));
+            Assert.Equal(new object[] { second, p[4] }, MasterRows.Column(placeMastDB.getVillageListByTalukID(p[3]), "villageId"));
+            Assert.Equal(new object[] { p[1] }, MasterRows.Column(placeMastDB.getStateListByCountryID(p[0]), "StateId"));
+            Assert.Equal(new object[] { p[2] }, MasterRows.Column(placeMastDB.getDistrictListByStateID(p[1]), "DistrictId"));
+            Assert.Equal(new object[] { p[3] }, MasterRows.Column(placeMastDB.getTalukListByState("District.PlaceParentId = '" + p[1] + "'"), "talukid"));
+            Assert.Contains(p[0], MasterRows.Column(placeMastDB.getCountryList(), "countryid"));
             Assert.Equal(p[3], placeMastDB.getTalukIDByPlaceMastID(p[4]));
             Assert.Equal(p[2], placeMastDB.getDistictIDByPlaceMastID(p[4]));
             Assert.Equal(p[3], placeMastDB.getByID(p[4]));
@@ -72,7 +72,7 @@ namespace DataAccess.Tests
             placeMastDB.fillByID(ds, p[4]);
             ds.Tables["PlaceMast"].Rows[0]["PlaceNameK"] = "Gramam";
             Assert.True(placeMastDB.post(ds, EntryEnum.Modify));
-            Assert.Equal(2, Rows.Column(placeMastDB.getVillageListByName(name), "villageId").Length);
+            Assert.Equal(2, MasterRows.Column(placeMastDB.getVillageListByName(name), "villageId").Length);
         }
 
         [Fact]
@@ -81,7 +81,7 @@ namespace DataAccess.Tests
             string name = "V" + TestDb.NewId();
             string[] p = SaveVillage(name);
             string loc = TestDb.NewId();
-            Rows.Insert("LocSec", "LocSecId", loc, "Name", "Branch", "VillageId", p[4], "StateId", p[1], "StateName", "State " + name);
+            MasterRows.Insert("LocSec", "LocSecId", loc, "Name", "Branch", "VillageId", p[4], "StateId", p[1], "StateName", "State " + name);
             LocDB locDB = new LocDB(TestDb.Login);
 
             DataRow detail = locDB.getLocationDetail(loc).Tables[0].Rows[0];
@@ -99,7 +99,7 @@ namespace DataAccess.Tests
         private static PinMastDS newPin(string post, string pin, string districtId)
         {
             PinMastDS ds = new PinMastDS();
-            Rows.Entry(ds, "PinMast", "Post", post, "PinCode", pin, "DistrictId", districtId);
+            MasterRows.Entry(ds, "PinMast", "Post", post, "PinCode", pin, "DistrictId", districtId);
             return ds;
         }
 
@@ -114,7 +114,7 @@ namespace DataAccess.Tests
             string id = second.Tables["PinMast"].Rows[0]["PinMastId"].ToString();
 
             DataSet list = pinMastDB.getPinMastList("DistrictId = '" + district + "'");
-            Assert.Equal(new object[] { "Kalady", "Aluva" }, Rows.Column(list, "Post"));
+            Assert.Equal(new object[] { "Kalady", "Aluva" }, MasterRows.Column(list, "Post"));
             Assert.Equal(district, pinMastDB.getDistrictIDByPinMastID(id));
             Assert.Equal(id, pinMastDB.getPinMastIDByPostandPin(" Kalady ", pin));
             Assert.Equal(pin, pinMastDB.getByPinMastID(id).Tables[0].Rows[0]["PinCode"]);
@@ -149,16 +149,16 @@ namespace DataAccess.Tests
             TemplePartyMastDB partyDB = new TemplePartyMastDB(TestDb.Login);
             string no = TestDb.NewId().Substring(0, 10), name = "V" + TestDb.NewId();
             TemplePartyMastDS ds = new TemplePartyMastDS();
-            Rows.Add(ds.Tables["PartyMastTemple"], "PartyMastTempleId", TestDb.NewId(), "PartyNo", no, "Name", "Devotee", "LocId", "#L1");
+            MasterRows.Add(ds.Tables["PartyMastTemple"], "PartyMastTempleId", TestDb.NewId(), "PartyNo", no, "Name", "Devotee", "LocId", "#L1");
             Assert.True(partyDB.post(ds, EntryEnum.Insert));
             string id = partyDB.getByPartyNo(no);
             string village = PlaceMastDBTests.SaveVillage(name)[4];
-            Rows.Insert("AddressTemple", "AddressTempleId", TestDb.NewId(), "PartyMastId", id, "PlaceMastId", village);
+            MasterRows.Insert("AddressTemple", "AddressTempleId", TestDb.NewId(), "PartyMastId", id, "PlaceMastId", village);
 
             TemplePartyMastDS loaded = new TemplePartyMastDS();
             partyDB.fillByID(loaded, id);
             Assert.Equal("Devotee", loaded.Tables["PartyMastTemple"].Rows[0]["Name"]);
-            Assert.Equal(new object[] { id }, Rows.Column(partyDB.partyListByCondi("PartyNo = '" + no + "'"), "PartyMastTempleId"));
+            Assert.Equal(new object[] { id }, MasterRows.Column(partyDB.partyListByCondi("PartyNo = '" + no + "'"), "PartyMastTempleId"));
             Assert.Equal(name, partyDB.getPlaceByPartyId(id).Tables[0].Rows[0]["PlaceName"]);
         }
     }
