@@ -24,6 +24,8 @@ namespace DataAccess.Tests
             {
                 if (login == null)
                 {
+                    // under Mono, System.Web's first HttpUtility call would otherwise replace the App.config settings with its own
+                    System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
                     Settings.dbNoLockString = "";
                     Settings.dbFuncPfix = "";
                     Settings.softwareInfo.IsPDataInSameDB = 1;

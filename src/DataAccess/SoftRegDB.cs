@@ -11,7 +11,7 @@ namespace DataAccess
     public class SoftRegDB
     {
         LoginModel _loginModel { get; set; }
-        string baseURL = "http://registration.example/api/SoftReg/";
+        string baseURL = System.Configuration.ConfigurationManager.AppSettings["RegistrationURL"] ?? "http://registration.example/api/SoftReg/";
         public SoftRegDB(LoginModel loginModel)
         {
             _loginModel = loginModel;

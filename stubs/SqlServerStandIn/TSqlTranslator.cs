@@ -19,6 +19,8 @@ namespace SqlServerStandIn
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
         private static readonly Regex numberGluedToKeyword = new Regex(@"(?<![\w.])(\d+(?:\.\d+)?)(?=(?:where|and|or|order|group|from|then|else|end|when)\b)", Options);
         private static readonly Regex top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", Options);
+        private static readonly Regex lockTimeout = new Regex(@"^\s*SET\s+LOCK_TIMEOUT\s+(-?\d+)\s*;?", Options);
+        private static readonly Regex tableChecksum = new Regex(@"\bCHECKSUM_AGG\s*\(\s*BINARY_CHECKSUM\s*\(\s*\*\s*\)\s*\)(\s+FROM\s+)(\w+)", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text.</summary>
         public static string Translate(string sql)
@@ -29,6 +31,14 @@ namespace SqlServerStandIn
             string code = quoted.Replace(sql, m => { literals.Add(m.Value); return "\u0001" + (literals.Count - 1) + "\u0001"; });
 
             code = Regex.Replace(code, "\\bN(?=\u0001)", "", Options);
+            // SET LOCK_TIMEOUT n before a statement: PostgreSQL's lock_timeout (milliseconds too), as a statement of its own
+            string prefix = "";
+            Match timeout = lockTimeout.Match(code);
+            if (timeout.Success)
+            {
+                prefix = "SET lock_timeout = " + timeout.Groups[1].Value + "; ";
+                code = code.Substring(timeout.Length);
+            }
             bool rowLock = false;
             code = lockHint.Replace(code, m => { rowLock |= Regex.IsMatch(m.Value, "UPDLOCK|XLOCK", Options); return ""; });
             code = bracketName.Replace(code, m =>
@@ -42,10 +52,12 @@ namespace SqlServerStandIn
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
             code = moveTopToLimit(code);
             code = numberGluedToKeyword.Replace(code, "$1 ");
+            // a table's checksum: the XOR of the hashes of its rows' text
+            code = tableChecksum.Replace(code, "bit_xor(hashtext($2::text))$1$2");
             if (rowLock && Regex.IsMatch(code, @"^\s*SELECT\b", Options))
                 code = code.TrimEnd().TrimEnd(';') + " FOR UPDATE";
 
-            return literal.Replace(code, m => literals[int.Parse(m.Groups[1].Value)]);
+            return literal.Replace(prefix + code, m => literals[int.Parse(m.Groups[1].Value)]);
         }
 
         /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n at the end of its own query (statement or parenthesis).</summary>

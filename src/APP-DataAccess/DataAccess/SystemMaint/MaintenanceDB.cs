@@ -101,7 +101,7 @@ namespace DataAccess
     /// </summary>
     public void clearUnUsedBatch()
     {
-      string SqlCommand = "DELETE FROM ITREFMAST SELECT ItRefMast.itRefMastId FROM ItMast INNER JOIN  ItRefMast ON ItMast.ItMastID = ItRefMast.Itmastid and itmast.isbatch = 1 where  itrefmastid not in(select itrefmastid from itrefdet)";
+      string SqlCommand = "DELETE FROM ITREFMAST WHERE itRefMastId IN (SELECT ItRefMast.itRefMastId FROM ItMast INNER JOIN  ItRefMast ON ItMast.ItMastID = ItRefMast.Itmastid and itmast.isbatch = 1 where  itrefmastid not in(select itrefmastid from itrefdet))";
       DataBase db = new DataBase(_loginModel);
       using (IDbConnection cn = db.GetConnection())
       {

@@ -22,6 +22,7 @@ namespace DataAccess
     public class DALHelper
     {
         LoginModel _loginModel { get; set; }
+        static string licensingURL = ConfigurationManager.AppSettings["LicensingURL"] ?? "http://licensing.example/";
         public DALHelper(LoginModel loginModel)
         {
             _loginModel = loginModel;
@@ -1060,7 +1061,7 @@ namespace DataAccess
             String strdata = string.Empty;
             try
             {
-                String strOrderAPI = "http://licensing.example/WelsaDex/GetSahakariStatus/";
+                String strOrderAPI = licensingURL + "WelsaDex/GetSahakariStatus/";
 
                 String strPara = "?PartyMastId=" + Uri.EscapeDataString(partyMastId) +
                                 "&TenantId=" + aisCustId;
@@ -1084,7 +1085,7 @@ namespace DataAccess
             String strdata = string.Empty;
             try
             {
-                String strOrderAPI = "http://licensing.example/WelsaDex/GetCloudVersionDet";
+                String strOrderAPI = licensingURL + "WelsaDex/GetCloudVersionDet";
 
                 String strPara = "?strAisCustId=" + Uri.EscapeUriString(aisCustId);
 
@@ -1107,7 +1108,7 @@ namespace DataAccess
             String strdata = string.Empty;
             try
             {
-                String strOrderAPI = "http://licensing.example/api/PigmyAuth/GetCloudVerDataByTenantId";
+                String strOrderAPI = licensingURL + "api/PigmyAuth/GetCloudVerDataByTenantId";
 
                 String strPara = "?strTenantId=" + Uri.EscapeUriString(aisCustId);
 
@@ -1177,7 +1178,7 @@ namespace DataAccess
             string res = string.Empty;
             try
             {
-                string strOrderAPI = "http://licensing.example/WelsaDex/UpdateDigiPartyDet?data=" ;
+                string strOrderAPI = licensingURL + "WelsaDex/UpdateDigiPartyDet?data=" ;
 
                 strOrderAPI += HttpUtility.UrlEncode(Uri.EscapeDataString(data.ToString()));
                 System.Net.WebRequest request = System.Net.WebRequest.Create(strOrderAPI);
@@ -1198,7 +1199,7 @@ namespace DataAccess
             string res = string.Empty;
             try
             {
-                string strOrderAPI = "http://licensing.example/WelsaDex/UpdateCloudVerData?data=";
+                string strOrderAPI = licensingURL + "WelsaDex/UpdateCloudVerData?data=";
 
                 strOrderAPI += HttpUtility.UrlEncode(Uri.EscapeDataString(data.ToString()));
                 System.Net.WebRequest request = System.Net.WebRequest.Create(strOrderAPI);

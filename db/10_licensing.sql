@@ -1,0 +1,228 @@
+SET check_function_bodies = off;
+-- Licensing, registration, maintenance and helpers: SoftRegDB, AmcRenewalDB, RegFormDB, CompanyDB (licence,
+-- registration and version fields), DALHelper, MaintenanceDB, TestDB.
+
+-- the licence, registration and version fields of the Company row. None is filled here: no licence is issued.
+-- AuthorisedPC, the list of authorised machines, starts empty (the code appends ','+mac and casts it to string).
+ALTER TABLE Company ADD COLUMN IF NOT EXISTS Pcode citext, ADD COLUMN IF NOT EXISTS ProductRegCode citext,
+    ADD COLUMN IF NOT EXISTS SoftRegBigInt bigint, ADD COLUMN IF NOT EXISTS AuthorisedPC citext DEFAULT '',
+    ADD COLUMN IF NOT EXISTS UserLmt integer, ADD COLUMN IF NOT EXISTS ADDOn integer, ADD COLUMN IF NOT EXISTS SupportTeamId citext,
+    ADD COLUMN IF NOT EXISTS MajorVer citext, ADD COLUMN IF NOT EXISTS ScriptVer citext,
+    ADD COLUMN IF NOT EXISTS VersionDt timestamp, ADD COLUMN IF NOT EXISTS OldVersionDt timestamp,
+    ADD COLUMN IF NOT EXISTS DLLVersionDt timestamp, ADD COLUMN IF NOT EXISTS RptVersionDt timestamp;
+
+-- SQL Server's rowversion: a number, unique in the database, that changes whenever the row is written
+CREATE SEQUENCE RowVersionSeq;
+CREATE FUNCTION SetRowVer() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+    NEW.RowVer := nextval('RowVersionSeq');
+    RETURN NEW;
+END $$;
+
+-- registrations and trials of the software; a registration counts only while its RowVer is Company.SoftRegBigInt
+CREATE TABLE SoftReg (
+    SoftRegId citext PRIMARY KEY, AisCustId citext, OrderId citext, RegDt timestamp, RegName citext, TrialStartDt timestamp,
+    EncKeyFld citext, EncKeyVal citext, LocId citext, RowVer bigint,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TRIGGER SoftRegRowVer BEFORE INSERT OR UPDATE ON SoftReg FOR EACH ROW EXECUTE FUNCTION SetRowVer();
+
+-- the client devices registered for a customer (R = 2: unregistered)
+CREATE TABLE AuthDevice (
+    AuthDeviceId citext PRIMARY KEY, AisCustId citext, BranchId citext, SysName citext, MacId citext, SoftwareId citext,
+    AppPath citext, UN citext, UID citext, OSVer citext, ActRequestId citext, Remarks citext, Name citext,
+    IsAuthDevice smallint NOT NULL DEFAULT 0, MajorVerSyncDt timestamp, MinorVerSyncDt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+
+-- the customers of a hosting server and the connection string of each one's database
+CREATE TABLE AisCust (
+    AisCustId citext PRIMARY KEY, Name citext, ConStr citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+
+-- the scheduled jobs and their state
+CREATE TABLE ScheduleMast (
+    ScheduleMastId citext PRIMARY KEY, Name citext, Status citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+
+-- shared with issue 5: the SMS / mail sender and its last run; the data-send file path (#CM763)
+CREATE TABLE IF NOT EXISTS SMSMast (
+    SMSMastId citext PRIMARY KEY, LastExDt timestamp, InnerLEDt timestamp, InnerLTNo citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE SMSMast ADD COLUMN IF NOT EXISTS LastExDt timestamp;
+INSERT INTO ConfigMast (ConfigMastID, ConfigName, ValueType, CharValue, AnyValue) VALUES ('#CM763', 'Data send file path', 'C', '', '')
+    ON CONFLICT (ConfigMastID) DO NOTHING;
+
+-- shared with issue 8: the bill (transaction) master, as far as the posted-bill checks read it
+CREATE TABLE IF NOT EXISTS BillMast (
+    BillMastId citext PRIMARY KEY, Dt timestamp, BillNo citext, AID citext, UCID citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE BillMast ADD COLUMN IF NOT EXISTS AID citext, ADD COLUMN IF NOT EXISTS UCID citext;
+
+-- shared with issue 9: the metadata changes of a form, and the report layouts
+CREATE TABLE IF NOT EXISTS ChangeMeta (
+    ChangeMetaId citext PRIMARY KEY, FormId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE IF NOT EXISTS ChangeMetaDet (
+    ChangeMetaDetId citext PRIMARY KEY, ChangeMetaId citext, Tbl citext, Fld citext, FactTbl citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE IF NOT EXISTS RepXLayout (
+    RepXLayoutId citext PRIMARY KEY, Name citext, Layout text,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+
+-- shared with issues 5, 7 and 8: the masters, their trees, the vouchers and stock movements that maintenance
+-- rebuilds from, and the summaries (Trig_*) it rebuilds
+CREATE TABLE IF NOT EXISTS AcMast (
+    AcMastId citext PRIMARY KEY, Account citext, AcParentId citext, AcActId citext, AcSuperId citext, Type smallint,
+    PartyMastId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE AcMast ADD COLUMN IF NOT EXISTS AcParentId citext, ADD COLUMN IF NOT EXISTS AcActId citext,
+    ADD COLUMN IF NOT EXISTS Type smallint, ADD COLUMN IF NOT EXISTS PartyMastId citext;
+CREATE TABLE IF NOT EXISTS AcList (
+    AcListId citext PRIMARY KEY, AcMastId citext, AcParentId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    LocId citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE IF NOT EXISTS AllMast (
+    AllMastId citext PRIMARY KEY, Name citext, AllParentId citext, Type smallint,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE IF NOT EXISTS AllList (
+    AllListId citext PRIMARY KEY, AllMastId citext, AllParentId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    LocId citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE IF NOT EXISTS Voucher (
+    VoucherId citext PRIMARY KEY, BillMastId citext, Dt timestamp, AcMastId citext, AcHeadId citext, AcSubId citext,
+    SecId citext, Dr numeric(18,2) DEFAULT 0, Cr numeric(18,2) DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE IF NOT EXISTS ItMast (
+    ItMastId citext PRIMARY KEY, ItName citext, ItParentId citext, IsBatch smallint DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE ItMast ADD COLUMN IF NOT EXISTS IsBatch smallint DEFAULT 0;
+CREATE TABLE IF NOT EXISTS ItRefMast (
+    ItRefMastId citext PRIMARY KEY, ItMastId citext, TrackNo citext, Dt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE IF NOT EXISTS ItRefDet (
+    ItRefDetId citext PRIMARY KEY, ItRefMastId citext, ItMastId citext, BillMastId citext, Dt timestamp, SecId citext,
+    RackId citext, StockBookId citext, PurchQty numeric(18,3) DEFAULT 0, SalesQty numeric(18,3) DEFAULT 0,
+    PhyPurchQty numeric(18,3) DEFAULT 0, PhySalesQty numeric(18,3) DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE IF NOT EXISTS Trig_CurItem (ItRefMastId citext, ItMastId citext, LocId citext, SecId citext, PhyBalQty numeric(18,3));
+CREATE TABLE IF NOT EXISTS Trig_DayItem (
+    ItMastId citext, LocId citext, SecId citext, RackId citext, StockBookId citext, Dt timestamp,
+    PurchQty numeric(18,3), SalesQty numeric(18,3), PhyPurchQty numeric(18,3), PhySalesQty numeric(18,3));
+CREATE TABLE IF NOT EXISTS Trig_DayAc (
+    AcMastId citext, AcHeadId citext, LocId citext, SecId citext, Dt timestamp, Dr numeric(18,2), Cr numeric(18,2));
+CREATE TABLE IF NOT EXISTS Trig_CurAc (
+    AcMastId citext, AcHeadId citext, LocId citext, SecId citext, YearStartYr integer, Dr numeric(18,2), Cr numeric(18,2),
+    LastEdt timestamp);
+CREATE TABLE IF NOT EXISTS Trig_CurSubAc (
+    AcMastId citext, AcHeadId citext, AcSubId citext, LocId citext, SecId citext, YearStartYr integer,
+    Dr numeric(18,2), Cr numeric(18,2));
+
+-- the year (April to March) a date's financial year starts in
+CREATE FUNCTION FinYearStart(d timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+    SELECT extract(year FROM d)::integer - CASE WHEN extract(month FROM d) < 4 THEN 1 ELSE 0 END $$;
+
+-- indexes rebuilt and statistics renewed, table by table
+CREATE FUNCTION ReorganizeAndSetIndex() RETURNS void LANGUAGE plpgsql AS $$
+DECLARE tbl text;
+BEGIN
+    FOR tbl IN SELECT tablename FROM pg_tables WHERE schemaname = 'public' LOOP
+        EXECUTE format('REINDEX TABLE %I', tbl);
+        EXECUTE format('ANALYZE %I', tbl);
+    END LOOP;
+END $$;
+
+-- the current physical stock of each batch (item reference) at each location and section, from the stock movements
+CREATE FUNCTION sp_Rebuild_CurItem() RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+    DELETE FROM Trig_CurItem;
+    INSERT INTO Trig_CurItem (ItRefMastId, ItMastId, LocId, SecId, PhyBalQty)
+        SELECT ItRefMastId, ItMastId, LocId, SecId, coalesce(sum(PhyPurchQty), 0) - coalesce(sum(PhySalesQty), 0)
+        FROM ItRefDet WHERE R = 0 AND T = 0 GROUP BY ItRefMastId, ItMastId, LocId, SecId;
+END $$;
+
+-- the day-wise stock of each item, then the current stock of each batch
+CREATE FUNCTION RebuildInventory() RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+    DELETE FROM Trig_DayItem;
+    INSERT INTO Trig_DayItem (ItMastId, LocId, SecId, RackId, StockBookId, Dt, PurchQty, SalesQty, PhyPurchQty, PhySalesQty)
+        SELECT ItMastId, LocId, SecId, RackId, StockBookId, date_trunc('day', Dt),
+               coalesce(sum(PurchQty), 0), coalesce(sum(SalesQty), 0), coalesce(sum(PhyPurchQty), 0), coalesce(sum(PhySalesQty), 0)
+        FROM ItRefDet WHERE R = 0 AND T = 0 GROUP BY ItMastId, LocId, SecId, RackId, StockBookId, date_trunc('day', Dt);
+    PERFORM sp_Rebuild_CurItem();
+END $$;
+
+-- the day-wise and year-wise account totals, from the vouchers
+CREATE FUNCTION RebuildVoucher() RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+    DELETE FROM Trig_DayAc;
+    INSERT INTO Trig_DayAc (AcMastId, AcHeadId, LocId, SecId, Dt, Dr, Cr)
+        SELECT AcMastId, AcHeadId, LocId, SecId, date_trunc('day', Dt), coalesce(sum(Dr), 0), coalesce(sum(Cr), 0)
+        FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, date_trunc('day', Dt);
+    DELETE FROM Trig_CurAc;
+    INSERT INTO Trig_CurAc (AcMastId, AcHeadId, LocId, SecId, YearStartYr, Dr, Cr, LastEdt)
+        SELECT AcMastId, AcHeadId, LocId, SecId, FinYearStart(Dt), coalesce(sum(Dr), 0), coalesce(sum(Cr), 0), max(EDT)
+        FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, FinYearStart(Dt);
+    DELETE FROM Trig_CurSubAc;
+    INSERT INTO Trig_CurSubAc (AcMastId, AcHeadId, AcSubId, LocId, SecId, YearStartYr, Dr, Cr)
+        SELECT AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYearStart(Dt), coalesce(sum(Dr), 0), coalesce(sum(Cr), 0)
+        FROM Voucher WHERE R = 0 AND T = 0 AND coalesce(AcSubId, '') <> ''
+        GROUP BY AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYearStart(Dt);
+END $$;
+
+-- the account tree: a row for each account and each of its ancestors, SlNo 1 for the parent, 2 for its parent ...
+CREATE FUNCTION GenerateAcTree() RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+    DELETE FROM AcList;
+    INSERT INTO AcList (AcListId, AcMastId, AcParentId, SlNo, R, T, EDT, TNo, LocId)
+        WITH RECURSIVE up (AcMastId, AcParentId, SlNo, EDT, TNo, LocId) AS (
+            SELECT AcMastId, AcParentId, 1, EDT, TNo, LocId FROM AcMast WHERE R = 0
+            UNION ALL
+            SELECT up.AcMastId, p.AcParentId, up.SlNo + 1, up.EDT, up.TNo, up.LocId
+            FROM up JOIN AcMast p ON p.AcMastId = up.AcParentId AND p.R = 0
+            WHERE coalesce(p.AcParentId, '') <> '' AND up.SlNo < 100)
+        SELECT GetNewPrimaryID('AcList'), AcMastId, AcParentId, SlNo, 0, 0, EDT, TNo, LocId FROM up;
+END $$;
+
+-- every tree: the accounts' and the general masters' (AllMast)
+CREATE FUNCTION GenerateAllTree() RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+    PERFORM GenerateAcTree();
+    DELETE FROM AllList;
+    INSERT INTO AllList (AllListId, AllMastId, AllParentId, SlNo, R, T, EDT, TNo, LocId)
+        WITH RECURSIVE up (AllMastId, AllParentId, SlNo, EDT, TNo, LocId) AS (
+            SELECT AllMastId, AllParentId, 1, EDT, TNo, LocId FROM AllMast WHERE R = 0
+            UNION ALL
+            SELECT up.AllMastId, p.AllParentId, up.SlNo + 1, up.EDT, up.TNo, up.LocId
+            FROM up JOIN AllMast p ON p.AllMastId = up.AllParentId AND p.R = 0
+            WHERE coalesce(p.AllParentId, '') <> '' AND up.SlNo < 100)
+        SELECT GetNewPrimaryID('AllList'), AllMastId, AllParentId, SlNo, 0, 0, EDT, TNo, LocId FROM up;
+END $$;
+
+-- puts what the database keeps besides the entries back in step with them: the last numbers, the trees, the totals
+CREATE FUNCTION RepaireDB() RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+    PERFORM RecreateControl();
+    PERFORM GenerateAllTree();
+    PERFORM RebuildVoucher();
+    PERFORM RebuildInventory();
+END $$;
+
+-- removes for good the rows that were deleted (R = 5) from every table that keeps them (R, T and CDT)
+CREATE FUNCTION deletDeletedRecords() RETURNS void LANGUAGE plpgsql AS $$
+DECLARE tbl text;
+BEGIN
+    FOR tbl IN SELECT c.table_name FROM information_schema.columns c
+               JOIN information_schema.tables t ON t.table_schema = c.table_schema AND t.table_name = c.table_name
+               WHERE c.table_schema = 'public' AND t.table_type = 'BASE TABLE' AND c.column_name IN ('r', 't', 'cdt')
+               GROUP BY c.table_name HAVING count(*) = 3 LOOP
+        EXECUTE format('DELETE FROM %I WHERE R = 5', tbl);
+    END LOOP;
+END $$;
