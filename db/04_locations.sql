@@ -137,17 +137,7 @@ ALTER TABLE Company
     ADD COLUMN IF NOT EXISTS mid citext, ADD COLUMN IF NOT EXISTS LocId citext, ADD COLUMN IF NOT EXISTS uid citext, ADD COLUMN IF NOT EXISTS BID citext;
 UPDATE Company SET ActivePhID = '01';
 
--- shared with issue 8 (vouchers) and issue 7 (year-wise profit carried forward, the accounts' last entries):
--- the columns the year-end P&L transfer check and the last transaction date read
-CREATE TABLE Voucher (
-    VoucherId citext PRIMARY KEY, LocId citext, Dt timestamp, EDT timestamp,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
-CREATE TABLE YWise (
-    YWiseId citext PRIMARY KEY, LocId citext, Dt timestamp, EDT timestamp,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
-CREATE TABLE Trig_curAC (
-    Trig_curACId citext PRIMARY KEY, AcMastId citext, LocId citext, YearStartYr integer, LastEdt timestamp,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- Voucher, YWise and Trig_curAC are in db/03_shared.sql
 
 -- godown categories, forms, the word dictionary, comments on any entry, installer notes
 CREATE TABLE GodCategory (
@@ -193,20 +183,7 @@ CREATE TABLE TDSPartyClass (
     TDSPartyClassId citext PRIMARY KEY, ClassName citext, TDSPartyTypeCode citext, Type smallint DEFAULT 2,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
--- shared with issue 8 (items, VAT classes and their rates) and issue 7 (the accounts): what the GST rate history reads
-CREATE TABLE ItMast (
-    ItMastId citext PRIMARY KEY, TaxActId citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
-CREATE TABLE VatClass (
-    VatClassId citext PRIMARY KEY, Name citext, InputTaxAcMastId citext, OutputTaxAcMastId citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
-CREATE TABLE ItVatGrpDet (
-    ItVatGrpDetId citext PRIMARY KEY, MID citext, ItVatGrpId citext, TaxRate numeric(18,4), WefDt timestamp, TaxActId citext,
-    VatClassHeadId citext, VatClassId citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
-CREATE TABLE Account (
-    AcMastId citext PRIMARY KEY, Account citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- ItMast, VatClass, ItVatGrpDet and Account are in db/03_shared.sql
 
 -- the cash denomination of a location's day
 CREATE TABLE Denomi (

@@ -108,8 +108,8 @@ namespace DataAccess.Tests
         {
             string district = PlaceMastDBTests.SavePlace("District " + TestDb.NewId(), "#ROOT", 3);
             string pin = TestDb.NewId().Substring(0, 6);
-            PinMastDS first = newPin("Aluva", pin, district), second = newPin("Kalady", pin, district);
-            pinMastDB.post(first, EntryEnum.ADD);
+            pinMastDB.post(newPin("Aluva", pin, district), EntryEnum.ADD);
+            PinMastDS second = newPin("Kalady", pin, district);
             pinMastDB.post(second, EntryEnum.ADD);
             string id = second.Tables["PinMast"].Rows[0]["PinMastId"].ToString();
 

@@ -1,0 +1,91 @@
+-- The tables that the jobs of several groups read and write: the account and generic masters with their trees,
+-- the bills, vouchers and stock movements, and the summaries (Trig_*) kept from them. One definition each, with
+-- the columns every group's jobs use.
+SET check_function_bodies = off;
+
+-- the account master (groups, heads, sub-accounts) and its ancestor list; the ledgers read it as Account and AcSub
+CREATE TABLE AcMast (
+    AcMastId citext PRIMARY KEY, Account citext, AcParentId citext, AcActId citext, AcSuperId citext, Type smallint,
+    PartyMastId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcList (
+    AcListId citext PRIMARY KEY, AcMastId citext, AcParentId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    LocId citext, CDT timestamp DEFAULT localtimestamp);
+CREATE VIEW Account AS SELECT * FROM AcMast;
+CREATE VIEW AcSub AS SELECT * FROM AcMast;
+
+-- the generic master (type 1 groups, type 2 items) and its ancestor list
+CREATE TABLE AllMast (
+    AllMastId citext PRIMARY KEY, Name citext, AllParentId citext, Type smallint,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AllList (
+    AllListId citext PRIMARY KEY, AllMastId citext, AllParentId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    LocId citext, CDT timestamp DEFAULT localtimestamp);
+
+-- bills and their vouchers; the year-wise profit carried forward
+CREATE TABLE BillMast (
+    BillMastId citext PRIMARY KEY, Dt timestamp, BillNo citext, AID citext, UCID citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE Voucher (
+    VoucherId citext PRIMARY KEY, BillMastId citext, Dt timestamp, AcMastId citext, AcHeadId citext, AcSubId citext,
+    SecId citext, Dr numeric(18,2) DEFAULT 0, Cr numeric(18,2) DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE YWise (
+    YWiseId citext PRIMARY KEY, LocId citext, Dt timestamp, EDT timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+
+-- items, their VAT classes and rates, and the stock movements
+CREATE TABLE ItMast (
+    ItMastId citext PRIMARY KEY, ItName citext, ItParentId citext, IsBatch smallint DEFAULT 0, TaxActId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE VatClass (
+    VatClassId citext PRIMARY KEY, Name citext, InputTaxAcMastId citext, OutputTaxAcMastId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE ItVatGrpDet (
+    ItVatGrpDetId citext PRIMARY KEY, MID citext, ItVatGrpId citext, TaxRate numeric(18,4), WefDt timestamp, TaxActId citext,
+    VatClassHeadId citext, VatClassId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE ItRefMast (
+    ItRefMastId citext PRIMARY KEY, ItMastId citext, TrackNo citext, Dt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE ItRefDet (
+    ItRefDetId citext PRIMARY KEY, ItRefMastId citext, ItMastId citext, BillMastId citext, Dt timestamp, SecId citext,
+    RackId citext, StockBookId citext, PurchQty numeric(18,3) DEFAULT 0, SalesQty numeric(18,3) DEFAULT 0,
+    PhyPurchQty numeric(18,3) DEFAULT 0, PhySalesQty numeric(18,3) DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+
+-- the summaries kept from the vouchers and stock movements
+CREATE TABLE Trig_CurItem (ItRefMastId citext, ItMastId citext, LocId citext, SecId citext, PhyBalQty numeric(18,3));
+CREATE TABLE Trig_DayItem (
+    ItMastId citext, LocId citext, SecId citext, RackId citext, StockBookId citext, Dt timestamp,
+    PurchQty numeric(18,3), SalesQty numeric(18,3), PhyPurchQty numeric(18,3), PhySalesQty numeric(18,3));
+CREATE TABLE Trig_DayAc (
+    AcMastId citext, AcHeadId citext, LocId citext, SecId citext, Dt timestamp, Dr numeric(18,2), Cr numeric(18,2));
+CREATE TABLE Trig_CurAc (
+    Trig_CurAcId citext, AcMastId citext, AcHeadId citext, LocId citext, SecId citext, YearStartYr integer,
+    Dr numeric(18,2), Cr numeric(18,2), LastEdt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE Trig_CurSubAc (
+    AcMastId citext, AcHeadId citext, AcSubId citext, LocId citext, SecId citext, YearStartYr integer,
+    Dr numeric(18,2), Cr numeric(18,2));
+
+-- the metadata changes of a form, and the report layouts
+CREATE TABLE ChangeMeta (
+    ChangeMetaId citext PRIMARY KEY, FormId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE ChangeMetaDet (
+    ChangeMetaDetId citext PRIMARY KEY, ChangeMetaId citext, Tbl citext, Fld citext, FactTbl citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE RepXLayout (
+    RepXLayoutId citext PRIMARY KEY, Name citext, Layout text,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
