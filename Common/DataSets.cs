@@ -213,7 +213,9 @@ namespace Common
     {
         public MenuDesignerItemDS()
         {
-            Tables.Add("Software"); Tables.Add("AppUser"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Software", "SoftwareId", "SoftwareName");
+            Schema.Table(this, "MenuDesignerItem", "MenuDesignerItemID", "SoftwareId", "MenuName", "AppUserID", "ParentID", "MenuHeadId", "Type:Int16", "FormType:Int16", "FormId", "MethodName", "Parameter", "Parameter1", "Parameter2", "Parameter3", "ParamCount:Int32", "HasMdiParent:Int16", "MenuDesc", "GQRptMastID", "CrystalFileName", "ReportId", "PrintOrder:Int32", "RightsFor", "MISelect:Int16", "MIDelete:Int16", "MIInsert:Int16", "MIModify:Int16", "MIPrint:Int16", "MIViewAdv:Int16", "MIPost:Int16", "DesignedBy", "Qa", "TestBy", "CreatedBy", "ShortCut", "AuthenticationModule", "ModuleName", "FromTable", "SelectCondi", "EnableOption", "BreakBar:Int16");
+            Schema.LogMast(this);
         }
     }
 
@@ -221,7 +223,9 @@ namespace Common
     {
         public MenuItemDS()
         {
-            Tables.Add("Software"); Tables.Add("AppUser"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Software", "SoftwareId", "SoftwareName");
+            Schema.Table(this, "MenuItem", "MenuItemID", "SoftwareId", "MenuName", "AppUserID", "ParentID", "MenuHeadId", "Type:Int16", "FormType:Int16", "FormId", "MethodName", "Parameter", "Parameter1", "Parameter2", "Parameter3", "ParamCount:Int32", "HasMdiParent:Int16", "MenuDesc", "GQRptMastID", "CrystalFileName", "ReportId", "PrintOrder:Int32", "RightsFor", "MISelect:Int16", "MIDelete:Int16", "MIInsert:Int16", "MIModify:Int16", "MIPrint:Int16", "MIViewAdv:Int16", "MIPost:Int16", "DesignedBy", "Qa", "TestBy", "CreatedBy", "ShortCut", "AuthenticationModule", "ModuleName", "FromTable", "SelectCondi", "EnableOption", "BreakBar:Int16");
+            Schema.LogMast(this);
         }
     }
 
@@ -229,7 +233,8 @@ namespace Common
     {
         public MenuPakageDS()
         {
-            Tables.Add("PakageMast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "PakageMast", "PakageMastId", "Name");
+            Schema.LogMast(this);
         }
     }
 
@@ -357,7 +362,13 @@ namespace Common
     {
         public UserDS()
         {
-            Tables.Add("AppUser"); Tables.Add("LogMast");
+            Schema.FactTable(this, "AppUser", "AppUserId", "AppUserName", "PassWord", "FullName", "PartyMastId", "RuleSetId", "IsInActive:Int16",
+                "HomeLocId", "HomeSecId", "LastLogDt:DateTime", "PwdExpDt:DateTime", "PwdExpDays:Int32", "IsOnlyView:Int16", "LastLogSystem",
+                "Captcha", "SDID", "Mobile", "Email", "MultiFactAuth:Int16", "PrintOrder:Int32", "IsAllLoc:Int16", "IsAllSec:Int16",
+                "IsSelectedEntry:Int16", "IsSelectedView:Int16", "SecurePwd:Int16", "EmailConfirmed:Int16", "MobileConfirmed:Int16", "isPWDSet:Int16");
+            foreach (DataColumn flag in Tables["AppUser"].Columns.Cast<DataColumn>().Where(c => c.DataType == typeof(short)))
+                flag.DefaultValue = (short)0;
+            Schema.LogMast(this);
         }
     }
 
@@ -385,8 +396,9 @@ namespace Common
     {
         public UserMenuItemDS()
         {
-            Tables.Add(AppUserDataTable.TableName);
-            Tables.Add(LogMastDataTable.TableName);
+            Schema.FactTable(this, AppUserDataTable.TableName, AppUserDataTable.AppUserIDColumn.ColumnName, AppUserDataTable.AppUserNameColumn.ColumnName);
+            Schema.Table(this, "UserM", "UserMID", "MenuItemId", "RolemastID", "AppUserID", "Type:Int16", "MISelect:Int16", "MIDelete:Int16", "MIInsert:Int16", "MIModify:Int16", "MIPrint:Int16", "MIViewAdv:Int16", "MIPost:Int16");
+            Schema.LogMast(this);
         }
 
         public static class AppUserDataTable
@@ -407,8 +419,9 @@ namespace Common
     {
         public UserRoleDS()
         {
-            Tables.Add(RolemastDataTable.TableName);
-            Tables.Add(LogMastDataTable.TableName);
+            Schema.FactTable(this, RolemastDataTable.TableName, RolemastDataTable.RolemastIDColumn.ColumnName, RolemastDataTable.RoleNameColumn.ColumnName);
+            Schema.Table(this, "UserM", "UserMID", "MenuItemId", "RolemastID", "AppUserID", "Type:Int16", "MISelect:Int16", "MIDelete:Int16", "MIInsert:Int16", "MIModify:Int16", "MIPrint:Int16", "MIViewAdv:Int16", "MIPost:Int16");
+            Schema.LogMast(this);
         }
 
         public static class RolemastDataTable

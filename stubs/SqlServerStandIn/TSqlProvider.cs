@@ -2,6 +2,7 @@
 // T-SQL text the data-access layer sends on PostgreSQL through Npgsql. TSqlTranslator adapts the text;
 // everything else is handed on to Npgsql.
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Npgsql;
@@ -154,8 +155,25 @@ namespace SqlServerStandIn
             }
             inner.CommandType = CommandType.Text;
             inner.CommandText = CommandType == CommandType.StoredProcedure
-                ? TSqlTranslator.ProcedureCall(CommandText, inner.Parameters)
-                : TSqlTranslator.Translate(CommandText);
+                ? TSqlTranslator.ProcedureCall(CommandText, inner.Parameters, argumentNames())
+                : TSqlTranslator.Translate(CommandText, connection == null ? null : connection.Database);
+        }
+
+        /// <summary>The argument names (lower case) of the function a stored procedure call names; SQL Server binds by name.</summary>
+        private ICollection<string> argumentNames()
+        {
+            if (inner.Connection == null || inner.Connection.State != ConnectionState.Open)
+                return null;
+            string name = TSqlTranslator.Translate(CommandText.Trim()).Trim('"').ToLowerInvariant();
+            using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT DISTINCT lower(unnest(proargnames)) FROM pg_proc WHERE lower(proname) = @name", inner.Connection, inner.Transaction))
+            {
+                cmd.Parameters.AddWithValue("name", name.Substring(name.LastIndexOf('.') + 1));
+                HashSet<string> names = new HashSet<string>();
+                using (DbDataReader reader = cmd.ExecuteReader())
+                    while (reader.Read())
+                        names.Add(reader.GetString(0));
+                return names;
+            }
         }
 
         public override int ExecuteNonQuery()

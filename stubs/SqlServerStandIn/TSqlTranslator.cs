@@ -19,9 +19,12 @@ namespace SqlServerStandIn
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
         private static readonly Regex numberGluedToKeyword = new Regex(@"(?<![\w.])(\d+(?:\.\d+)?)(?=(?:where|and|or|order|group|from|then|else|end|when)\b)", Options);
         private static readonly Regex top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", Options);
+        private static readonly Regex aliasEqualsCase = new Regex(@"(?<=(?:\bSELECT|,)\s*)(\w+)\s*=\s*(?=CASE\b)", Options);
+        private static readonly Regex clauseKeyword = new Regex(@"\b(?:SELECT|FROM|WHERE|SET|ON|HAVING|BY|JOIN|VALUES)\b", Options | RegexOptions.RightToLeft);
+        private static readonly Regex caseOrEnd = new Regex(@"\b(CASE|END)\b", Options);
 
-        /// <summary>The PostgreSQL text of a T-SQL command text.</summary>
-        public static string Translate(string sql)
+        /// <summary>The PostgreSQL text of a T-SQL command text; names qualified by the current database lose the qualifier.</summary>
+        public static string Translate(string sql, string database = null)
         {
             if (string.IsNullOrEmpty(sql))
                 return sql;
@@ -38,6 +41,9 @@ namespace SqlServerStandIn
                 return glue + (Regex.IsMatch(name, @"^\w+$") && !reserved.Contains(name.ToLowerInvariant()) ? name : "\"" + name + "\"");
             });
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
+            if (!string.IsNullOrEmpty(database))
+                code = Regex.Replace(code, @"\b" + Regex.Escape(database) + @"\s*\.\s*(?=[A-Za-z_""])", "", Options);
+            code = caseAliasLast(code);
             code = Regex.Replace(code, @"\bISNULL\s*\(", "COALESCE(", Options);
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
             code = moveTopToLimit(code);
@@ -68,14 +74,38 @@ namespace SqlServerStandIn
             return code;
         }
 
-        /// <summary>A stored procedure call: SELECT * FROM name(@in1, @in2 ...) with the input parameters in their order.</summary>
-        public static string ProcedureCall(string procedureName, NpgsqlParameterCollection parameters)
+        /// <summary>In a select list, alias = CASE ... END becomes CASE ... END AS alias.</summary>
+        private static string caseAliasLast(string code)
         {
-            IEnumerable<string> inputs = parameters.Cast<NpgsqlParameter>()
+            for (Match m = aliasEqualsCase.Match(code); m.Success; m = aliasEqualsCase.Match(code, m.Index + 1))
+            {
+                Match clause = clauseKeyword.Match(code, m.Index);
+                if (!clause.Success || !clause.Value.Equals("SELECT", System.StringComparison.OrdinalIgnoreCase))
+                    continue;
+                int depth = 0, end = -1;
+                for (Match k = caseOrEnd.Match(code, m.Index + m.Length); k.Success && end < 0; k = k.NextMatch())
+                {
+                    depth += k.Value.Equals("CASE", System.StringComparison.OrdinalIgnoreCase) ? 1 : -1;
+                    if (depth == 0)
+                        end = k.Index + k.Length;
+                }
+                if (end < 0)
+                    continue;
+                code = code.Substring(0, m.Index) + code.Substring(m.Index + m.Length, end - m.Index - m.Length) + " AS " + m.Groups[1].Value + code.Substring(end);
+            }
+            return code;
+        }
+
+        /// <summary>A stored procedure call: SELECT * FROM name(@in1, @in2 ...) with the input parameters in their order,
+        /// or bound by name (name => @name) when the function's argument names hold every one of them.</summary>
+        public static string ProcedureCall(string procedureName, NpgsqlParameterCollection parameters, ICollection<string> argumentNames = null)
+        {
+            List<string> inputs = parameters.Cast<NpgsqlParameter>()
                 .Where(p => p.Direction == System.Data.ParameterDirection.Input || p.Direction == System.Data.ParameterDirection.InputOutput)
-                .Select(p => p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName);
+                .Select(p => p.ParameterName.TrimStart('@')).ToList();
+            bool byName = argumentNames != null && inputs.Count > 0 && inputs.All(p => argumentNames.Contains(p.ToLowerInvariant()));
             string name = Translate(procedureName.Trim());
-            return "SELECT * FROM " + name + "(" + string.Join(", ", inputs) + ")";
+            return "SELECT * FROM " + name + "(" + string.Join(", ", inputs.Select(p => (byName ? p + " => @" : "@") + p)) + ")";
         }
     }
 }
