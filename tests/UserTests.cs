@@ -212,8 +212,115 @@ namespace DataAccess.Tests
         }
     }
 
-    /// <summary>Menu items of a new edition and a user's grants on them: sales (granted by his role, insert denied to him),
-    /// purchase (granted by his role, limited to some accounts), a report under sales (not granted).</summary>
+    [Collection("db")]
+    public class UserRoleDBTests
+    {
+        private readonly UserRoleDB userRoleDB = new UserRoleDB(TestDb.Login);
+
+        /// <summary>A new role with its menu rights, saved as the role screen saves it (the class gives the TNo).</summary>
+        internal static string SaveRole(string name, params string[] menuItemIds)
+        {
+            UserRoleDS ds = new UserRoleDS();
+            string id = TestDb.NewId();
+            ds.Tables["Rolemast"].Rows.Add(id, name)["mid"] = "#MIROLE";
+            foreach (string menuItemId in menuItemIds)
+                ds.Tables["UserM"].Rows.Add(TestDb.NewId(), menuItemId, id, null, 2, 1, 0, 1, 1, 1, 0, 0);
+            ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), id, "Rolemast");
+            new UserRoleDB(TestDb.Login).post(ds, EntryEnum.BeforeSave);
+            return id;
+        }
+
+        [Fact]
+        public void ASavedRoleIsLoadedWithItsMenuRightsAndListed()
+        {
+            string name = "Role " + TestDb.NewId(), sales = TestDb.NewId(), purchase = TestDb.NewId();
+            string id = SaveRole(name, sales, purchase);
+            string other = SaveRole(name + " 2");
+
+            UserRoleDS ds = new UserRoleDS();
+            userRoleDB.fillByID(ds, id);
+            Assert.Equal(name, ds.Tables["LogMast"].Rows[0]["LogDesc"]);
+            Assert.Equal(2, ds.Tables["UserM"].Rows.Count);
+            Assert.True(userRoleDB.isAssignedMenu(id, purchase));
+            Assert.False(userRoleDB.isAssignedMenu(other, purchase));
+            Assert.Equal(id, userRoleDB.getByRoleName(name));
+            Assert.Equal("#MIROLE", userRoleDB.getentityproperty(other).Tables[0].Rows[0]["mid"]);
+            DataTable list = userRoleDB.getRolemastListByCondi("Rolemast.RoleName LIKE '" + name + "%'", "RoleName DESC").Tables[0];
+            Assert.Equal(new object[] { other, id }, new[] { list.Rows[0][0], list.Rows[1][0] });
+            Assert.Equal(2, userRoleDB.getRoles().Tables[0].Select("RoleName LIKE '" + name + "*'").Length);
+
+            ds.Tables["Rolemast"].Rows[0]["RoleName"] = name + " renamed";
+            Assert.True(userRoleDB.post(ds, EntryEnum.Modify));
+            Assert.Equal(id, userRoleDB.getByRoleName(name + " renamed"));
+            Assert.Equal(1, TestDb.Scalar("SELECT COUNT(*) FROM BackLog WHERE FactId = '" + id + "' AND FactTblName = 'Rolemast'"));
+
+            UserRoleDS untimed = new UserRoleDS();
+            untimed.Tables["Rolemast"].Rows.Add(TestDb.NewId(), "No number");
+            Assert.Contains("(TNO) is not filled", Assert.Throws<DALException>(() => userRoleDB.post(untimed, EntryEnum.Insert)).Message);
+        }
+
+        [Fact]
+        public void ARolesMenusAccountHeadsAndUsersAreLookedUp()
+        {
+            MenuRights m = MenuRights.Make();
+            string head = TestDb.NewId();
+            TestDb.Execute("INSERT INTO UserLS (UserLSId, AcMastID, RolemastID) VALUES ('" + TestDb.NewId() + "', '" + head + "', '" + m.Role + "'), ('" + TestDb.NewId() + "', '" + TestDb.NewId() + "', '" + TestDb.NewId() + "')");
+
+            Assert.Equal(new[] { m.Sales, m.Purchase }, userRoleDB.getAdminMenuItem(m.Software).Tables[0].Rows.Cast<DataRow>().Select(r => r["MenuItemID"]).ToArray());
+            DataTable newest = userRoleDB.getNewMenuItems(m.Software).Tables[0];
+            Assert.Equal(new[] { m.Purchase, m.Sales }, newest.Rows.Cast<DataRow>().Select(r => r["MenuItemID"]).ToArray());
+            Assert.Equal("Sales", newest.Rows[0]["MenuParentName"]);
+            Assert.True(userRoleDB.isAssignedMenu(m.Role, m.Sales));
+            Assert.Equal(head, userRoleDB.getAssignedAcHeadbyRoleMastID(m.Role).Tables[0].Rows.Cast<DataRow>().Single()["AcMastID"]);
+            Assert.NotNull(userRoleDB.checkUserRoleByRoleId(m.Role));
+            Assert.Null(userRoleDB.checkUserRoleByRoleId(TestDb.NewId()));
+            Assert.Equal(new[] { "NO", "YES", "DENY" }, userRoleDB.getYesNoDeny().Tables[0].Rows.Cast<DataRow>().Select(r => r["PLCodeName"].ToString()).ToArray());
+        }
+    }
+
+    [Collection("db")]
+    public class UserMenuItemDBTests
+    {
+        private readonly UserMenuItemDB userMenuItemDB = new UserMenuItemDB(TestDb.Login);
+
+        [Fact]
+        public void AUsersMenuRightsAreSavedWithTheUserAndLoaded()
+        {
+            string name = UserDBTests.NewName();
+            string user = UserDBTests.SaveUser(name), sales = TestDb.NewId(), purchase = TestDb.NewId();
+            UserMenuItemDS ds = new UserMenuItemDS();
+            userMenuItemDB.fillByID(ds, user);
+            DataRow blank = ds.Tables["UserM"].Rows[0];
+            blank["UserMID"] = TestDb.NewId();
+            blank["MenuItemId"] = sales;
+            blank["MISelect"] = 1;
+            ds.Tables["UserM"].Rows.Add(TestDb.NewId(), purchase, null, user, 2, 2);
+            Assert.True(userMenuItemDB.post(ds, EntryEnum.Modify));
+
+            DataTable rights = userMenuItemDB.getUserMenuItemByAppUserID(user).Tables[0];
+            Assert.Equal(2, rights.Rows.Count);
+            Assert.Equal(2, Convert.ToInt32(rights.Select("MenuItemId = '" + purchase + "'")[0]["MISelect"]));
+            UserMenuItemDS loaded = new UserMenuItemDS();
+            userMenuItemDB.fillByID(loaded, user);
+            Assert.Equal(2, loaded.Tables["UserM"].Rows.Count);
+            Assert.Equal(name, loaded.Tables["LogMast"].Rows[0]["LogDesc"]);
+            Assert.Equal(user, userMenuItemDB.getByUserName(name));
+        }
+
+        [Fact]
+        public void TheMenusAndAUsersPermissionsAreListedWithTheArgumentsBoundByName()
+        {
+            MenuRights m = MenuRights.Make();
+            Assert.Equal(new[] { m.Report }, userMenuItemDB.getAdminMenuItem("S", m.Software).Tables[0].Rows.Cast<DataRow>().Select(r => r["MenuItemID"]).ToArray());
+            DataTable permissions = userMenuItemDB.getUserRoleByAppUserID(m.User).Tables[0];
+            Assert.Equal(new UserDB(TestDb.Login).getPermission(m.User).Tables[0].Rows.Count, permissions.Rows.Count);
+            Assert.Equal(0, Convert.ToInt32(permissions.Select("MenuItemID = '" + m.Sales + "'")[0]["MIInsert"]));
+            Assert.Equal(3, userMenuItemDB.getYesNoDeny().Tables[0].Rows.Count);
+        }
+    }
+
+    /// <summary>Menu items of a new edition and a user's grants on them: the group sales (granted by his role, insert denied
+    /// to him), purchase under it (granted by his role, limited to some accounts), a report of sales (not granted).</summary>
     internal class MenuRights
     {
         public string Software, Sales, Purchase, Report, User, Role, Account, AccountOfKind;
@@ -224,8 +331,8 @@ namespace DataAccess.Tests
             m.Sales = m.Software + "S"; m.Purchase = m.Software + "P"; m.Report = m.Software + "R";
             m.Account = TestDb.NewId(); m.AccountOfKind = TestDb.NewId();
             string kind = TestDb.NewId(), roleSales = TestDb.NewId(), rolePurchase = TestDb.NewId();
-            TestDb.Execute("INSERT INTO MenuItem (MenuItemID, MenuName, SoftwareId, PrintOrder, MenuHeadId, RightsFor, Type) VALUES ('" + m.Sales + "', 'Sales', '" + m.Software + "', 1, NULL, 'M', 2), " +
-                "('" + m.Purchase + "', 'Purchase', '" + m.Software + "', 2, NULL, 'M', 2), ('" + m.Report + "', 'Sales report', '" + m.Software + "', 3, '" + m.Sales + "', 'S', 2)");
+            TestDb.Execute("INSERT INTO MenuItem (MenuItemID, MenuName, SoftwareId, PrintOrder, SlNo, ParentID, MenuHeadId, RightsFor, Type) VALUES ('" + m.Sales + "', 'Sales', '" + m.Software + "', 1, 1, NULL, NULL, 'M', 1), " +
+                "('" + m.Purchase + "', 'Purchase', '" + m.Software + "', 2, 2, '" + m.Sales + "', NULL, 'M', 2), ('" + m.Report + "', 'Sales report', '" + m.Software + "', 3, 3, NULL, '" + m.Sales + "', 'S', 2)");
             TestDb.Execute("INSERT INTO Rolemast (RolemastID, RoleName) VALUES ('" + m.Role + "', 'Clerk')");
             TestDb.Execute("INSERT INTO UserRole (UserRoleID, RolemastID, AppUserID) VALUES ('" + TestDb.NewId() + "', '" + m.Role + "', '" + m.User + "')");
             TestDb.Execute("INSERT INTO UserM (UserMID, MenuItemId, RolemastID, AppUserID, MISelect, MIInsert, MIModify) VALUES " +

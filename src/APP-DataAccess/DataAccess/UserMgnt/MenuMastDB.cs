@@ -355,7 +355,7 @@ namespace DataAccess
     {
       string TranNo = string.Empty;
       TranNo = TranDB.getTranNo(_loginModel);
-      DataRow dr = menuDesignerItemDS.Tables["AppUser"].Rows[0];
+      DataRow dr = menuDesignerItemDS.Tables["Software"].Rows[0];
       dr["tno"] = TranNo;
     }
 
@@ -367,7 +367,7 @@ namespace DataAccess
     {
       string TranNo = string.Empty;
       TranNo = TranDB.getTranNo(_loginModel);
-      DataRow dr = menuItemDS.Tables["AppUser"].Rows[0];
+      DataRow dr = menuItemDS.Tables["Software"].Rows[0];
       dr["tno"] = TranNo;
     }
 
