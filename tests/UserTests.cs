@@ -319,6 +319,54 @@ namespace DataAccess.Tests
         }
     }
 
+    [Collection("db")]
+    public class PermissionScreenTests
+    {
+        [Fact]
+        public void TheAccountPermissionScreenListsAndNamesItsSources()
+        {
+            AcPermissionDB acPermissionDB = new AcPermissionDB(TestDb.Login);
+            MenuRights m = MenuRights.Make();
+            string kind = TestDb.NewId(), cash = TestDb.NewId(), bank = TestDb.NewId(), group = TestDb.NewId(), grant = TestDb.NewId();
+            TestDb.Execute("INSERT INTO AcAct (AcActId, Name) VALUES ('" + kind + "', 'Bank accounts')");
+            TestDb.Execute("INSERT INTO AcMast (AcMastId, Account, AcActId, AcParentId, Type) VALUES ('" + cash + "', 'Cash " + kind + "', 'X', '" + group + "', 2), " +
+                "('" + bank + "', 'Bank " + kind + "', '" + kind + "', '" + group + "', 2), ('" + group + "', 'Assets " + kind + "', '" + kind + "', NULL, 1)");
+            TestDb.Execute("INSERT INTO AcPermission (AcPermissionId, UserMId, MenuItemId, FactTableId) VALUES ('" + grant + "', 'G', '" + m.Purchase + "', '" + bank + "')");
+
+            Assert.Equal("Bank accounts", acPermissionDB.getAcAct().Tables[0].Select("AcActId = '" + kind + "'")[0]["Name"]);
+            Assert.Equal(new[] { "Bank " + kind, "Cash " + kind }, acPermissionDB.getAccount().Tables[0].Select("Account LIKE '* " + kind + "'", "Account").Select(r => r["Account"].ToString()).ToArray());
+            Assert.Single(acPermissionDB.getRolemast().Tables[0].Select("RolemastID = '" + m.Role + "'"));
+            Assert.Single(acPermissionDB.getAppUser().Tables[0].Select("AppUserID = '" + m.User + "'"));
+            Assert.Equal("Clerk", acPermissionDB.getNameByRolemastId(m.Role));
+            Assert.Equal(TestDb.Scalar("SELECT AppUserName FROM AppUser WHERE AppUserID = '" + m.User + "'"), acPermissionDB.getNameByAppUserId(m.User));
+            Assert.Equal("Bank accounts", acPermissionDB.getNameByAcActId(kind));
+            Assert.Equal("Cash " + kind, acPermissionDB.getNameByAcMastId(cash));
+            Assert.Null(acPermissionDB.getNameByAcMastId(group));
+
+            DataTable kinds = acPermissionDB.getAcPermissionAct("AcMast", "AcMast.AcParentId = '" + group + "'", "AcAct").Tables[0];
+            Assert.Equal(kind, kinds.Rows.Cast<DataRow>().Single()["acactId"]);
+            Assert.Equal(new[] { bank, cash }, acPermissionDB.getAcPermissionAct("AcMast", "AcMast.AcParentId = '" + group + "'", "acmast").Tables[0].Rows.Cast<DataRow>().Select(r => r["AcMastId"]).ToArray());
+            Assert.Equal(grant, acPermissionDB.getAcPermissionByFactId(bank).Tables[0].Rows.Cast<DataRow>().Single()["AcPermissionId"]);
+        }
+
+        [Fact]
+        public void TheMasterPermissionScreenListsEntitiesAndMastersByCondition()
+        {
+            AllPermissionDB allPermissionDB = new AllPermissionDB(TestDb.Login);
+            string entity = TestDb.NewId(), act = TestDb.NewId(), first = TestDb.NewId(), second = TestDb.NewId();
+            TestDb.Execute("INSERT INTO Entity (EntityID, Name, SoftwareIdList) VALUES ('" + entity + "', 'Bill types', 'B,C')");
+            TestDb.Execute("INSERT INTO AllAct (AllActId, Name) VALUES ('" + act + "', 'Sales bills')");
+            TestDb.Execute("INSERT INTO AllMast (AllMastId, EntityId, AllActId, Name, Type) VALUES ('" + first + "', '" + entity + "', '" + act + "', 'Retail', 2), " +
+                "('" + second + "', '" + entity + "', '" + act + "', 'Credit', 2), ('" + TestDb.NewId() + "', '" + entity + "', '" + act + "', 'Bill group', 1)");
+
+            DataTable entities = allPermissionDB.getAllPermissionAct("", "EntityId = '" + entity.ToUpper() + "' AND SoftwareIdList LIKE '%B%'", "allact").Tables[0];
+            Assert.Equal("Bill types", entities.Rows.Cast<DataRow>().Single()["Name"]);
+            Assert.Equal(new[] { "Credit", "Retail" }, allPermissionDB.getAllPermissionAct("AllMast", "EntityId = '" + entity + "'", "allmast").Tables[0].Rows.Cast<DataRow>().Select(r => r["Name"].ToString()).ToArray());
+            Assert.Equal("Sales bills", allPermissionDB.getNameByAllActId(act));
+            Assert.Equal("Retail", allPermissionDB.getNameByAllMastId(first));
+        }
+    }
+
     /// <summary>Menu items of a new edition and a user's grants on them: the group sales (granted by his role, insert denied
     /// to him), purchase under it (granted by his role, limited to some accounts), a report of sales (not granted).</summary>
     internal class MenuRights
