@@ -69,9 +69,18 @@ namespace DataAccess.Tests
         {
             string software, group, item;
             SaveDesign(out software, out group, out item);
-            menuMastDB.clearRowsFromMenuItem();
-            Assert.Empty(menuMastDB.getByMenuItemId(item).Tables[0].Rows);
-            menuMastDB.setMenuItemfromDesigner();
+            // the clearing empties MenuItem: the other tests' items are put back afterwards
+            TestDb.Execute("DROP TABLE IF EXISTS MenuItemKept; CREATE TABLE MenuItemKept AS SELECT * FROM MenuItem");
+            try
+            {
+                menuMastDB.clearRowsFromMenuItem();
+                Assert.Equal(0, TestDb.Scalar("SELECT COUNT(*) FROM MenuItem"));
+                menuMastDB.setMenuItemfromDesigner();
+            }
+            finally
+            {
+                TestDb.Execute("INSERT INTO MenuItem SELECT * FROM MenuItemKept k WHERE NOT EXISTS (SELECT 1 FROM MenuItem m WHERE m.MenuItemID = k.MenuItemID); DROP TABLE MenuItemKept");
+            }
 
             Assert.Equal("Party master", menuMastDB.getByMenuItemId(item).Tables[0].Rows[0]["MenuName"]);
             Assert.Equal("WinUI.Party" + software, menuMastDB.getClassName(item));
