@@ -54,7 +54,7 @@ namespace DataAccess.Tests
             userDB.fillByID(ds, id);
             Assert.Equal(name, ds.Tables["AppUser"].Rows[0]["AppUserName"]);
             Assert.Equal(name, ds.Tables["LogMast"].Rows[0]["LogDesc"]);
-            Assert.Equal(new[] { id, other }, userDB.getAppUsers(loc).Tables[0].Rows.Cast<DataRow>().Select(r => r["appuserid"].ToString()).OrderBy(i => i == other).ToArray());
+            Assert.Equal(new[] { id, other }.OrderBy(i => i), userDB.getAppUsers(loc).Tables[0].Rows.Cast<DataRow>().Select(r => r["appuserid"].ToString()).OrderBy(i => i));
             DataTable list = userDB.getUserList("AppUser.HomeLocId = '" + loc + "'").Tables[0];
             Assert.Equal(2, list.Rows.Count);
             Assert.Equal("OFFLINE", list.Select("AppUserId = '" + id + "'")[0]["Status"]);
