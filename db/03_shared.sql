@@ -5,20 +5,21 @@ SET check_function_bodies = off;
 
 -- the account master (groups, heads, sub-accounts) and its ancestor list; the ledgers read it as Account and AcSub
 CREATE TABLE AcMast (
-    AcMastId citext PRIMARY KEY, Account citext, AcParentId citext, AcActId citext, AcSuperId citext, Type smallint,
-    PartyMastId citext,
+    AcMastId citext PRIMARY KEY, Account citext, Name citext, Pname citext, VcNo integer, AcParentId citext, AcActId citext,
+    AcSuperId citext, Type smallint DEFAULT 2, PartyMastId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE AcList (
     AcListId citext PRIMARY KEY, AcMastId citext, AcParentId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     LocId citext, CDT timestamp DEFAULT localtimestamp);
-CREATE VIEW Account AS SELECT * FROM AcMast;
-CREATE VIEW AcSub AS SELECT * FROM AcMast;
+CREATE VIEW Account AS SELECT * FROM AcMast WHERE Type = 2;
+CREATE VIEW AcSub AS SELECT a.*, p.Account AS AcParentName FROM AcMast a LEFT JOIN AcMast p ON p.AcMastId = a.AcParentId;
 
 -- the generic master (type 1 groups, type 2 items) and its ancestor list
 CREATE TABLE AllMast (
-    AllMastId citext PRIMARY KEY, Name citext, AllParentId citext, Type smallint,
+    AllMastId citext PRIMARY KEY, EntityId citext, AllActId citext, AllParentId citext, Name citext, Pname citext,
+    Type smallint DEFAULT 2,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE AllList (
@@ -89,3 +90,66 @@ CREATE TABLE RepXLayout (
     RepXLayoutId citext PRIMARY KEY, Name citext, Layout text,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
+
+-- rule sets, pick-list codes, the generic master and its entities and acts
+CREATE TABLE RuleSet (
+    RuleSetID citext PRIMARY KEY, RuleSetName citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE PLCodeMast (
+    PLCodeMastId citext PRIMARY KEY, PLEntityId citext, PLCode citext, PLCodeName citext, IntCode integer, StrCode citext,
+    Type smallint DEFAULT 2,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+INSERT INTO PLCodeMast (PLCodeMastId, PLEntityId, PLCode, PLCodeName, IntCode, StrCode, Type) VALUES
+    ('#YESNODENY', NULL, 'YESNODENY', 'Yes / No / Deny', NULL, NULL, 1),
+    ('#YESNODENY0', '#YESNODENY', 'N', 'NO', 0, 'N', 2), ('#YESNODENY1', '#YESNODENY', 'Y', 'YES', 1, 'Y', 2),
+    ('#YESNODENY2', '#YESNODENY', 'D', 'DENY', 2, 'D', 2),
+    ('#YESNO', NULL, 'YESNO', 'Yes / No', NULL, NULL, 1),
+    ('#YESNO0', '#YESNO', 'N', 'NO', 0, 'N', 2), ('#YESNO1', '#YESNO', 'Y', 'YES', 1, 'Y', 2),
+    ('#RIGHTSFOR', NULL, 'RIGHTSFOR', 'Rights for', NULL, NULL, 1),
+    ('#RIGHTSFORM', '#RIGHTSFOR', 'M', 'MENU', 1, 'M', 2), ('#RIGHTSFORS', '#RIGHTSFOR', 'S', 'SUB PERMISSION', 2, 'S', 2),
+    ('#AUTHENTICATIONMODULE', NULL, 'AUTHENTICATIONMODULE', 'Authentication module', NULL, NULL, 1),
+    ('#AUTHMODN', '#AUTHENTICATIONMODULE', 'N', 'NONE', 0, 'N', 2),
+    ('#AUTHMODM', '#AUTHENTICATIONMODULE', 'M', 'MASTER', 1, 'M', 2),
+    ('#AUTHMODT', '#AUTHENTICATIONMODULE', 'T', 'TRANSACTION', 2, 'T', 2),
+    ('#FORMTYPE', NULL, 'FORMTYPE', 'Form type', NULL, NULL, 1),
+    ('#FORMTYPE0', '#FORMTYPE', 'E', 'ENTRY', 0, 'E', 2), ('#FORMTYPE1', '#FORMTYPE', 'R', 'REPORT', 1, 'R', 2),
+    ('#FORMTYPE2', '#FORMTYPE', 'M', 'METHOD', 2, 'M', 2),
+    ('#MENUITEMTYPE', NULL, 'MENUITEMTYPE', 'Menu item type', NULL, NULL, 1),
+    ('#MENUITEMTYPE1', '#MENUITEMTYPE', 'G', 'GROUP', 1, 'G', 2), ('#MENUITEMTYPE2', '#MENUITEMTYPE', 'I', 'ITEM', 2, 'I', 2);
+CREATE TABLE Entity (
+    EntityID citext PRIMARY KEY, Name citext, SoftwareIdList citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AllAct (
+    AllActId citext PRIMARY KEY, Name citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+
+-- accounts (Type 2 heads), their kinds, sub-accounts and parties
+CREATE TABLE AcAct (
+    AcActId citext PRIMARY KEY, Name citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE PartyMast (
+    PartyMastId citext PRIMARY KEY, PartyNo citext, Name citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+
+-- voucher types, and the quotations, goods notes and consignments that wait for a checker
+CREATE TABLE VoucherBillType (
+    VoucherBillTypeId citext PRIMARY KEY, Name citext, Pfix citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE QuotMast (
+    QuotMastId citext PRIMARY KEY, Dt timestamp, BillNo citext, VcTypeSubId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE GoodsMast (LIKE QuotMast INCLUDING DEFAULTS);
+ALTER TABLE GoodsMast RENAME COLUMN QuotMastId TO GoodsMastId;
+ALTER TABLE GoodsMast ADD PRIMARY KEY (GoodsMastId);
+CREATE TABLE ConsABillM (LIKE QuotMast INCLUDING DEFAULTS);
+ALTER TABLE ConsABillM RENAME COLUMN QuotMastId TO ConsABillMID;
+ALTER TABLE ConsABillM ADD PRIMARY KEY (ConsABillMID);
+

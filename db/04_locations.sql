@@ -6,16 +6,16 @@ SET check_function_bodies = off;
 
 -- Locations and sections: the columns the lists, lookups and per-location dates read; the save writes the LocDS columns
 ALTER TABLE LocSec
-    ADD COLUMN BrPfix citext, ADD COLUMN ShortName citext, ADD COLUMN IsSec smallint DEFAULT 0, ADD COLUMN IsHo smallint DEFAULT 0,
-    ADD COLUMN isCorpOff smallint DEFAULT 0, ADD COLUMN IsCore smallint DEFAULT 0, ADD COLUMN IsExtention smallint DEFAULT 0,
-    ADD COLUMN IsOnline smallint DEFAULT 0, ADD COLUMN IsAllLoc smallint DEFAULT 0, ADD COLUMN IsAllSec smallint DEFAULT 0,
-    ADD COLUMN LocKindId citext, ADD COLUMN BookBeginDt timestamp, ADD COLUMN DayBeginDt timestamp, ADD COLUMN DayEndDt timestamp,
-    ADD COLUMN YearStartDt timestamp, ADD COLUMN YearEndDt timestamp, ADD COLUMN LastEDt timestamp,
-    ADD COLUMN PipeProductID citext, ADD COLUMN ChkSumID citext, ADD COLUMN GSTNo citext, ADD COLUMN SDID citext, ADD COLUMN SDSlNo integer,
-    ADD COLUMN VillageId citext, ADD COLUMN AreaId citext, ADD COLUMN AreaName citext, ADD COLUMN StateId citext, ADD COLUMN StateName citext,
-    ADD COLUMN MobileNo citext, ADD COLUMN Email citext, ADD COLUMN PhoneCode citext, ADD COLUMN PhoneNo citext, ADD COLUMN DoorNo citext,
-    ADD COLUMN Add1 citext, ADD COLUMN Add2 citext, ADD COLUMN Add3 citext, ADD COLUMN Post citext, ADD COLUMN Pincode citext,
-    ADD COLUMN mid citext, ADD COLUMN LocId citext, ADD COLUMN uid citext, ADD COLUMN BID citext;
+    ADD COLUMN IF NOT EXISTS BrPfix citext, ADD COLUMN IF NOT EXISTS ShortName citext, ADD COLUMN IF NOT EXISTS IsSec smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS IsHo smallint DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS isCorpOff smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS IsCore smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS IsExtention smallint DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS IsOnline smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS IsAllLoc smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS IsAllSec smallint DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS LocKindId citext, ADD COLUMN IF NOT EXISTS BookBeginDt timestamp, ADD COLUMN IF NOT EXISTS DayBeginDt timestamp, ADD COLUMN IF NOT EXISTS DayEndDt timestamp,
+    ADD COLUMN IF NOT EXISTS YearStartDt timestamp, ADD COLUMN IF NOT EXISTS YearEndDt timestamp, ADD COLUMN IF NOT EXISTS LastEDt timestamp,
+    ADD COLUMN IF NOT EXISTS PipeProductID citext, ADD COLUMN IF NOT EXISTS ChkSumID citext, ADD COLUMN IF NOT EXISTS GSTNo citext, ADD COLUMN IF NOT EXISTS SDID citext, ADD COLUMN IF NOT EXISTS SDSlNo integer,
+    ADD COLUMN IF NOT EXISTS VillageId citext, ADD COLUMN IF NOT EXISTS AreaId citext, ADD COLUMN IF NOT EXISTS AreaName citext, ADD COLUMN IF NOT EXISTS StateId citext, ADD COLUMN IF NOT EXISTS StateName citext,
+    ADD COLUMN IF NOT EXISTS MobileNo citext, ADD COLUMN IF NOT EXISTS Email citext, ADD COLUMN IF NOT EXISTS PhoneCode citext, ADD COLUMN IF NOT EXISTS PhoneNo citext, ADD COLUMN IF NOT EXISTS DoorNo citext,
+    ADD COLUMN IF NOT EXISTS Add1 citext, ADD COLUMN IF NOT EXISTS Add2 citext, ADD COLUMN IF NOT EXISTS Add3 citext, ADD COLUMN IF NOT EXISTS Post citext, ADD COLUMN IF NOT EXISTS Pincode citext,
+    ADD COLUMN IF NOT EXISTS mid citext, ADD COLUMN IF NOT EXISTS LocId citext, ADD COLUMN IF NOT EXISTS uid citext, ADD COLUMN IF NOT EXISTS BID citext;
 
 -- a location's names and report footers in a regional language
 CREATE TABLE LocSecK (
@@ -43,10 +43,10 @@ ALTER TABLE LocRight ADD PRIMARY KEY (LocRightId);
 CREATE TABLE LocEntRt (LIKE LocView INCLUDING DEFAULTS);
 ALTER TABLE LocEntRt RENAME COLUMN LocViewId TO LocEntRtId;
 ALTER TABLE LocEntRt ADD PRIMARY KEY (LocEntRtId);
-ALTER TABLE LocEntRt ADD COLUMN EntRtCode citext;
--- shared with issue 6 (UserLS, UserLSView, the AppUser flags)
+ALTER TABLE LocEntRt ADD COLUMN IF NOT EXISTS EntRtCode citext;
+-- the locations and account heads a user or a role enters (UserLS) and views (UserLSView); the AppUser flags
 CREATE TABLE UserLS (
-    UserLSId citext PRIMARY KEY, LocSecId citext, AppUserID citext,
+    UserLSId citext PRIMARY KEY, LocSecId citext, AcMastID citext, AppUserID citext, RolemastID citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE UserLSView (LIKE UserLS INCLUDING DEFAULTS);

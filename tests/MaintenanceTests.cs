@@ -211,11 +211,11 @@ namespace DataAccess.Tests
             Assert.Equal("Back end", testDB.getCompDetails(conStr).Tables[0].Rows[0]["CompanyName"]);
             Assert.Empty(testDB.getCompDetails("Server=/nowhere;Database=none;User ID=postgres").Tables);
 
-            string staff = TestDb.NewId();
+            string staff = TestDb.NewId(), wages = TestDb.NewId();
             TestDb.Execute("DELETE FROM Voucher WHERE BillMastId IN ('B_317636_#H', 'B_317633_#H')");
-            TestDb.Execute("INSERT INTO AcMast (AcMastId, Account, Type, PartyMastId, AcActId) VALUES ('" + staff + "', 'Clerk', 3, '" + staff + "', '#staffac')");
-            TestDb.Execute("INSERT INTO Voucher (VoucherId, BillMastId, AcMastId, AcSubId, Dr, Cr) VALUES ('" + TestDb.NewId() + "', 'B_317636_#H', '" + staff + "', '" + staff + "', 10, 0), ('"
-                + TestDb.NewId() + "', 'B_317633_#H', '" + staff + "', '" + staff + "', 0, 10)");
+            TestDb.Execute("INSERT INTO AcMast (AcMastId, Account, Type, PartyMastId, AcActId) VALUES ('" + staff + "', 'Clerk', 3, '" + staff + "', '#staffac'), ('" + wages + "', 'Clerk', 2, NULL, NULL)");
+            TestDb.Execute("INSERT INTO Voucher (VoucherId, BillMastId, AcMastId, AcSubId, Dr, Cr) VALUES ('" + TestDb.NewId() + "', 'B_317636_#H', '" + wages + "', '" + staff + "', 10, 0), ('"
+                + TestDb.NewId() + "', 'B_317633_#H', '" + wages + "', '" + staff + "', 0, 10)");
             DataTable demand = testDB.getDSForXML().Tables[0];
             Assert.Equal(2, demand.Rows.Count);
             Assert.Equal("Clerk", demand.Rows[0]["Account"]);
