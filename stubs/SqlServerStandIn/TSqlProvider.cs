@@ -221,6 +221,8 @@ namespace SqlServerStandIn
 
     public sealed class TSqlDataAdapter : DbDataAdapter
     {
+        // SqlDataAdapter takes any batch size (0: as large as the server allows); this one sends a row a round trip
+        public override int UpdateBatchSize { get { return 1; } set { } }
     }
 
     /// <summary>Builds INSERT, UPDATE and DELETE commands for a table from its select command.</summary>

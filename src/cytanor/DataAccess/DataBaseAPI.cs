@@ -894,21 +894,21 @@ namespace DataAccess
 
             try
             {
-                System.Data.SqlClient.SqlConnection tsqlCon = (System.Data.SqlClient.SqlConnection)(c as ICloneable).Clone();
+                IDbConnection tsqlCon = (IDbConnection)(c as ICloneable).Clone();
                 using (IDbConnection sc = tsqlCon)
                 {
                     sc.Open();
                     sc.ChangeDatabase(c.Database);
-                    if (providerName == "sqlconnection")
+                    if (providerName != "oracleconnection" && providerName != "oledbconnection")
                     {
 
-                        System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter(cols, (System.Data.SqlClient.SqlConnection)sc);
+                        DbDataAdapter da = db.GetDataAdapter(); da.SelectCommand = (DbCommand)sc.CreateCommand(); da.SelectCommand.CommandText = cols;
 
                         // Clear any existing mapping
                         da.TableMappings.Clear();
 
                         //  Create command builder
-                        System.Data.SqlClient.SqlCommandBuilder cb = new System.Data.SqlClient.SqlCommandBuilder(da);
+                        DbCommandBuilder cb = db.DbProviderFactory.CreateCommandBuilder(); cb.DataAdapter = da;
 
                         if ((ds.ExtendedProperties.ContainsKey("UpdateDatasetOverwrite") && (bool)ds.ExtendedProperties["UpdateDatasetOverwrite"] == true)
                             || entry == EntryEnum.Insert)
@@ -936,15 +936,15 @@ namespace DataAccess
 
 
                         // Set the command object
-                        da.InsertCommand.Connection = (System.Data.SqlClient.SqlConnection)c;
+                        da.InsertCommand.Connection = (DbConnection)c;
 
-                        da.UpdateCommand.Connection = (System.Data.SqlClient.SqlConnection)c;
+                        da.UpdateCommand.Connection = (DbConnection)c;
 
-                        da.DeleteCommand.Connection = (System.Data.SqlClient.SqlConnection)c;
+                        da.DeleteCommand.Connection = (DbConnection)c;
 
-                        da.InsertCommand.Transaction = (System.Data.SqlClient.SqlTransaction)t;
-                        da.UpdateCommand.Transaction = (System.Data.SqlClient.SqlTransaction)t;
-                        da.DeleteCommand.Transaction = (System.Data.SqlClient.SqlTransaction)t;
+                        da.InsertCommand.Transaction = (DbTransaction)t;
+                        da.UpdateCommand.Transaction = (DbTransaction)t;
+                        da.DeleteCommand.Transaction = (DbTransaction)t;
 
                         //Update
                         da.Update(ds,tbl.TableName);
@@ -2764,7 +2764,7 @@ string strUserID, string factTableName, string logDesc)
                 edate = DateTime.Parse(entry.ToString());
             }
 
-            edate = TimeZoneInfo.ConvertTimeFromUtc(edate, TimeZoneInfo.FindSystemTimeZoneById("India Standard Time"));
+            edate = TimeZoneInfo.ConvertTimeFromUtc(edate, DataBaseLocal.getIndiaTimeZone());
             return edate;
         }
 

@@ -1870,7 +1870,7 @@ namespace DataAccess
             return edate;
         }
 
-        private static TimeZoneInfo getIndiaTimeZone()
+        internal static TimeZoneInfo getIndiaTimeZone()
         {
             if (indiaTimeZone == null)
             {
