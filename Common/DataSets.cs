@@ -67,7 +67,7 @@ namespace Common
     {
         public AllListDS()
         {
-            Tables.Add("AllList");
+            Schema.Table(this, "AllList", "AllListId", "AllParentId", "AllMastId", "LocId");
         }
     }
 
@@ -75,7 +75,9 @@ namespace Common
     {
         public AllmastDS()
         {
-            Tables.Add("Allmast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Allmast", "AllMastId", "Name", "NameK", "Pfix", "PName", "PrintOrder:Int32", "AllParentId", "AllActId",
+                "AllSuperId", "AllLinkID", "AllGrpCode", "EntityId", "NoMastId", "SecId", "InheritID", "Type:Int16");
+            Schema.LogMast(this);
         }
     }
 
@@ -91,7 +93,9 @@ namespace Common
     {
         public CalcTmpDS()
         {
-            Tables.Add("CalcTmpM");
+            Schema.FactTable(this, "CalcTmpM", "CalcTmpMId", "Dt:DateTime", "TmpName", "UN");
+            Schema.Table(this, "CalcTmpD", "CalcTmpDID", "CalcTmpMId", "Calctype", "PrcntRate:Decimal", "Amount:Decimal", "PrdSlabTrId",
+                "AmountType", "AcmastId", "PrintOrder:Int32");
         }
     }
 
@@ -123,7 +127,7 @@ namespace Common
     {
         public ConfigCategoryDS()
         {
-            Tables.Add("ConfigCategory"); Tables.Add("AllMast");
+            Schema.FactTable(this, "ConfigCategory", "ConfigCategoryId", "Name", "Type:Int16", "ParentId");
         }
     }
 
@@ -131,7 +135,12 @@ namespace Common
     {
         public ConfigMastDS()
         {
-            Tables.Add("ConfigMast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "ConfigMast", "ConfigMastID", "ConfigName", "Remark", "Inbuilt:Int16", "ConfigCategoryId", "IsRisk:Int16",
+                "Type:Int16", "ParentID", "ConfigType", "ConfigKind", "RuleSetID", "ConfigNo:Int32", "SoftwareIdList", "ValueType",
+                "NumValue:Decimal", "CharValue", "CharSubValue", "DtValue:DateTime", "AnyValue", "ErrorMessage");
+            Tables["ConfigMast"].Columns["Inbuilt"].DefaultValue = (short)0;
+            Tables["ConfigMast"].Columns["Type"].DefaultValue = (short)2;
+            Schema.LogMast(this);
         }
     }
 
@@ -139,7 +148,11 @@ namespace Common
     {
         public ConfigRuleDS()
         {
-            Tables.Add("RuleSet"); Tables.Add("UserConfig"); Tables.Add("LogMast");
+            Schema.FactTable(this, "RuleSet", "RuleSetID", "RuleSetName");
+            Schema.Table(this, "UserConfig", "UserConfigID", "ConfigMastID", "RuleSetID", "AppUserID", "AcMastID", "AcActID", "AcSuperID",
+                "ConfigLocID", "ConfigSecId", "ConfigDt:DateTime", "ValueType", "NumValue:Decimal", "CharValue", "CharSubValue",
+                "DtValue:DateTime", "AnyValue", "ParentID");
+            Schema.LogMast(this);
         }
     }
 
@@ -237,7 +250,8 @@ namespace Common
     {
         public MetaTableDS()
         {
-            Tables.Add("GQRptMast"); Tables.Add("MetaTable"); Tables.Add("MetaField");
+            Schema.FactTable(this, "MetaTable", "MetaTableID", "MetaTableName", "FieldListType");
+            Schema.Table(this, "MetaField", "MetaFieldID", "MataTableID", "FieldName", "DisplayName", "FieldType");
         }
     }
 
@@ -245,7 +259,7 @@ namespace Common
     {
         public NarrationMastDS()
         {
-            Tables.Add("NarrationMast");
+            Schema.FactTable(this, "NarrationMast", "NarrationMastID", "NarrationU", "VcTypeId", "UN");
         }
     }
 
@@ -253,7 +267,10 @@ namespace Common
     {
         public NoMaskDS()
         {
-            Tables.Add("NoMask"); Tables.Add("LogMast");
+            Schema.FactTable(this, "NoMask", "NoMaskId", "Name", "NoWidth:Int32", "NoGenCode");
+            Schema.Table(this, "NoMaskDet", "NoMaskDetID", "NoMaskID", "NoElementType:Int32", "NoElementOrd:Int32", "ElementWidth:Int32",
+                "PrefixChar", "SqFillType:Int32", "Saparator", "SaparatorPosition:Int32");
+            Schema.LogMast(this);
         }
     }
 
@@ -261,7 +278,11 @@ namespace Common
     {
         public NomastDS()
         {
-            Tables.Add("Nomast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Nomast", "NoMastId", "Name", "Abrv", "SecId", "NoGenCode", "NoMastType:Int32", "BrPrefixType:Int32");
+            Schema.Table(this, "NoConfig", "NoConfigId", "NoMastId", "Dt:DateTime", "LocId", "PrdTypeId", "Pfix", "Sfix", "NoEntryType:Int32",
+                "ChkDupli:Int32", "EnablePfix:Int32", "StartNo:Int32", "SQFillType:Int32", "SQWidth:Int32", "SQSaparator", "SQPosition:Int32");
+            Schema.Table(this, "NoMastMask", "NoMastMaskId", "NoMaskId", "NoMastId", "NoMastType:Int32");
+            Schema.LogMast(this);
         }
     }
 
@@ -277,7 +298,9 @@ namespace Common
     {
         public PlCodeMastDS()
         {
-            Tables.Add("Plcodemast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Plcodemast", "PLCodeMastId", "PLCodeName", "PLParentId", "PLEntityId", "IsAllow:Int16", "Type:Int16",
+                "IntCode:Int32", "StrCode", "DecValue:Decimal", "Remark", "PLCode", "NameK");
+            Schema.LogMast(this);
         }
     }
 
@@ -293,7 +316,10 @@ namespace Common
     {
         public PrdSlabTrDS()
         {
-            Tables.Add("PrdSlabTr");
+            Schema.FactTable(this, "PrdSlabTr", "PrdSlabTrId", "Dt:DateTime", "Name", "PrdSlabTypeId", "GQOperatorID", "FLimit:Decimal",
+                "TLimit:Decimal", "IntwlPrd:Int32", "IntwlPrdType");
+            Schema.Table(this, "PrdSlabTrDet", "PrdSlabTrDetId", "PrdSlabTrId", "Name", "PrintOrder:Int32", "FAmount:Decimal", "FInclude:Int16",
+                "TAmount:Decimal", "TInclude:Int16", "Provision1:Decimal", "Provision2:Decimal", "PrdSlSubType");
         }
     }
 
@@ -333,7 +359,9 @@ namespace Common
     {
         public TableReportDS()
         {
-            Tables.Add("GQTblMast");
+            Schema.FactTable(this, "GQTblMast", "GQTblMastID", "TableName", "Alias");
+            Schema.Table(this, "GQField", "GQFieldID", "GQTblMastID", "FieldName", "DisplayName", "Type", "ControlType", "IsIdField:Int16",
+                "QueryString", "IsAutoFill:Int16", "GQOperatorID");
         }
     }
 

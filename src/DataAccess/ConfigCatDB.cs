@@ -31,13 +31,13 @@ namespace DataAccess
                 }
                 using (IDbConnection myConnection = dObj.GetConnection())
                 {
-                    dObj.prepareDsForUpdation(ds, "AllMast", entry);
+                    dObj.prepareDsForUpdation(ds, "ConfigCategory", entry);
 
                     transaction = myConnection.BeginTransaction(IsolationLevel.ReadCommitted);
 
-                    dObj.TrackUpdate(ds, entry, transaction, "AllMast", "AllMastId");
-                    dObj.UpdateDataset(ds, entry, transaction, "AllMast", "AllMastId");
-                    dObj.UpdateDataForHO(ds, entry, transaction, "AllMast", "AllMastId");
+                    dObj.TrackUpdate(ds, entry, transaction, "ConfigCategory", "ConfigCategoryId");
+                    dObj.UpdateDataset(ds, entry, transaction, "ConfigCategory", "ConfigCategoryId");
+                    dObj.UpdateDataForHO(ds, entry, transaction, "ConfigCategory", "ConfigCategoryId");
 
                     transaction.Commit();
                 }

@@ -738,7 +738,7 @@ namespace DataAccess
             DataSet ds = this.getAcConfigByAcActID(configMastID, acActID, userID);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
-                object objCharValue = ds.Tables[0].Rows[0]["AnyValue"];
+                object objCharValue = ds.Tables[0].Rows[0]["CharValue"];
                 returnVal = objCharValue != DBNull.Value && objCharValue != null ? objCharValue.ToString() : string.Empty;
             }
             return returnVal;
@@ -821,7 +821,7 @@ namespace DataAccess
             DataSet ds = this.getAcConfigByAcSuperID(configMastID, acSuperID, userID);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
-                object objCharValue = ds.Tables[0].Rows[0]["AnyValue"];
+                object objCharValue = ds.Tables[0].Rows[0]["CharValue"];
                 returnVal = objCharValue != DBNull.Value && objCharValue != null ? objCharValue.ToString() : string.Empty;
             }
             return returnVal;
