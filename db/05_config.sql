@@ -223,12 +223,13 @@ CREATE FUNCTION GetGQField(pReportId text)
 
 -- the columns of the database's tables and views (tbltype as sysobjects.xtype: U table, V view, S system)
 CREATE VIEW fieldlist AS
-    SELECT c.column_name::citext AS Name, c.table_name::citext AS tblname,
-           (CASE WHEN c.table_schema IN ('pg_catalog', 'information_schema') THEN 'S'
-                 WHEN t.table_type = 'VIEW' THEN 'V' ELSE 'U' END)::citext AS tbltype,
-           c.data_type::citext AS FieldType, c.ordinal_position AS ColOrder
-    FROM information_schema.columns c
-    JOIN information_schema.tables t ON t.table_schema = c.table_schema AND t.table_name = c.table_name;
+    SELECT a.attname::citext AS Name, c.relname::citext AS tblname,
+           (CASE WHEN n.nspname IN ('pg_catalog', 'information_schema') THEN 'S' WHEN c.relkind = 'v' THEN 'V' ELSE 'U' END)::citext AS tbltype,
+           format_type(a.atttypid, a.atttypmod)::citext AS FieldType, a.attnum AS ColOrder
+    FROM pg_attribute a
+    JOIN pg_class c ON c.oid = a.attrelid AND c.relkind IN ('r', 'v')
+    JOIN pg_namespace n ON n.oid = c.relnamespace AND n.nspname NOT LIKE 'pg_toast%'
+    WHERE a.attnum > 0 AND NOT a.attisdropped;
 
 -- a field of a table that refers to (is an alias of) a field of another table
 CREATE TABLE frnkeyref (

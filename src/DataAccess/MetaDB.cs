@@ -68,7 +68,7 @@ namespace DataAccess
 
             newTno = TranDB.getTranNo(_loginModel);
 
-            DataRow aRow = ds.Tables["GQRptMast"].Rows[0];
+            DataRow aRow = ds.Tables["MetaTable"].Rows[0];
             aRow["tno"] = newTno;
         }
         public DataSet fillByID(MetaTableDS ds, string metaTableID)

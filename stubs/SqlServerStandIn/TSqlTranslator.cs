@@ -19,6 +19,7 @@ namespace SqlServerStandIn
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
         private static readonly Regex numberGluedToKeyword = new Regex(@"(?<![\w.])(\d+(?:\.\d+)?)(?=(?:where|and|or|order|group|from|then|else|end|when)\b)", Options);
         private static readonly Regex top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", Options);
+        private static readonly Regex literalComparison = new Regex("(\u0001\\d+\u0001)(?=\\s*(?:=|<>|!=)\\s*\u0001\\d+\u0001)", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text.</summary>
         public static string Translate(string sql)
@@ -42,6 +43,8 @@ namespace SqlServerStandIn
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
             code = moveTopToLimit(code);
             code = numberGluedToKeyword.Replace(code, "$1 ");
+            // two text literals compare without case, as under SQL Server's collation
+            code = literalComparison.Replace(code, "$1::citext");
             if (rowLock && Regex.IsMatch(code, @"^\s*SELECT\b", Options))
                 code = code.TrimEnd().TrimEnd(';') + " FOR UPDATE";
 
