@@ -48,12 +48,12 @@ namespace DataAccess.Tests
         {
             string act = TestDb.NewId(), super = TestDb.NewId();
             string account = Account(act, super), other = Account(TestDb.NewId(), super);
-            string freight = Element("Freight", 2, "C"), tax = Element("Tax", 5, "T");
+            string freight = Element("Freight", 2, "C"), tax = Element("Tax", 5, "T"), freightAct = "#FREIGHT-ACT" + act;
             Map(freight, "AcSuperID", super, "#FREIGHT-SUPER");
-            Map(freight, "AcActId", act, "#FREIGHT-ACT");
+            Map(freight, "AcActId", act, freightAct);
             Map(tax, "AcMastID", account, "#TAX-OWN", 1);
 
-            Assert.Equal("#FREIGHT-ACT", elementDB.getElementAccount(account, freight, null));
+            Assert.Equal(freightAct, elementDB.getElementAccount(account, freight, null));
             Assert.Equal("#FREIGHT-SUPER", elementDB.getElementAccount(other, freight, null));
             using (IDbConnection cn = new DataBase(TestDb.Login).GetConnection())
             {
@@ -67,7 +67,7 @@ namespace DataAccess.Tests
             Assert.Equal(0, elementDB.getAcElementList(other, tax, "1=1").Tables[0].Rows[0]["IsExclude"]);
             Assert.Equal("Freight", elementDB.getAcElementList(account, null, "ElementID = '" + freight + "'", "ElementName").Tables[0].Rows[0]["ElementName"]);
 
-            Assert.Equal(freight, elementDB.getAcElementListByVoAcmastID("#FREIGHT-ACT").Tables[0].Rows[0]["ElementID"]);
+            Assert.Equal(freight, elementDB.getAcElementListByVoAcmastID(freightAct).Tables[0].Rows[0]["ElementID"]);
             Assert.Equal("#OTHER-CH", elementDB.getAcElementListByVoAcmastID(TestDb.NewId()).Tables[0].Rows[0]["ElementID"]);
             Assert.Contains(new ElementAcDB(TestDb.Login).getElementList().Tables[0].Rows.Cast<DataRow>(), r => (string)r["VoAcMAstID"] == "#FREIGHT-SUPER");
             DataSet bySuper = new DataSet();
