@@ -281,7 +281,6 @@ namespace Common
             Schema.FactTable(this, "Nomast", "NoMastId", "Name", "Abrv", "SecId", "NoGenCode", "NoMastType:Int32", "BrPrefixType:Int32");
             Schema.Table(this, "NoConfig", "NoConfigId", "NoMastId", "Dt:DateTime", "LocId", "PrdTypeId", "Pfix", "Sfix", "NoEntryType:Int32",
                 "ChkDupli:Int32", "EnablePfix:Int32", "StartNo:Int32", "SQFillType:Int32", "SQWidth:Int32", "SQSaparator", "SQPosition:Int32");
-            Schema.Table(this, "NoMastMask", "NoMastMaskId", "NoMaskId", "NoMastId", "NoMastType:Int32");
             Schema.LogMast(this);
         }
     }

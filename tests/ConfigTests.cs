@@ -66,6 +66,8 @@ namespace DataAccess.Tests
             Assert.Equal(new object[] { "No", "Yes" }, configMastDB.getYesNo().Tables[0].Rows.Cast<DataRow>().Select(r => r["PLCodeName"]).ToArray());
             Assert.Equal(new object[] { "S", "N" }, configMastDB.getValueType("StrCode <> 'D'").Tables[0].Rows.Cast<DataRow>().Select(r => r["StrCode"]).ToArray());
             Assert.Equal(3, configMastDB.getResponseType().Tables[0].Rows.Count);
+            Assert.Equal("ACCOUNTS", configMastDB.getConfigKind().Tables[0].Rows[0]["ConfigKindName"]);
+            Assert.Equal("#CVSYN", configMastDB.getConfigValSource().Tables[0].Rows[2]["ConfigValSourceID"]);
 
             string type = PLCodeMastDBTests.SaveCode("Config type " + TestDb.NewId(), "#CONFIGTYPE", 0, "CT");
             string addOn = PLCodeMastDBTests.SaveCode("Add-on " + TestDb.NewId(), "#ADDON", 7, null);
@@ -127,6 +129,8 @@ namespace DataAccess.Tests
             Assert.Equal(new DateTime(2031, 1, 6), configMastDB.getAcConfigDByAcMastID(config, account, user));
             Assert.Equal(1, configMastDB.getAcConfigNByAcActID(config, TestDb.NewId(), user));
             Assert.Equal(new DateTime(2030, 1, 1), configMastDB.getAcConfigDByAcSuperID(config, TestDb.NewId(), user));
+            ValueRow("#cm772", "AcMastID=" + account, 1);
+            Assert.Contains(configMastDB.getColumnwisePassbookHeads().Tables[0].Rows.Cast<DataRow>(), r => (string)r["AcMastID"] == account);
         }
 
         [Fact]

@@ -68,6 +68,7 @@ namespace DataAccess.Tests
             Assert.Equal("#ACT", allmastDB.getActIdByID(id));
             Assert.Equal("Print name", allmastDB.getPrintOrdName(id));
             Assert.Equal(caste, allmastDB.getReligionByCasteID(id));
+            Assert.Equal(id, allmastDB.getByAllLinkID(caste).Tables[0].Rows[0]["AllMastId"]);
             using (IDbConnection cn = new DataBase(TestDb.Login).GetConnection())
             {
                 Assert.Equal(series, allmastDB.getNoID(id, cn));

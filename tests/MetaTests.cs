@@ -32,6 +32,7 @@ namespace DataAccess.Tests
 
             Assert.Equal(id, metaDB.getByName(name));
             Assert.Equal("PC1", metaDB.getentityproperty(id).Tables[0].Rows[0]["mid"]);
+            Assert.Equal("U", metaDB.builtFieldType().Rows[1]["FieldTypeID"]);
             Assert.Contains(metaDB.getMetaTableList().Tables[0].Rows.Cast<DataRow>(), r => (string)r["MetaTableID"] == id);
             Assert.DoesNotContain(metaDB.getMetaTableList(1).Tables[0].Rows.Cast<DataRow>(), r => (string)r["MetaTableID"] == id);
         }
@@ -100,6 +101,8 @@ namespace DataAccess.Tests
             Assert.Equal(2, rows.Columns.Count);
             Assert.True(tableReportDB.getRecordByTableName("ConfigCategory", null, null, null).Tables[0].Rows.Count >= 2);
             Assert.Null(tableReportDB.getRecordByTableName("", null, null, null));
+            Assert.Equal("D", tableReportDB.getRptTypeList().Rows[2]["RptTypeID"]);
+            Assert.Equal("dtp", tableReportDB.getRptCrltTypeList().Rows[1]["RptCrtlTypeID"]);
         }
     }
 

@@ -65,10 +65,10 @@ namespace DataAccess.Tests
             mast["BrPrefixType"] = 0;
             DataRow config = ds.Tables["NoConfig"].Rows.Add(TestDb.NewId(), id, new DateTime(2000, 1, 1), null, prdType, pfix, sfix, entryType, chkDupli, enablePfix);
             config["SQSaparator"] = separator;
-            if (maskId != null)
-                ds.Tables["NoMastMask"].Rows.Add(TestDb.NewId(), maskId, id);
             ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), id, "Nomast");
             Assert.True(new NomastDB(TestDb.Login).post(ds, EntryEnum.New));
+            if (maskId != null)
+                TestDb.Execute("INSERT INTO NoMastMask (NoMastMaskId, NoMaskId, NoMastId) VALUES ('" + TestDb.NewId() + "', '" + maskId + "', '" + id + "')");
             return id;
         }
 
@@ -112,8 +112,14 @@ namespace DataAccess.Tests
             NomastDS ds = new NomastDS();
             nomastDB.fillByID(ds, id);
             Assert.Equal("#NY", ds.Tables["NoConfig"].Rows[0]["PrdTypeId"]);
-            Assert.Equal("Series " + id, ds.Tables["LogMast"].Rows[0]["LogDesc"]);
-            Assert.Equal(id, nomastDB.getByName("Series " + id));
+            ds.Tables["Nomast"].Rows[0]["Name"] = "Renamed " + id;
+            ds.Tables["NoConfig"].Rows[0]["Pfix"] = "RR";
+            Assert.True(nomastDB.post(ds, EntryEnum.Modify));
+            Assert.Equal("RR", nomastDB.getNoConfig(id, DateTime.Today, "#L1", "#S1", null, null).pPfix);
+            Assert.Contains("Series " + id, (string)TestDb.Scalar("SELECT xmlDs FROM BackLog WHERE FactId = '" + id + "'"));
+            nomastDB.fillByID(ds = new NomastDS(), id);
+            Assert.Equal("Renamed " + id, ds.Tables["LogMast"].Rows[0]["LogDesc"]);
+            Assert.Equal(id, nomastDB.getByName("Renamed " + id));
             Assert.Equal("LS", nomastDB.getNoGenCode(id));
             Assert.Equal("SR", nomastDB.getNoPfixByID(id));
             Assert.Equal(1, nomastDB.getBrPrefixTypeByNoMastId(id));
@@ -204,6 +210,19 @@ namespace DataAccess.Tests
             Assert.Equal("P12S", nomastDB.setAccountNoAsPerNoMask(new Number { pPfix = "P", vcNo = 12, sPfix = "S" }).no);
             Assert.Equal("P12S", nomastDB.newPayOrgNoByMannual("", "", "P", 12, "S", null, null).no);
             Assert.Equal("P1", InTransaction((t, db) => nomastDB.newPayOrgNo(SaveSeries("L", "#NR", "P", ""), "#L1", "#S1", "", "", t, db)).no);
+            Assert.Equal("CU_L_S_P_12_S", nomastDB.getIdForPayOrgMast(new Number { locPfix = "L", secPfix = "S", pPfix = "P", vcNo = 12, sPfix = "S" }, "CU"));
+            Assert.Equal(5, nomastDB.getNomaskDetByNoMaskDetID("#NOMASK1-5").Tables[0].Rows[0]["NoElementType"]);
+
+            TestDb.Execute("INSERT INTO NoMask (NoMaskId, Name, NoGenCode) VALUES ('#NOMASKORGMAST', 'Location Section Number', 'ORG') ON CONFLICT DO NOTHING");
+            TestDb.Execute("INSERT INTO NoMaskDet (NoMaskDetID, NoMaskID, NoElementType, NoElementOrd, ElementWidth, PrefixChar) VALUES " +
+                           "('#NOMASKORGMAST-1', '#NOMASKORGMAST', 1, 1, 0, ''), ('#NOMASKORGMAST-2', '#NOMASKORGMAST', 2, 2, 0, ''), ('#NOMASKORGMAST-5', '#NOMASKORGMAST', 5, 3, 4, '0') ON CONFLICT DO NOTHING");
+            Number org = InTransaction((t, db) => nomastDB.newAcNoOrgMast(SaveSeries("L", "#NR", "", ""), "#L1", "#S1", "K", "E", t, db));
+            Assert.Equal("KE0001", org.no);
+            Assert.Equal("CU_KE1", nomastDB.getIdForOrgMast(org, "CU"));
+            Assert.Equal("KE0042", nomastDB.newOrgMastAcNoByManual("K", "E", "", 42, "", "01").no);
+            Assert.Contains(nomastDB.getNoMaskListByNoGenCode("ORG").Tables[0].Rows.Cast<DataRow>(), r => (string)r["NoMaskId"] == "#NOMASKORGMAST");
+            Assert.Equal(new[] { "S", "LS", "L", "LA", "DT", "SF" }, nomastDB.GetNoGenCodeForParty().Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["Code"]));
+            Assert.Equal("N", nomastDB.GetNoGenCodeForShareAndTran().Tables[0].Rows[4]["Code"]);
         }
 
         [Fact]
