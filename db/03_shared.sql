@@ -5,8 +5,10 @@ SET check_function_bodies = off;
 
 -- the account master (groups, heads, sub-accounts) and its ancestor list; the ledgers read it as Account and AcSub
 CREATE TABLE AcMast (
-    AcMastId citext PRIMARY KEY, Account citext, Name citext, Pname citext, VcNo integer, AcParentId citext, AcActId citext,
-    AcSuperId citext, Type smallint DEFAULT 2, PartyMastId citext,
+    AcMastId citext PRIMARY KEY, Account citext, AccountK citext, Name citext, Pname citext, AcParentId citext, AcActId citext,
+    AcSuperId citext, Pfix citext, Vcno integer DEFAULT 0, Sfix citext, Pzero citext, NoMastId citext,
+    NoEntryType integer DEFAULT 0, IsfromCenter integer DEFAULT 0, NoLocId citext, SecId citext, LinkSub smallint DEFAULT 0,
+    Type smallint DEFAULT 2, PartyMastId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE AcList (
@@ -18,8 +20,9 @@ CREATE VIEW AcSub AS SELECT a.*, p.Account AS AcParentName FROM AcMast a LEFT JO
 
 -- the generic master (type 1 groups, type 2 items) and its ancestor list
 CREATE TABLE AllMast (
-    AllMastId citext PRIMARY KEY, EntityId citext, AllActId citext, AllParentId citext, Name citext, Pname citext,
-    Type smallint DEFAULT 2,
+    AllMastId citext PRIMARY KEY, Name citext, NameK citext, Pfix citext, PName citext, PrintOrder integer,
+    AllParentId citext, AllActId citext, AllSuperId citext, AllLinkID citext, AllGrpCode citext, EntityId citext,
+    NoMastId citext, SecId citext, InheritID citext, Type smallint DEFAULT 2,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE AllList (
@@ -29,7 +32,8 @@ CREATE TABLE AllList (
 
 -- bills and their vouchers; the year-wise profit carried forward
 CREATE TABLE BillMast (
-    BillMastId citext PRIMARY KEY, Dt timestamp, BillNo citext, AID citext, UCID citext,
+    BillMastId citext PRIMARY KEY, Dt timestamp, BillNo citext, AID citext, UCID citext, NoMastId citext,
+    NoEntryType integer DEFAULT 0, Pfix citext, Vcno integer DEFAULT 0, Sfix citext, SecId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE Voucher (
@@ -97,10 +101,10 @@ CREATE TABLE RuleSet (
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE PLCodeMast (
-    PLCodeMastId citext PRIMARY KEY, PLEntityId citext, PLCode citext, PLCodeName citext, IntCode integer, StrCode citext,
-    Type smallint DEFAULT 2,
+    PLCodeMastId citext PRIMARY KEY, PLCodeName citext, PLParentId citext, PLEntityId citext, IsAllow smallint DEFAULT 1,
+    Type smallint DEFAULT 2, IntCode integer, StrCode citext, DecValue numeric(18,4), Remark citext, PLCode citext, NameK citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    CDT timestamp DEFAULT localtimestamp);
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 INSERT INTO PLCodeMast (PLCodeMastId, PLEntityId, PLCode, PLCodeName, IntCode, StrCode, Type) VALUES
     ('#YESNODENY', NULL, 'YESNODENY', 'Yes / No / Deny', NULL, NULL, 1),
     ('#YESNODENY0', '#YESNODENY', 'N', 'NO', 0, 'N', 2), ('#YESNODENY1', '#YESNODENY', 'Y', 'YES', 1, 'Y', 2),
@@ -119,11 +123,11 @@ INSERT INTO PLCodeMast (PLCodeMastId, PLEntityId, PLCode, PLCodeName, IntCode, S
     ('#MENUITEMTYPE', NULL, 'MENUITEMTYPE', 'Menu item type', NULL, NULL, 1),
     ('#MENUITEMTYPE1', '#MENUITEMTYPE', 'G', 'GROUP', 1, 'G', 2), ('#MENUITEMTYPE2', '#MENUITEMTYPE', 'I', 'ITEM', 2, 'I', 2);
 CREATE TABLE Entity (
-    EntityID citext PRIMARY KEY, Name citext, SoftwareIdList citext,
+    EntityID citext PRIMARY KEY, Name citext, EntityType integer, SoftwareIdList citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE AllAct (
-    AllActId citext PRIMARY KEY, Name citext,
+    AllActId citext PRIMARY KEY, Name citext, EntityId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 
@@ -139,7 +143,7 @@ CREATE TABLE PartyMast (
 
 -- voucher types, and the quotations, goods notes and consignments that wait for a checker
 CREATE TABLE VoucherBillType (
-    VoucherBillTypeId citext PRIMARY KEY, Name citext, Pfix citext,
+    VoucherBillTypeId citext PRIMARY KEY, Name citext, Pfix citext, AllGrpCode citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE QuotMast (

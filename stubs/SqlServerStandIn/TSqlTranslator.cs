@@ -25,6 +25,7 @@ namespace SqlServerStandIn
         private static readonly Regex aliasEqualsCase = new Regex(@"(?<=(?:\bSELECT|,)\s*)(\w+)\s*=\s*(?=CASE\b)", Options);
         private static readonly Regex clauseKeyword = new Regex(@"\b(?:SELECT|FROM|WHERE|SET|ON|HAVING|BY|JOIN|VALUES)\b", Options | RegexOptions.RightToLeft);
         private static readonly Regex caseOrEnd = new Regex(@"\b(CASE|END)\b", Options);
+        private static readonly Regex literalComparison = new Regex("(\u0001\\d+\u0001)(?=\\s*(?:=|<>|!=)\\s*\u0001\\d+\u0001)", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text; names qualified by the current database lose the qualifier.</summary>
         public static string Translate(string sql, string database = null)
@@ -63,6 +64,8 @@ namespace SqlServerStandIn
             code = numberGluedToKeyword.Replace(code, "$1 ");
             // a table's checksum: the XOR of the hashes of its rows' text
             code = tableChecksum.Replace(code, "bit_xor(hashtext($2::text))$1$2");
+            // two text literals compare without case, as under SQL Server's collation
+            code = literalComparison.Replace(code, "$1::citext");
             if (rowLock && Regex.IsMatch(code, @"^\s*SELECT\b", Options))
                 code = code.TrimEnd().TrimEnd(';') + " FOR UPDATE";
 
