@@ -67,7 +67,7 @@ namespace Common
     {
         public AllListDS()
         {
-            Tables.Add("AllList");
+            Schema.Table(this, "AllList", "AllListId", "AllParentId", "AllMastId", "LocId");
         }
     }
 
@@ -83,7 +83,16 @@ namespace Common
     {
         public BillSetDS()
         {
-            Tables.Add("Allmast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Allmast", "AllMastId", "AllParentId", "AllActId", "AllSuperId", "EntityId", "NoMastId", "SecId", "Name", "Pfix", "Type:Int32");
+            Schema.Table(this, "BillTypeSet", "BillTypeSetId", "AllMastId", "TradeHeadTypeId", "AcMastId", "AcSubId", "AcHeadId", "IsFixedParty:Int32",
+                "RoundOffType:Int32", "IsLineNar:Int32", "PriceListId", "GwnPriceLstId", "TradeId", "ToTradeId", "RoundHeadId", "Cons2BillTypeId",
+                "Amount:Decimal", "OverRide:Int32", "RepXLayoutId", "LayoutType:Int32", "RepName", "RepTitle", "IsPrg:Int32", "MethodName",
+                "LockAfterPrint:Int32", "IsValidLicenece:Int32");
+            Schema.Table(this, "Tradeconfig", "TradeconfigId", "AllMastId", "TaxRate:Decimal", "VatHead", "VatHeadId", "TradeHeadId", "TradeSubId");
+            Schema.Table(this, "TermMast", "TermMastId", "AllMastId", "Percentage:Decimal", "Amount:Decimal", "TermTypeId", "AcMastId", "AcHeadId",
+                "AcSubId", "VatClassId", "RoundOffType:Int32");
+            Schema.Table(this, "Billmeta", "BillmetaId", "AllMastId", "FieldName");
+            Schema.LogMast(this);
         }
     }
 
@@ -181,7 +190,10 @@ namespace Common
     {
         public ItemLevelDS()
         {
-            Tables.Add("ItemLevelMast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "ItemLevelMast", "ItemLevelMastId", "Dt:DateTime", "RefNo");
+            Schema.Table(this, "ItemLevelDet", "ItemLevelDetId", "ItemLevelMastId", "ItMastId", "LocId", "Dt:DateTime", "MinQty:Decimal",
+                "MinRatePer:Decimal", "MaxQty:Decimal", "MaxRatePer:Decimal");
+            Schema.LogMast(this);
         }
     }
 
@@ -301,7 +313,14 @@ namespace Common
     {
         public ProvTrDS()
         {
-            Tables.Add("ProvTrMast");
+            // VcTypeId '#403': the entry is a voucher and BillMast is its fact table
+            Schema.FactTable(this, "ProvTrMast", "ProvTrMastId", "BillMastId", "VcTypeId", "FromDt:DateTime", "ToDt:DateTime", "Dt:DateTime", "BillNo",
+                "NoMastId", "NoEntryType:Int32", "Pfix", "VcNo:Int32", "Sfix", "SecId");
+            Schema.Table(this, "ProvTrDet", "ProvTrDetId", "ProvTrMastId", "BillMastId", "BalsheetAcMastId", "BalsheetAcSubId", "IncomeExpAcMastId",
+                "IncomeExpAcSubId", "Amount:Decimal");
+            Schema.FactTable(this, "BillMast", "BillMastId", "ProvTrMastId", "BillNo", "Pfix", "VcNo:Int32", "Sfix", "Dt:DateTime", "TotDr:Decimal",
+                "TotCr:Decimal", "SecId", "VcTypeId", "VcTypeSubId", "NoMastId", "NoEntryType:Int32");
+            Schema.LogMast(this);
         }
     }
 
@@ -309,7 +328,10 @@ namespace Common
     {
         public StockTrDS()
         {
-            Tables.Add("StockTrMast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "StockTrMast", "StockTrMastId", "Dt:DateTime", "SecId");
+            Schema.Table(this, "StockTrDet", "StockTrDetId", "StockTrMastId", "LocId", "SecId", "AcMastId", "AcHeadId", "AcSubId", "Dr:Decimal",
+                "Cr:Decimal", "Dt:DateTime");
+            Schema.LogMast(this);
         }
     }
 
@@ -365,7 +387,20 @@ namespace Common
     {
         public VoucherDS()
         {
-            Tables.Add("Billmast"); Tables.Add("ItRefMast"); Tables.Add("AcRefdet"); Tables.Add("AcRefMast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Billmast", "BillMastId", "BillNo", "Pfix", "VcNo:Int32", "Sfix", "Dt:DateTime", "Tm", "TotDr:Decimal", "TotCr:Decimal",
+                "RefNo", "AcMastId", "AcHeadId", "AcSubId", "SecId", "VcTypeId", "VcTypeSubId", "NoMastId", "NoEntryType:Int32", "FactTableId",
+                "VoFormType:Int32", "AID", "AP", "UN", "UCID", "UC");
+            Schema.Table(this, "BillExtra", "BillExtraId", "BillMastId", "DayBeginDt:DateTime", "TotInt:Decimal");
+            Schema.FactTable(this, "Voucher", "VoucherId", "BillMastId", "AcMastId", "AcHeadId", "AcSubId", "Dr:Decimal", "Cr:Decimal", "Remark",
+                "CqLeafNo", "VoTrTypeId", "SecId", "Dt:DateTime", "VcTypeId", "VcTypeSubId");
+            Schema.Table(this, "Narration", "NarrationId", "BillMastId", "Narration", "NarrationK");
+            Schema.FactTable(this, "ItRefMast", "ItRefMastId", "BillMastId", "ItMastId", "TrackNo", "Barcode", "Dt:DateTime", "ExpDt:DateTime",
+                "SaleRate:Decimal", "PurchRate:Decimal", "AcMastId", "AcSubId", "VcTypeId");
+            Schema.FactTable(this, "AcRefMast", "AcRefMastId", "RefNo", "BillDt:DateTime", "AcMastId", "AcHeadId", "AcSubId", "BillMastId",
+                "VoucherId", "BillAmt:Decimal");
+            Schema.Table(this, "AcRefDet", "AcRefDetId", "AcRefMastId", "RefType:Int32", "AcMastId", "AcSubId", "BillMastId", "VoucherId",
+                "Dr:Decimal", "Cr:Decimal", "Dt:DateTime");
+            Schema.LogMast(this);
         }
     }
 

@@ -19,6 +19,9 @@ namespace SqlServerStandIn
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
         private static readonly Regex numberGluedToKeyword = new Regex(@"(?<![\w.])(\d+(?:\.\d+)?)(?=(?:where|and|or|order|group|from|then|else|end|when)\b)", Options);
         private static readonly Regex top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", Options);
+        private static readonly Regex spacedComparison = new Regex(@"([<>!])\s+=", Options);
+        private static readonly Regex convert = new Regex(@"\bCONVERT\s*\(", Options);
+        private static readonly Regex crossApply = new Regex(@"\bCROSS\s+APPLY\b", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text.</summary>
         public static string Translate(string sql)
@@ -41,6 +44,9 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, @"\bISNULL\s*\(", "COALESCE(", Options);
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
             code = moveTopToLimit(code);
+            code = spacedComparison.Replace(code, "$1=");
+            code = crossApply.Replace(code, "CROSS JOIN LATERAL");
+            code = convertToCast(code);
             code = numberGluedToKeyword.Replace(code, "$1 ");
             if (rowLock && Regex.IsMatch(code, @"^\s*SELECT\b", Options))
                 code = code.TrimEnd().TrimEnd(';') + " FOR UPDATE";
@@ -64,6 +70,32 @@ namespace SqlServerStandIn
                 }
                 code = code.Substring(0, m.Index) + "SELECT" + m.Groups[1].Value + " " + code.Substring(m.Index + m.Length, end - m.Index - m.Length).TrimEnd()
                        + " LIMIT " + m.Groups[2].Value + code.Substring(end);
+            }
+            return code;
+        }
+
+        /// <summary>CONVERT(type, x) becomes CAST(x AS type); with a style, CAST(tsql_style(x, style) AS type).</summary>
+        private static string convertToCast(string code)
+        {
+            Match m;
+            while ((m = convert.Match(code)).Success)
+            {
+                List<string> args = new List<string>();
+                int depth = 0, start = m.Index + m.Length, end = -1;
+                for (int i = start; i < code.Length && end < 0; i++)
+                {
+                    char c = code[i];
+                    if (c == '(') depth++;
+                    else if (c == ',' && depth == 0) { args.Add(code.Substring(start, i - start).Trim()); start = i + 1; }
+                    else if (c == ')' && depth-- == 0) { args.Add(code.Substring(start, i - start).Trim()); end = i; }
+                }
+                if (end < 0 || args.Count < 2)
+                    break;
+                string type = Regex.Replace(args[0], @"^n?varchar\s*\(\s*max\s*\)$", "text", Options);
+                type = Regex.Replace(type, @"^(?:small)?datetime2?\b", "timestamp", Options);
+                type = Regex.Replace(type, @"^n((?:var)?char)", "$1", Options);
+                string value = args.Count > 2 ? "tsql_style(" + args[1] + ", " + args[2] + ")" : args[1];
+                code = code.Substring(0, m.Index) + "CAST(" + value + " AS " + type + ")" + code.Substring(end + 1);
             }
             return code;
         }
