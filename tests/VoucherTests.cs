@@ -80,6 +80,17 @@ namespace DataAccess.Tests
             return ds;
         }
 
+        /// <summary>A saved voucher loaded for a change, without the blank rows the load gives its empty tables.</summary>
+        internal static VoucherDS Load(string id)
+        {
+            VoucherDS ds = new VoucherDS();
+            new VoucherDB(Login).fillByID(ds, id);
+            foreach (DataTable table in ds.Tables)
+                foreach (DataRow blank in table.Rows.Cast<DataRow>().Where(r => r.IsNull(table.PrimaryKey[0])).ToArray())
+                    blank.Delete();
+            return ds;
+        }
+
         internal static string Save(VoucherDS ds, EntryEnum entry = EntryEnum.Add)
         {
             DataBase dataBase = new DataBase(Login);
@@ -106,6 +117,14 @@ namespace DataAccess.Tests
             string id = TestDb.NewId();
             TestDb.Execute("INSERT INTO LocSec (LocSecId, Name, BrPfix, IsLoc) VALUES ('" + id + "', 'Branch " + id.Substring(0, 4) + "', 'BR', 1)");
             return id;
+        }
+
+        /// <summary>The first column of the rows a query gives, as text.</summary>
+        internal static string[] Column(string sql)
+        {
+            DataBase dataBase = new DataBase(Login);
+            using (IDbConnection cn = dataBase.GetConnection())
+                return dataBase.ExecuteDataset(cn, CommandType.Text, sql).Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray();
         }
 
         internal static string In(params string[] ids)
@@ -283,6 +302,285 @@ namespace DataAccess.Tests
             voucherDB.lockAllTransactions(null, null, loc, "#U2", "second");
 
             Assert.Equal(new[] { "first", "first", "second" }, ids.Select(id => TestDb.Scalar("SELECT UC FROM Billmast WHERE BillMastId = '" + id + "'")));
+        }
+    }
+}
+
+namespace DataAccess.Tests
+{
+    [Collection("db")]
+    public class ProvTranDBTests
+    {
+        private readonly ProvTranDB provTranDB = new ProvTranDB(Books.Login);
+
+        /// <summary>A provision entry: '#401' a provision of a period, '#403' a provision voucher (its BillMast is the fact).</summary>
+        private static ProvTrDS newProvision(string vcType, int vcNo, string balSheetSub, string incomeSub)
+        {
+            ProvTrDS ds = new ProvTrDS();
+            string id = TestDb.NewId(), billId = vcType == "#403" ? TestDb.NewId() : null, tno = TranDB.getTranNo(Books.Login);
+            DataRow mast = ds.Tables["ProvTrMast"].Rows.Add(id, billId, vcType, new DateTime(2090, 4, 1), new DateTime(2091, 3, 31), new DateTime(2091, 3, 31));
+            DataRow fact = mast;
+            if (billId != null)
+            {
+                fact = ds.Tables["BillMast"].Rows.Add(billId, id);
+                fact["Dt"] = new DateTime(2091, 3, 31); fact["VcTypeId"] = "#403"; fact["TNo"] = tno;
+            }
+            fact["NoMastId"] = Books.Series; fact["NoEntryType"] = 1; fact["Pfix"] = "PR/"; fact["VcNo"] = vcNo; fact["Sfix"] = "";
+            fact["LocId"] = "#L1"; fact["SecId"] = "#L1";
+            mast["TNo"] = tno;
+            ds.Tables["ProvTrDet"].Rows.Add(TestDb.NewId(), id, billId, null, balSheetSub, null, incomeSub, 1200m);
+            ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), billId ?? id, billId == null ? "ProvTrMast" : "BillMast");
+            return ds;
+        }
+
+        [Fact]
+        public void ProvisionsAreSavedUnderTheirOwnOrTheVouchersNumberAndLoaded()
+        {
+            string payable = Books.Account(3, "Audit fee payable"), expense = Books.Account(3, "Audit fee");
+            int no = Books.NextNo(), voucherNo = Books.NextNo(), modeNo = Books.NextNo();
+            ProvTrDS period = newProvision("#401", no, payable, expense);
+            Assert.True(provTranDB.post(period, EntryEnum.New));
+            ProvTrDS voucher = newProvision("#403", voucherNo, payable, expense);
+            Assert.True(provTranDB.post(voucher, EntryEnum.New));
+            ProvTrDS proposed = newProvision("#401", modeNo, payable, expense);
+            Assert.True(provTranDB.postEntryMode(proposed, EntryEnum.Insert, 1));
+
+            ProvTrDS loaded = new ProvTrDS();
+            provTranDB.fillByID(loaded, period.Tables["ProvTrMast"].Rows[0]["ProvTrMastId"].ToString());
+            Assert.Equal("PR/" + no, loaded.Tables["ProvTrMast"].Rows[0]["BillNo"]);
+            Assert.Equal(1200m, loaded.Tables["ProvTrDet"].Rows[0]["Amount"]);
+            string billId = voucher.Tables["BillMast"].Rows[0]["BillMastId"].ToString();
+            ProvTrDS byVoucher = new ProvTrDS();
+            provTranDB.fillByID(byVoucher, billId, "BillMastId");
+            Assert.Equal("PR/" + voucherNo, byVoucher.Tables["BillMast"].Rows[0]["BillNo"]);
+            Assert.Equal("#403", byVoucher.Tables["ProvTrMast"].Rows[0]["VcTypeId"]);
+            Assert.Equal(10, Convert.ToInt32(TestDb.Scalar("SELECT R FROM ProvTrMast WHERE BillNo = 'PR/" + modeNo + "'")));
+
+            DALException error = Assert.Throws<DALException>(() => provTranDB.post(newProvision("#401", no, payable, expense), EntryEnum.New));
+            Assert.Equal("Duplicate Number", error.InnerException.Message);
+        }
+
+        [Fact]
+        public void ProvisionsAreListedWithTheirAccountsAndPrinted()
+        {
+            string head = Books.Account(2, "Provisions"), payable = Books.Account(3, "Rent payable", head), expense = Books.Account(3, "Rent", head);
+            ProvTrDS period = newProvision("#401", Books.NextNo(), payable, expense), voucher = newProvision("#403", Books.NextNo(), payable, expense);
+            provTranDB.post(period, EntryEnum.New);
+            provTranDB.post(voucher, EntryEnum.New);
+            string provId = period.Tables["ProvTrMast"].Rows[0]["ProvTrMastId"].ToString(), billId = voucher.Tables["BillMast"].Rows[0]["BillMastId"].ToString();
+            TestDb.Execute("INSERT INTO Narration (NarrationId, BillMastId, Narration) VALUES ('" + TestDb.NewId() + "', '" + billId + "', 'Rent provided');" +
+                "INSERT INTO Voucher (VoucherId, BillMastId, AcMastId, AcHeadId, AcSubId, Dr, Cr, SlNo) VALUES ('" + TestDb.NewId() + "', '" + billId + "', '" + head + "', '" + head + "', '" + expense + "', 1200, 0, 1), " +
+                "('" + TestDb.NewId() + "', '" + billId + "', '" + head + "', '" + head + "', '" + payable + "', 0, 1200, 2);" +
+                "INSERT INTO AcSubK (AcSubKId, AcMastId, NameK, Lang) VALUES ('" + TestDb.NewId() + "', '" + expense + "', 'Baadige', 'KN')");
+
+            Assert.Equal("#403", provTranDB.getentityproperty(billId).Tables[0].Rows[0]["VcTypeId"]);
+            Assert.Equal(provId, provTranDB.getByCondi("ProvTrMast.ProvTrMastId = '" + provId + "'", "#401").Tables[0].Rows[0]["ProvTrMastId"]);
+            Assert.Equal("Rent provided", provTranDB.getByCondi("BillMast.BillMastId = '" + billId + "'", "#403").Tables[0].Rows[0]["Narration"]);
+            Assert.Equal(expense, provTranDB.getByCondi("ProvTrDet.ProvTrMastId = '" + provId + "'").Tables[0].Rows[0]["IncomeExpAcSubId"]);
+            Assert.Equal(new DateTime(2091, 3, 31), provTranDB.getProvisionMastList("ProvTrMast.ProvTrMastId = '" + provId + "'").Tables[0].Rows[0]["ToDt"]);
+            Assert.Equal(new[] { "Rent payable", "Rent" }, provTranDB.getSubNoValuelistByProvTrMastId(provId).Tables[0].Rows.Cast<DataRow>().Select(r => r["Name"].ToString()));
+
+            DataTable print = provTranDB.getProvisionPrintData(billId, null).Tables[0];
+            Assert.Equal(new[] { "Rent", "Rent payable" }, print.Rows.Cast<DataRow>().OrderBy(r => r["Cr"]).Select(r => r["Name"].ToString()));
+            Assert.Equal("Baadige", print.Rows.Cast<DataRow>().Single(r => r["AcSubId"].ToString() == expense)["NameK"]);
+        }
+    }
+}
+
+namespace DataAccess.Tests
+{
+    [Collection("db")]
+    public class BillSetDBTests
+    {
+        private readonly BillSetDB billSetDB = new BillSetDB(Books.Login);
+
+        private static DataRow add(DataTable table, params object[] namesAndValues)
+        {
+            DataRow row = table.NewRow();
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+                row[(string)namesAndValues[i]] = namesAndValues[i + 1] ?? DBNull.Value;
+            table.Rows.Add(row);
+            return row;
+        }
+
+        /// <summary>A bill type under the group parent: its node, settings, two tax rates, two terms and a field.</summary>
+        internal static BillSetDS NewBillType(string name, string parent, string sales, string party)
+        {
+            BillSetDS ds = new BillSetDS();
+            string id = TestDb.NewId();
+            add(ds.Tables["Allmast"], "AllMastId", id, "AllParentId", parent, "EntityId", "#BILLTYPE", "Name", name, "Pfix", "SB", "SecId", "#L1", "Type", 2, "LocId", "#L1", "mid", "#MBT");
+            add(ds.Tables["BillTypeSet"], "BillTypeSetId", TestDb.NewId(), "AllMastId", id, "TradeHeadTypeId", "#SALE", "AcMastId", party, "AcHeadId", party,
+                "IsFixedParty", 1, "RoundOffType", 2, "IsLineNar", 1, "PriceListId", "#PL1", "GwnPriceLstId", "#PL2", "TradeId", sales, "Amount", 15m,
+                "OverRide", 1, "LockAfterPrint", 1, "IsValidLicenece", 1, "RepName", "Invoice", "MethodName", "printBill");
+            add(ds.Tables["Tradeconfig"], "TradeconfigId", TestDb.NewId(), "AllMastId", id, "TaxRate", 5m, "VatHead", "#VAT5", "VatHeadId", "#VAT5", "TradeHeadId", sales, "TradeSubId", party);
+            add(ds.Tables["Tradeconfig"], "TradeconfigId", TestDb.NewId(), "AllMastId", id, "TaxRate", 12m, "VatHead", "#VAT12", "VatHeadId", "#VAT12", "TradeHeadId", sales);
+            add(ds.Tables["TermMast"], "TermMastId", TestDb.NewId(), "AllMastId", id, "Percentage", 2m, "TermTypeId", "#DISC", "AcMastId", sales, "AcSubId", party, "SlNo", 2);
+            add(ds.Tables["TermMast"], "TermMastId", TestDb.NewId(), "AllMastId", id, "Amount", 40m, "TermTypeId", "#FREIGHT", "AcMastId", sales, "SlNo", 1);
+            add(ds.Tables["Billmeta"], "BillmetaId", TestDb.NewId(), "AllMastId", id, "FieldName", "VehicleNo");
+            add(ds.Tables["LogMast"], "LogMastId", TestDb.NewId(), "FactTableId", id, "FactTblName", "AllMast");
+            return ds;
+        }
+
+        private static string group(string parent)
+        {
+            string id = TestDb.NewId();
+            TestDb.Execute("INSERT INTO AllMast (AllMastId, AllParentId, EntityId, Name, Type) VALUES ('" + id + "', " + (parent == null ? "NULL" : "'" + parent + "'") + ", '#BILLTYPE', 'Group " + id + "', 1)");
+            return id;
+        }
+
+        [Fact]
+        public void ABillTypeIsSavedWithItsAncestorsMovedAndRefusedUnderATakenName()
+        {
+            string root = group(null), sales = group(root), party = Books.Account(3, "Walk-in");
+            string name = "Sales " + TestDb.NewId();
+            BillSetDS ds = NewBillType(name, sales, Books.Account(2, "Sales"), party);
+            string id = ds.Tables["Allmast"].Rows[0]["AllMastId"].ToString();
+            Assert.True(billSetDB.post(ds, EntryEnum.New));
+            Func<string> ancestors = () => string.Join(",", Books.Column("SELECT AllParentId FROM AllList WHERE R = 0 AND AllMastId = '" + id + "' ORDER BY SlNo"));
+            Assert.Equal(sales + "," + root, ancestors());
+
+            BillSetDS loaded = new BillSetDS();
+            billSetDB.fillByID(loaded, id);
+            Assert.Equal(name, loaded.Tables["Allmast"].Rows[0]["Name"]);
+            Assert.Equal(2, loaded.Tables["Tradeconfig"].Rows.Count);
+            Assert.Equal(name, loaded.Tables["LogMast"].Rows[0]["LogDesc"]);
+            loaded.Tables["Allmast"].Rows[0]["AllParentId"] = root;
+            loaded.Tables["Allmast"].Rows[0]["Name"] = name + " moved";
+            Assert.True(billSetDB.post(loaded, EntryEnum.Modify));
+            Assert.Equal(root, ancestors());
+            Assert.Equal(name + " moved", TestDb.Scalar("SELECT Name FROM AllMast WHERE AllMastId = '" + id + "'"));
+
+            Exception error = Assert.Throws<Exception>(() => billSetDB.post(NewBillType(name + " moved", sales, null, party), EntryEnum.New));
+            Assert.Equal("DUPLICATE NAME", error.Message);
+        }
+    
+        private string saved(out string sales, out string party)
+        {
+            sales = Books.Account(2, "Sales");
+            party = Books.Account(3, "Walk-in");
+            BillSetDS ds = NewBillType("Sales " + TestDb.NewId(), group(null), sales, party);
+            billSetDB.post(ds, EntryEnum.New);
+            return ds.Tables["Allmast"].Rows[0]["AllMastId"].ToString();
+        }
+
+        [Fact]
+        public void ABillTypeGivesItsSettingsAndThePrintLayoutOfTheLocation()
+        {
+            string sales, party, id = saved(out sales, out party);
+            TestDb.Execute("INSERT INTO BillRepXLayout (BillRepXLayoutId, AllMastId, RepLocId, RepXLayoutId) VALUES ('" + TestDb.NewId() + "', '" + id + "', '#ALL', '#LAYOUTALL'), " +
+                "('" + TestDb.NewId() + "', '" + id + "', '#L1', '#LAYOUTL1')");
+
+            Assert.Equal("#LAYOUTL1", billSetDB.getById(id).Tables[0].Rows[0]["RepXLayoutId"]);
+            Assert.Equal("#L1", billSetDB.getBillFeaturesByID(id).Tables[0].Rows[0]["SecId"]);
+            Assert.Equal(party, billSetDB.getBillSetProperties(id).Tables[0].Rows[0]["AcMastId"]);
+            Assert.Equal("#BILLTYPE", billSetDB.getentityproperty(id).Tables[0].Rows[0]["EntityId"]);
+            Assert.Equal(15m, billSetDB.getMTTypeProperty(id).Tables[0].Rows[0]["amount"]);
+            DataSet print = new DataSet();
+            billSetDB.fillDSByID(id, print, "Print");
+            Assert.Equal("printBill", print.Tables["Print"].Rows[0]["MethodName"]);
+
+            string setId = TestDb.Scalar("SELECT BillTypeSetId FROM BillTypeSet WHERE AllMastId = '" + id + "'").ToString();
+            billSetDB.updateLocalDevLayout(setId, "A5 bill");
+            Assert.Equal("A5 bill", billSetDB.getById(id).Tables[0].Rows[0]["RepName"]);
+            Assert.Equal(1, Convert.ToInt32(billSetDB.getById(id).Tables[0].Rows[0]["LayoutType"]));
+        }
+
+        [Fact]
+        public void ABillTypeGivesItsAccountsTaxHeadsAndTerms()
+        {
+            string sales, party, id = saved(out sales, out party);
+
+            Assert.Equal("#SALE", billSetDB.getTradeHeadTypeByBilltype(id));
+            Assert.Equal(party, billSetDB.getAcmastIdByBilltype(id));
+            Assert.Equal(1, Convert.ToInt32(billSetDB.getPartyAccountByBilltype(id).Tables[0].Rows[0]["IsFixedParty"]));
+            Assert.Equal(sales, billSetDB.getBillTypeAcmastId(id));
+            Assert.Equal(string.Empty, billSetDB.getBillTypeAcmastId(TestDb.NewId()));
+            Assert.Equal("#VAT5", billSetDB.getVatHeadId(5, id));
+            BillItem item = billSetDB.getTradeConfigItAcmastId(id, 12);
+            Assert.Equal(new[] { sales, "", "#VAT12" }, new[] { item.acmastID, item.acsubID, item.vatAcmastID });
+            Assert.Equal(string.Empty, billSetDB.getTradeConfigItAcmastId(id, 18).acmastID);
+            Assert.Equal(new[] { party }, billSetDB.getTradeConfigSubNoListByAllMastId(id).Tables[0].Rows.Cast<DataRow>().Select(r => r["AcSubId"].ToString()));
+
+            Assert.Equal(new[] { "#FREIGHT", "#DISC" }, billSetDB.getTermConfigByAllmastId(id).Tables[0].Rows.Cast<DataRow>().Select(r => r["TermTypeId"].ToString()));
+            Assert.Equal("Walk-in", billSetDB.getSubNoValuelistAllMastId(id).Tables[0].Rows[0]["Name"]);
+        }
+
+        [Fact]
+        public void ABillTypeGivesItsFlagsAndOptions()
+        {
+            string sales, party, id = saved(out sales, out party), other = TestDb.NewId();
+            TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name, SaveType) VALUES ('" + id + "', 'Sales', 2), ('" + other + "', 'Other', NULL)");
+
+            Assert.Equal(2m, billSetDB.getRoundOfftype(id));
+            Assert.Equal(1, billSetDB.getLineNarYN(id));
+            Assert.Equal("#PL2", billSetDB.getPriceIdList(id).Tables[0].Rows[0]["GwnPriceLstId"]);
+            Assert.Equal("VehicleNo", billSetDB.getFieldConfigartion(id).Tables[0].Rows[0]["FieldName"]);
+            Assert.Equal(1, billSetDB.getOverride(id));
+            Assert.Equal("SB", billSetDB.getVcPfix(id));
+            Assert.True(billSetDB.isLockAfterPrint(id));
+            Assert.Equal(new[] { 2, 0 }, new[] { billSetDB.getSaveType(id), billSetDB.getSaveType(other) });
+            Assert.Equal(TestDb.Scalar("SELECT COUNT(*) FROM BillTypeSet"), billSetDB.getTotBillTypeSetRecs());
+            Assert.Equal(1, billSetDB.getLicenceValidationRequired(id, null));
+            using (IDbConnection cn = new DataBase(Books.Login).GetConnection())
+                Assert.Equal(0, billSetDB.getLicenceValidationRequired(other, cn));
+        }
+    }
+}
+
+namespace DataAccess.Tests
+{
+    [Collection("db")]
+    public class CancelRuleDBTests
+    {
+        private readonly CancelRuleDB cancelRuleDB = new CancelRuleDB(Books.Login);
+
+        private static string voucherType()
+        {
+            string vt = TestDb.NewId();
+            TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name) VALUES ('" + vt + "', 'Receipt');" +
+                "INSERT INTO MenuItem (MenuItemId, MenuName, FormId) VALUES ('#MJV', 'Journal', 'frmJournal') ON CONFLICT DO NOTHING;" +
+                "INSERT INTO AllMast (AllMastId, Name, Type) VALUES ('#WRONGPARTY', 'Wrong party', 2) ON CONFLICT DO NOTHING");
+            return vt;
+        }
+
+        [Fact]
+        public void ACancelledVoucherReopensTheAccountItClosedAndIsListedWithItsReason()
+        {
+            string vt = voucherType(), cash = Books.Account(2, "Cash"), loan = Books.Account(3, "Loan 7");
+            string id = Books.Save(Books.NewVoucher("#L1", new DateTime(2090, 11, 2), Books.NextNo(), vt, new object[] { cash, null, 900m, 0m }, new object[] { loan, null, 0m, 900m }));
+            TestDb.Execute("UPDATE AcMast SET BillMastId = '" + id + "', IsClosed = 1 WHERE AcMastId = '" + loan + "'");
+            VoucherDS ds = Books.Load(id);
+            ds.Tables["Billmast"].Rows[0]["T"] = 3;
+
+            Assert.True(cancelRuleDB.post(ds, "Billmast", "BillMastId", "INSERT INTO CancelRule (CancelRuleId, FactId, ReasonId, Reason) VALUES ('" + TestDb.NewId() + "', '" + id + "', '#WRONGPARTY', 'Posted to the wrong loan')"));
+
+            Assert.Equal(3, Convert.ToInt32(TestDb.Scalar("SELECT T FROM Billmast WHERE BillMastId = '" + id + "'")));
+            Assert.Equal("0|", string.Join("|", Books.Column("SELECT IsClosed || '|' || coalesce(BillMastId, '') FROM AcMast WHERE AcMastId = '" + loan + "'")));
+            DataRow cancelled = cancelRuleDB.getCancelTranMastlst("CanceledBillMast.BillMastId = '" + id + "'").Tables[0].Rows[0];
+            Assert.Equal(new[] { "Receipt", "Journal", "900.00" }, new[] { cancelled["VcTypeSubName"], cancelled["MenuName"], cancelled["TotCr"] }.Select(v => v.ToString()));
+            DataRow reason = cancelRuleDB.getByFactID(id).Tables[0].Rows[0];
+            Assert.Equal(new[] { "Wrong party", "Posted to the wrong loan" }, new[] { reason["CancelRuleName"], reason["Reason"] });
+            Assert.Empty(cancelRuleDB.getCancelTranMastlst("CanceledBillMast.BillMastId = '" + TestDb.NewId() + "'").Tables[0].Rows);
+        }
+
+        [Fact]
+        public void ADeletedVoucherIsListedWithWhoDeletedItAndWhy()
+        {
+            string vt = voucherType(), cash = Books.Account(2, "Cash"), sub = Books.Account(3, "Gopal");
+            TestDb.Execute("INSERT INTO AppUser (AppUserId, AppUserName, FullName) VALUES ('#ADMIN', 'admin', 'Administrator') ON CONFLICT (AppUserId) DO UPDATE SET FullName = 'Administrator'");
+            VoucherDS ds = Books.NewVoucher("#L1", new DateTime(2090, 11, 3), Books.NextNo(), vt, new object[] { cash, null, 60m, 0m }, new object[] { cash, sub, 0m, 60m });
+            ds.Tables["Billmast"].Rows[0]["AcSubId"] = sub;
+            string id = Books.Save(ds);
+            VoucherDS loaded = Books.Load(id);
+            loaded.Tables["Billmast"].Rows[0]["R"] = 2;
+            Books.Save(loaded, EntryEnum.Delete);
+
+            Assert.True(cancelRuleDB.postDeleteReason("INSERT INTO CancelRule (CancelRuleId, FactId, Reason) VALUES ('" + TestDb.NewId() + "', '" + id + "', 'Entered twice')"));
+
+            DataRow deleted = cancelRuleDB.getDeletedTranMastlst("DeletedBillMast.BillMastId = '" + id + "'").Tables[0].Rows[0];
+            Assert.Equal(new[] { "admin", "Administrator", "Gopal", "Receipt" }, new[] { deleted["DelAppUserName"], deleted["DelFullName"], deleted["Name"], deleted["VcTypeSubName"] });
+            Assert.Equal("Entered twice", cancelRuleDB.getByFactID(id).Tables[0].Rows[0]["Reason"]);
+            Assert.Contains(sub, (string)TestDb.Scalar("SELECT xmlDs FROM BackLog WHERE LogFlag = 1 AND FactId = '" + id + "'"));
         }
     }
 }
