@@ -3,6 +3,7 @@ SET check_function_bodies = off;
 -- StockDB, StockTrDB, ITStockDB, ItBatchDB, ItemLevelDB, ItemClassDB, InvDALHelperDB and ConsItemDALHelperDB.
 -- Amounts numeric(18,2), quantities numeric(18,3), rates numeric(18,4); flags that the code reads with (int) are integer.
 -- The Trig_*/…Sum names are the product's stock summaries: here they are views over the detail rows they sum.
+-- An item counts in pieces (StockCount 'P') unless its pipe product says otherwise.
 
 -- ===================================================================== vouchers and bills
 -- a voucher or bill: the head row (numbered from its series NoMastId, by hand when NoEntryType <> 0)
@@ -273,7 +274,7 @@ CREATE VIEW ItAll AS
 SELECT i.ItMastId, i.ItName, i.ItNameK, i.CitCode, i.ItParentId, g.ItName AS ItGrpName, i.Type, i.PName, i.ItAliasName,
        i.SaleRate, i.PurchRate, i.UnitId, u.UnitName, i.BasicUnitId, bu.UnitName AS BasicUnitName, i.ConvQty, i.StockUnitId,
        i.HasItSub, i.HasMultiUnit, i.IsBatch, i.ItVatGrpId, i.TaxActId, i.PriceListId, i.SDID,
-       p.StockCount, p.Mcolumn, p.Tcolumn,
+       coalesce(p.StockCount, 'P') AS StockCount, p.Mcolumn, p.Tcolumn,
        i.PipeMtr, i.PipeKg, i.PipeKg * 0.001 AS PipeTon, CASE WHEN i.PipeMtr <> 0 THEN i.PipeKg * 0.001 / i.PipeMtr ELSE 0 END AS PipeTonPerMtr,
        i.PipeProductId, i.PipeDimId, i.PipeSizeId, i.PipeGaugeId, i.MakeMastId,
        p.ParentId AS PipeProductParentId, d.ParentId AS PipeDimParentId, s.ParentId AS PipeSizeParentId,
@@ -363,10 +364,10 @@ RETURNS numeric LANGUAGE sql STABLE AS $$
            AND (coalesce(pLocId, '') IN ('', '#ALL') OR m.LocId = pLocId)
          ORDER BY m.Dt DESC, m.EDT DESC NULLS LAST LIMIT 1)
     ELSE LastPurchaseRate(pItMastId, pDt, pLocId, pSecId) END $$;
--- landed cost: the stock value posted (Dr, charges included) per unit of the latest purchase into the batches
+-- landed cost: the stock value posted (Dr, charges included) per unit of the latest purchase (a movement in with a value)
 CREATE FUNCTION LandedItemRate(pItMastId text, pDt timestamp, pLocId text, pSecId text) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT round(d.Dr / d.PurchQty, 4) FROM ItRefDet d
-    WHERE d.ItMastId = pItMastId AND d.R = 0 AND d.T = 0 AND d.PurchQty > 0 AND d.Dt <= pDt
+    WHERE d.ItMastId = pItMastId AND d.R = 0 AND d.T = 0 AND d.PurchQty > 0 AND d.Dr > 0 AND d.Dt <= pDt
       AND (coalesce(pLocId, '') IN ('', '#ALL') OR d.LocId = pLocId)
       AND (coalesce(pSecId, '') IN ('', '#ALL') OR d.SecId = pSecId)
     ORDER BY d.Dt DESC, d.EDT DESC NULLS LAST LIMIT 1 $$;
@@ -378,7 +379,7 @@ CREATE FUNCTION PriceListRate(pItMastId text, pPriceListId text, pDt timestamp) 
 -- the actual (weighted average) cost of an item up to a date at a location: stock value bought over quantity bought
 CREATE FUNCTION RateByItMastid(pItMastId text, pDt timestamp, pLocId text, OUT Rate double precision) LANGUAGE sql STABLE AS $$
     SELECT coalesce(round(sum(d.Dr) / nullif(sum(d.PurchQty), 0), 4), 0)::double precision FROM ItRefDet d
-    WHERE d.ItMastId = pItMastId AND d.R = 0 AND d.T = 0 AND d.PurchQty > 0 AND d.Dt <= pDt
+    WHERE d.ItMastId = pItMastId AND d.R = 0 AND d.T = 0 AND d.PurchQty > 0 AND d.Dr > 0 AND d.Dt <= pDt
       AND (coalesce(pLocId, '') IN ('', '#ALL') OR d.LocId = pLocId) $$;
 
 -- ===================================================================== shared with issue 7 (accounts): the minimal forms these jobs read

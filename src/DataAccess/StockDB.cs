@@ -26,7 +26,7 @@ namespace DataAccess
         public DataSet GetAccountedQty(string strCondi, string strFieldlist, string strGroupBy, string strOrderBy, string dtAsOn)
         {
             DataBase db = new DataBase(_loginModel);
-            string qry = "SELECT ItAll.ITMASTID,itAll.ItparentID,itAll.ItGrpName,itAll.stockCount,itall.PipeMtr," + strFieldlist + " , sum( PurchQty- SalesQty) as BalQty , sum(MPurchQty-MSalesQty) as BalMQty , sum(TPurchQty-TSalesQty)* 0.001 as BalTQty  from ItAll  " + Common.Settings.dbNoLockString + "  LEFT JOIN BILLSUM  " + Common.Settings.dbNoLockString + "  ON ITALL.ITMASTID = BILLSUM.ITMASTID  where " + strCondi + " AND ItAll.R=0 and ItAll.T=0 and ItAll.type=2  GROUP BY ItAll.ITMASTID,itAll.ItparentID,itAll.ItGrpName,itAll.stockCount,itall.PipeMtr," + strGroupBy + " ORDER BY " + strOrderBy;
+            string qry = "SELECT ItAll.ITMASTID,itAll.ItparentID,itAll.ItGrpName,itAll.stockCount,itall.PipeMtr," + strFieldlist + " , sum( PurchQty- SalesQty) as BalQty , sum(MPurchQty-MSalesQty) as BalMQty , sum(TPurchQty-TSalesQty)* 0.001 as BalTQty  from ItAll  " + Common.Settings.dbNoLockString + "  LEFT JOIN BILLSUM  " + Common.Settings.dbNoLockString + "  ON ITALL.ITMASTID = BILLSUM.ITMASTID AND BILLSUM.DT <= '" + SqlValue(dtAsOn) + "' where " + strCondi + " AND ItAll.R=0 and ItAll.T=0 and ItAll.type=2  GROUP BY ItAll.ITMASTID,itAll.ItparentID,itAll.ItGrpName,itAll.stockCount,itall.PipeMtr," + strGroupBy + " ORDER BY " + strOrderBy;
             DataSet myDataset;
             using (IDbConnection myCon = db.GetConnection())
             {
@@ -89,7 +89,7 @@ namespace DataAccess
         public DataSet GetAccountedQtyLocWise(string strCondi, string strOrderBy, string dtAsOn)
         {
             DataBase db = new DataBase(_loginModel);
-            string qry = " SELECT ItAll.*,billsum.locid,billsum.BalQty,billsum.BalMQty,billsum.BalTQty from itall  " + Common.Settings.dbNoLockString + " inner join (SELECT ItAll.ITMASTID ,billsum.locid, sum( PurchQty- SalesQty) as BalQty  ,sum(MPurchQty-MSalesQty) as BalMQty , sum(TPurchQty-TSalesQty)*0.001 as BalTQty  from ItAll " + Common.Settings.dbNoLockString + "  LEFT JOIN BILLSUM  " + Common.Settings.dbNoLockString + " ON ITALL.ITMASTID = BILLSUM.ITMASTID  where " + strCondi + " AND ItAll.R=0 and ItAll.T=0 and ItAll.type=2 AND BillSum.t=0 and billsum.dt<= '" + SqlValue(dtAsOn) + "' GROUP BY billsum.locid ,ItAll.ITMASTID  HAVING (ItAll.StockCount <> 'T' AND sum( PurchQty- SalesQty) <> 0) OR (ItAll.StockCount = 'T' AND  sum(TPurchQty-TSalesQty)* 0.001 <> 0)) AS Billsum  on itall.itmastid = billsum.itmastid ORDER BY " + strOrderBy;
+            string qry = " SELECT ItAll.*,billsum.locid,billsum.BalQty,billsum.BalMQty,billsum.BalTQty from itall  " + Common.Settings.dbNoLockString + " inner join (SELECT ItAll.ITMASTID ,billsum.locid, sum( PurchQty- SalesQty) as BalQty  ,sum(MPurchQty-MSalesQty) as BalMQty , sum(TPurchQty-TSalesQty)*0.001 as BalTQty  from ItAll " + Common.Settings.dbNoLockString + "  LEFT JOIN BILLSUM  " + Common.Settings.dbNoLockString + " ON ITALL.ITMASTID = BILLSUM.ITMASTID  where " + strCondi + " AND ItAll.R=0 and ItAll.T=0 and ItAll.type=2 AND BillSum.t=0 and billsum.dt<= '" + SqlValue(dtAsOn) + "' GROUP BY billsum.locid ,ItAll.ITMASTID,ItAll.StockCount  HAVING (ItAll.StockCount <> 'T' AND sum( PurchQty- SalesQty) <> 0) OR (ItAll.StockCount = 'T' AND  sum(TPurchQty-TSalesQty)* 0.001 <> 0)) AS Billsum  on itall.itmastid = billsum.itmastid ORDER BY " + strOrderBy;
             DataSet myDataset;
             using (IDbConnection myCon = db.GetConnection())
             {
@@ -343,7 +343,7 @@ namespace DataAccess
                 foreach (DataRow r in ds.Tables[0].Rows)
                 {
                     str = "LocId = '" + SqlValue(r["locid"].ToString()) + "' And Itmastid = '" + SqlValue(r["itmastId"].ToString()) + "'";
-                    string qry = "SELECT sum(stockqty) from goodstracksum  " + Common.Settings.dbNoLockString + " where " + str + "group by locid,secid, ITMASTID ";
+                    string qry = "SELECT sum(stockqty) from goodstracksum  " + Common.Settings.dbNoLockString + " where " + str + "group by locid, ITMASTID ";
                     val = db.ExecuteScalar(connection, CommandType.Text, qry);
                     r[strFieldName] = (val == null) ? 0.0 : val;
                 }
@@ -503,7 +503,7 @@ namespace DataAccess
         public DataSet GetPhisicalStockLocWise(string strCondi, string strFieldlist, string strGroupBy, string strOrderBy, string dtAsOn)
         {
             DataBase db = new DataBase(_loginModel);
-            string qry = "SELECT itall.* ," + strFieldlist + " ,tranloc.tranlocname as Location ,SUMQTY.*  FROM (SELECT ItRefSum.LOCID,  ItRefSum.ITMASTID, SUM(BalQty) as BalQty , SUM(BalMqty)  as BalMQty , SUM(BalTqty)*0.001 as BalTQty  FROM ITALL  " + Common.Settings.dbNoLockString + " LEFT JOIN ItRefSum " + Common.Settings.dbNoLockString + "   ON ITALL.ITMASTID = ItRefSum.ITMASTID   where " + strCondi + " AND ItAll.R=0 and ItAll.T=0 and ItAll.type=2 AND ItRefSum.t=0 and  ItRefSum.dt<= '" + SqlValue(dtAsOn) + "' GROUP BY   ItRefSum.itmastid,ItRefSum.LOCID  HAVING sum( balqty) <> 0 OR (ItAll.StockCount = 'T' AND  sum(baltqty)*0.001 <> 0)) AS SUMQTY  LEFT JOIN ITALL  " + Common.Settings.dbNoLockString + " ON ITALL.ITMASTID = SUMQTY.ITMASTID left join  Tranloc  " + Common.Settings.dbNoLockString + " on SUMQTY.locid = tranLoc.tranlocid ORDER BY " + strOrderBy;
+            string qry = "SELECT itall.* ," + strFieldlist + " ,tranloc.tranlocname as Location ,SUMQTY.*  FROM (SELECT ItRefSum.LOCID,  ItRefSum.ITMASTID, SUM(BalQty) as BalQty , SUM(BalMqty)  as BalMQty , SUM(BalTqty)*0.001 as BalTQty  FROM ITALL  " + Common.Settings.dbNoLockString + " LEFT JOIN ItRefSum " + Common.Settings.dbNoLockString + "   ON ITALL.ITMASTID = ItRefSum.ITMASTID   where " + strCondi + " AND ItAll.R=0 and ItAll.T=0 and ItAll.type=2 AND ItRefSum.t=0 and  ItRefSum.dt<= '" + SqlValue(dtAsOn) + "' GROUP BY   ItRefSum.itmastid,ItRefSum.LOCID,ItAll.StockCount  HAVING sum( balqty) <> 0 OR (ItAll.StockCount = 'T' AND  sum(baltqty)*0.001 <> 0)) AS SUMQTY  LEFT JOIN ITALL  " + Common.Settings.dbNoLockString + " ON ITALL.ITMASTID = SUMQTY.ITMASTID left join  Tranloc  " + Common.Settings.dbNoLockString + " on SUMQTY.locid = tranLoc.tranlocid ORDER BY " + strOrderBy;
             DataSet myDataset;
             using (IDbConnection myCon = db.GetConnection())
             {
