@@ -321,10 +321,10 @@ SELECT LocId, ItMastId,
        sum(PurchQty - SalesQty) AS BalQty, sum(MPurchQty - MSalesQty) AS BalMqty, sum(TPurchQty - TSalesQty) AS BalTqty
 FROM ItRefDet WHERE R = 0 AND T = 0 AND WorkId = '#T'
 GROUP BY LocId, ItMastId;
--- the current physical balance of each batch at a location and section
+-- the current physical balance of each batch at a location and section (own stock: not what is at a job worker)
 CREATE VIEW Trig_CurItem AS
 SELECT ItRefMastId, ItMastId, LocId, SecId, sum(PhyPurchQty - PhySalesQty) AS PhyBalQty
-FROM ItRefDet WHERE R = 0 AND T = 0
+FROM ItRefDet WHERE R = 0 AND T = 0 AND WorkId = '#T'
 GROUP BY ItRefMastId, ItMastId, LocId, SecId;
 -- the day's movements of an item (accounting and physical) per location, section, rack and stock book
 CREATE VIEW Trig_DayItem AS

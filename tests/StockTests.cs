@@ -247,3 +247,98 @@ namespace DataAccess.Tests
         }
     }
 }
+
+namespace DataAccess.Tests
+{
+    [Collection("db")]
+    public class StockTrDBTests
+    {
+        private readonly StockTrDB stockTrDB = new StockTrDB(Books.Login);
+
+        [Fact]
+        public void AStockValueEntryIsSavedTouchesTheYearsSumsAndValuesTheStock()
+        {
+            string loc = Books.Location(), stock = Books.Account(2, "Closing stock"), sub = Books.Account(3, "Stores", stock), id = TestDb.NewId();
+            TestDb.Execute("INSERT INTO Trig_CurAc (Trig_CurAcId, LocId, YearStartYr) VALUES ('" + TestDb.NewId() + "', '" + loc + "', 2090), ('" + TestDb.NewId() + "', '" + loc + "', 2089)");
+            StockTrDS ds = new StockTrDS();
+            DataRow mast = ds.Tables["StockTrMast"].Rows.Add(id, new DateTime(2090, 9, 30), loc);
+            mast["LocId"] = loc; mast["mid"] = "#MSTOCK"; mast["TNo"] = TranDB.getTranNo(Books.Login);
+            ds.Tables["StockTrDet"].Rows.Add(TestDb.NewId(), id, loc, loc, stock, stock, sub, 4500m, 0m, new DateTime(2090, 9, 30));
+            ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), id, "StockTrMast");
+
+            Assert.True(stockTrDB.post(ds, EntryEnum.Insert));
+
+            Assert.Equal("1|0", string.Join("|", Books.Column("SELECT count(LastEdt) FROM Trig_CurAc WHERE LocId = '" + loc + "' GROUP BY YearStartYr ORDER BY YearStartYr DESC")));
+            StockTrDS loaded = new StockTrDS();
+            stockTrDB.fillByID(loaded, id);
+            Assert.Equal(4500m, loaded.Tables["StockTrDet"].Rows[0]["Dr"]);
+            Assert.EndsWith("-" + loc, loaded.Tables["LogMast"].Rows[0]["LogDesc"].ToString());
+            Assert.Equal(new DateTime(2090, 9, 30), stockTrDB.getStockTranList("StockTrMast.LocId = '" + loc + "'", 0).Tables[0].Rows[0]["Date"]);
+            Assert.Equal("#MSTOCK", stockTrDB.getentityproperty(id).Tables[0].Rows[0]["mid"]);
+            Assert.Equal("Stores", stockTrDB.getSubNoValuelistByStockTrMastId(id).Tables[0].Rows[0]["Name"]);
+            Assert.Equal(4500m, new StockDB(Books.Login).manualStockValue("acmastid = '" + stock + "'", "2090-12-31").Tables[0].Rows[0]["amount"]);
+        }
+    }
+
+    [Collection("db")]
+    public class ITStockDBTests
+    {
+        private readonly ITStockDB itStockDB = new ITStockDB(Books.Login);
+
+        [Fact]
+        public void ItemStockIsReadFromTheCurrentAndDailySums()
+        {
+            StockScene s = new StockScene();
+            string bolt = "ItMastId = '" + s.Bolt + "'";
+            TestDb.Execute("INSERT INTO ItMastLoc (ItMastLocId, ItMastId, PgLocId, PgNo) VALUES ('" + TestDb.NewId() + "', '" + s.Bolt + "', '" + s.Loc + "', 'P-12')");
+
+            Assert.Equal(14m, itStockDB.getCurrentItStock(bolt + " AND LocId = '" + s.Loc + "'"));
+            Assert.Equal(decimal.Zero, itStockDB.getCurrentItStock("ItMastId = '" + TestDb.NewId() + "'"));
+            DataRow locWise = itStockDB.getCurrentItStockLocWise("Trig_CurItem." + bolt).Tables[0].Rows[0];
+            Assert.Equal(new[] { "14.000", "Branch " + s.Loc.Substring(0, 4) }, new[] { locWise["PhyBalQty"], locWise["LocName"] }.Select(v => v.ToString()));
+            Assert.Equal(17m, itStockDB.getItStock(bolt));
+            Assert.Equal(new[] { 20m, 20m }, new[] { itStockDB.getItAcStock(bolt + " AND Dt <= '2090-05-15'"), itStockDB.getItPhStock(bolt + " AND Dt <= '2090-05-15'") });
+            Assert.Equal(new[] { 7m, 7m }, new[] { itStockDB.getItAcStockWithBatch("ItRefMastId = '" + s.T1 + "'"), itStockDB.getItPhStockWithBatch("ItRefMastId = '" + s.T1 + "'") });
+            Assert.Equal("P-12", itStockDB.getPgNoByItMastLocId(s.Bolt, s.Loc));
+            Assert.Equal(string.Empty, itStockDB.getPgNoByItMastLocId(s.Pipe, s.Loc));
+            Assert.Single(itStockDB.getDataByItMastLocId(s.Bolt, s.Loc).Tables[0].Rows);
+        }
+    }
+
+    [Collection("db")]
+    public class ItBatchDBTests
+    {
+        private readonly ItBatchDB itBatchDB = new ItBatchDB(Books.Login);
+
+        [Fact]
+        public void BatchesOfAnItemAreListedAndFoundByNumber()
+        {
+            string item = TestDb.NewId(), first = TestDb.NewId(), second = TestDb.NewId(), batchNo = "B-" + first.Substring(0, 8);
+            TestDb.Execute("INSERT INTO ItSub (ItSubId, ItMastId, BatchNo, ExpDt, TNo) VALUES ('" + first + "', '" + item + "', '" + batchNo + "', '2091-01-31', 'A1'), " +
+                "('" + second + "', '" + item + "', 'B-" + second.Substring(0, 8) + "', '2091-06-30', 'A2')");
+
+            Assert.Contains(first, itBatchDB.getItBacthList().Tables[0].Rows.Cast<DataRow>().Select(r => r["ItSubId"].ToString()));
+            Assert.Equal(new[] { second, first }, itBatchDB.getItBacthListByCondi("ItSub.ItMastId = '" + item + "'").Tables[0].Rows.Cast<DataRow>().Select(r => r["ItSubId"].ToString()));
+            Assert.Contains(batchNo, itBatchDB.getItBatchNoList().Tables[0].Rows.Cast<DataRow>().Select(r => r["BatchNo"].ToString()));
+            Assert.Equal(first, itBatchDB.getByBatchNo(batchNo));
+            Assert.Equal(string.Empty, itBatchDB.getByBatchNo("none " + item));
+            Assert.Equal(2, itBatchDB.getBatchListByItMastId(item).Tables[0].Rows.Count);
+            Assert.Equal(new DateTime(2091, 1, 31), itBatchDB.getentityproperty(first).Tables[0].Rows[0]["ExpDt"]);
+        }
+
+        [Fact]
+        public void TrackNumbersComeWithTheirBalanceEmptyOnesLast()
+        {
+            StockScene s = new StockScene();
+            string empty = TestDb.NewId();
+            TestDb.Execute("INSERT INTO ItRefMast (ItRefMastId, ItMastId, TrackNo, Dt, LocId, SDID) VALUES ('" + empty + "', '" + s.Bolt + "', 'T0', '2090-01-01', '" + s.Loc + "', 'A')");
+
+            DataTable one = itBatchDB.getItTrackNoList(s.Bolt, s.Loc, "T1").Tables[0];
+            Assert.Equal(new[] { "T1:4.000" }, one.Rows.Cast<DataRow>().Select(r => r["TrackNo"] + ":" + r["PhyBalQty"]));
+            Assert.Equal(new[] { "T1", "T2", "T0" }, itBatchDB.getItTrackNoList(s.Bolt, s.Loc, "T9").Tables[0].Rows.Cast<DataRow>().Select(r => r["TrackNo"].ToString()));
+            Assert.Equal(new[] { "T1", "T2", "T0" }, itBatchDB.getItTrackNoList(s.Bolt, s.Loc, null, s.Loc).Tables[0].Rows.Cast<DataRow>().Select(r => r["TrackNo"].ToString()));
+            Assert.Equal(10m, itBatchDB.getItTrackNoList(s.Bolt, s.Loc, "T2", s.Loc).Tables[0].Rows.Cast<DataRow>().Single()["PhyBalQty"]);
+            Assert.Equal(s.T2, itBatchDB.getItTrackNoListByTrackNo(s.Bolt, s.Loc, "T2").Tables[0].Rows[0]["ITREFMASTID"]);
+        }
+    }
+}
