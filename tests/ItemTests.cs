@@ -109,6 +109,7 @@ namespace DataAccess.Tests
             Assert.Equal("Nos", invDB.getItAllListByCondi("ItMastId = '" + s.Pipe + "'").Tables[0].Rows[0]["UnitName"]);
             Assert.Equal(new[] { "T1", "T2" }, invDB.GetAllByCondi("ItAll.ItMastId = '" + s.Bolt + "'").Tables[0].Rows.Cast<DataRow>().Select(r => r["TrackNo"].ToString()).OrderBy(t => t));
             Assert.Contains(s.Washer, invDB.getItems().Tables[0].Rows.Cast<DataRow>().Select(r => r["ITMASTID"].ToString()));
+            Assert.Contains("GI pipe", invDB.getProductList().Tables[0].Rows.Cast<DataRow>().Select(r => r["Name"].ToString()));
             DataSet master = new DataSet();
             invDB.fillItemMaster(master, s.Pipe);
             Assert.Equal(6m, master.Tables["ItMast"].Rows[0]["PipeMtr"]);

@@ -91,11 +91,8 @@ namespace SqlServerStandIn
                 }
                 if (end < 0 || args.Count < 2)
                     break;
-                string type = Regex.Replace(args[0], @"^n?varchar\s*\(\s*max\s*\)$", "text", Options);
-                type = Regex.Replace(type, @"^(?:small)?datetime2?\b", "timestamp", Options);
-                type = Regex.Replace(type, @"^n((?:var)?char)", "$1", Options);
                 string value = args.Count > 2 ? "tsql_style(" + args[1] + ", " + args[2] + ")" : args[1];
-                code = code.Substring(0, m.Index) + "CAST(" + value + " AS " + type + ")" + code.Substring(end + 1);
+                code = code.Substring(0, m.Index) + "CAST(" + value + " AS " + args[0] + ")" + code.Substring(end + 1);
             }
             return code;
         }

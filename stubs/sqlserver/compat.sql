@@ -11,8 +11,7 @@ CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_concat);
 -- STR(number [, length [, decimals]]): the number right-justified in length characters
 CREATE FUNCTION str(numeric, integer DEFAULT 10, integer DEFAULT 0) RETURNS text LANGUAGE sql IMMUTABLE AS $$
     SELECT CASE WHEN length(round($1, $3)::text) > $2 THEN repeat('*', $2) ELSE lpad(round($1, $3)::text, $2) END $$;
--- the text of a date in a CONVERT style (the translator writes CONVERT(type, x, style) as CAST(tsql_style(x, style) AS type))
+-- the text of a date in a CONVERT style (the translator writes CONVERT(type, x, style) as CAST(tsql_style(x, style) AS type));
+-- style 120, yyyy-mm-dd hh:mi:ss, the one the code uses
 CREATE FUNCTION tsql_style(timestamp, integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$
-    SELECT to_char($1, CASE $2 WHEN 101 THEN 'MM/DD/YYYY' WHEN 103 THEN 'DD/MM/YYYY' WHEN 105 THEN 'DD-MM-YYYY'
-                               WHEN 106 THEN 'DD Mon YYYY' WHEN 112 THEN 'YYYYMMDD' WHEN 23 THEN 'YYYY-MM-DD'
-                               WHEN 121 THEN 'YYYY-MM-DD HH24:MI:SS.MS' ELSE 'YYYY-MM-DD HH24:MI:SS' END) $$;
+    SELECT to_char($1, CASE $2 WHEN 120 THEN 'YYYY-MM-DD HH24:MI:SS' END) $$;
