@@ -98,6 +98,8 @@ namespace DataAccess.Tests
             using (IDbConnection cn = dataBase.GetConnection())
             using (IDbTransaction tran = cn.BeginTransaction())
             {
+                // the heads of the lines stay locked until the voucher is posted
+                TranDB.lockAcmast(dataBase, tran, "'" + string.Join("','", ds.Tables["Voucher"].Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).Select(r => r["AcMastId"])) + "'");
                 new VoucherDB(Login).post(ds, entry, tran, dataBase);
                 tran.Commit();
             }
