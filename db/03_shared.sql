@@ -3,9 +3,10 @@
 -- the columns every group's jobs use.
 SET check_function_bodies = off;
 
--- the account master (groups, heads, sub-accounts) and its ancestor list; the ledgers read it as Account and AcSub
+-- the account master (groups, heads, sub-accounts) and its ancestor list; the ledgers read it through the views
+-- Account and AcSub (db/90_vouchers_views.sql)
 CREATE TABLE AcMast (
-    AcMastId citext PRIMARY KEY, Account citext, AccountK citext, Name citext, Pname citext, AcParentId citext, AcActId citext,
+    AcMastId citext PRIMARY KEY, Account citext, AccountK citext, Name citext, AcParentId citext, AcActId citext,
     AcSuperId citext, Pfix citext, Vcno integer DEFAULT 0, Sfix citext, Pzero citext, NoMastId citext,
     NoEntryType integer DEFAULT 0, IsfromCenter integer DEFAULT 0, NoLocId citext, SecId citext, LinkSub smallint DEFAULT 0,
     Type smallint DEFAULT 2, PartyMastId citext,
@@ -15,8 +16,6 @@ CREATE TABLE AcList (
     AcListId citext PRIMARY KEY, AcMastId citext, AcParentId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     LocId citext, CDT timestamp DEFAULT localtimestamp);
-CREATE VIEW Account AS SELECT * FROM AcMast WHERE Type = 2;
-CREATE VIEW AcSub AS SELECT a.*, p.Account AS AcParentName FROM AcMast a LEFT JOIN AcMast p ON p.AcMastId = a.AcParentId;
 
 -- the generic master (type 1 groups, type 2 items) and its ancestor list
 CREATE TABLE AllMast (

@@ -45,9 +45,7 @@ CREATE TABLE ScheduleMast (
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
 
 -- shared with issue 5: the SMS / mail sender and its last run; the data-send file path (#CM763)
-CREATE TABLE IF NOT EXISTS SMSMast (
-    SMSMastId citext PRIMARY KEY, LastExDt timestamp, InnerLEDt timestamp, InnerLTNo citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE SMSMast ADD COLUMN IF NOT EXISTS lastexdt timestamp;
 ALTER TABLE SMSMast ADD COLUMN IF NOT EXISTS LastExDt timestamp;
 INSERT INTO ConfigMast (ConfigMastID, ConfigName, ValueType, CharValue, AnyValue) VALUES ('#CM763', 'Data send file path', 'C', '', '')
     ON CONFLICT (ConfigMastID) DO NOTHING;
@@ -75,7 +73,7 @@ BEGIN
     DELETE FROM Trig_CurItem;
     INSERT INTO Trig_CurItem (ItRefMastId, ItMastId, LocId, SecId, PhyBalQty)
         SELECT ItRefMastId, ItMastId, LocId, SecId, coalesce(sum(PhyPurchQty), 0) - coalesce(sum(PhySalesQty), 0)
-        FROM ItRefDet WHERE R = 0 AND T = 0 GROUP BY ItRefMastId, ItMastId, LocId, SecId;
+        FROM ItRefDet WHERE R = 0 AND T = 0 AND WorkId = '#T' GROUP BY ItRefMastId, ItMastId, LocId, SecId;
 END $$;
 
 -- the day-wise stock of each item, then the current stock of each batch
@@ -88,6 +86,9 @@ BEGIN
         FROM ItRefDet WHERE R = 0 AND T = 0 GROUP BY ItMastId, LocId, SecId, RackId, StockBookId, date_trunc('day', Dt);
     PERFORM sp_Rebuild_CurItem();
 END $$;
+-- the stock summaries follow every change of the movements, as the product's triggers keep them
+CREATE FUNCTION KeepInventory() RETURNS trigger LANGUAGE plpgsql AS $$ BEGIN PERFORM RebuildInventory(); RETURN NULL; END $$;
+CREATE TRIGGER ItRefDetInventory AFTER INSERT OR UPDATE OR DELETE ON ItRefDet FOR EACH STATEMENT EXECUTE FUNCTION KeepInventory();
 
 -- the day-wise and year-wise account totals, from the vouchers
 CREATE FUNCTION RebuildVoucher() RETURNS void LANGUAGE plpgsql AS $$

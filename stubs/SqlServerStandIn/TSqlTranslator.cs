@@ -26,6 +26,9 @@ namespace SqlServerStandIn
         private static readonly Regex clauseKeyword = new Regex(@"\b(?:SELECT|FROM|WHERE|SET|ON|HAVING|BY|JOIN|VALUES)\b", Options | RegexOptions.RightToLeft);
         private static readonly Regex caseOrEnd = new Regex(@"\b(CASE|END)\b", Options);
         private static readonly Regex literalComparison = new Regex("(\u0001\\d+\u0001)(?=\\s*(?:=|<>|!=)\\s*\u0001\\d+\u0001)", Options);
+        private static readonly Regex spacedComparison = new Regex(@"([<>!])\s+=", Options);
+        private static readonly Regex convert = new Regex(@"\bCONVERT\s*\(", Options);
+        private static readonly Regex crossApply = new Regex(@"\bCROSS\s+APPLY\b", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text; names qualified by the current database lose the qualifier.</summary>
         public static string Translate(string sql, string database = null)
@@ -61,6 +64,9 @@ namespace SqlServerStandIn
             // UPDATE t SET t.col = ...: the target's columns are not qualified
             code = updateSet.Replace(code, m => m.Groups[1].Value + Regex.Replace(m.Groups[3].Value, @"\b" + m.Groups[2].Value + @"\.(?=\w+\s*=)", "", Options));
             code = moveTopToLimit(code);
+            code = spacedComparison.Replace(code, "$1=");
+            code = crossApply.Replace(code, "CROSS JOIN LATERAL");
+            code = convertToCast(code);
             code = numberGluedToKeyword.Replace(code, "$1 ");
             // a table's checksum: the XOR of the hashes of its rows' text
             code = tableChecksum.Replace(code, "bit_xor(hashtext($2::text))$1$2");
@@ -110,6 +116,29 @@ namespace SqlServerStandIn
                 if (end < 0)
                     continue;
                 code = code.Substring(0, m.Index) + code.Substring(m.Index + m.Length, end - m.Index - m.Length) + " AS " + m.Groups[1].Value + code.Substring(end);
+            }
+            return code;
+        }
+
+        /// <summary>CONVERT(type, x) becomes CAST(x AS type); with a style, CAST(tsql_style(x, style) AS type).</summary>
+        private static string convertToCast(string code)
+        {
+            Match m;
+            while ((m = convert.Match(code)).Success)
+            {
+                List<string> args = new List<string>();
+                int depth = 0, start = m.Index + m.Length, end = -1;
+                for (int i = start; i < code.Length && end < 0; i++)
+                {
+                    char c = code[i];
+                    if (c == '(') depth++;
+                    else if (c == ',' && depth == 0) { args.Add(code.Substring(start, i - start).Trim()); start = i + 1; }
+                    else if (c == ')' && depth-- == 0) { args.Add(code.Substring(start, i - start).Trim()); end = i; }
+                }
+                if (end < 0 || args.Count < 2)
+                    break;
+                string value = args.Count > 2 ? "tsql_style(" + args[1] + ", " + args[2] + ")" : args[1];
+                code = code.Substring(0, m.Index) + "CAST(" + value + " AS " + args[0] + ")" + code.Substring(end + 1);
             }
             return code;
         }

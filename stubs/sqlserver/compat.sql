@@ -32,3 +32,8 @@ CREATE FUNCTION databasepropertyex(text, text) RETURNS citext LANGUAGE sql STABL
 CREATE FUNCTION serverproperty(text) RETURNS citext LANGUAGE sql STABLE AS $$
     SELECT (CASE lower($1) WHEN 'productversion' THEN split_part(current_setting('server_version'), ' ', 1)
                            WHEN 'edition' THEN 'PostgreSQL (SQL Server stand-in)' END)::citext $$;
+
+-- the text of a date in a CONVERT style (the translator writes CONVERT(type, x, style) as CAST(tsql_style(x, style) AS type));
+-- style 120, yyyy-mm-dd hh:mi:ss, the one the code uses
+CREATE FUNCTION tsql_style(timestamp, integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+    SELECT to_char($1, CASE $2 WHEN 120 THEN 'YYYY-MM-DD HH24:MI:SS' END) $$;
