@@ -33,6 +33,14 @@ namespace Common
             return Table(ds, name, key, columns.Concat(new[] { "mid", "LocId", "uid", "BID" }).ToArray());
         }
 
+        /// <summary>Flags (Int16 columns) start at 0, as the database's defaults.</summary>
+        internal static void ZeroDefaults(DataTable dt)
+        {
+            foreach (DataColumn c in dt.Columns)
+                if (c.DataType == typeof(short))
+                    c.DefaultValue = (short)0;
+        }
+
         internal static DataTable LogMast(DataSet ds)
         {
             return FactTable(ds, "LogMast", "LogMastId", "FactTableId", "FactTblName", "LogDesc", "AuthDeviceId");
@@ -43,7 +51,7 @@ namespace Common
     {
         public AcUnicodeDS()
         {
-            Tables.Add("AcUnicode");
+            Schema.FactTable(this, "AcUnicode", "AcUnicodeId", "AcMastId", "Lang", "NameK");
         }
     }
 
@@ -51,7 +59,12 @@ namespace Common
     {
         public AccountGroupDS()
         {
-            Tables.Add("Acmast"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Acmast", "AcMastId", "Account", "AccountK", "Name", "Pname", "AcParentId", "Type:Int16", "Pfix", "Pzero",
+                "Vcno:Int32", "Sfix", "ShortAc", "AcSuperId", "AcActId", "BalSheet:Int16", "DrCr:Int16", "RefAcMastId", "HasSubAc:Int16",
+                "LinkSub:Int16", "PrintOrder:Int32", "NoMastId", "SecId", "NoLocId", "NoEntryType:Int16", "IsfromCenter:Int16",
+                "PartyMastId", "PriPartyMastId", "EccNo", "IsClosed:Int16", "AcOpenDt:DateTime");
+            Schema.ZeroDefaults(Tables["Acmast"]);
+            Schema.LogMast(this);
         }
     }
 
@@ -59,7 +72,7 @@ namespace Common
     {
         public AclistDS()
         {
-            Tables.Add("AcList");
+            Schema.Table(this, "AcList", "AcListId", "AcParentId", "AcMastId", "LocId");
         }
     }
 
@@ -317,7 +330,14 @@ namespace Common
     {
         public SubAccountDS()
         {
-            Tables.Add("Acmast"); Tables.Add("AcExtra"); Tables.Add("LogMast");
+            Schema.FactTable(this, "Acmast", "AcMastId", "Account", "AccountK", "Name", "Pname", "AcParentId", "Type:Int16", "Pfix", "Pzero",
+                "Vcno:Int32", "Sfix", "ShortAc", "AcSuperId", "AcActId", "BalSheet:Int16", "DrCr:Int16", "RefAcMastId", "HasSubAc:Int16",
+                "LinkSub:Int16", "PrintOrder:Int32", "NoMastId", "SecId", "NoLocId", "NoEntryType:Int16", "IsfromCenter:Int16",
+                "PartyMastId", "PriPartyMastId", "EccNo", "IsClosed:Int16", "AcOpenDt:DateTime");
+            Schema.ZeroDefaults(Tables["Acmast"]);
+            Schema.Table(this, "AcExtra", "AcExtraId", "AcMastId", "AcSubBaseId", "ActiveType:Int16", "FreezeType:Int16",
+                "LicExpDt:DateTime", "HomeLocId");
+            Schema.LogMast(this);
         }
     }
 

@@ -41,11 +41,56 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, @"\bISNULL\s*\(", "COALESCE(", Options);
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
             code = moveTopToLimit(code);
+            code = Regex.Replace(code, "\\bAS\\s+\u0001(\\d+)\u0001", m => "AS \"" + literals[int.Parse(m.Groups[1].Value)].Trim('\'').Replace("''", "'") + "\"", Options);
+            code = Regex.Replace(code, @"\bDATEDIFF\s*\(\s*(\w+)\s*,", "DATEDIFF('$1',", Options);
+            code = updateFromSelf(code);
+            code = tempTables(code);
             code = numberGluedToKeyword.Replace(code, "$1 ");
             if (rowLock && Regex.IsMatch(code, @"^\s*SELECT\b", Options))
                 code = code.TrimEnd().TrimEnd(';') + " FOR UPDATE";
 
             return literal.Replace(code, m => literals[int.Parse(m.Groups[1].Value)]);
+        }
+
+        private static readonly Regex updateFrom = new Regex(@"^\s*UPDATE\s+(\w+)\s+(SET\s.*?)\s+FROM\s+(\w+)\s+(?:INNER\s+)?JOIN\s+(\w+)\s+ON\s+(.*?)(?:\s+WHERE\s+(.*))?$", Options | RegexOptions.Singleline);
+
+        /// <summary>UPDATE t SET ... FROM t JOIN x ON c WHERE w becomes UPDATE t SET ... FROM x WHERE (c) AND w.</summary>
+        private static string updateFromSelf(string code)
+        {
+            Match m = updateFrom.Match(code);
+            if (!m.Success || !m.Groups[1].Value.Equals(m.Groups[3].Value, System.StringComparison.OrdinalIgnoreCase))
+                return code;
+            return "UPDATE " + m.Groups[1].Value + " " + m.Groups[2].Value + " FROM " + m.Groups[4].Value + " WHERE (" + m.Groups[5].Value + ")"
+                   + (m.Groups[6].Success ? " AND " + m.Groups[6].Value : "");
+        }
+
+        /// <summary>
+        /// SELECT ... INTO #t: a temporary table made anew (dropped first); the next query of the batch, written
+        /// without a separator, gets one.
+        /// </summary>
+        private static string tempTables(string code)
+        {
+            MatchCollection into = Regex.Matches(code, @"\bINTO\s+#(\w+)", Options);
+            if (into.Count == 0)
+                return code;
+            string drops = string.Concat(into.Cast<Match>().Select(m => "DROP TABLE IF EXISTS " + m.Groups[1].Value + "; "));
+            code = Regex.Replace(code, @"\bINTO\s+#(\w+)", "INTO TEMP $1", Options);
+            code = Regex.Replace(code, @"#(\w+)", "$1", Options);
+            StringBuilder sb = new StringBuilder();
+            int depth = 0;
+            for (int i = 0; i < code.Length; i++)
+            {
+                char c = code[i];
+                if (c == '(') depth++;
+                else if (c == ')') depth--;
+                else if (depth == 0 && i > 0 && string.Compare(code, i, "SELECT", 0, 6, System.StringComparison.OrdinalIgnoreCase) == 0
+                         && !char.IsLetterOrDigit(code[i - 1]) && (i + 6 >= code.Length || !char.IsLetterOrDigit(code[i + 6]))
+                         && !Regex.IsMatch(code.Substring(0, i), @"(UNION|ALL|EXCEPT|INTERSECT|;)\s*$", Options)
+                         && sb.ToString().Trim().Length > 0)
+                    sb.Append("; ");
+                sb.Append(c);
+            }
+            return drops + sb;
         }
 
         /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n at the end of its own query (statement or parenthesis).</summary>

@@ -1,0 +1,576 @@
+SET check_function_bodies = off;
+-- Accounts, parties and ledgers: the account master (AcMast: type 1 groups, type 2 heads, type 3 sub-accounts)
+-- and its views, the parties, and the balance functions and reports computed from the vouchers.
+-- A balance is credit less debit (Cr - Dr). A balance-sheet account (BalSheet = 1) carries its balance over the
+-- years; the others (trading 2, profit and loss 3) start afresh at the year start.
+
+-- ============ voucher tables ============ -- shared with issue 8
+CREATE TABLE Billmast (
+    BillMastId citext PRIMARY KEY, BillNo citext, RefNo citext, Dt timestamp, DayBookDt timestamp, Tm citext,
+    Pfix citext, Pzero citext, VcNo integer, Sfix citext, VcTypeId citext, VcTypeSubId citext, NoMastId citext,
+    AcMastId citext, AcSubId citext, ShrinkType smallint NOT NULL DEFAULT 0, SecId citext,
+    UN citext, UC citext, UCID citext, AID citext, AP citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE Voucher (
+    VoucherId citext PRIMARY KEY, BillMastId citext, AcMastId citext, AcHeadId citext, AcSubId citext,
+    DescAcMastId citext, DescAcSubId citext, PrefixId citext, Dr numeric(18,2) NOT NULL DEFAULT 0,
+    Cr numeric(18,2) NOT NULL DEFAULT 0, Dt timestamp, Remark citext, CqLeafNo citext, LocId citext, SecId citext,
+    VcTypeId citext, VcTypeSubId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE Narration (
+    NarrationId citext PRIMARY KEY, BillMastId citext, Narration citext, NarrationK citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE BillAdd (
+    BillAddId citext PRIMARY KEY, BillMastId citext, Name citext, PartyBillNo citext, PartyDt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE BillExtra (
+    BillExtraId citext PRIMARY KEY, BillMastId citext, ReportId citext, CollectorSubId citext, TotInt numeric(18,2),
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE BillDet (
+    BillDetId citext PRIMARY KEY, BillMastId citext, ItMastId citext, TQty numeric(18,3), Dr numeric(18,2) DEFAULT 0,
+    Cr numeric(18,2) DEFAULT 0, LocId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE VoucherBillType (
+    VoucherBillTypeId citext PRIMARY KEY, Name citext, Pfix citext, IsSumChitta smallint DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE VIEW VoucherBillTypeGrp AS SELECT * FROM VoucherBillType;
+CREATE TABLE VoucherPreFix (
+    VoucherPreFixId citext PRIMARY KEY, Name citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE VoTDS (
+    VoTDSId citext PRIMARY KEY, BillMastId citext, AcSubId citext, PartyMastId citext, PriPartyMastId citext,
+    TdsCr numeric(18,2) DEFAULT 0, TdsDr numeric(18,2) DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE PmcDetSum (
+    PmcDetSumId citext PRIMARY KEY, AcSubId citext, Dr numeric(18,2) DEFAULT 0, Cr numeric(18,2) DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE ProvTrMast (
+    ProvTrMastId citext PRIMARY KEY, FromDt timestamp, ToDt timestamp, VcTypeId citext, SecId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE ProvTrDet (
+    ProvTrDetId citext PRIMARY KEY, ProvTrMastId citext, EffectCode citext, IncomeExpAcMastId citext,
+    BalsheetAcMastId citext, Dr numeric(18,2) DEFAULT 0, Cr numeric(18,2) DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+
+-- ============ number series ============ -- shared with issue 5
+CREATE TABLE NoMast (
+    NoMastId citext PRIMARY KEY, Name citext, Abrv citext, NoMastType citext, NoGenCode citext, LocId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+
+-- ============ places and locations ============ -- shared with issue 4
+ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS BrPfix citext;
+ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS IsSec smallint DEFAULT 0;
+CREATE TABLE LocSecK (
+    LocSecKId citext PRIMARY KEY, LocSecId citext, NameK citext, Lang citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE Village (
+    VillageId citext PRIMARY KEY, PlaceName citext, PlaceNameK citext, TalukName citext, DistrictName citext,
+    StateId citext, StateName citext, CountryName citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+
+-- ============ account master ============
+CREATE TABLE AcMast (
+    AcMastId citext PRIMARY KEY, Account citext, AccountK citext, Name citext, Pname citext, AcParentId citext,
+    Type smallint NOT NULL DEFAULT 2, Pfix citext, Pzero citext, Vcno integer DEFAULT 0, Sfix citext, ShortAc citext,
+    AcSuperId citext, AcActId citext, BalSheet smallint DEFAULT 1, DrCr smallint DEFAULT 0, RefAcMastId citext,
+    HasSubAc smallint DEFAULT 0, LinkSub smallint DEFAULT 0, PrintOrder integer DEFAULT 0, ShrinkType smallint DEFAULT 0,
+    NoMastId citext, SecId citext, NoLocId citext, NoEntryType smallint DEFAULT 0, IsfromCenter smallint DEFAULT 0,
+    PartyMastId citext, PriPartyMastId citext, EccNo citext, IsClosed smallint NOT NULL DEFAULT 0, AcOpenDt timestamp,
+    UCID citext, BillMastId citext, TaxActId citext, VatClassId citext, BillToBill smallint DEFAULT 0,
+    PaySalDmdMastId citext, DpIntCalcType citext, LnsCalcTmpId citext, CollectorSubId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcExtra (
+    AcExtraId citext PRIMARY KEY, AcMastId citext, AcSubBaseId citext, ActiveType smallint DEFAULT 0,
+    FreezeType smallint DEFAULT 0, LicExpDt timestamp, HomeLocId citext, DpAcParentId citext, DpAcMastId citext,
+    BmrNo citext, BmrDt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+-- every ancestor group of an account, one row a pair
+CREATE TABLE AcList (
+    AcListId citext PRIMARY KEY, AcParentId citext, AcMastId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    LocId citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcMastK (
+    AcMastKId citext PRIMARY KEY, AcMastId citext, NameK citext, Lang citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcNote (
+    AcNoteId citext PRIMARY KEY, AcMastId citext, Note citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- opening balances of the accounts at the book begin date
+CREATE TABLE AcOp (
+    AcOpId citext PRIMARY KEY, AcMastId citext, OpAmt numeric(18,2) DEFAULT 0, OpCr numeric(18,2) DEFAULT 0,
+    OpDr numeric(18,2) DEFAULT 0, OpInt numeric(18,2) DEFAULT 0, OpProduct numeric(18,2) DEFAULT 0, OpIntDt timestamp,
+    OpTDS numeric(18,2) DEFAULT 0, OpTDSInt numeric(18,2) DEFAULT 0, OpActualInt numeric(18,2) DEFAULT 0,
+    OpPaidInt numeric(18,2) DEFAULT 0, OpIntDiff numeric(18,2) DEFAULT 0, BookBeginDt timestamp,
+    DivDue numeric(18,2) DEFAULT 0, LastTranDt timestamp, OpPInt numeric(18,2) DEFAULT 0, OpDmd numeric(18,2) DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+-- which account sorts number where (a row for a location and section, for a location, or for #ALL)
+CREATE TABLE AcNoSec (
+    AcNoSecId citext PRIMARY KEY, AcMastId citext, NoMastId citext, NoLocId citext, SecId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcAct (
+    AcActId citext PRIMARY KEY, Name citext, Type smallint DEFAULT 0, AcSuperId citext, IsHoBr smallint DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+-- the activities of head-office and branch accounts
+CREATE VIEW AcHoBrAct AS SELECT AcActId, Name FROM AcAct WHERE R = 0 AND T = 0 AND IsHoBr = 1;
+CREATE TABLE AcLinkHasSub (
+    AcLinkHasSubId citext PRIMARY KEY, AcMastId citext, AcHeadId citext, AllowClosedAc smallint DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcPartyHead (
+    AcPartyHeadId citext PRIMARY KEY, AcPartyHdPfix citext, Name citext, AcMastId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcUnicode (
+    AcUnicodeId citext PRIMARY KEY, AcMastId citext, Lang citext, NameK citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcHdExtra (
+    AcHdExtraId citext PRIMARY KEY, AcMastId citext, IsLnUsedMast smallint DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE VatClass (
+    VatClassId citext PRIMARY KEY, Name citext, VatType citext, TaxGroup citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE Deposit (
+    DepositId citext PRIMARY KEY, AcMastId citext, Dt timestamp, DpAmt numeric(18,2) DEFAULT 0,
+    IntToPr numeric(18,2) DEFAULT 0, IsFlexiSB smallint DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE Loan (
+    LoanId citext PRIMARY KEY, AcMastId citext, NpaLnCode citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE OrgMast (
+    OrgMastId citext PRIMARY KEY, OrgName citext, OrgCode citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE OrgBrMast (
+    OrgBrMastId citext PRIMARY KEY, OrgMastId citext, BrName citext, BrCode citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- the financial years
+CREATE TABLE FinPeriod (
+    FinPeriodId citext PRIMARY KEY, YearStartDt timestamp, YearEndDt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- the profit carried forward at each year end
+CREATE TABLE YWise (
+    YWiseId citext PRIMARY KEY, Dt timestamp, AcMastId citext, Cr numeric(18,2) DEFAULT 0, Dr numeric(18,2) DEFAULT 0,
+    SecId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+-- the lines of a final-account report and the heads each adds up
+CREATE TABLE RepAcLink (
+    RepAcLinkId citext PRIMARY KEY, DispName citext, DispNameK citext, AcMastId citext, PrintOrder integer DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE RepAcLinkDet (
+    RepAcLinkDetId citext PRIMARY KEY, RepAcLinkId citext, AcHeadId citext, AcMastId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- the vouchers of the old (migrated) system
+CREATE TABLE Mig_AllVoucher (
+    ID citext PRIMARY KEY, Lp citext, Dt timestamp, VcType citext, VcTypeName citext, Remarks citext, Name citext,
+    Dr numeric(18,2) DEFAULT 0, Cr numeric(18,2) DEFAULT 0, AcMastId citext, AcHeadId citext, AcSubId citext,
+    ElementId citext, TrnNo citext, Account citext, LocId citext, SecId citext, CDT timestamp DEFAULT localtimestamp);
+-- bill-by-bill references
+CREATE TABLE AcRefMast (
+    AcRefMastId citext PRIMARY KEY, RefNo citext, BillDt timestamp, DueDt timestamp, AcMastId citext, AcHeadId citext,
+    AcSubId citext, ConAcMastId citext, BillMastId citext, BillAmt numeric(18,2) DEFAULT 0, PartyBillNo citext,
+    PartyBillDt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE AcRefDet (
+    AcRefDetId citext PRIMARY KEY, AcRefMastId citext, AcMastId citext, AcSubId citext, Cr numeric(18,2) DEFAULT 0,
+    Dr numeric(18,2) DEFAULT 0, TDSCr numeric(18,2) DEFAULT 0, TDSDr numeric(18,2) DEFAULT 0,
+    SurChargeCr numeric(18,2) DEFAULT 0, SurChargeDr numeric(18,2) DEFAULT 0, CessCr numeric(18,2) DEFAULT 0,
+    CessDr numeric(18,2) DEFAULT 0, VoucherId citext, BillMastId citext, VoMastId citext, Dt timestamp,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+-- a reference's balance: what is still owed on it (Cr - Dr of its rows)
+CREATE VIEW AcRefSum AS
+    SELECT d.AcRefMastId, m.AcMastId, m.AcSubId, m.AcHeadId, sum(d.Cr) AS Cr, sum(d.Dr) AS Dr, sum(d.Cr - d.Dr) AS Bal
+    FROM AcRefDet d JOIN AcRefMast m ON m.AcRefMastId = d.AcRefMastId
+    WHERE d.R = 0 AND d.T = 0 AND m.R = 0 AND m.T = 0 GROUP BY d.AcRefMastId, m.AcMastId, m.AcSubId, m.AcHeadId;
+CREATE VIEW AcRefSubSum AS
+    SELECT d.AcMastId, d.AcSubId, d.Dt, d.BillMastId, sum(d.Cr) AS Cr, sum(d.Dr) AS Dr
+    FROM AcRefDet d WHERE d.R = 0 AND d.T = 0 GROUP BY d.AcMastId, d.AcSubId, d.Dt, d.BillMastId;
+
+-- ============ parties ============
+CREATE TABLE PartyMast (
+    PartyMastId citext PRIMARY KEY, PriPartyMastId citext, Pfix citext, Pzero citext, Vcno integer DEFAULT 0, Sfix citext,
+    PartyNo citext, Dt timestamp, IsExpired smallint NOT NULL DEFAULT 0, UCId citext, IntroPartyId citext, Sex citext,
+    PanNo citext, MobileNo citext, OrgTypeId citext, OrgSaluteId citext, ComAddressId citext, AskMem smallint DEFAULT 0,
+    MemId citext, MemHdId citext, MemHdPfix citext, MemNoPfix citext, MemNoPzero citext, MemNoVcno integer,
+    MemNoSfix citext, MemberNo citext, MemShortAc citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+-- a party's addresses: the permanent one (#PA) and others; AddCategoryId tells which
+CREATE TABLE PartyAdd (
+    PartyAddId citext PRIMARY KEY, PartyMastId citext, AddCategoryId citext DEFAULT '#PA', Salute citext, Name citext,
+    Prelation citext, Pname citext, DoorNo citext, Add1 citext, Add2 citext, Add3 citext, PinMastId citext, PinCode citext,
+    Post citext, AreaId citext, VillageId citext, ResPhoneCode citext, ResPhoneNo citext, OfficePhoneCode citext,
+    OfficePhoneNo citext, MobileCode citext, MobileNo citext, MobileNo1 citext, Email citext, PanNo citext, FaxNo citext,
+    Sex citext, CasteId citext, OccupationId citext, DesignationId citext, CategoryId citext, BirthDt timestamp,
+    IntroPartyId citext, IntroName citext, AskMem smallint DEFAULT 0, ContactPerson citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
+    CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE PartyAddK (
+    PartyMastKId citext PRIMARY KEY, PartyMastId citext, PartyAddId citext, Lang citext, SaluteK citext, NameK citext,
+    PnameK citext, DoorNoK citext, Add1K citext, Add2K citext, Add3K citext, PostK citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE PartyExtra (
+    PartyExtraId citext PRIMARY KEY, PartyMastId citext, GstNo citext, AadharIdNo citext, VoterIdNo citext,
+    PassportNo citext, RationCrdNo citext, DlNo citext, AddProofType citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE PartyNote (
+    PartyNoteId citext PRIMARY KEY, PartyMastId citext, Remark citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE PartyMem (
+    PartyMemId citext PRIMARY KEY, PartyMastId citext, Name citext, PhoneCode citext, PhoneNo citext, Code citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE PartyMastK (
+    PartyMastKId citext PRIMARY KEY, PartyMastId citext, NameK citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE OrgType (
+    OrgTypeId citext PRIMARY KEY, Name citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE OrgSalute (
+    OrgSaluteId citext PRIMARY KEY, Name citext, NameK citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- self-help-group promoters (Type 2) and federations (Type 1)
+CREATE TABLE ShgPromoter (
+    ShgPromoterId citext PRIMARY KEY, Name citext, Type smallint DEFAULT 2,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- the sureties a party stands for; linked to the member account when it is made
+CREATE TABLE Surity (
+    SurityId citext PRIMARY KEY, PartyMastId citext, AcSubId citext, AcHeadId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, EDT timestamp, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE OneTimeScript (
+    OneTimeScriptId citext PRIMARY KEY, ScriptName citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+
+-- ============ party views ============
+CREATE VIEW PartyHeads AS SELECT * FROM PartyMast;
+CREATE VIEW AddressAll AS
+    SELECT pa.PartyMastId, pa.AddCategoryId, pa.PartyAddId AS AddressId, pa.Salute, pa.Name, pa.Prelation, pa.Pname,
+           pa.DoorNo, pa.Add1, pa.Add2, pa.Add3, pa.Post, pa.PinCode, pm.OrgSaluteId, os.Name AS OrgSaluteName,
+           os.NameK AS OrgSaluteNameK, pa.R, pa.T
+    FROM PartyAdd pa JOIN PartyMast pm ON pm.PartyMastId = pa.PartyMastId
+    LEFT JOIN OrgSalute os ON os.OrgSaluteId = pm.OrgSaluteId WHERE pa.R = 0;
+CREATE VIEW AddressAllK AS
+    SELECT PartyAddId AS AddressId, PartyMastId, Lang, SaluteK, NameK, PnameK, DoorNoK, Add1K, Add2K, Add3K, PostK
+    FROM PartyAddK WHERE R = 0;
+-- a party with its permanent address, its place and its ids
+CREATE VIEW PartyAll AS
+    SELECT pm.PartyMastId, pm.PriPartyMastId, pm.Pfix, pm.Pzero, pm.Vcno, pm.Sfix, pm.PartyNo, pm.Dt, pm.IsExpired,
+           pm.UCId, pm.IntroPartyId, coalesce(pa.Sex, pm.Sex) AS Sex, coalesce(pa.PanNo, pm.PanNo) AS PanNo,
+           coalesce(pa.MobileNo, pm.MobileNo) AS MobileNo, pm.OrgTypeId, pm.OrgSaluteId, pm.ComAddressId, pm.AskMem,
+           pm.MemId, pm.MemHdId, pm.MemHdPfix, pm.MemberNo, pm.MemShortAc, pm.LocId,
+           pa.Salute, pa.Name, pa.Prelation, pa.Pname, pa.DoorNo, pa.Add1, pa.Add2, pa.Add3, pa.Post, pa.PinCode,
+           pa.VillageId, pa.Email, pa.ResPhoneNo, pa.OfficePhoneNo, pa.BirthDt,
+           date_part('year', age(pm.Dt, pa.BirthDt))::integer AS AgeOnOpDt,
+           NULL::citext AS AreaName, NULL::citext AS AreaNameK, NULL::citext AS OccupationName, NULL::citext AS OccupationNameK,
+           v.PlaceName AS VillageName, v.PlaceNameK, v.TalukName, NULL::citext AS TalukNameK, v.DistrictName,
+           NULL::citext AS DistrictNameK, v.StateName, NULL::citext AS StateNameK, v.CountryName, NULL::citext AS CountryNameK,
+           pe.GstNo, pe.AadharIdNo, pe.VoterIdNo, pe.PassportNo, pe.RationCrdNo, pe.DlNo, pe.AddProofType, pm.R, pm.T
+    FROM PartyMast pm
+    LEFT JOIN PartyAdd pa ON pa.PartyMastId = pm.PartyMastId AND pa.AddCategoryId = '#PA' AND pa.R = 0
+    LEFT JOIN Village v ON v.VillageId = pa.VillageId
+    LEFT JOIN PartyExtra pe ON pe.PartyMastId = pm.PartyMastId AND pe.R = 0
+    WHERE pm.R = 0;
+CREATE VIEW PartyList AS SELECT * FROM PartyAll;
+
+-- ============ account views ============
+-- groups (type 1) and heads (type 2), with their parent group
+CREATE VIEW Account AS
+    SELECT a.*, p.Account AS AcParentName, p.AccountK AS AcParentNameK, p.PrintOrder AS AcParentPrintOrder
+    FROM AcMast a LEFT JOIN AcMast p ON p.AcMastId = a.AcParentId WHERE a.Type IN (1, 2);
+CREATE VIEW AccountGrp AS SELECT * FROM Account WHERE Type = 1;
+CREATE VIEW AcHead AS SELECT * FROM Account WHERE Type = 2;
+CREATE VIEW AcParent AS SELECT * FROM AcMast;
+CREATE VIEW DescAcMast AS SELECT * FROM AcMast;
+-- sub-accounts (type 3) with their head, party, address and extras
+CREATE VIEW AcSub AS
+    SELECT a.AcMastId, a.Account, a.AccountK, a.AcParentId, a.AcParentId AS AcSubParentId, a.Type, a.Pfix, a.Pzero, a.Vcno,
+           a.Sfix, coalesce(a.ShortAc, a.AccountK) AS ShortAc, coalesce(a.AcSuperId, h.AcSuperId) AS AcSuperId,
+           coalesce(a.AcActId, h.AcActId) AS AcActId, coalesce(h.BalSheet, a.BalSheet) AS BalSheet, h.DrCr,
+           h.LinkSub, h.HasSubAc, h.BillToBill AS AcBillToBill, h.Pfix AS AcPfix, h.Account AS AcParentName,
+           h.AccountK AS AcParentNameK, h.PrintOrder, a.NoMastId, a.LocId, a.SecId, a.mid, a.PhId, a.uid,
+           a.PartyMastId, a.PriPartyMastId, a.EccNo, a.IsClosed, a.AcOpenDt, a.UCID, a.BillMastId, a.CollectorSubId,
+           l.BrPfix, l.Name AS BrName, coalesce(a.Name, pa.Name) AS Name, pa.Salute, pa.Prelation, pa.Pname, pa.DoorNo,
+           pa.Add1, pa.Add2, pa.Add3, pa.Post, pa.PinCode, pa.VillageId, pa.Email, pa.FaxNo, pa.MobileCode,
+           coalesce(pa.MobileNo, pm.MobileNo) AS MobileNo, pa.MobileNo1, pa.ResPhoneCode, pa.ResPhoneNo,
+           pa.OfficePhoneCode, pa.OfficePhoneNo, pa.ContactPerson, pa.BirthDt, coalesce(pa.Sex, pm.Sex) AS Sex,
+           NULL::citext AS TinNo, NULL::citext AS CstNo, NULL::citext AS TaxNo,
+           pm.Pfix AS PartyPfix, pm.Vcno AS PartyVcno, pm.PartyNo, pm.MemHdPfix, pm.MemberNo, pm.MemShortAc,
+           pm.MemHdPfix AS MemAcPfix, coalesce(pa.PanNo, pm.PanNo) AS PanNo,
+           pe.AadharIdNo, pe.VoterIdNo, pe.PassportNo, pe.RationCrdNo, pe.DlNo, pe.GstNo, pe.AddProofType,
+           x.ActiveType, x.FreezeType, x.AcSubBaseId, x.HomeLocId, x.LicExpDt, x.BmrNo, x.BmrDt,
+           0 AS SrCitizen, 0 AS Staff, 0 AS Director, 0 AS IsWidow, 0 AS IsHandiCap, 0 AS IsExService, 0 AS IsInstitute,
+           a.R, a.T, a.EDT, a.TNo, a.CDT
+    FROM AcMast a
+    LEFT JOIN AcMast h ON h.AcMastId = a.AcParentId
+    LEFT JOIN PartyMast pm ON pm.PartyMastId = a.PartyMastId
+    LEFT JOIN PartyAdd pa ON pa.PartyMastId = a.PartyMastId AND pa.AddCategoryId = '#PA' AND pa.R = 0
+    LEFT JOIN PartyExtra pe ON pe.PartyMastId = a.PartyMastId AND pe.R = 0
+    LEFT JOIN AcExtra x ON x.AcMastId = a.AcMastId AND x.R = 0
+    LEFT JOIN LocSec l ON l.LocSecId = a.LocId
+    WHERE a.Type = 3;
+CREATE VIEW AcSubAll AS SELECT * FROM AcSub;
+-- the regional-language names of a sub-account (its own, else its party's)
+CREATE VIEW AcSubK AS
+    SELECT a.AcMastId, coalesce(k.Lang, pk.Lang) AS Lang, pk.Lang AS PartyLang, coalesce(k.NameK, pk.NameK) AS NameK,
+           pk.SaluteK, pk.PnameK, pk.DoorNoK, pk.Add1K, pk.Add2K, pk.Add3K, pk.PostK
+    FROM AcMast a
+    LEFT JOIN AcMastK k ON k.AcMastId = a.AcMastId AND k.R = 0
+    LEFT JOIN PartyAddK pk ON pk.PartyMastId = a.PartyMastId AND pk.R = 0
+    WHERE a.Type = 3 AND (k.AcMastKId IS NOT NULL OR pk.PartyMastKId IS NOT NULL);
+CREATE VIEW DepositView AS
+    SELECT d.AcMastId, d.Dt, d.DpAmt, d.IntToPr, d.IsFlexiSB, s.AcSubBaseId, s.AcParentId, d.R, d.T
+    FROM Deposit d LEFT JOIN AcSub s ON s.AcMastId = d.AcMastId WHERE d.R = 0;
+CREATE VIEW DepositViewAll AS SELECT * FROM DepositView;
+
+-- ============ sums of the vouchers ============
+-- an account's day totals: AcMastId is the ledger the voucher posts to
+CREATE VIEW AcSum AS
+    SELECT AcMastId, LocId, SecId, Dt, sum(Cr) AS Cr, sum(Dr) AS Dr, sum(Cr - Dr) AS Bal, 0 AS T
+    FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, LocId, SecId, Dt;
+-- a sub-account's day totals
+CREATE VIEW AcSubSum AS
+    SELECT AcMastId, AcHeadId, AcSubId, LocId, SecId, Dt, sum(Cr) AS Cr, sum(Dr) AS Dr, sum(Cr - Dr) AS Bal, 0 AS T
+    FROM Voucher WHERE R = 0 AND T = 0 AND AcSubId IS NOT NULL GROUP BY AcMastId, AcHeadId, AcSubId, LocId, SecId, Dt;
+-- the financial year (April to March) a date falls in, as its starting year
+CREATE FUNCTION FinYear(dt timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+    SELECT CASE WHEN extract(month FROM dt) >= 4 THEN extract(year FROM dt)::integer ELSE extract(year FROM dt)::integer - 1 END $$;
+CREATE VIEW Trig_CurAc AS
+    SELECT AcMastId, AcHeadId, LocId, SecId, FinYear(Dt) AS YearStartYr, sum(Cr) AS Cr, sum(Dr) AS Dr
+    FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, FinYear(Dt);
+CREATE VIEW Trig_CurSubAc AS
+    SELECT AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYear(Dt) AS YearStartYr, sum(Cr) AS Cr, sum(Dr) AS Dr
+    FROM Voucher WHERE R = 0 AND T = 0 AND AcSubId IS NOT NULL GROUP BY AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYear(Dt);
+CREATE VIEW Trig_DayAc AS
+    SELECT AcMastId, AcHeadId, LocId, SecId, Dt, sum(Cr) AS Cr, sum(Dr) AS Dr
+    FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, Dt;
+
+-- ============ balance functions ============
+-- true when a location (or section) value is selected by sel: '#ALL', empty or null select all, else a comma list
+CREATE FUNCTION InLoc(val text, sel text) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$
+    SELECT sel IS NULL OR trim(sel) IN ('', '#ALL') OR val = ANY(string_to_array(replace(replace(sel, '''', ''), ' ', ''), ',')) $$;
+-- 1 when the account (a head, or the head of a sub-account) carries its balance over the years
+CREATE FUNCTION IsBalSheet(acId text) RETURNS boolean LANGUAGE sql STABLE AS $$
+    SELECT coalesce((SELECT coalesce(a.BalSheet, 1) = 1 FROM AcMast a WHERE a.AcMastId = acId), true) $$;
+-- the opening balance (AcOp) of an account, Cr - Dr, where the account belongs to the selected location
+CREATE FUNCTION AcOpening(acId text, loc text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT coalesce(sum(o.OpCr - o.OpDr), 0) FROM AcOp o JOIN AcMast a ON a.AcMastId = o.AcMastId
+    WHERE o.R = 0 AND o.AcMastId = acId AND InLoc(a.LocId, loc) $$;
+-- the vouchers' sums of a ledger: which 'M' (AcMastId), 'S' (AcSubId under head AcHeadId), 'L' (AcMastId, AcHeadId,
+-- AcSubId); from fromDt (null: the beginning) to toDt inclusive; part 0 = Cr - Dr, 1 = Dr, 2 = Cr
+CREATE FUNCTION VoSum(which text, acId text, headId text, subId text, fromDt timestamp, toDt timestamp,
+                      loc text, sec text, part integer) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT coalesce(sum(CASE part WHEN 1 THEN v.Dr WHEN 2 THEN v.Cr ELSE v.Cr - v.Dr END), 0) FROM Voucher v
+    WHERE v.R = 0 AND v.T = 0
+      AND CASE which WHEN 'M' THEN v.AcMastId = acId
+                     WHEN 'S' THEN v.AcSubId = subId AND v.AcHeadId = headId
+                     ELSE v.AcMastId = acId AND v.AcHeadId = headId AND v.AcSubId = subId END
+      AND (fromDt IS NULL OR v.Dt::date >= fromDt::date) AND v.Dt::date <= toDt::date
+      AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
+-- the first day whose vouchers count in a balance: all of them for a balance-sheet account, else the year's
+CREATE FUNCTION BalFrom(headId text, yrStart timestamp) RETURNS timestamp LANGUAGE sql STABLE AS $$
+    SELECT CASE WHEN IsBalSheet(headId) THEN NULL ELSE yrStart END $$;
+
+-- an account's closing balance on toDt, its opening balance on fromDt (the balance of the days before)
+CREATE FUNCTION AcClBal(acId text, toDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), toDt, loc, sec, 0)
+           + CASE WHEN IsBalSheet(acId) THEN AcOpening(acId, loc) ELSE 0 END $$;
+CREATE FUNCTION ACBAL(acId text, toDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT AcClBal(acId, toDt, yrStart, loc, sec) $$;
+CREATE FUNCTION AcOpBal(acId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT AcClBal(acId, fromDt - interval '1 day', yrStart, loc, sec) $$;
+-- the debit and the credit side of the opening
+CREATE FUNCTION AcOpDr(acId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), fromDt - interval '1 day', loc, sec, 1)
+           + CASE WHEN IsBalSheet(acId) THEN (SELECT coalesce(sum(OpDr), 0) FROM AcOp WHERE R = 0 AND AcMastId = acId) ELSE 0 END $$;
+CREATE FUNCTION AcOpCr(acId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), fromDt - interval '1 day', loc, sec, 2)
+           + CASE WHEN IsBalSheet(acId) THEN (SELECT coalesce(sum(OpCr), 0) FROM AcOp WHERE R = 0 AND AcMastId = acId) ELSE 0 END $$;
+-- the opening balance in the old (migrated) system's vouchers
+CREATE FUNCTION AcOpBalold(acId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT coalesce(sum(m.Cr - m.Dr), 0) FROM Mig_AllVoucher m
+    WHERE m.AcMastId = acId AND m.Dt::date < fromDt::date AND (IsBalSheet(acId) OR m.Dt::date >= yrStart::date)
+      AND InLoc(m.LocId, loc) AND InLoc(m.SecId, sec) $$;
+-- the credits and the debits of a period
+CREATE FUNCTION CrBal(acId text, fromDt timestamp, toDt timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT VoSum('M', acId, NULL, NULL, fromDt, toDt, loc, sec, 2) $$;
+CREATE FUNCTION DrBal(acId text, fromDt timestamp, toDt timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT VoSum('M', acId, NULL, NULL, fromDt, toDt, loc, sec, 1) $$;
+-- the turnover of a period: mode 0 the balance (Cr - Dr), 1 the debits, 2 the credits
+CREATE FUNCTION AcTrade(acId text, fromDt timestamp, toDt timestamp, loc text, sec text, mode integer) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT VoSum('M', acId, NULL, NULL, fromDt, toDt, loc, sec, mode) $$;
+
+-- a sub-account's closing and opening balance, under its head
+CREATE FUNCTION SubAcClBal(subId text, headId text, toDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT VoSum('S', NULL, headId, subId, BalFrom(headId, yrStart), toDt, loc, sec, 0)
+           + CASE WHEN IsBalSheet(headId) THEN AcOpening(subId, loc) ELSE 0 END $$;
+CREATE FUNCTION SubAcOpBal(subId text, headId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT SubAcClBal(subId, headId, fromDt - interval '1 day', yrStart, loc, sec) $$;
+-- a sub-account's balance in a linked (control) account
+CREATE FUNCTION LinkedSubAcClBal(acId text, headId text, subId text, toDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT VoSum('L', acId, headId, subId, BalFrom(acId, yrStart), toDt, loc, sec, 0) $$;
+-- a sub-account's balance in the old system: opening ('#OP', 'OP' or '0': the days before dt) or closing (to dt)
+CREATE FUNCTION MigSubAcBal(subId text, headId text, pDt timestamp, loc text, sec text, opcl text) RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT coalesce(sum(m.Cr - m.Dr), 0) FROM Mig_AllVoucher m
+    WHERE m.AcSubId = subId AND m.AcHeadId = headId AND InLoc(m.LocId, loc) AND InLoc(m.SecId, sec)
+      AND CASE WHEN upper(opcl) IN ('#OP', 'OP', '0') THEN m.Dt::date < pDt::date ELSE m.Dt::date <= pDt::date END $$;
+-- the date of a sub-account's last voucher on or before pDt
+CREATE FUNCTION subAcLastCrOrDrDtAsBal(headId text, subId text, pDt timestamp, yrStart timestamp, loc text, sec text) RETURNS timestamp LANGUAGE sql STABLE AS $$
+    SELECT max(v.Dt) FROM Voucher v WHERE v.R = 0 AND v.T = 0 AND v.AcSubId = subId AND v.AcHeadId = headId
+      AND v.Dt::date <= pDt::date AND (IsBalSheet(headId) OR v.Dt::date >= yrStart::date)
+      AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
+-- the date (yyyy-mm-dd) of a sub-account's last receipt (credit) on or before pDt
+CREATE FUNCTION getLastCrVoucherDt(subId text, pDt timestamp, loc text, sec text, headId text) RETURNS citext LANGUAGE sql STABLE AS $$
+    SELECT to_char(max(v.Dt), 'YYYY-MM-DD')::citext FROM Voucher v
+    WHERE v.R = 0 AND v.T = 0 AND v.AcSubId = subId AND v.Cr > 0 AND v.Dt::date <= pDt::date
+      AND (coalesce(headId, '') = '' OR v.AcHeadId = headId) AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
+-- the number of a head's sub-accounts with a balance on toDt
+CREATE FUNCTION RecCount(headId text, toDt timestamp, loc text, sec text) RETURNS integer LANGUAGE sql STABLE AS $$
+    SELECT count(*)::integer FROM (
+        SELECT s.AcMastId FROM AcMast s WHERE s.Type = 3 AND s.R = 0 AND s.AcParentId = headId
+          AND SubAcClBal(s.AcMastId, headId, toDt, toDt, loc, sec) <> 0) b $$;
+-- the number of a head's sub-accounts paid out (debited) and paid in (credited) in a period
+CREATE FUNCTION DrRecCount(headId text, fromDt timestamp, toDt timestamp, loc text, sec text) RETURNS integer LANGUAGE sql STABLE AS $$
+    SELECT count(DISTINCT v.AcSubId)::integer FROM Voucher v
+    WHERE v.R = 0 AND v.T = 0 AND v.AcHeadId = headId AND v.AcSubId IS NOT NULL AND v.Dr > 0
+      AND v.Dt::date BETWEEN fromDt::date AND toDt::date AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
+CREATE FUNCTION CrRecCount(headId text, fromDt timestamp, toDt timestamp, loc text, sec text) RETURNS integer LANGUAGE sql STABLE AS $$
+    SELECT count(DISTINCT v.AcSubId)::integer FROM Voucher v
+    WHERE v.R = 0 AND v.T = 0 AND v.AcHeadId = headId AND v.AcSubId IS NOT NULL AND v.Cr > 0
+      AND v.Dt::date BETWEEN fromDt::date AND toDt::date AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
+
+-- ============ report procedures ============
+-- receipts and disbursements of the heads under a group (or all), with opening and closing balances
+CREATE FUNCTION getRandDwithOP(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc text, pSec text,
+                               parentId text, actid text)
+RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, PrintOrder integer,
+               OpBal numeric, Dr numeric, Cr numeric, ClBal numeric) LANGUAGE sql STABLE AS $$
+    SELECT a.AcMastId, a.Account, a.AccountK, a.AcParentId, a.AcParentName, a.PrintOrder,
+           AcOpBal(a.AcMastId, fDate, yearStart, pLoc, pSec), DrBal(a.AcMastId, fDate, tDate, pLoc, pSec),
+           CrBal(a.AcMastId, fDate, tDate, pLoc, pSec), AcClBal(a.AcMastId, tDate, yearStart, pLoc, pSec)
+    FROM Account a
+    WHERE a.Type = 2 AND a.R = 0
+      AND (parentId IS NULL OR parentId = '' OR a.AcParentId = parentId
+           OR EXISTS (SELECT 1 FROM AcList l WHERE l.AcMastId = a.AcMastId AND l.AcParentId = parentId AND l.R = 0))
+      AND (actid IS NULL OR actid = '' OR a.AcActId = actid)
+      AND (AcOpBal(a.AcMastId, fDate, yearStart, pLoc, pSec) <> 0
+           OR EXISTS (SELECT 1 FROM Voucher v WHERE v.AcMastId = a.AcMastId AND v.R = 0 AND v.T = 0
+                        AND v.Dt::date BETWEEN fDate::date AND tDate::date AND InLoc(v.LocId, pLoc) AND InLoc(v.SecId, pSec)))
+    ORDER BY a.PrintOrder, a.Account $$;
+-- the same over the old (migrated) system's vouchers
+CREATE FUNCTION getRandDwithOPOld(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc text, pSec text,
+                                  parentId text, actid text)
+RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, PrintOrder integer,
+               OpBal numeric, Dr numeric, Cr numeric, ClBal numeric) LANGUAGE sql STABLE AS $$
+    SELECT a.AcMastId, a.Account, a.AccountK, a.AcParentId, a.AcParentName, a.PrintOrder, s.OpBal, s.Dr, s.Cr, s.OpBal + s.Cr - s.Dr
+    FROM Account a
+    CROSS JOIN LATERAL (
+        SELECT AcOpBalold(a.AcMastId, fDate, yearStart, pLoc, pSec) AS OpBal,
+               coalesce(sum(m.Dr), 0) AS Dr, coalesce(sum(m.Cr), 0) AS Cr
+        FROM Mig_AllVoucher m WHERE m.AcMastId = a.AcMastId AND m.Dt::date BETWEEN fDate::date AND tDate::date
+          AND InLoc(m.LocId, pLoc) AND InLoc(m.SecId, pSec)) s
+    WHERE a.Type = 2 AND a.R = 0
+      AND (parentId IS NULL OR parentId = '' OR a.AcParentId = parentId
+           OR EXISTS (SELECT 1 FROM AcList l WHERE l.AcMastId = a.AcMastId AND l.AcParentId = parentId AND l.R = 0))
+      AND (actid IS NULL OR actid = '' OR a.AcActId = actid)
+      AND (s.OpBal <> 0 OR s.Dr <> 0 OR s.Cr <> 0)
+    ORDER BY a.PrintOrder, a.Account $$;
+-- receipts and disbursements of the heads linked to a (control) account, one row a head
+CREATE FUNCTION getRandDwithOPByLinkAc(pAcId text, fDt timestamp, tDt timestamp, pLoc text, pSec text, yearStart timestamp)
+RETURNS TABLE (AcHeadId citext, Account citext, AccountK citext, OpBal numeric, Dr numeric, Cr numeric, ClBal numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT h.AcMastId, h.Account, h.AccountK, s.OpBal, s.Dr, s.Cr, s.OpBal + s.Cr - s.Dr
+    FROM AcMast h
+    CROSS JOIN LATERAL (
+        SELECT coalesce(sum(CASE WHEN v.Dt::date < fDt::date THEN v.Cr - v.Dr ELSE 0 END), 0) AS OpBal,
+               coalesce(sum(CASE WHEN v.Dt::date >= fDt::date THEN v.Dr ELSE 0 END), 0) AS Dr,
+               coalesce(sum(CASE WHEN v.Dt::date >= fDt::date THEN v.Cr ELSE 0 END), 0) AS Cr
+        FROM Voucher v WHERE v.R = 0 AND v.T = 0 AND v.AcMastId = pAcId AND v.AcHeadId = h.AcMastId
+          AND v.Dt::date <= tDt::date AND (IsBalSheet(pAcId) OR v.Dt::date >= yearStart::date)
+          AND InLoc(v.LocId, pLoc) AND InLoc(v.SecId, pSec)) s
+    WHERE h.AcMastId IN (SELECT v.AcHeadId FROM Voucher v WHERE v.AcMastId = pAcId AND v.R = 0 AND v.T = 0)
+      AND (s.OpBal <> 0 OR s.Dr <> 0 OR s.Cr <> 0)
+    ORDER BY h.PrintOrder, h.Account $$;
+-- receipts and disbursements of a period, with the totals from the year start to its end
+CREATE FUNCTION getRandDOpClandFinStarttoToDt(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc text, pSec text,
+                                              parentId text)
+RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, PrintOrder integer,
+               OpBal numeric, Dr numeric, Cr numeric, ClBal numeric, FinDr numeric, FinCr numeric) LANGUAGE sql STABLE AS $$
+    SELECT r.*, DrBal(r.AcMastId, yearStart, tDate, pLoc, pSec), CrBal(r.AcMastId, yearStart, tDate, pLoc, pSec)
+    FROM getRandDwithOP(fDate, tDate, yearStart, pLoc, pSec, parentId, NULL) r $$;
+-- the balance sheet: the balance-sheet heads with their closing balance on tDate
+CREATE FUNCTION GetBalanceSheet(fDate timestamp, tDate timestamp, pLoc text, pSec text)
+RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, AcSuperId citext,
+               DrCr smallint, PrintOrder integer, Bal numeric) LANGUAGE sql STABLE AS $$
+    SELECT * FROM (
+        SELECT a.AcMastId, a.Account, a.AccountK, a.AcParentId, a.AcParentName, a.AcSuperId, a.DrCr, a.PrintOrder,
+               AcClBal(a.AcMastId, tDate, fDate, pLoc, pSec) AS Bal
+        FROM Account a WHERE a.Type = 2 AND a.R = 0 AND coalesce(a.BalSheet, 1) = 1) b
+    WHERE b.Bal <> 0 ORDER BY b.PrintOrder, b.Account $$;
+-- the trial balance on tDate: each head's balance on the debit or the credit side
+CREATE FUNCTION getTrialBalance(tDate timestamp, yearStart timestamp, pLoc text, pSec text)
+RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, BalSheet smallint,
+               PrintOrder integer, Dr numeric, Cr numeric) LANGUAGE sql STABLE AS $$
+    SELECT b.AcMastId, b.Account, b.AccountK, b.AcParentId, b.AcParentName, b.BalSheet, b.PrintOrder,
+           CASE WHEN b.Bal < 0 THEN -b.Bal ELSE 0 END, CASE WHEN b.Bal > 0 THEN b.Bal ELSE 0 END
+    FROM (SELECT a.*, AcClBal(a.AcMastId, tDate, yearStart, pLoc, pSec) AS Bal
+          FROM Account a WHERE a.Type = 2 AND a.R = 0) b
+    WHERE b.Bal <> 0 ORDER BY b.PrintOrder, b.Account $$;
+-- the sub-accounts of a head whose number (or its numeric part) is the typed text, at a branch (its prefix)
+CREATE FUNCTION GetAcsubidByTypedText(TypedText text, NoMaskid text, loc text, AcParentId text)
+RETURNS TABLE (AcMastId citext, Account citext, Name citext, AcParentId citext) LANGUAGE sql STABLE AS $$
+    SELECT s.AcMastId, s.Account, s.Name, s.AcParentId FROM AcSub s
+    WHERE s.R = 0 AND s.AcParentId = GetAcsubidByTypedText.AcParentId
+      AND (s.Account = TypedText OR s.ShortAc = TypedText OR s.Vcno::text = TypedText)
+      AND (loc IS NULL OR loc = '' OR s.BrPfix IS NULL OR s.BrPfix = loc)
+    ORDER BY s.Account $$;
+-- the cost of the goods of a sales bill: each item's quantity at its average purchase rate up to the bill's date
+-- (purchase bills: types #4, #20 and #124)
+CREATE FUNCTION CostBySalesBillid(BillMastId text, OUT Cost double precision) LANGUAGE sql STABLE AS $$
+    SELECT coalesce(sum(d.TQty * (
+        SELECT sum(pd.Dr - pd.Cr) / nullif(sum(pd.TQty), 0) FROM BillDet pd JOIN Billmast pb ON pb.BillMastId = pd.BillMastId
+        WHERE pd.ItMastId = d.ItMastId AND pd.R = 0 AND pd.T = 0 AND pb.R = 0 AND pb.T = 0
+          AND pb.VcTypeId IN ('#4', '#20', '#124') AND pb.Dt <= b.Dt)), 0)::double precision
+    FROM BillDet d JOIN Billmast b ON b.BillMastId = d.BillMastId
+    WHERE d.BillMastId = CostBySalesBillid.BillMastId AND d.R = 0 AND d.T = 0 $$;
+
+-- ============ day book ============
+-- one row a voucher line, with its bill, head, sub-account and party
+CREATE VIEW DayBookView AS
+    SELECT v.Dt, coalesce(b.DayBookDt, b.Dt) AS DayBookDt, v.AcMastId, v.AcHeadId, v.AcSubId, h.ShrinkType AS AcShrinkType,
+           b.ShrinkType AS VouchShrinkType, b.ShrinkType AS BillShrinkType, d.AcActId AS DescAcActId, v.DescAcMastId,
+           v.Dr, v.Cr, b.UC, b.UN, b.AP, v.BillMastId, v.VoucherId, v.SlNo, b.VcTypeId, b.VcTypeSubId,
+           t.Name AS BillTypePName, t.Pfix AS Abrivation, n.Narration, n.NarrationK, h.Account, h.AccountK, h.PrintOrder,
+           h.Pname, h.AcActId, h.Pfix AS AcHeadPfix, s.Account AS AcNo, s.ShortAc, s.Pfix AS AcSubPfix,
+           s.Pzero AS AcSubPzero, s.Vcno AS AcSubVcNo, s.Sfix AS AcSubSfix, s.Name, sk.NameK, v.Remark AS Remarks,
+           b.BillNo, b.Pfix AS BillPfix, b.VcNo AS BillVcNo, b.Sfix AS BillSfix, b.mid AS MId, v.SecId, v.LocId, b.PhId,
+           s.PartyPfix AS PartyNoPfix, s.PartyVcno AS PartyNoVcno, NULL::citext AS PartyNoSfix, s.PartyNo, s.MemHdPfix,
+           NULL::integer AS MemNoVcNo, s.MemberNo, v.CqLeafNo, l.Name AS SecName, lk.NameK AS SecNameK, v.R, v.T
+    FROM Voucher v
+    JOIN Billmast b ON b.BillMastId = v.BillMastId AND b.R = 0 AND b.T = 0
+    LEFT JOIN AcMast h ON h.AcMastId = v.AcMastId
+    LEFT JOIN AcMast d ON d.AcMastId = v.DescAcMastId
+    LEFT JOIN AcSub s ON s.AcMastId = v.AcSubId
+    LEFT JOIN AcSubK sk ON sk.AcMastId = v.AcSubId
+    LEFT JOIN VoucherBillType t ON t.VoucherBillTypeId = b.VcTypeSubId
+    LEFT JOIN Narration n ON n.BillMastId = v.BillMastId AND n.R = 0
+    LEFT JOIN LocSec l ON l.LocSecId = v.SecId
+    LEFT JOIN LocSecK lk ON lk.LocSecId = v.SecId
+    WHERE v.R = 0 AND v.T = 0;
+-- the same for a core-banking location
+CREATE VIEW DayBookViewCore AS SELECT * FROM DayBookView;
