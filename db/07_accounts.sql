@@ -68,6 +68,17 @@ CREATE TABLE NoMast (
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 
+-- the number masks: which mask a series uses, and the mask's elements (location, section, head prefix,
+-- prefix, number, suffix) in order
+CREATE TABLE NoMastMask (
+    NoMastMaskId citext PRIMARY KEY, NoMaskId citext, NoMastId citext, NoMastType citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+CREATE TABLE NoMaskDet (
+    NoMaskDetId citext PRIMARY KEY, NoMaskId citext, NoElementType smallint, NoElementOrd smallint,
+    ElementWidth smallint DEFAULT 0, PrefixChar citext, SqFillType smallint DEFAULT 0, Saparator citext,
+    SaparatorPosition smallint DEFAULT 0,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+
 -- ============ places and locations ============ -- shared with issue 4
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS BrPfix citext;
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS IsSec smallint DEFAULT 0;
@@ -362,19 +373,19 @@ CREATE VIEW Trig_DayAc AS
 
 -- ============ balance functions ============
 -- true when a location (or section) value is selected by sel: '#ALL', empty or null select all, else a comma list
-CREATE FUNCTION InLoc(val text, sel text) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$
-    SELECT sel IS NULL OR trim(sel) IN ('', '#ALL') OR val = ANY(string_to_array(replace(replace(sel, '''', ''), ' ', ''), ',')) $$;
+CREATE FUNCTION InLoc(val citext, sel citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$
+    SELECT sel IS NULL OR trim(sel) IN ('', '#ALL') OR val = ANY(string_to_array(replace(replace(sel, '''', ''), ' ', ''), ',')::citext[]) $$;
 -- 1 when the account (a head, or the head of a sub-account) carries its balance over the years
-CREATE FUNCTION IsBalSheet(acId text) RETURNS boolean LANGUAGE sql STABLE AS $$
+CREATE FUNCTION IsBalSheet(acId citext) RETURNS boolean LANGUAGE sql STABLE AS $$
     SELECT coalesce((SELECT coalesce(a.BalSheet, 1) = 1 FROM AcMast a WHERE a.AcMastId = acId), true) $$;
 -- the opening balance (AcOp) of an account, Cr - Dr, where the account belongs to the selected location
-CREATE FUNCTION AcOpening(acId text, loc text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION AcOpening(acId citext, loc citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(o.OpCr - o.OpDr), 0) FROM AcOp o JOIN AcMast a ON a.AcMastId = o.AcMastId
     WHERE o.R = 0 AND o.AcMastId = acId AND InLoc(a.LocId, loc) $$;
 -- the vouchers' sums of a ledger: which 'M' (AcMastId), 'S' (AcSubId under head AcHeadId), 'L' (AcMastId, AcHeadId,
 -- AcSubId); from fromDt (null: the beginning) to toDt inclusive; part 0 = Cr - Dr, 1 = Dr, 2 = Cr
-CREATE FUNCTION VoSum(which text, acId text, headId text, subId text, fromDt timestamp, toDt timestamp,
-                      loc text, sec text, part integer) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION VoSum(which citext, acId citext, headId citext, subId citext, fromDt timestamp, toDt timestamp,
+                      loc citext, sec citext, part integer) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(CASE part WHEN 1 THEN v.Dr WHEN 2 THEN v.Cr ELSE v.Cr - v.Dr END), 0) FROM Voucher v
     WHERE v.R = 0 AND v.T = 0
       AND CASE which WHEN 'M' THEN v.AcMastId = acId
@@ -383,81 +394,81 @@ CREATE FUNCTION VoSum(which text, acId text, headId text, subId text, fromDt tim
       AND (fromDt IS NULL OR v.Dt::date >= fromDt::date) AND v.Dt::date <= toDt::date
       AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
 -- the first day whose vouchers count in a balance: all of them for a balance-sheet account, else the year's
-CREATE FUNCTION BalFrom(headId text, yrStart timestamp) RETURNS timestamp LANGUAGE sql STABLE AS $$
+CREATE FUNCTION BalFrom(headId citext, yrStart timestamp) RETURNS timestamp LANGUAGE sql STABLE AS $$
     SELECT CASE WHEN IsBalSheet(headId) THEN NULL ELSE yrStart END $$;
 
 -- an account's closing balance on toDt, its opening balance on fromDt (the balance of the days before)
-CREATE FUNCTION AcClBal(acId text, toDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION AcClBal(acId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), toDt, loc, sec, 0)
            + CASE WHEN IsBalSheet(acId) THEN AcOpening(acId, loc) ELSE 0 END $$;
-CREATE FUNCTION ACBAL(acId text, toDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION ACBAL(acId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT AcClBal(acId, toDt, yrStart, loc, sec) $$;
-CREATE FUNCTION AcOpBal(acId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION AcOpBal(acId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT AcClBal(acId, fromDt - interval '1 day', yrStart, loc, sec) $$;
 -- the debit and the credit side of the opening
-CREATE FUNCTION AcOpDr(acId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION AcOpDr(acId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), fromDt - interval '1 day', loc, sec, 1)
            + CASE WHEN IsBalSheet(acId) THEN (SELECT coalesce(sum(OpDr), 0) FROM AcOp WHERE R = 0 AND AcMastId = acId) ELSE 0 END $$;
-CREATE FUNCTION AcOpCr(acId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION AcOpCr(acId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), fromDt - interval '1 day', loc, sec, 2)
            + CASE WHEN IsBalSheet(acId) THEN (SELECT coalesce(sum(OpCr), 0) FROM AcOp WHERE R = 0 AND AcMastId = acId) ELSE 0 END $$;
 -- the opening balance in the old (migrated) system's vouchers
-CREATE FUNCTION AcOpBalold(acId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION AcOpBalold(acId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(m.Cr - m.Dr), 0) FROM Mig_AllVoucher m
     WHERE m.AcMastId = acId AND m.Dt::date < fromDt::date AND (IsBalSheet(acId) OR m.Dt::date >= yrStart::date)
       AND InLoc(m.LocId, loc) AND InLoc(m.SecId, sec) $$;
 -- the credits and the debits of a period
-CREATE FUNCTION CrBal(acId text, fromDt timestamp, toDt timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION CrBal(acId citext, fromDt timestamp, toDt timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, fromDt, toDt, loc, sec, 2) $$;
-CREATE FUNCTION DrBal(acId text, fromDt timestamp, toDt timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION DrBal(acId citext, fromDt timestamp, toDt timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, fromDt, toDt, loc, sec, 1) $$;
 -- the turnover of a period: mode 0 the balance (Cr - Dr), 1 the debits, 2 the credits
-CREATE FUNCTION AcTrade(acId text, fromDt timestamp, toDt timestamp, loc text, sec text, mode integer) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION AcTrade(acId citext, fromDt timestamp, toDt timestamp, loc citext, sec citext, mode integer) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, fromDt, toDt, loc, sec, mode) $$;
 
 -- a sub-account's closing and opening balance, under its head
-CREATE FUNCTION SubAcClBal(subId text, headId text, toDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION SubAcClBal(subId citext, headId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('S', NULL, headId, subId, BalFrom(headId, yrStart), toDt, loc, sec, 0)
            + CASE WHEN IsBalSheet(headId) THEN AcOpening(subId, loc) ELSE 0 END $$;
-CREATE FUNCTION SubAcOpBal(subId text, headId text, fromDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION SubAcOpBal(subId citext, headId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT SubAcClBal(subId, headId, fromDt - interval '1 day', yrStart, loc, sec) $$;
 -- a sub-account's balance in a linked (control) account
-CREATE FUNCTION LinkedSubAcClBal(acId text, headId text, subId text, toDt timestamp, yrStart timestamp, loc text, sec text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION LinkedSubAcClBal(acId citext, headId citext, subId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('L', acId, headId, subId, BalFrom(acId, yrStart), toDt, loc, sec, 0) $$;
 -- a sub-account's balance in the old system: opening ('#OP', 'OP' or '0': the days before dt) or closing (to dt)
-CREATE FUNCTION MigSubAcBal(subId text, headId text, pDt timestamp, loc text, sec text, opcl text) RETURNS numeric LANGUAGE sql STABLE AS $$
+CREATE FUNCTION MigSubAcBal(subId citext, headId citext, pDt timestamp, loc citext, sec citext, opcl citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(m.Cr - m.Dr), 0) FROM Mig_AllVoucher m
     WHERE m.AcSubId = subId AND m.AcHeadId = headId AND InLoc(m.LocId, loc) AND InLoc(m.SecId, sec)
       AND CASE WHEN upper(opcl) IN ('#OP', 'OP', '0') THEN m.Dt::date < pDt::date ELSE m.Dt::date <= pDt::date END $$;
 -- the date of a sub-account's last voucher on or before pDt
-CREATE FUNCTION subAcLastCrOrDrDtAsBal(headId text, subId text, pDt timestamp, yrStart timestamp, loc text, sec text) RETURNS timestamp LANGUAGE sql STABLE AS $$
+CREATE FUNCTION subAcLastCrOrDrDtAsBal(headId citext, subId citext, pDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS timestamp LANGUAGE sql STABLE AS $$
     SELECT max(v.Dt) FROM Voucher v WHERE v.R = 0 AND v.T = 0 AND v.AcSubId = subId AND v.AcHeadId = headId
       AND v.Dt::date <= pDt::date AND (IsBalSheet(headId) OR v.Dt::date >= yrStart::date)
       AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
 -- the date (yyyy-mm-dd) of a sub-account's last receipt (credit) on or before pDt
-CREATE FUNCTION getLastCrVoucherDt(subId text, pDt timestamp, loc text, sec text, headId text) RETURNS citext LANGUAGE sql STABLE AS $$
+CREATE FUNCTION getLastCrVoucherDt(subId citext, pDt timestamp, loc citext, sec citext, headId citext) RETURNS citext LANGUAGE sql STABLE AS $$
     SELECT to_char(max(v.Dt), 'YYYY-MM-DD')::citext FROM Voucher v
     WHERE v.R = 0 AND v.T = 0 AND v.AcSubId = subId AND v.Cr > 0 AND v.Dt::date <= pDt::date
       AND (coalesce(headId, '') = '' OR v.AcHeadId = headId) AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
 -- the number of a head's sub-accounts with a balance on toDt
-CREATE FUNCTION RecCount(headId text, toDt timestamp, loc text, sec text) RETURNS integer LANGUAGE sql STABLE AS $$
+CREATE FUNCTION RecCount(headId citext, toDt timestamp, loc citext, sec citext) RETURNS integer LANGUAGE sql STABLE AS $$
     SELECT count(*)::integer FROM (
         SELECT s.AcMastId FROM AcMast s WHERE s.Type = 3 AND s.R = 0 AND s.AcParentId = headId
           AND SubAcClBal(s.AcMastId, headId, toDt, toDt, loc, sec) <> 0) b $$;
 -- the number of a head's sub-accounts paid out (debited) and paid in (credited) in a period
-CREATE FUNCTION DrRecCount(headId text, fromDt timestamp, toDt timestamp, loc text, sec text) RETURNS integer LANGUAGE sql STABLE AS $$
+CREATE FUNCTION DrRecCount(headId citext, fromDt timestamp, toDt timestamp, loc citext, sec citext) RETURNS integer LANGUAGE sql STABLE AS $$
     SELECT count(DISTINCT v.AcSubId)::integer FROM Voucher v
     WHERE v.R = 0 AND v.T = 0 AND v.AcHeadId = headId AND v.AcSubId IS NOT NULL AND v.Dr > 0
       AND v.Dt::date BETWEEN fromDt::date AND toDt::date AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
-CREATE FUNCTION CrRecCount(headId text, fromDt timestamp, toDt timestamp, loc text, sec text) RETURNS integer LANGUAGE sql STABLE AS $$
+CREATE FUNCTION CrRecCount(headId citext, fromDt timestamp, toDt timestamp, loc citext, sec citext) RETURNS integer LANGUAGE sql STABLE AS $$
     SELECT count(DISTINCT v.AcSubId)::integer FROM Voucher v
     WHERE v.R = 0 AND v.T = 0 AND v.AcHeadId = headId AND v.AcSubId IS NOT NULL AND v.Cr > 0
       AND v.Dt::date BETWEEN fromDt::date AND toDt::date AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
 
 -- ============ report procedures ============
 -- receipts and disbursements of the heads under a group (or all), with opening and closing balances
-CREATE FUNCTION getRandDwithOP(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc text, pSec text,
-                               parentId text, actid text)
+CREATE FUNCTION getRandDwithOP(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc citext, pSec citext,
+                               parentId citext, actid citext)
 RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, PrintOrder integer,
                OpBal numeric, Dr numeric, Cr numeric, ClBal numeric) LANGUAGE sql STABLE AS $$
     SELECT a.AcMastId, a.Account, a.AccountK, a.AcParentId, a.AcParentName, a.PrintOrder,
@@ -473,8 +484,8 @@ RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId cite
                         AND v.Dt::date BETWEEN fDate::date AND tDate::date AND InLoc(v.LocId, pLoc) AND InLoc(v.SecId, pSec)))
     ORDER BY a.PrintOrder, a.Account $$;
 -- the same over the old (migrated) system's vouchers
-CREATE FUNCTION getRandDwithOPOld(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc text, pSec text,
-                                  parentId text, actid text)
+CREATE FUNCTION getRandDwithOPOld(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc citext, pSec citext,
+                                  parentId citext, actid citext)
 RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, PrintOrder integer,
                OpBal numeric, Dr numeric, Cr numeric, ClBal numeric) LANGUAGE sql STABLE AS $$
     SELECT a.AcMastId, a.Account, a.AccountK, a.AcParentId, a.AcParentName, a.PrintOrder, s.OpBal, s.Dr, s.Cr, s.OpBal + s.Cr - s.Dr
@@ -491,7 +502,7 @@ RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId cite
       AND (s.OpBal <> 0 OR s.Dr <> 0 OR s.Cr <> 0)
     ORDER BY a.PrintOrder, a.Account $$;
 -- receipts and disbursements of the heads linked to a (control) account, one row a head
-CREATE FUNCTION getRandDwithOPByLinkAc(pAcId text, fDt timestamp, tDt timestamp, pLoc text, pSec text, yearStart timestamp)
+CREATE FUNCTION getRandDwithOPByLinkAc(pAcId citext, fDt timestamp, tDt timestamp, pLoc citext, pSec citext, yearStart timestamp)
 RETURNS TABLE (AcHeadId citext, Account citext, AccountK citext, OpBal numeric, Dr numeric, Cr numeric, ClBal numeric)
 LANGUAGE sql STABLE AS $$
     SELECT h.AcMastId, h.Account, h.AccountK, s.OpBal, s.Dr, s.Cr, s.OpBal + s.Cr - s.Dr
@@ -507,14 +518,14 @@ LANGUAGE sql STABLE AS $$
       AND (s.OpBal <> 0 OR s.Dr <> 0 OR s.Cr <> 0)
     ORDER BY h.PrintOrder, h.Account $$;
 -- receipts and disbursements of a period, with the totals from the year start to its end
-CREATE FUNCTION getRandDOpClandFinStarttoToDt(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc text, pSec text,
-                                              parentId text)
+CREATE FUNCTION getRandDOpClandFinStarttoToDt(fDate timestamp, tDate timestamp, yearStart timestamp, pLoc citext, pSec citext,
+                                              parentId citext)
 RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, PrintOrder integer,
                OpBal numeric, Dr numeric, Cr numeric, ClBal numeric, FinDr numeric, FinCr numeric) LANGUAGE sql STABLE AS $$
     SELECT r.*, DrBal(r.AcMastId, yearStart, tDate, pLoc, pSec), CrBal(r.AcMastId, yearStart, tDate, pLoc, pSec)
     FROM getRandDwithOP(fDate, tDate, yearStart, pLoc, pSec, parentId, NULL) r $$;
 -- the balance sheet: the balance-sheet heads with their closing balance on tDate
-CREATE FUNCTION GetBalanceSheet(fDate timestamp, tDate timestamp, pLoc text, pSec text)
+CREATE FUNCTION GetBalanceSheet(fDate timestamp, tDate timestamp, pLoc citext, pSec citext)
 RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, AcSuperId citext,
                DrCr smallint, PrintOrder integer, Bal numeric) LANGUAGE sql STABLE AS $$
     SELECT * FROM (
@@ -523,7 +534,7 @@ RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId cite
         FROM Account a WHERE a.Type = 2 AND a.R = 0 AND coalesce(a.BalSheet, 1) = 1) b
     WHERE b.Bal <> 0 ORDER BY b.PrintOrder, b.Account $$;
 -- the trial balance on tDate: each head's balance on the debit or the credit side
-CREATE FUNCTION getTrialBalance(tDate timestamp, yearStart timestamp, pLoc text, pSec text)
+CREATE FUNCTION getTrialBalance(tDate timestamp, yearStart timestamp, pLoc citext, pSec citext)
 RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId citext, AcParentName citext, BalSheet smallint,
                PrintOrder integer, Dr numeric, Cr numeric) LANGUAGE sql STABLE AS $$
     SELECT b.AcMastId, b.Account, b.AccountK, b.AcParentId, b.AcParentName, b.BalSheet, b.PrintOrder,
@@ -532,7 +543,7 @@ RETURNS TABLE (AcMastId citext, Account citext, AccountK citext, AcParentId cite
           FROM Account a WHERE a.Type = 2 AND a.R = 0) b
     WHERE b.Bal <> 0 ORDER BY b.PrintOrder, b.Account $$;
 -- the sub-accounts of a head whose number (or its numeric part) is the typed text, at a branch (its prefix)
-CREATE FUNCTION GetAcsubidByTypedText(TypedText text, NoMaskid text, loc text, AcParentId text)
+CREATE FUNCTION GetAcsubidByTypedText(TypedText citext, NoMaskid citext, loc citext, AcParentId citext)
 RETURNS TABLE (AcMastId citext, Account citext, Name citext, AcParentId citext) LANGUAGE sql STABLE AS $$
     SELECT s.AcMastId, s.Account, s.Name, s.AcParentId FROM AcSub s
     WHERE s.R = 0 AND s.AcParentId = GetAcsubidByTypedText.AcParentId
@@ -541,7 +552,7 @@ RETURNS TABLE (AcMastId citext, Account citext, Name citext, AcParentId citext) 
     ORDER BY s.Account $$;
 -- the cost of the goods of a sales bill: each item's quantity at its average purchase rate up to the bill's date
 -- (purchase bills: types #4, #20 and #124)
-CREATE FUNCTION CostBySalesBillid(BillMastId text, OUT Cost double precision) LANGUAGE sql STABLE AS $$
+CREATE FUNCTION CostBySalesBillid(BillMastId citext, OUT Cost double precision) LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(d.TQty * (
         SELECT sum(pd.Dr - pd.Cr) / nullif(sum(pd.TQty), 0) FROM BillDet pd JOIN Billmast pb ON pb.BillMastId = pd.BillMastId
         WHERE pd.ItMastId = d.ItMastId AND pd.R = 0 AND pd.T = 0 AND pb.R = 0 AND pb.T = 0

@@ -12,6 +12,35 @@ namespace DataAccess.Tests
     internal static class Books
     {
         public const string YearStart = "2030-04-01";
+        public const string Receipt = "#TESTRCPT", Payment = "#TESTPAY", Journal = "#TESTJV", Vouchers = "#TESTVC";
+
+        /// <summary>The bill types, the voucher number series and the location the bills name.</summary>
+        public static void Setup()
+        {
+            TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name, Pfix) VALUES ('" + Receipt + "', 'Receipt', 'R'), ('" + Payment + "', 'Payment', 'P'), ('" + Journal + "', 'Journal', 'J') ON CONFLICT DO NOTHING");
+            TestDb.Execute("INSERT INTO NoMast (NoMastId, Name, Abrv) VALUES ('" + Vouchers + "', 'Vouchers', 'VC') ON CONFLICT DO NOTHING");
+            TestDb.Execute("INSERT INTO LocSec (LocSecId, Name, BrPfix, IsLoc) VALUES ('#L1', 'Main', 'MN', 1) ON CONFLICT DO NOTHING");
+        }
+
+        /// <summary>A number series whose mask is the prefix and a four-digit number.</summary>
+        public static string NumberSeries()
+        {
+            string id = TestDb.NewId(), mask = TestDb.NewId();
+            TestDb.Execute("INSERT INTO NoMast (NoMastId, Name, Abrv) VALUES ('" + id + "', 'Members', 'MB')");
+            TestDb.Execute("INSERT INTO NoMastMask (NoMastMaskId, NoMaskId, NoMastId) VALUES ('" + TestDb.NewId() + "','" + mask + "','" + id + "')");
+            TestDb.Execute("INSERT INTO NoMaskDet (NoMaskDetId, NoMaskId, NoElementType, NoElementOrd, ElementWidth, PrefixChar) VALUES ('"
+                           + TestDb.NewId() + "','" + mask + "', 4, 1, 0, ''), ('" + TestDb.NewId() + "','" + mask + "', 5, 2, 4, '0')");
+            return id;
+        }
+
+        /// <summary>A party with its permanent address.</summary>
+        public static string Party(string name, string pname)
+        {
+            string id = TestDb.NewId();
+            TestDb.Execute("INSERT INTO PartyMast (PartyMastId, PartyNo, Pfix, Vcno, Dt, PanNo, MobileNo, Sex, LocId) VALUES ('" + id + "','P-" + name + "','P',1,'2030-04-01','PAN" + id.Substring(0, 4) + "','98" + name + "','M','#L1')");
+            TestDb.Execute("INSERT INTO PartyAdd (PartyAddId, PartyMastId, Salute, Name, Pname, Add1, Post, PinCode, BirthDt) VALUES ('" + TestDb.NewId() + "','" + id + "','Sri','" + name + "','" + pname + "','Main road','Town','600001','1990-05-01')");
+            return id;
+        }
 
         private static string q(string value)
         {
@@ -22,9 +51,9 @@ namespace DataAccess.Tests
         public static string Account(int type, string name, string parentId, int balSheet = 1, string actId = null, string partyId = null, int vcno = 0)
         {
             string id = TestDb.NewId();
-            TestDb.Execute("INSERT INTO AcMast (AcMastId, Account, AccountK, Name, Pname, AcParentId, Type, AcActId, BalSheet, DrCr, Pfix, Vcno, PrintOrder, PartyMastId, LocId, SecId, AcSuperId, AcOpenDt) VALUES ("
-                           + q(id) + "," + q(name) + "," + q(name + "K") + "," + q(type == 3 ? name : null) + "," + q(name) + "," + q(parentId) + "," + type + "," + q(actId) + "," + balSheet
-                           + ",0,'P" + type + "'," + vcno + "," + vcno + "," + q(partyId) + ",'#L1','#L1',coalesce((SELECT AcSuperId FROM AcMast WHERE AcMastId = " + q(parentId) + ")," + q(id) + "),'" + YearStart + "')");
+            TestDb.Execute("INSERT INTO AcMast (AcMastId, Account, AccountK, Name, Pname, AcParentId, Type, HasSubAc, AcActId, BalSheet, DrCr, Pfix, Vcno, PrintOrder, PartyMastId, LocId, SecId, PhId, AcSuperId, AcOpenDt) VALUES ("
+                           + q(id) + "," + q(name) + "," + q(name + "K") + "," + q(type == 3 ? name : null) + "," + q(name) + "," + q(parentId) + "," + type + "," + (type == 2 ? 1 : 0) + "," + q(actId) + "," + balSheet
+                           + ",0,'P" + type + "'," + vcno + "," + vcno + "," + q(partyId) + ",'#L1','#L1','01',coalesce((SELECT AcSuperId FROM AcMast WHERE AcMastId = " + q(parentId) + ")," + q(id) + "),'" + YearStart + "')");
             for (string p = type == 3 ? null : id; !string.IsNullOrEmpty(p); p = TestDb.Scalar("SELECT AcParentId FROM AcMast WHERE AcMastId = " + q(p)) as string)
                 TestDb.Execute("INSERT INTO AcList (AcListId, AcParentId, AcMastId) VALUES (" + q(TestDb.NewId()) + "," + q(p) + "," + q(id) + ")");
             return id;
@@ -34,8 +63,8 @@ namespace DataAccess.Tests
         public static string Bill(string dt, string vcTypeSubId, string narration, params object[][] lines)
         {
             string id = TestDb.NewId();
-            TestDb.Execute("INSERT INTO Billmast (BillMastId, BillNo, Dt, VcTypeId, VcTypeSubId, LocId, SecId, Pfix, VcNo) VALUES ("
-                           + q(id) + "," + q("B" + id.Substring(id.Length - 4)) + ",'" + dt + "'," + q(vcTypeSubId) + "," + q(vcTypeSubId) + ",'#L1','#L1','V',1)");
+            TestDb.Execute("INSERT INTO Billmast (BillMastId, BillNo, Dt, VcTypeId, VcTypeSubId, NoMastId, LocId, SecId, Pfix, VcNo, TNo) VALUES ("
+                           + q(id) + "," + q("B" + id.Substring(id.Length - 4)) + ",'" + dt + "'," + q(vcTypeSubId == Receipt ? "#1" : vcTypeSubId == Payment ? "#2" : "#3") + "," + q(vcTypeSubId) + ",'" + Vouchers + "','#L1','#L1','V',1," + q(id) + ")");
             if (narration != null)
                 TestDb.Execute("INSERT INTO Narration (NarrationId, BillMastId, Narration) VALUES (" + q(TestDb.NewId()) + "," + q(id) + "," + q(narration) + ")");
             int slNo = 0;
