@@ -34,7 +34,7 @@ namespace DataAccess.Tests
     {
         private readonly SubAccountDB subDB = new SubAccountDB(TestDb.Login);
 
-        private static SubAccountDS NewSubAccount(string head, string nomastId, int vcno)
+        internal static SubAccountDS NewSubAccount(string head, string nomastId, int vcno)
         {
             SubAccountDS ds = new SubAccountDS();
             DataRow row = ds.Tables["Acmast"].NewRow();
@@ -224,6 +224,65 @@ namespace DataAccess.Tests
             Assert.Equal(350m, subDB.getMigOpCLBal(b.Head, b.Ravi, "2029-02-10", "#ALL", "#ALL", "#CL"));
             Assert.True(subDB.insertMigVList("INSERT INTO Mig_AllVoucher (ID, Dt, Dr, Cr, AcHeadId, AcSubId) VALUES ('" + TestDb.NewId() + "', '2029-03-01', 0, 10, '" + b.Head + "','" + b.Ravi + "')"));
             Assert.Equal(360m, subDB.getMigOpCLBal(b.Head, b.Ravi, "2029-03-01", "#ALL", "#ALL", "#CL"));
+        }
+    }
+}
+
+namespace DataAccess.Tests
+{
+    [Collection("db")]
+    public class BranchAndOpeningTests
+    {
+        [Fact]
+        public void ABranchSubAccountIsNumberedOnceAndListedWithTheBanks()
+        {
+            Books.Setup();
+            if (string.IsNullOrEmpty(Settings.companyInfo.aiscustomerID))
+                Settings.companyInfo.aiscustomerID = "1";
+            BranchAcDB branchDB = new BranchAcDB(TestDb.Login);
+            string head = Books.Account(2, "Branch divisions", null, 1, "#BRDIV");
+            string nomast = Books.NumberSeries();
+            SubAccountDS ds = SubAccountTests.NewSubAccount(head, nomast, 3);
+            Assert.True(branchDB.post(ds, EntryEnum.New));
+            string id = ds.Tables["Acmast"].Rows[0]["AcMastId"].ToString();
+            Assert.Equal("1_" + head + "_MN_MN_M_3_", id);
+            Assert.True(branchDB.post(SubAccountTests.NewSubAccount(head, nomast, 4), EntryEnum.New));
+
+            Exception refused = Assert.ThrowsAny<Exception>(() => branchDB.post(SubAccountTests.NewSubAccount(head, nomast, 3), EntryEnum.New));
+            Assert.Equal("DUPLICATE NUMBER", refused.Message);
+            SubAccountDS loaded = new SubAccountDS();
+            branchDB.fillByID(loaded, id);
+            Assert.Equal("M0003", loaded.Tables["Acmast"].Rows[0]["Account"]);
+            Assert.Equal(new[] { "M0003", "M0004" }, branchDB.getBranchSubAcList("AcParentId = '" + head + "'").Tables[0].Rows.Cast<DataRow>().Select(r => r["Account"].ToString()).ToArray());
+            Assert.Equal(2, branchDB.getBranchSubAccounts("AcParentId = '" + head + "'").Tables[0].Rows.Count);
+
+            string bank = TestDb.NewId();
+            TestDb.Execute("INSERT INTO OrgMast (OrgMastId, OrgName, OrgCode) VALUES ('" + bank + "', 'State Bank', 'SB')");
+            TestDb.Execute("INSERT INTO OrgBrMast (OrgBrMastId, OrgMastId, BrName, BrCode) VALUES ('" + TestDb.NewId() + "','" + bank + "', 'Town', 'T1'), ('" + TestDb.NewId() + "','" + bank + "', 'Market', 'M1')");
+            Assert.Single(Books.Rows(branchDB.getBankList(), "OrgMastId", bank));
+            Assert.Equal(new[] { "Market", "Town" }, branchDB.getBankBranchListByCondi("OrgMastId = '" + bank + "'").Tables[0].Rows.Cast<DataRow>().Select(r => r["BrName"].ToString()).ToArray());
+        }
+
+        [Fact]
+        public void OpeningBalancesAreSplitByTheGroupAndCountInTheBalance()
+        {
+            MemberBooks b = new MemberBooks();
+            TestDb.Execute("UPDATE AcMast SET AcSuperId = '#ACMASSHARECAPITAL' WHERE AcMastId IN ('" + b.Ravi + "','" + b.Sita + "')");
+            TestDb.Execute("INSERT INTO AcExtra (AcExtraId, AcMastId) VALUES ('" + TestDb.NewId() + "','" + b.Ravi + "')");
+            TestDb.Execute("INSERT INTO AcOp (AcOpId, AcMastId, BookBeginDt) VALUES ('" + TestDb.NewId() + "','" + b.Ravi + "','2030-04-01'), ('" + TestDb.NewId() + "','" + b.Sita + "','2030-04-01')");
+            SubAccountOPBalDB opDB = new SubAccountOPBalDB(TestDb.Login);
+            DataSet list = opDB.getAcSubOpBalList("AcSub.AcParentId = '" + b.Head + "'", "AcSub.Vcno");
+            Assert.Equal(2, list.Tables[0].Rows.Count);
+            list.Tables[0].Rows[0]["OpAmt"] = 250m;
+            list.Tables[0].Rows[0]["BmrNo"] = "BMR-1";
+            list.Tables[0].Rows[1]["OpAmt"] = -40m;
+            Assert.True(opDB.updateOpBal(list));
+
+            DataRow ravi = opDB.getAcopProperties(b.Ravi).Tables[0].Rows[0];
+            Assert.Equal(new[] { 250m, 0m }, new[] { Books.Dec(ravi["OpCr"]), Books.Dec(ravi["OpDr"]) });
+            Assert.Equal(0m, Books.Dec(opDB.getAcopProperties(b.Sita).Tables[0].Rows[0]["OpCr"]));
+            Assert.Equal("BMR-1", TestDb.Scalar("SELECT BmrNo FROM AcExtra WHERE AcMastId = '" + b.Ravi + "'"));
+            Assert.Equal(950m, new SubAccountDB(TestDb.Login).getAcSubClbal(b.Ravi, b.Head, "2030-12-31", "#ALL", "#ALL", Books.YearStart));
         }
     }
 }
