@@ -336,6 +336,8 @@ CREATE VIEW AcSub AS
     LEFT JOIN LocSec l ON l.LocSecId = a.LocId
     WHERE a.Type = 3;
 CREATE VIEW AcSubAll AS SELECT * FROM AcSub;
+-- the share (member) accounts
+CREATE VIEW ShareViewAll AS SELECT * FROM AcSub WHERE AcActId = '#ACACTSHARE';
 -- the regional-language names of a sub-account (its own, else its party's)
 CREATE VIEW AcSubK AS
     SELECT a.AcMastId, coalesce(k.Lang, pk.Lang) AS Lang, pk.Lang AS PartyLang, coalesce(k.NameK, pk.NameK) AS NameK,
