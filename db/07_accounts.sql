@@ -63,6 +63,10 @@ CREATE TABLE ProvTrDet (
     CDT timestamp DEFAULT localtimestamp);
 
 -- ============ number series ============ -- shared with issue 5
+-- the generic master (here: the voucher sub-types named in the outstanding reports)
+CREATE TABLE AllMast (
+    AllMastId citext PRIMARY KEY, Name citext, Pfix citext, Type smallint DEFAULT 2,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE NoMast (
     NoMastId citext PRIMARY KEY, Name citext, Abrv citext, NoMastType citext, NoGenCode citext, LocId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
@@ -205,11 +209,12 @@ CREATE TABLE AcRefDet (
     CessDr numeric(18,2) DEFAULT 0, VoucherId citext, BillMastId citext, VoMastId citext, Dt timestamp,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
--- a reference's balance: what is still owed on it (Cr - Dr of its rows)
+-- a reference's balance (Cr - Dr of its rows); the rows without a reference are the party's "on account" amount
 CREATE VIEW AcRefSum AS
-    SELECT d.AcRefMastId, m.AcMastId, m.AcSubId, m.AcHeadId, sum(d.Cr) AS Cr, sum(d.Dr) AS Dr, sum(d.Cr - d.Dr) AS Bal
-    FROM AcRefDet d JOIN AcRefMast m ON m.AcRefMastId = d.AcRefMastId
-    WHERE d.R = 0 AND d.T = 0 AND m.R = 0 AND m.T = 0 GROUP BY d.AcRefMastId, m.AcMastId, m.AcSubId, m.AcHeadId;
+    SELECT d.AcRefMastId, d.AcMastId, d.AcSubId, sum(d.Cr) AS Cr, sum(d.Dr) AS Dr, sum(d.Cr - d.Dr) AS Bal
+    FROM AcRefDet d LEFT JOIN AcRefMast m ON m.AcRefMastId = d.AcRefMastId
+    WHERE d.R = 0 AND d.T = 0 AND (m.AcRefMastId IS NULL OR (m.R = 0 AND m.T = 0))
+    GROUP BY d.AcRefMastId, d.AcMastId, d.AcSubId;
 CREATE VIEW AcRefSubSum AS
     SELECT d.AcMastId, d.AcSubId, d.Dt, d.BillMastId, sum(d.Cr) AS Cr, sum(d.Dr) AS Dr
     FROM AcRefDet d WHERE d.R = 0 AND d.T = 0 GROUP BY d.AcMastId, d.AcSubId, d.Dt, d.BillMastId;

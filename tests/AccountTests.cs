@@ -17,7 +17,8 @@ namespace DataAccess.Tests
         /// <summary>The bill types, the voucher number series and the location the bills name.</summary>
         public static void Setup()
         {
-            TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name, Pfix) VALUES ('" + Receipt + "', 'Receipt', 'R'), ('" + Payment + "', 'Payment', 'P'), ('" + Journal + "', 'Journal', 'J') ON CONFLICT DO NOTHING");
+            TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name, Pfix) VALUES ('" + Receipt + "', 'Receipt', 'R'), ('" + Payment + "', 'Payment', 'P'), ('" + Journal + "', 'Journal', 'J'), "
+                           + "('#1', 'Receipts', 'RC'), ('#2', 'Payments', 'PY'), ('#3', 'Journals', 'JV') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO NoMast (NoMastId, Name, Abrv) VALUES ('" + Vouchers + "', 'Vouchers', 'VC') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO LocSec (LocSecId, Name, BrPfix, IsLoc) VALUES ('#L1', 'Main', 'MN', 1) ON CONFLICT DO NOTHING");
         }
