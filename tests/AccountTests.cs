@@ -14,13 +14,33 @@ namespace DataAccess.Tests
         public const string YearStart = "2030-04-01";
         public const string Receipt = "#TESTRCPT", Payment = "#TESTPAY", Journal = "#TESTJV", Vouchers = "#TESTVC";
 
-        /// <summary>The bill types, the voucher number series and the location the bills name.</summary>
+        private static Common.Model.LoginModel login;
+
+        /// <summary>The test login, in the year 2030-31.</summary>
+        public static Common.Model.LoginModel Login
+        {
+            get
+            {
+                if (login == null)
+                {
+                    Common.Model.LoginModel l = new Common.Model.LoginModel { UserId = TestDb.Login.UserId, ActiveLocId = "#L1", ActiveSecId = "#L1", SDID = "A" };
+                    l.LocModel.locationID = "#L1";
+                    l.LocModel.yearStartDt = YearStart;
+                    l.LocModel.brPfix = "MN";
+                    login = l;
+                }
+                return login;
+            }
+        }
+
+        /// <summary>The bill types, the voucher number series, the year and the location the bills name.</summary>
         public static void Setup()
         {
             TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name, Pfix) VALUES ('" + Receipt + "', 'Receipt', 'R'), ('" + Payment + "', 'Payment', 'P'), ('" + Journal + "', 'Journal', 'J'), "
                            + "('#1', 'Receipts', 'RC'), ('#2', 'Payments', 'PY'), ('#3', 'Journals', 'JV') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO NoMast (NoMastId, Name, Abrv) VALUES ('" + Vouchers + "', 'Vouchers', 'VC') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO LocSec (LocSecId, Name, BrPfix, IsLoc) VALUES ('#L1', 'Main', 'MN', 1) ON CONFLICT DO NOTHING");
+            TestDb.Execute("INSERT INTO FinPeriod (FinPeriodId, YearStartDt, YearEndDt) VALUES ('#FY2030', '2030-04-01', '2031-03-31') ON CONFLICT DO NOTHING");
         }
 
         /// <summary>A number series whose mask is the prefix and a four-digit number.</summary>
