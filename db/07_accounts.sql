@@ -83,6 +83,10 @@ CREATE TABLE NoMaskDet (
     SaparatorPosition smallint DEFAULT 0,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
 
+-- ============ users ============ -- shared with issue 6
+-- text: the bill-type-wise cash sheet puts '' in its place in a UNION, as SQL Server turns '' into 0
+ALTER TABLE AppUser ADD COLUMN IF NOT EXISTS PrintOrder citext DEFAULT '0';
+
 -- ============ places and locations ============ -- shared with issue 4
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS BrPfix citext;
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS IsSec smallint DEFAULT 0;

@@ -40,6 +40,7 @@ namespace DataAccess.Tests
                            + "('#1', 'Receipts', 'RC'), ('#2', 'Payments', 'PY'), ('#3', 'Journals', 'JV') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO NoMast (NoMastId, Name, Abrv) VALUES ('" + Vouchers + "', 'Vouchers', 'VC') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO LocSec (LocSecId, Name, BrPfix, IsLoc) VALUES ('#L1', 'Main', 'MN', 1) ON CONFLICT DO NOTHING");
+            TestDb.Execute("INSERT INTO AppUser (AppUserID, AppUserName) VALUES ('#ADMIN', 'Admin') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO FinPeriod (FinPeriodId, YearStartDt, YearEndDt) VALUES ('#FY2030', '2030-04-01', '2031-03-31') ON CONFLICT DO NOTHING");
         }
 
@@ -84,8 +85,8 @@ namespace DataAccess.Tests
         public static string Bill(string dt, string vcTypeSubId, string narration, params object[][] lines)
         {
             string id = TestDb.NewId();
-            TestDb.Execute("INSERT INTO Billmast (BillMastId, BillNo, Dt, VcTypeId, VcTypeSubId, NoMastId, LocId, SecId, Pfix, VcNo, TNo) VALUES ("
-                           + q(id) + "," + q("B" + id.Substring(id.Length - 4)) + ",'" + dt + "'," + q(vcTypeSubId == Receipt ? "#1" : vcTypeSubId == Payment ? "#2" : "#3") + "," + q(vcTypeSubId) + ",'" + Vouchers + "','#L1','#L1','V',1," + q(id) + ")");
+            TestDb.Execute("INSERT INTO Billmast (BillMastId, BillNo, Dt, VcTypeId, VcTypeSubId, NoMastId, LocId, SecId, Pfix, VcNo, TNo, AID, UCID, UID) VALUES ("
+                           + q(id) + "," + q("B" + id.Substring(id.Length - 4)) + ",'" + dt + "'," + q(vcTypeSubId == Receipt ? "#1" : vcTypeSubId == Payment ? "#2" : "#3") + "," + q(vcTypeSubId) + ",'" + Vouchers + "','#L1','#L1','V',1," + q(id) + ",'#ADMIN','#ADMIN','#ADMIN')");
             if (narration != null)
                 TestDb.Execute("INSERT INTO Narration (NarrationId, BillMastId, Narration) VALUES (" + q(TestDb.NewId()) + "," + q(id) + "," + q(narration) + ")");
             int slNo = 0;

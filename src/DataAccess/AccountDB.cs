@@ -395,7 +395,7 @@ namespace DataAccess
                               " ISNULL(ACSUB.ACCOUNT,'') AS SUBNO,ISNULL(ACSUB.SHORTAC,'') AS SHORTAC, " +
                               " ISNULL(ACSUB.NAME,' ') AS NAME, ISNULL(BILLADD.NAME,' ') AS BILLPARTYNAME," +
                               " ISNULL(NARRATION.NARRATION,' ') AS NARRATION,NOMAST.ABRV ," +
-                              " ISNULL(ACCOUNT.PFIX,'')+'-'+case when BILLADD.NAME = null then ISNULL(ACSUB.NAME,'') else BILLADD.NAME END AS PARTICULARS, " +
+                              " ISNULL(ACCOUNT.PFIX,'')+'-'+case when BILLADD.NAME IS null then ISNULL(ACSUB.NAME,'') else BILLADD.NAME END AS PARTICULARS, " +
                               " VoucherBillType.Name AS VcSubName,VoucherBillType.Pfix As VcSubPfix," +
                               " LOCSEC.NAME AS LOCNAME,LOCSEC_A.NAME AS SECNAME " +
                               " from (" +

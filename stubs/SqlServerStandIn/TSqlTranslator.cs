@@ -13,7 +13,7 @@ namespace SqlServerStandIn
         private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
         private static readonly Regex quoted = new Regex("'(?:[^']|'')*'|\"[^\"]*\"", Options);
         private static readonly Regex literal = new Regex("\u0001(\\d+)\u0001", Options);
-        private static readonly Regex lockHint = new Regex(@"\b(?:WITH\s*)?\(\s*(?:NOLOCK|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK|XLOCK|PAGLOCK|TABLOCK|READUNCOMMITTED)(?:\s*,?\s*(?:NOLOCK|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK|XLOCK|PAGLOCK|TABLOCK|READUNCOMMITTED))*\s*\)", Options);
+        private static readonly Regex lockHint = new Regex(@"(?:\bWITH\s*)?\(\s*(?:NOLOCK|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK|XLOCK|PAGLOCK|TABLOCK|READUNCOMMITTED)(?:\s*,?\s*(?:NOLOCK|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK|XLOCK|PAGLOCK|TABLOCK|READUNCOMMITTED))*\s*\)", Options);
         private static readonly HashSet<string> reserved = new HashSet<string>(new[] { "from", "to", "user", "order", "group", "desc", "asc", "end", "default", "check", "table", "all", "where", "select", "new", "old", "limit", "offset", "column" });
         private static readonly Regex bracketName = new Regex(@"\[([^\]\u0001]+)\]", Options);
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
