@@ -393,14 +393,14 @@ CREATE FUNCTION IsBalSheet(acId citext) RETURNS boolean LANGUAGE sql STABLE AS $
 CREATE FUNCTION AcOpening(acId citext, loc citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(o.OpCr - o.OpDr), 0) FROM AcOp o JOIN AcMast a ON a.AcMastId = o.AcMastId
     WHERE o.R = 0 AND o.AcMastId = acId AND InLoc(a.LocId, loc) $$;
--- the vouchers' sums of a ledger: which 'M' (AcMastId), 'S' (AcSubId under head AcHeadId), 'L' (AcMastId, AcHeadId,
+-- the vouchers' sums of a ledger: which 'M' (AcMastId), 'S' (AcSubId in its head's own ledger), 'L' (AcMastId, AcHeadId,
 -- AcSubId); from fromDt (null: the beginning) to toDt inclusive; part 0 = Cr - Dr, 1 = Dr, 2 = Cr
 CREATE FUNCTION VoSum(which citext, acId citext, headId citext, subId citext, fromDt timestamp, toDt timestamp,
                       loc citext, sec citext, part integer) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(CASE part WHEN 1 THEN v.Dr WHEN 2 THEN v.Cr ELSE v.Cr - v.Dr END), 0) FROM Voucher v
     WHERE v.R = 0 AND v.T = 0
       AND CASE which WHEN 'M' THEN v.AcMastId = acId
-                     WHEN 'S' THEN v.AcSubId = subId AND v.AcHeadId = headId
+                     WHEN 'S' THEN v.AcSubId = subId AND v.AcMastId = headId
                      ELSE v.AcMastId = acId AND v.AcHeadId = headId AND v.AcSubId = subId END
       AND (fromDt IS NULL OR v.Dt::date >= fromDt::date) AND v.Dt::date <= toDt::date
       AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
@@ -453,14 +453,14 @@ CREATE FUNCTION MigSubAcBal(subId citext, headId citext, pDt timestamp, loc cite
       AND CASE WHEN upper(opcl) IN ('#OP', 'OP', '0') THEN m.Dt::date < pDt::date ELSE m.Dt::date <= pDt::date END $$;
 -- the date of a sub-account's last voucher on or before pDt
 CREATE FUNCTION subAcLastCrOrDrDtAsBal(headId citext, subId citext, pDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS timestamp LANGUAGE sql STABLE AS $$
-    SELECT max(v.Dt) FROM Voucher v WHERE v.R = 0 AND v.T = 0 AND v.AcSubId = subId AND v.AcHeadId = headId
+    SELECT max(v.Dt) FROM Voucher v WHERE v.R = 0 AND v.T = 0 AND v.AcSubId = subId AND v.AcMastId = headId
       AND v.Dt::date <= pDt::date AND (IsBalSheet(headId) OR v.Dt::date >= yrStart::date)
       AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
 -- the date (yyyy-mm-dd) of a sub-account's last receipt (credit) on or before pDt
 CREATE FUNCTION getLastCrVoucherDt(subId citext, pDt timestamp, loc citext, sec citext, headId citext) RETURNS citext LANGUAGE sql STABLE AS $$
     SELECT to_char(max(v.Dt), 'YYYY-MM-DD')::citext FROM Voucher v
     WHERE v.R = 0 AND v.T = 0 AND v.AcSubId = subId AND v.Cr > 0 AND v.Dt::date <= pDt::date
-      AND (coalesce(headId, '') = '' OR v.AcHeadId = headId) AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
+      AND (coalesce(headId, '') = '' OR v.AcMastId = headId) AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
 -- the number of a head's sub-accounts with a balance on toDt
 CREATE FUNCTION RecCount(headId citext, toDt timestamp, loc citext, sec citext) RETURNS integer LANGUAGE sql STABLE AS $$
     SELECT count(*)::integer FROM (
@@ -469,11 +469,11 @@ CREATE FUNCTION RecCount(headId citext, toDt timestamp, loc citext, sec citext) 
 -- the number of a head's sub-accounts paid out (debited) and paid in (credited) in a period
 CREATE FUNCTION DrRecCount(headId citext, fromDt timestamp, toDt timestamp, loc citext, sec citext) RETURNS integer LANGUAGE sql STABLE AS $$
     SELECT count(DISTINCT v.AcSubId)::integer FROM Voucher v
-    WHERE v.R = 0 AND v.T = 0 AND v.AcHeadId = headId AND v.AcSubId IS NOT NULL AND v.Dr > 0
+    WHERE v.R = 0 AND v.T = 0 AND v.AcMastId = headId AND v.AcSubId IS NOT NULL AND v.Dr > 0
       AND v.Dt::date BETWEEN fromDt::date AND toDt::date AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
 CREATE FUNCTION CrRecCount(headId citext, fromDt timestamp, toDt timestamp, loc citext, sec citext) RETURNS integer LANGUAGE sql STABLE AS $$
     SELECT count(DISTINCT v.AcSubId)::integer FROM Voucher v
-    WHERE v.R = 0 AND v.T = 0 AND v.AcHeadId = headId AND v.AcSubId IS NOT NULL AND v.Cr > 0
+    WHERE v.R = 0 AND v.T = 0 AND v.AcMastId = headId AND v.AcSubId IS NOT NULL AND v.Cr > 0
       AND v.Dt::date BETWEEN fromDt::date AND toDt::date AND InLoc(v.LocId, loc) AND InLoc(v.SecId, sec) $$;
 
 -- ============ report procedures ============

@@ -260,7 +260,7 @@ namespace DataAccess
             }
             if (strLocID != string.Empty && strLocID != null)
             {
-                strSql = strSql + " and   locid = '" + strLocID + "'";
+                strSql = strSql + " and   Mig_AllVoucher.locid = '" + strLocID + "'";
             }
             DataSet ds = new DataSet();
             DataBase db = new DataBase(_loginModel);
