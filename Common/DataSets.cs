@@ -59,7 +59,7 @@ namespace Common
     {
         public AccountGroupDS()
         {
-            Schema.FactTable(this, "Acmast", "AcMastId", "Account", "AccountK", "Name", "Pname", "AcParentId", "Type:Int16", "Pfix", "Pzero",
+            Schema.FactTable(this, "Acmast", "AcMastId", "Account", "AccountK", "Name", "Pname", "AcParentId", "Type:Int32", "Pfix", "Pzero",
                 "Vcno:Int32", "Sfix", "ShortAc", "AcSuperId", "AcActId", "BalSheet:Int16", "DrCr:Int16", "RefAcMastId", "HasSubAc:Int16",
                 "LinkSub:Int16", "PrintOrder:Int32", "NoMastId", "SecId", "NoLocId", "NoEntryType:Int16", "IsfromCenter:Int16",
                 "PartyMastId", "PriPartyMastId", "EccNo", "IsClosed:Int16", "AcOpenDt:DateTime");
@@ -330,7 +330,7 @@ namespace Common
     {
         public SubAccountDS()
         {
-            Schema.FactTable(this, "Acmast", "AcMastId", "Account", "AccountK", "Name", "Pname", "AcParentId", "Type:Int16", "Pfix", "Pzero",
+            Schema.FactTable(this, "Acmast", "AcMastId", "Account", "AccountK", "Name", "Pname", "AcParentId", "Type:Int32", "Pfix", "Pzero",
                 "Vcno:Int32", "Sfix", "ShortAc", "AcSuperId", "AcActId", "BalSheet:Int16", "DrCr:Int16", "RefAcMastId", "HasSubAc:Int16",
                 "LinkSub:Int16", "PrintOrder:Int32", "NoMastId", "SecId", "NoLocId", "NoEntryType:Int16", "IsfromCenter:Int16",
                 "PartyMastId", "PriPartyMastId", "EccNo", "IsClosed:Int16", "AcOpenDt:DateTime");

@@ -41,6 +41,10 @@ CREATE TABLE VoucherBillType (
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 CREATE VIEW VoucherBillTypeGrp AS SELECT * FROM VoucherBillType;
+-- the settings of a bill type (its AllMast node)
+CREATE TABLE BillTypeSet (
+    BillTypeSetId citext PRIMARY KEY, AllMastId citext,
+    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE VoucherPreFix (
     VoucherPreFixId citext PRIMARY KEY, Name citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
@@ -101,7 +105,7 @@ CREATE TABLE Village (
 -- ============ account master ============
 CREATE TABLE AcMast (
     AcMastId citext PRIMARY KEY, Account citext, AccountK citext, Name citext, Pname citext, AcParentId citext,
-    Type smallint NOT NULL DEFAULT 2, Pfix citext, Pzero citext, Vcno integer DEFAULT 0, Sfix citext, ShortAc citext,
+    Type integer NOT NULL DEFAULT 2, Pfix citext, Pzero citext, Vcno integer DEFAULT 0, Sfix citext, ShortAc citext,
     AcSuperId citext, AcActId citext, BalSheet smallint DEFAULT 1, DrCr smallint DEFAULT 0, RefAcMastId citext,
     HasSubAc smallint DEFAULT 0, LinkSub smallint DEFAULT 0, PrintOrder integer DEFAULT 0, ShrinkType smallint DEFAULT 0,
     NoMastId citext, SecId citext, NoLocId citext, NoEntryType smallint DEFAULT 0, IsfromCenter smallint DEFAULT 0,

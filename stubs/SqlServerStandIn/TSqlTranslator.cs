@@ -54,13 +54,18 @@ namespace SqlServerStandIn
 
         private static readonly Regex updateFrom = new Regex(@"^\s*UPDATE\s+(\w+)\s+(SET\s.*?)\s+FROM\s+(\w+)\s+(?:INNER\s+)?JOIN\s+(\w+)\s+ON\s+(.*?)(?:\s+WHERE\s+(.*))?$", Options | RegexOptions.Singleline);
 
-        /// <summary>UPDATE t SET ... FROM t JOIN x ON c WHERE w becomes UPDATE t SET ... FROM x WHERE (c) AND w.</summary>
+        /// <summary>UPDATE t SET ... FROM t JOIN x ON c WHERE w (or FROM x JOIN t) becomes UPDATE t SET ... FROM x WHERE (c) AND w.</summary>
         private static string updateFromSelf(string code)
         {
             Match m = updateFrom.Match(code);
-            if (!m.Success || !m.Groups[1].Value.Equals(m.Groups[3].Value, System.StringComparison.OrdinalIgnoreCase))
+            if (!m.Success)
                 return code;
-            return "UPDATE " + m.Groups[1].Value + " " + m.Groups[2].Value + " FROM " + m.Groups[4].Value + " WHERE (" + m.Groups[5].Value + ")"
+            // the target is the FROM table or the joined one: the other table stays in FROM
+            string other = m.Groups[1].Value.Equals(m.Groups[3].Value, System.StringComparison.OrdinalIgnoreCase) ? m.Groups[4].Value
+                         : m.Groups[1].Value.Equals(m.Groups[4].Value, System.StringComparison.OrdinalIgnoreCase) ? m.Groups[3].Value : null;
+            if (other == null)
+                return code;
+            return "UPDATE " + m.Groups[1].Value + " " + m.Groups[2].Value + " FROM " + other + " WHERE (" + m.Groups[5].Value + ")"
                    + (m.Groups[6].Success ? " AND " + m.Groups[6].Value : "");
         }
 
