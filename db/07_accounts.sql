@@ -94,6 +94,7 @@ ALTER TABLE AppUser ADD COLUMN IF NOT EXISTS PrintOrder citext DEFAULT '0';
 -- ============ places and locations ============ -- shared with issue 4
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS BrPfix citext;
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS IsSec smallint DEFAULT 0;
+ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS IsCore smallint DEFAULT 0;
 CREATE TABLE LocSecK (
     LocSecKId citext PRIMARY KEY, LocSecId citext, NameK citext, Lang citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
@@ -416,8 +417,10 @@ CREATE FUNCTION BalFrom(headId citext, yrStart timestamp) RETURNS timestamp LANG
 CREATE FUNCTION AcClBal(acId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), toDt, loc, sec, 0)
            + CASE WHEN IsBalSheet(acId) THEN AcOpening(acId, loc) ELSE 0 END $$;
+-- the balance of an account and every head under it (a group adds up its heads)
 CREATE FUNCTION ACBAL(acId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
-    SELECT AcClBal(acId, toDt, yrStart, loc, sec) $$;
+    SELECT coalesce(sum(AcClBal(a.AcMastId, toDt, yrStart, loc, sec)), 0) FROM AcMast a
+    WHERE a.Type = 2 AND (a.AcMastId = acId OR EXISTS (SELECT 1 FROM AcList l WHERE l.AcMastId = a.AcMastId AND l.AcParentId = acId AND l.R = 0)) $$;
 CREATE FUNCTION AcOpBal(acId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT AcClBal(acId, fromDt - interval '1 day', yrStart, loc, sec) $$;
 -- the debit and the credit side of the opening
