@@ -86,8 +86,9 @@ namespace DataAccess.Tests
         public static string Bill(string dt, string vcTypeSubId, string narration, params object[][] lines)
         {
             string id = TestDb.NewId();
+            string vcTypeId = vcTypeSubId == Receipt ? "#1" : vcTypeSubId == Payment ? "#2" : "#3";
             TestDb.Execute("INSERT INTO Billmast (BillMastId, BillNo, Dt, VcTypeId, VcTypeSubId, NoMastId, LocId, SecId, Pfix, VcNo, TNo, AID, UCID, UID) VALUES ("
-                           + q(id) + "," + q("B" + id.Substring(id.Length - 4)) + ",'" + dt + "'," + q(vcTypeSubId == Receipt ? "#1" : vcTypeSubId == Payment ? "#2" : "#3") + "," + q(vcTypeSubId) + ",'" + Vouchers + "','#L1','#L1','V',1," + q(id) + ",'#ADMIN','#ADMIN','#ADMIN')");
+                           + q(id) + "," + q("B" + id.Substring(id.Length - 4)) + ",'" + dt + "'," + q(vcTypeId) + "," + q(vcTypeSubId) + ",'" + Vouchers + "','#L1','#L1','V',1," + q(id) + ",'#ADMIN','#ADMIN','#ADMIN')");
             if (narration != null)
                 TestDb.Execute("INSERT INTO Narration (NarrationId, BillMastId, Narration) VALUES (" + q(TestDb.NewId()) + "," + q(id) + "," + q(narration) + ")");
             int slNo = 0;
@@ -97,7 +98,7 @@ namespace DataAccess.Tests
                 TestDb.Execute("INSERT INTO Voucher (VoucherId, BillMastId, SlNo, AcMastId, AcHeadId, AcSubId, DescAcMastId, Dr, Cr, Dt, Remark, LocId, SecId, VcTypeId) VALUES ("
                                + q(TestDb.NewId()) + "," + q(id) + "," + (++slNo) + "," + q((string)l[0]) + "," + q((string)l[1]) + "," + q((string)l[2]) + "," + q(desc) + ","
                                + Convert.ToDecimal(l[3], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) + ","
-                               + Convert.ToDecimal(l[4], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) + ",'" + dt + "','line " + slNo + "','#L1','#L1'," + q(vcTypeSubId) + ")");
+                               + Convert.ToDecimal(l[4], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) + ",'" + dt + "','line " + slNo + "','#L1','#L1'," + q(vcTypeId) + ")");
             }
             return id;
         }

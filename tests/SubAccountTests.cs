@@ -161,6 +161,47 @@ namespace DataAccess.Tests
         }
 
         [Fact]
+        public void TotalsOfAPartysReceiptsBonusesAndShadowBalances()
+        {
+            MemberBooks b = new MemberBooks();
+            string bonus = Books.Bill("2030-10-01", Books.Journal, "bonus", Books.Line(b.Cash, 25, 0), Books.Line(b.Head, 0, 25, b.Ravi));
+            TestDb.Execute("INSERT INTO BillExtra (BillExtraId, BillMastId, ReportId) VALUES ('" + TestDb.NewId() + "','" + bonus + "','#VT23')");
+            TestDb.Execute("INSERT INTO PmcDetSum (PmcDetSumId, AcSubId, Cr, Dr) VALUES ('" + TestDb.NewId() + "','" + b.Sita + "', 90, 15)");
+
+            Assert.Equal(25m, subDB.getTotCrChitBonus(b.Head, b.Ravi, "2030-04-01", "2031-03-31"));
+            Assert.Equal(0m, subDB.getTotCrChitBonus(b.Head, b.Ravi, null, "2030-09-30"));
+            Assert.Equal(1050m, subDB.getTotCashCrOfParty(b.RaviParty, "1=1"));
+            Assert.Equal(1000m, subDB.getTotCashCrOfParty(b.RaviParty, "Voucher.Dt < '2031-01-01'", null, null));
+            Assert.Equal(75m, subDB.getPDAShadowBalance(b.Sita, null));
+            Assert.Equal(0m, subDB.getPDAShadowBalance(b.Sita, "Dr > 100", null, null));
+            Assert.Equal(1225m, subDB.getSubAcLinkedAcClBalance("AcSubSum.AcMastId = '" + b.Head + "'", "AcSubSum.Dt <= '2031-03-31'", "#L1", null));
+        }
+
+        [Fact]
+        public void MoreLookUpsOfAHeadsSubAccounts()
+        {
+            MemberBooks b = new MemberBooks();
+            TestDb.Execute("INSERT INTO Village (VillageId, PlaceName) VALUES ('" + b.Ravi + "', 'Kovur')");
+            TestDb.Execute("UPDATE PartyAdd SET VillageId = '" + b.Ravi + "' WHERE PartyMastId = '" + b.RaviParty + "'");
+            TestDb.Execute("UPDATE AcMast SET BillMastId = 'BM" + b.Sita + "' WHERE AcMastId = '" + b.Sita + "'");
+            TestDb.Execute("INSERT INTO AcExtra (AcExtraId, AcMastId, AcSubBaseId) VALUES ('" + TestDb.NewId() + "','" + b.Sita + "','" + b.Sita + "')");
+            string mine = "AcParentId = '" + b.Head + "'";
+
+            Assert.Equal("Kovur", subDB.getPlaceByAcMastId(b.Ravi).Tables[0].Rows[0]["PlaceName"]);
+            Assert.Equal("#L1", subDB.getLocID(b.Ravi, null));
+            Assert.Contains(subDB.getBranchSubAcByLocId("#L1", b.Head), new[] { b.Ravi, b.Sita });
+            Assert.Equal(0, Convert.ToInt32(subDB.getSubAcEligibleStatus(b.Ravi).Tables[0].Rows[0]["IsClosed"]));
+            Assert.Equal(2, subDB.getSubNumberListByCondi("AcSub.AcParentId = '" + b.Head + "'").Tables[0].Rows.Count);
+            Assert.Equal(b.Sita, subDB.getAcExtaRowByAcMastID(b.Sita).Tables[0].Rows[0]["AcSubBaseId"]);
+            Assert.Equal(b.Sita, subDB.getAcMastRowByBillMastID("BM" + b.Sita).Tables[0].Rows[0]["AcMastId"]);
+            Assert.Equal(b.Sita, subDB.getAcMastIDByPartyMastID(b.Head, b.SitaParty, "1=1").Tables[0].Rows[0]["ACMASTID"]);
+            Assert.Equal(new[] { "#L1" }, subDB.getLocIdList(mine, null).Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray());
+            Assert.Equal(new[] { b.Head }, subDB.getAcParentIdList(mine, null).Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray());
+            Assert.Equal(2, subDB.getByAcParentID(b.Head, 0).Tables[0].Rows.Count);
+            Assert.Equal("Sita", subDB.getAccountNo(b.Sita, null));
+        }
+
+        [Fact]
         public void ABalanceStatusListsTheSubAccountsWhoseBalanceMeetsTheCondition()
         {
             MemberBooks b = new MemberBooks();
