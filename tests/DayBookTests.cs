@@ -27,7 +27,9 @@ namespace DataAccess.Tests
             DataSet lorvemex = accountDB.getDayBookLORVEMEX("2030-05-01", "2030-07-01", "#L1", "#ALL", "", Books.Login.UserId);
             Assert.Equal(new[] { 900m, 500m, 120m }, new[] { b.Sales, b.Purchase, b.Rent }.Select(id => lorvemex.Tables[0].Rows.Cast<DataRow>().Where(r => r["AcMastId"].ToString() == id).Sum(r => Books.Dec(r["CR"]) + Books.Dec(r["DR"]))).ToArray());
             DataSet aarya = accountDB.getDayBookAARYAOLD("2030-05-01", "2030-07-01", "#L1", "#ALL", "", Books.Login.UserId);
-            Assert.NotEmpty(aarya.Tables[0].Rows);
+            DataRow paid = Books.Row(aarya, "acmastid", b.Rent);
+            Assert.Equal(new object[] { "#D", 120m }, new[] { paid["RPTID"], Books.Dec(paid["PDR"]) });
+            Assert.Equal("#C", Books.Rows(aarya, "acmastid", b.Sales).Single()["RPTID"]);
         }
 
         [Fact]

@@ -10,7 +10,7 @@ namespace DataAccess.Tests
     /// <summary>A small trading book: cash sales and purchases in two years, and the rent of 2030-31.</summary>
     internal class TradeBooks
     {
-        public readonly string Group, Cash, Sales, Purchase, Rent, Stock;
+        public readonly string Group, Cash, Sales, Purchase, Rent, Stock, RentName = "Rent " + TestDb.NewId().Substring(0, 6);
 
         public TradeBooks()
         {
@@ -19,7 +19,7 @@ namespace DataAccess.Tests
             Cash = Books.Account(2, "Cash", Group, 1, "#ACACTCASH");
             Sales = Books.Account(2, "Sales", Group, 3, "#ACACTINCOME");
             Purchase = Books.Account(2, "Purchase", Group, 2, "#ACACTPURCHASE");
-            Rent = Books.Account(2, "Rent", Group, 3, "#ACACTEXP");
+            Rent = Books.Account(2, RentName, Group, 3, "#ACACTEXP");
             Stock = Books.Account(2, "Closing stock", Group, 1, "#STOCKINHAND");
             Books.Bill("2029-12-01", Books.Receipt, "old sale", Books.Line(Cash, 100, 0), Books.Line(Sales, 0, 100));
             Books.Bill("2030-05-01", Books.Receipt, "sale", Books.Line(Cash, 900, 0), Books.Line(Sales, 0, 900));

@@ -114,15 +114,16 @@ namespace DataAccess.Tests
         {
             TradeBooks b = new TradeBooks();
             string mine = "Voucher.AcMastId IN ('" + b.Cash + "','" + b.Sales + "','" + b.Rent + "','" + b.Purchase + "')";
-            DataSet book = accountDB.getMultiColumnDayBook("2030-05-01", "2030-07-01", "#L1", "#ALL", mine, "");
-            Assert.NotEmpty(book.Tables[0].Rows);
-            Assert.NotNull(accountDB.getDayBookForGalsaZa("2030-05-01", "2030-07-01", "#L1", "#ALL", "", "").Tables[0]);
-            Assert.NotNull(accountDB.getDayBookForGalsaZa1("2030-05-01", "2030-07-01", "#ALL", "#ALL", "", "").Tables[0]);
-
+            DataSet book = accountDB.getMultiColumnDayBook("2030-07-01", "2030-07-01", "#L1", "#ALL", mine, "");
+            DataRow rentLine = Books.Row(book, "acmastid", b.Rent), cashLine = Books.Row(book, "acmastid", b.Cash);
+            Assert.Equal(new[] { 120m, 0m, 120m }, new[] { Books.Dec(rentLine["ODR"]), Books.Dec(rentLine["CCR"]), Books.Dec(cashLine["CCR"]) });
+            DataRow rent = accountDB.getDayBookForGalsaZa("2030-07-01", "2030-07-01", "#L1", "#ALL", "", "").Tables[0].Rows.Cast<DataRow>().Single(r => r["Account"].ToString() == b.RentName);
+            Assert.Equal(new[] { 1m, 120m, 0m }, new[] { Books.Dec(rent["TOTVCH"]), Books.Dec(rent["DR"]), Books.Dec(rent["AJDR"]) });
+            Assert.Equal(120m, Books.Dec(accountDB.getDayBookForGalsaZa1("2030-07-01", "2030-07-01", "#ALL", "#ALL", "", "").Tables[0].Rows.Cast<DataRow>().Single(r => r["Account"].ToString() == b.RentName)["DR"]));
             string cash = "VOUCHER.ACMASTID = '" + b.Cash + "'";
             DataSet chitta = accountDB.getCashChittaSummerised("2030-07-01", "2030-07-01", "#L1", "#ALL", cash, "Billmast.Dt", 0);
             Assert.Equal(120m, Books.Dec(chitta.Tables[0].Rows.Cast<DataRow>().Single()["CR"]));
-            Assert.Equal("Rent line 2", chitta.Tables[0].Rows[0]["PARITCULARS"]);
+            Assert.Equal(b.RentName + " line 2", chitta.Tables[0].Rows[0]["PARITCULARS"]);
             TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name, Pfix, IsSumChitta) VALUES ('#TESTSUM', 'Small receipts', 'SR', 1) ON CONFLICT DO NOTHING");
             Books.Bill("2030-07-01", "#TESTSUM", null, Books.Line(b.Cash, 5, 0), Books.Line(b.Sales, 0, 5));
             Books.Bill("2030-07-01", "#TESTSUM", null, Books.Line(b.Cash, 7, 0), Books.Line(b.Sales, 0, 7));
@@ -131,7 +132,7 @@ namespace DataAccess.Tests
             Assert.Equal(12m, Books.Dec(byType.Rows.Cast<DataRow>().Single(r => r["PARITCULARS"].ToString() == "AS PER DETAILS")["DR"]));
             Assert.Equal(5, accountDB.getCashChittaSummerised("2030-04-01", "2031-03-31", "#ALL", "#ALL", cash, "Billmast.Dt").Tables[0].Rows.Count);
             DataRow detail = accountDB.getCashChittaDetail("2030-07-01", "2030-07-01", "#ALL", "#ALL", "VOUCHER.ACMASTID = '" + b.Rent + "'", "Billmast.Dt").Tables[0].Rows.Cast<DataRow>().Single();
-            Assert.Equal(new object[] { 120m, "Rent" }, new[] { Books.Dec(detail["DR"]), detail["PARITCULARS"] });
+            Assert.Equal(new object[] { 120m, b.RentName }, new[] { Books.Dec(detail["DR"]), detail["PARITCULARS"] });
             Assert.Empty(accountDB.getLedgerMonth("2030-07-01", "2030-07-01", "#ALL", "#ALL", "", "").Tables);
         }
     }
