@@ -40,7 +40,6 @@ CREATE TABLE VoucherBillType (
     VoucherBillTypeId citext PRIMARY KEY, Name citext, Pfix citext, IsSumChitta smallint DEFAULT 0,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
-CREATE VIEW VoucherBillTypeGrp AS SELECT * FROM VoucherBillType;
 -- the settings of a bill type (its AllMast node)
 CREATE TABLE BillTypeSet (
     BillTypeSetId citext PRIMARY KEY, AllMastId citext,
@@ -365,27 +364,10 @@ CREATE VIEW DepositView AS
     FROM Deposit d LEFT JOIN AcSub s ON s.AcMastId = d.AcMastId WHERE d.R = 0;
 CREATE VIEW DepositViewAll AS SELECT * FROM DepositView;
 
--- ============ sums of the vouchers ============
--- an account's day totals: AcMastId is the ledger the voucher posts to
-CREATE VIEW AcSum AS
-    SELECT AcMastId, LocId, SecId, Dt, sum(Cr) AS Cr, sum(Dr) AS Dr, sum(Cr - Dr) AS Bal, 0 AS T
-    FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, LocId, SecId, Dt;
--- a sub-account's day totals
-CREATE VIEW AcSubSum AS
-    SELECT AcMastId, AcHeadId, AcSubId, LocId, SecId, Dt, sum(Cr) AS Cr, sum(Dr) AS Dr, sum(Cr - Dr) AS Bal, 0 AS T
-    FROM Voucher WHERE R = 0 AND T = 0 AND AcSubId IS NOT NULL GROUP BY AcMastId, AcHeadId, AcSubId, LocId, SecId, Dt;
+-- ============ financial years ============
 -- the financial year (April to March) a date falls in, as its starting year
 CREATE FUNCTION FinYear(dt timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
     SELECT CASE WHEN extract(month FROM dt) >= 4 THEN extract(year FROM dt)::integer ELSE extract(year FROM dt)::integer - 1 END $$;
-CREATE VIEW Trig_CurAc AS
-    SELECT AcMastId, AcHeadId, LocId, SecId, FinYear(Dt) AS YearStartYr, sum(Cr) AS Cr, sum(Dr) AS Dr
-    FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, FinYear(Dt);
-CREATE VIEW Trig_CurSubAc AS
-    SELECT AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYear(Dt) AS YearStartYr, sum(Cr) AS Cr, sum(Dr) AS Dr
-    FROM Voucher WHERE R = 0 AND T = 0 AND AcSubId IS NOT NULL GROUP BY AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYear(Dt);
-CREATE VIEW Trig_DayAc AS
-    SELECT AcMastId, AcHeadId, LocId, SecId, Dt, sum(Cr) AS Cr, sum(Dr) AS Dr
-    FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, Dt;
 
 -- ============ balance functions ============
 -- true when a location (or section) value is selected by sel: '#ALL', empty or null select all, else a comma list
@@ -577,29 +559,3 @@ CREATE FUNCTION CostBySalesBillid(BillMastId citext, OUT Cost double precision) 
           AND pb.VcTypeId IN ('#4', '#20', '#124') AND pb.Dt <= b.Dt)), 0)::double precision
     FROM BillDet d JOIN Billmast b ON b.BillMastId = d.BillMastId
     WHERE d.BillMastId = CostBySalesBillid.BillMastId AND d.R = 0 AND d.T = 0 $$;
-
--- ============ day book ============
--- one row a voucher line, with its bill, head, sub-account and party
-CREATE VIEW DayBookView AS
-    SELECT v.Dt, coalesce(b.DayBookDt, b.Dt) AS DayBookDt, v.AcMastId, v.AcHeadId, v.AcSubId, h.ShrinkType AS AcShrinkType,
-           b.ShrinkType AS VouchShrinkType, b.ShrinkType AS BillShrinkType, d.AcActId AS DescAcActId, v.DescAcMastId,
-           v.Dr, v.Cr, b.UC, b.UN, b.AP, v.BillMastId, v.VoucherId, v.SlNo, b.VcTypeId, b.VcTypeSubId,
-           t.Name AS BillTypePName, t.Pfix AS Abrivation, n.Narration, n.NarrationK, h.Account, h.AccountK, h.PrintOrder,
-           h.Pname, h.AcActId, h.Pfix AS AcHeadPfix, s.Account AS AcNo, s.ShortAc, s.Pfix AS AcSubPfix,
-           s.Pzero AS AcSubPzero, s.Vcno AS AcSubVcNo, s.Sfix AS AcSubSfix, s.Name, sk.NameK, v.Remark AS Remarks,
-           b.BillNo, b.Pfix AS BillPfix, b.VcNo AS BillVcNo, b.Sfix AS BillSfix, b.mid AS MId, v.SecId, v.LocId, b.PhId,
-           s.PartyPfix AS PartyNoPfix, s.PartyVcno AS PartyNoVcno, NULL::citext AS PartyNoSfix, s.PartyNo, s.MemHdPfix,
-           NULL::integer AS MemNoVcNo, s.MemberNo, v.CqLeafNo, l.Name AS SecName, lk.NameK AS SecNameK, v.R, v.T
-    FROM Voucher v
-    JOIN Billmast b ON b.BillMastId = v.BillMastId AND b.R = 0 AND b.T = 0
-    LEFT JOIN AcMast h ON h.AcMastId = v.AcMastId
-    LEFT JOIN AcMast d ON d.AcMastId = v.DescAcMastId
-    LEFT JOIN AcSub s ON s.AcMastId = v.AcSubId
-    LEFT JOIN AcSubK sk ON sk.AcMastId = v.AcSubId
-    LEFT JOIN VoucherBillType t ON t.VoucherBillTypeId = b.VcTypeSubId
-    LEFT JOIN Narration n ON n.BillMastId = v.BillMastId AND n.R = 0
-    LEFT JOIN LocSec l ON l.LocSecId = v.SecId
-    LEFT JOIN LocSecK lk ON lk.LocSecId = v.SecId
-    WHERE v.R = 0 AND v.T = 0;
--- the same for a core-banking location
-CREATE VIEW DayBookViewCore AS SELECT * FROM DayBookView;
