@@ -136,6 +136,15 @@ namespace DataAccess.Tests
             DataRow row = ds.Tables["ProvTrDet"].Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { expense, liability, 150m }, new[] { row["IncomeExpAcMastID"], row["BalsheetAcMastID"], Books.Dec(row["Dr"]) });
             Assert.Empty(finalDB.GetProvisionEntry(from, to, "#L2", "#ALL", 0).Tables["ProvTrDet"].Rows);
+
+            // job costing (#401): the latest period's row of each head at a location, or the sums over all locations
+            string job1 = TestDb.NewId(), job2 = TestDb.NewId();
+            TestDb.Execute("INSERT INTO ProvTrMast (ProvTrMastId, FromDt, ToDt, VcTypeId, LocId, SecId) VALUES ('" + job1 + "', '" + from + "', '" + from.Substring(0, 4) + "-04-30', '#401', '#L1', '#L1'), ('" + job2 + "', '" + from.Substring(0, 4) + "-05-01', '" + to + "', '#401', '#L1', '#L1')");
+            TestDb.Execute("INSERT INTO ProvTrDet (ProvTrDetId, ProvTrMastId, EffectCode, IncomeExpAcMastId, BalsheetAcMastId, Dr, Cr) VALUES ('" + TestDb.NewId() + "','" + job1 + "','J','" + expense + "','" + liability + "', 30, 0), ('" + TestDb.NewId() + "','" + job2 + "','J','" + expense + "','" + liability + "', 45, 0)");
+            DataRow latest = finalDB.GetProvisionEntry(from, to, "#L1", "#ALL", 1).Tables["ProvTrDet"].Rows.Cast<DataRow>().Single(r => r["IncomeExpAcMastID"].ToString() == expense);
+            Assert.Equal(45m, Books.Dec(latest["Dr"]));
+            DataRow summed = finalDB.GetProvisionEntry(from, to, "#ALL", "#ALL", 1).Tables["ProvTrDet"].Rows.Cast<DataRow>().Single(r => r["IncomeExpAcMastID"].ToString() == expense);
+            Assert.Equal(75m, Books.Dec(summed["Dr"]));
         }
     }
 

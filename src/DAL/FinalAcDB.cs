@@ -410,6 +410,8 @@ namespace DataAccess
                         strLocID = "'" + strLocID.Replace(",", "','") + "'";
                         strSql = strSql.Replace("{locID},", " and PTM.LocId in (" + strLocID + ")");
                     }
+                    else
+                        strSql = strSql.Replace("{locID},", "");
                     if (strSecID.ToLower() != "#all")
                     {
                         strSql = strSql.Replace("{secID}", " and PTM.SecId=@secId ");
