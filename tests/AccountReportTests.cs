@@ -73,6 +73,12 @@ namespace DataAccess.Tests
             TestDb.Execute("INSERT INTO Loan (LoanId, AcMastId) VALUES ('" + TestDb.NewId() + "','" + sub + "')");
 
             Assert.Equal("Loanee", accountDB.getAcNameByAcSubId(sub));
+            Assert.Equal("P2", accountDB.getAcPfix(b.Purchase));
+            Assert.Equal("#ACACTPURCHASE", accountDB.getAcActIdByID(b.Purchase));
+            Assert.Equal(string.Empty, accountDB.getAcActIdByID(sub + "x", null));
+            using (IDbConnection cn = new DataBase(TestDb.Login).GetConnection())
+                Assert.Equal(b.Group, accountDB.getAcSuperIDByID(b.Purchase, cn));
+            Assert.Equal(b.Group, accountDB.getAcSuperIDByID(b.Rent));
             Assert.Equal(2, accountDB.getBalSheetByAcmastID(b.Purchase));
             Assert.Equal(3, accountDB.balSheet(b.Sales));
             Assert.True(accountDB.isHasSubAc(b.Purchase));
