@@ -9,7 +9,7 @@ CREATE TABLE AcMast (
     AcMastId citext PRIMARY KEY, Account citext, AccountK citext, Name citext, AcParentId citext, AcActId citext,
     AcSuperId citext, Pfix citext, Vcno integer DEFAULT 0, Sfix citext, Pzero citext, NoMastId citext,
     NoEntryType integer DEFAULT 0, IsfromCenter integer DEFAULT 0, NoLocId citext, SecId citext, LinkSub smallint DEFAULT 0,
-    Type smallint DEFAULT 2, PartyMastId citext,
+    Type integer DEFAULT 2, PartyMastId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 CREATE TABLE AcList (

@@ -2,13 +2,14 @@ SET check_function_bodies = off;
 -- Users, roles, menus and permissions: application users, roles and their menu rights, the menu designer
 -- and the run-time menu, menu packages, favourites, the authorisation work-lists and the photo/finger data.
 
--- an application user (the table is in 01_core.sql): log-in, home location, flags and confirmations
+-- an application user (the table is in 01_core.sql): log-in, home location, flags and confirmations;
+-- PrintOrder is text: the bill-type-wise cash sheet puts '' in its place in a UNION (SQL Server turns '' into 0)
 ALTER TABLE AppUser
     ADD COLUMN IF NOT EXISTS PartyMastId citext, ADD COLUMN IF NOT EXISTS PassWord citext, ADD COLUMN IF NOT EXISTS FullName citext, ADD COLUMN IF NOT EXISTS IsInActive smallint DEFAULT 0,
     ADD COLUMN IF NOT EXISTS HomeLocId citext, ADD COLUMN IF NOT EXISTS HomeSecId citext, ADD COLUMN IF NOT EXISTS LastLogDt timestamp, ADD COLUMN IF NOT EXISTS PwdExpDt timestamp,
     ADD COLUMN IF NOT EXISTS PwdExpDays integer DEFAULT 0, ADD COLUMN IF NOT EXISTS IsOnlyView smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS LastLogSystem citext DEFAULT '',
     ADD COLUMN IF NOT EXISTS Captcha citext, ADD COLUMN IF NOT EXISTS SDID citext, ADD COLUMN IF NOT EXISTS Mobile citext, ADD COLUMN IF NOT EXISTS Email citext,
-    ADD COLUMN IF NOT EXISTS MultiFactAuth smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS PrintOrder integer, ADD COLUMN IF NOT EXISTS IsAllLoc smallint DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS MultiFactAuth smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS PrintOrder citext DEFAULT '0', ADD COLUMN IF NOT EXISTS IsAllLoc smallint DEFAULT 0,
     ADD COLUMN IF NOT EXISTS IsAllSec smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS IsSelectedEntry smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS IsSelectedView smallint DEFAULT 0,
     ADD COLUMN IF NOT EXISTS SecurePwd smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS EmailConfirmed smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS MobileConfirmed smallint DEFAULT 0,
     ADD COLUMN IF NOT EXISTS isPWDSet smallint DEFAULT 0,

@@ -8,47 +8,20 @@ SET check_function_bodies = off;
 -- ===================================================================== vouchers and bills
 -- a voucher or bill: the head row (numbered from its series NoMastId, by hand when NoEntryType <> 0)
 ALTER TABLE Billmast ADD COLUMN IF NOT EXISTS tm citext, ADD COLUMN IF NOT EXISTS totdr numeric(18,2) DEFAULT 0, ADD COLUMN IF NOT EXISTS totcr numeric(18,2) DEFAULT 0, ADD COLUMN IF NOT EXISTS refno citext, ADD COLUMN IF NOT EXISTS acmastid citext, ADD COLUMN IF NOT EXISTS acheadid citext, ADD COLUMN IF NOT EXISTS acsubid citext, ADD COLUMN IF NOT EXISTS vctypeid citext, ADD COLUMN IF NOT EXISTS vctypesubid citext, ADD COLUMN IF NOT EXISTS facttableid citext, ADD COLUMN IF NOT EXISTS voformtype integer DEFAULT 0, ADD COLUMN IF NOT EXISTS shrinktype integer DEFAULT 0, ADD COLUMN IF NOT EXISTS provtrmastid citext, ADD COLUMN IF NOT EXISTS ap citext, ADD COLUMN IF NOT EXISTS un citext, ADD COLUMN IF NOT EXISTS uc citext;
-CREATE TABLE BillExtra (
-    BillExtraId citext PRIMARY KEY, BillMastId citext, DayBeginDt timestamp, TotInt numeric(18,2) DEFAULT 0, CollectorSubId citext, ReportId citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE BillExtra ADD COLUMN IF NOT EXISTS daybegindt timestamp;
 -- the lines of a voucher: one account (head AcMastId/AcHeadId, sub-account AcSubId) debited or credited
 ALTER TABLE Voucher ADD COLUMN IF NOT EXISTS descacmastid citext, ADD COLUMN IF NOT EXISTS remark citext, ADD COLUMN IF NOT EXISTS cqleafno citext, ADD COLUMN IF NOT EXISTS votrtypeid citext, ADD COLUMN IF NOT EXISTS vctypeid citext, ADD COLUMN IF NOT EXISTS vctypesubid citext;
-CREATE TABLE Narration (
-    NarrationId citext PRIMARY KEY, BillMastId citext, Narration citext, NarrationK citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    CDT timestamp DEFAULT localtimestamp);
+-- Narration: see the earlier file
 CREATE TABLE NoticeTrMast (
     NoticeTrMastId citext PRIMARY KEY, NoticeActId citext, BillMastId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 -- bill-by-bill references (RefType 4: a new reference numbered with the bill)
-CREATE TABLE AcRefMast (
-    AcRefMastId citext PRIMARY KEY, RefNo citext, BillDt timestamp, DueDt timestamp, AcMastId citext, AcHeadId citext, AcSubId citext,
-    ConAcMastId citext, BillMastId citext, VoucherId citext, BillAmt numeric(18,2) DEFAULT 0, PartyBillNo citext, PartyBillDt timestamp,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
-CREATE TABLE AcRefDet (
-    AcRefDetId citext PRIMARY KEY, AcRefMastId citext, RefType integer DEFAULT 0, AcMastId citext, AcSubId citext, BillMastId citext,
-    VoucherId citext, VoMastId citext, Dt timestamp, Dr numeric(18,2) DEFAULT 0, Cr numeric(18,2) DEFAULT 0,
-    TDSCr numeric(18,2) DEFAULT 0, TDSDr numeric(18,2) DEFAULT 0, SurChargeCr numeric(18,2) DEFAULT 0, SurChargeDr numeric(18,2) DEFAULT 0,
-    CessCr numeric(18,2) DEFAULT 0, CessDr numeric(18,2) DEFAULT 0,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    CDT timestamp DEFAULT localtimestamp);
-CREATE TABLE BillAdd (
-    BillAddId citext PRIMARY KEY, BillMastId citext, PartyBillNo citext, PartyDt timestamp, Name citext,
-    Add1 citext, Add2 citext, Add3 citext, Post citext, Pincode citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE AcRefMast ADD COLUMN IF NOT EXISTS voucherid citext, ADD COLUMN IF NOT EXISTS mid citext, ADD COLUMN IF NOT EXISTS locid citext, ADD COLUMN IF NOT EXISTS uid citext, ADD COLUMN IF NOT EXISTS bid citext;
+ALTER TABLE AcRefDet ADD COLUMN IF NOT EXISTS reftype integer DEFAULT 0;
+ALTER TABLE BillAdd ADD COLUMN IF NOT EXISTS add1 citext, ADD COLUMN IF NOT EXISTS add2 citext, ADD COLUMN IF NOT EXISTS add3 citext, ADD COLUMN IF NOT EXISTS post citext, ADD COLUMN IF NOT EXISTS pincode citext;
 -- the item lines of a bill (accounting stock): quantities in counting units, metres (M) and kilograms (T)
-CREATE TABLE BillDet (
-    BillDetId citext PRIMARY KEY, BillMastId citext, VoucherId citext, ItMastId citext, SecId citext, VcTypeId citext, VcTypeSubId citext,
-    Dt timestamp, Qty numeric(18,3) DEFAULT 0, MQty numeric(18,3) DEFAULT 0, TQty numeric(18,3) DEFAULT 0, Rate numeric(18,4) DEFAULT 0,
-    Amount numeric(18,2) DEFAULT 0, Remark citext,
-    PurchQty numeric(18,3) DEFAULT 0, SalesQty numeric(18,3) DEFAULT 0, MPurchQty numeric(18,3) DEFAULT 0, MSalesQty numeric(18,3) DEFAULT 0,
-    TPurchQty numeric(18,3) DEFAULT 0, TSalesQty numeric(18,3) DEFAULT 0, Dr numeric(18,2) DEFAULT 0, Cr numeric(18,2) DEFAULT 0,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE BillDet ADD COLUMN IF NOT EXISTS voucherid citext, ADD COLUMN IF NOT EXISTS secid citext, ADD COLUMN IF NOT EXISTS vctypeid citext, ADD COLUMN IF NOT EXISTS vctypesubid citext, ADD COLUMN IF NOT EXISTS dt timestamp, ADD COLUMN IF NOT EXISTS qty numeric(18,3) DEFAULT 0, ADD COLUMN IF NOT EXISTS mqty numeric(18,3) DEFAULT 0, ADD COLUMN IF NOT EXISTS rate numeric(18,4) DEFAULT 0, ADD COLUMN IF NOT EXISTS amount numeric(18,2) DEFAULT 0, ADD COLUMN IF NOT EXISTS remark citext, ADD COLUMN IF NOT EXISTS purchqty numeric(18,3) DEFAULT 0, ADD COLUMN IF NOT EXISTS salesqty numeric(18,3) DEFAULT 0, ADD COLUMN IF NOT EXISTS mpurchqty numeric(18,3) DEFAULT 0, ADD COLUMN IF NOT EXISTS msalesqty numeric(18,3) DEFAULT 0, ADD COLUMN IF NOT EXISTS tpurchqty numeric(18,3) DEFAULT 0, ADD COLUMN IF NOT EXISTS tsalesqty numeric(18,3) DEFAULT 0, ADD COLUMN IF NOT EXISTS mid citext, ADD COLUMN IF NOT EXISTS uid citext, ADD COLUMN IF NOT EXISTS bid citext;
 
 -- voucher types: the groups (VcTypeId, e.g. '#3' sales) and the series of each (VcTypeSubId)
 ALTER TABLE VoucherBillType ADD COLUMN IF NOT EXISTS vctypeid citext, ADD COLUMN IF NOT EXISTS savetype integer, ADD COLUMN IF NOT EXISTS issumchitta integer DEFAULT 0;
@@ -60,16 +33,8 @@ CREATE TABLE CancelRule (
     mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
 
 -- provision entries: a period (FromDt-ToDt) and its balance-sheet / income-expense account pairs
-CREATE TABLE ProvTrMast (
-    ProvTrMastId citext PRIMARY KEY, BillMastId citext, VcTypeId citext, FromDt timestamp, ToDt timestamp, Dt timestamp, BillNo citext,
-    NoMastId citext, NoEntryType integer DEFAULT 0, Pfix citext, VcNo integer, Sfix citext, SecId citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    mid citext, LocId citext, uid citext, BID citext, CDT timestamp DEFAULT localtimestamp);
-CREATE TABLE ProvTrDet (
-    ProvTrDetId citext PRIMARY KEY, ProvTrMastId citext, BillMastId citext, BalsheetAcMastId citext, BalsheetAcSubId citext,
-    IncomeExpAcMastId citext, IncomeExpAcSubId citext, Amount numeric(18,2) DEFAULT 0,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
-    CDT timestamp DEFAULT localtimestamp);
+ALTER TABLE ProvTrMast ADD COLUMN IF NOT EXISTS billmastid citext, ADD COLUMN IF NOT EXISTS dt timestamp, ADD COLUMN IF NOT EXISTS billno citext, ADD COLUMN IF NOT EXISTS nomastid citext, ADD COLUMN IF NOT EXISTS noentrytype integer DEFAULT 0, ADD COLUMN IF NOT EXISTS pfix citext, ADD COLUMN IF NOT EXISTS vcno integer, ADD COLUMN IF NOT EXISTS sfix citext;
+ALTER TABLE ProvTrDet ADD COLUMN IF NOT EXISTS billmastid citext, ADD COLUMN IF NOT EXISTS balsheetacsubid citext, ADD COLUMN IF NOT EXISTS incomeexpacsubid citext, ADD COLUMN IF NOT EXISTS amount numeric(18,2) DEFAULT 0;
 
 -- ===================================================================== bill-type settings (a bill type is an AllMast node)
 ALTER TABLE BillTypeSet ADD COLUMN IF NOT EXISTS tradeheadtypeid citext, ADD COLUMN IF NOT EXISTS acmastid citext, ADD COLUMN IF NOT EXISTS acsubid citext, ADD COLUMN IF NOT EXISTS acheadid citext, ADD COLUMN IF NOT EXISTS isfixedparty integer DEFAULT 0, ADD COLUMN IF NOT EXISTS roundofftype integer DEFAULT 0, ADD COLUMN IF NOT EXISTS islinenar integer DEFAULT 0, ADD COLUMN IF NOT EXISTS pricelistid citext, ADD COLUMN IF NOT EXISTS gwnpricelstid citext, ADD COLUMN IF NOT EXISTS tradeid citext, ADD COLUMN IF NOT EXISTS totradeid citext, ADD COLUMN IF NOT EXISTS roundheadid citext, ADD COLUMN IF NOT EXISTS cons2billtypeid citext, ADD COLUMN IF NOT EXISTS amount numeric(18,2) DEFAULT 0, ADD COLUMN IF NOT EXISTS override integer DEFAULT 0, ADD COLUMN IF NOT EXISTS repxlayoutid citext, ADD COLUMN IF NOT EXISTS layouttype integer DEFAULT 0, ADD COLUMN IF NOT EXISTS repname citext, ADD COLUMN IF NOT EXISTS reptitle citext, ADD COLUMN IF NOT EXISTS reportwidth integer, ADD COLUMN IF NOT EXISTS reporthight integer, ADD COLUMN IF NOT EXISTS lmargin numeric(9,2), ADD COLUMN IF NOT EXISTS rmargin numeric(9,2), ADD COLUMN IF NOT EXISTS tmargin numeric(9,2), ADD COLUMN IF NOT EXISTS bmargin numeric(9,2), ADD COLUMN IF NOT EXISTS repname1 citext, ADD COLUMN IF NOT EXISTS reptitle1 citext, ADD COLUMN IF NOT EXISTS reportwidth1 integer, ADD COLUMN IF NOT EXISTS reporthight1 integer, ADD COLUMN IF NOT EXISTS lmargin1 numeric(9,2), ADD COLUMN IF NOT EXISTS rmargin1 numeric(9,2), ADD COLUMN IF NOT EXISTS tmargin1 numeric(9,2), ADD COLUMN IF NOT EXISTS bmargin1 numeric(9,2), ADD COLUMN IF NOT EXISTS isprg integer DEFAULT 0, ADD COLUMN IF NOT EXISTS methodname citext, ADD COLUMN IF NOT EXISTS lockafterprint integer DEFAULT 0, ADD COLUMN IF NOT EXISTS isvalidlicenece integer DEFAULT 0;
@@ -314,9 +279,7 @@ CREATE FUNCTION RateByItMastid(pItMastId text, pDt timestamp, pLocId text, OUT R
 -- ===================================================================== shared with issue 7 (accounts): the minimal forms these jobs read
 -- AcMast: Type 1 groups, 2 accounts (heads), 3 sub-accounts under a head (AcParentId)
 ALTER TABLE AcMast ADD COLUMN IF NOT EXISTS shortac citext, ADD COLUMN IF NOT EXISTS balsheet integer DEFAULT 1, ADD COLUMN IF NOT EXISTS billtobill integer DEFAULT 0, ADD COLUMN IF NOT EXISTS contactperson citext, ADD COLUMN IF NOT EXISTS billmastid citext, ADD COLUMN IF NOT EXISTS isclosed integer DEFAULT 0;
-CREATE TABLE AcSubK (
-    AcSubKId citext PRIMARY KEY, AcMastId citext, NameK citext, Lang citext, PartyLang citext,
-    R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
+-- AcSubK: a view of the regional-language names, db/07_accounts.sql
 ALTER TABLE PartyMast ADD COLUMN IF NOT EXISTS memberno citext, ADD COLUMN IF NOT EXISTS memhdpfix citext, ADD COLUMN IF NOT EXISTS memshortac citext, ADD COLUMN IF NOT EXISTS gstno citext, ADD COLUMN IF NOT EXISTS prelation citext, ADD COLUMN IF NOT EXISTS pname citext, ADD COLUMN IF NOT EXISTS doorno citext, ADD COLUMN IF NOT EXISTS add1 citext, ADD COLUMN IF NOT EXISTS add2 citext, ADD COLUMN IF NOT EXISTS add3 citext, ADD COLUMN IF NOT EXISTS pincode citext, ADD COLUMN IF NOT EXISTS post citext, ADD COLUMN IF NOT EXISTS eccno citext;
 -- the running account sums of a location and year (touched by StockTrDB)
 -- Trig_CurAc: see the earlier file
@@ -346,14 +309,7 @@ ALTER TABLE MenuItem ADD COLUMN IF NOT EXISTS menuitemid citext, ADD COLUMN IF N
 
 -- ===================================================================== shared with issue 7: the sub-account balance the voucher print shows
 -- the closing balance (credit less debit) of a sub-account under a head up to a date, at a location and section ('#ALL': every one)
-CREATE FUNCTION SubAcClBal(pAcSubId text, pAcMastId text, pDt timestamp, pYearStartDt timestamp, pLocId text, pSecId text)
-RETURNS numeric LANGUAGE sql STABLE AS $$
-    SELECT coalesce(sum(v.Cr - v.Dr), 0) FROM Voucher v
-    WHERE v.AcSubId = pAcSubId AND v.AcMastId = pAcMastId AND v.R = 0 AND v.T IN (0, -1, -2) AND v.Dt <= pDt
-      -- an income or expense head (BalSheet <> 1) starts again each year
-      AND (v.Dt >= pYearStartDt OR coalesce((SELECT h.BalSheet FROM AcMast h WHERE h.AcMastId = pAcMastId), 1) = 1)
-      AND (coalesce(pLocId, '#ALL') = '#ALL' OR v.LocId = pLocId)
-      AND (coalesce(pSecId, '#ALL') = '#ALL' OR v.SecId = pSecId) $$;
+-- SubAcClBal: db/07_accounts.sql
 -- end shared with issue 7
 
 -- shared with issue 4 (locations): the branch prefix of a location or section, and the location a section belongs to

@@ -54,8 +54,6 @@ INSERT INTO ConfigMast (ConfigMastID, ConfigName, ValueType, CharValue, AnyValue
 -- that maintenance rebuilds from are in db/03_shared.sql
 
 -- the year (April to March) a date's financial year starts in
-CREATE FUNCTION FinYearStart(d timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
-    SELECT extract(year FROM d)::integer - CASE WHEN extract(month FROM d) < 4 THEN 1 ELSE 0 END $$;
 
 -- indexes rebuilt and statistics renewed, table by table
 CREATE FUNCTION ReorganizeAndSetIndex() RETURNS void LANGUAGE plpgsql AS $$
@@ -99,14 +97,17 @@ BEGIN
         FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, date_trunc('day', Dt);
     DELETE FROM Trig_CurAc;
     INSERT INTO Trig_CurAc (AcMastId, AcHeadId, LocId, SecId, YearStartYr, Dr, Cr, LastEdt)
-        SELECT AcMastId, AcHeadId, LocId, SecId, FinYearStart(Dt), coalesce(sum(Dr), 0), coalesce(sum(Cr), 0), max(EDT)
-        FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, FinYearStart(Dt);
+        SELECT AcMastId, AcHeadId, LocId, SecId, FinYear(Dt), coalesce(sum(Dr), 0), coalesce(sum(Cr), 0), max(EDT)
+        FROM Voucher WHERE R = 0 AND T = 0 GROUP BY AcMastId, AcHeadId, LocId, SecId, FinYear(Dt);
     DELETE FROM Trig_CurSubAc;
     INSERT INTO Trig_CurSubAc (AcMastId, AcHeadId, AcSubId, LocId, SecId, YearStartYr, Dr, Cr)
-        SELECT AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYearStart(Dt), coalesce(sum(Dr), 0), coalesce(sum(Cr), 0)
+        SELECT AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYear(Dt), coalesce(sum(Dr), 0), coalesce(sum(Cr), 0)
         FROM Voucher WHERE R = 0 AND T = 0 AND coalesce(AcSubId, '') <> ''
-        GROUP BY AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYearStart(Dt);
+        GROUP BY AcMastId, AcHeadId, AcSubId, LocId, SecId, FinYear(Dt);
 END $$;
+-- the account summaries follow every change of the vouchers, as the product's triggers keep them
+CREATE FUNCTION KeepAccounts() RETURNS trigger LANGUAGE plpgsql AS $$ BEGIN PERFORM RebuildVoucher(); RETURN NULL; END $$;
+CREATE TRIGGER VoucherAccounts AFTER INSERT OR UPDATE OR DELETE ON Voucher FOR EACH STATEMENT EXECUTE FUNCTION KeepAccounts();
 
 -- the account tree: a row for each account and each of its ancestors, SlNo 1 for the parent, 2 for its parent ...
 CREATE FUNCTION GenerateAcTree() RETURNS void LANGUAGE plpgsql AS $$

@@ -18,15 +18,4 @@ LEFT JOIN AppUser u ON u.AppUserId = b.uid
 LEFT JOIN AcMast s ON s.AcMastId = b.AcSubId
 WHERE b.R IN (2, 5);
 
--- the account heads (Account), the sub-accounts with their head, branch and party (AcSub)
-CREATE VIEW Account AS
-SELECT a.*, a.Name AS Pname FROM AcMast a WHERE a.Type = 2;
-CREATE VIEW AcSub AS
-SELECT s.*, h.Pfix AS AcPfix, h.Name AS AcParentName, l.BrPfix,
-       p.PartyNo, p.MemberNo, p.MemHdPfix, p.MemShortAc, p.Prelation, p.Pname, p.DoorNo, p.Add1, p.Add2, p.Add3,
-       p.PinCode, p.Post, p.EccNo, p.GstNo
-FROM AcMast s
-LEFT JOIN AcMast h ON h.AcMastId = s.AcParentId
-LEFT JOIN LocSec l ON l.LocSecId = s.LocId
-LEFT JOIN PartyMast p ON p.PartyMastId = s.PartyMastId
-WHERE s.Type = 3;
+-- Account and AcSub: db/07_accounts.sql

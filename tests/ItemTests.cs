@@ -10,14 +10,14 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class ItemLevelDBTests
     {
-        private readonly ItemLevelDB itemLevelDB = new ItemLevelDB(Books.Login);
+        private readonly ItemLevelDB itemLevelDB = new ItemLevelDB(VoucherBooks.Login);
 
         private string save(string loc, string item, DateTime dt, decimal min, decimal max)
         {
             ItemLevelDS ds = new ItemLevelDS();
             string id = TestDb.NewId();
             DataRow mast = ds.Tables["ItemLevelMast"].Rows.Add(id, dt, "Level " + min);
-            mast["LocId"] = loc; mast["mid"] = "#MLEVEL"; mast["TNo"] = TranDB.getTranNo(Books.Login);
+            mast["LocId"] = loc; mast["mid"] = "#MLEVEL"; mast["TNo"] = TranDB.getTranNo(VoucherBooks.Login);
             ds.Tables["ItemLevelDet"].Rows.Add(TestDb.NewId(), id, item, loc, dt, min, 10m, max, 90m);
             ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), id, "ItemLevelMast");
             Assert.True(itemLevelDB.post(ds, EntryEnum.Insert));
@@ -51,7 +51,7 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class ItemClassDBTests
     {
-        private readonly ItemClassDB itemClassDB = new ItemClassDB(Books.Login);
+        private readonly ItemClassDB itemClassDB = new ItemClassDB(VoucherBooks.Login);
 
         [Fact]
         public void PipeClassesAreListedAndJoinedToTheirItems()
@@ -85,7 +85,7 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class InvDALHelperDBTests
     {
-        private readonly InvDALHelperDB invDB = new InvDALHelperDB(Books.Login);
+        private readonly InvDALHelperDB invDB = new InvDALHelperDB(VoucherBooks.Login);
 
         [Fact]
         public void ItemsAreFoundByNameCodeBarcodeAndId()
@@ -145,7 +145,7 @@ namespace DataAccess.Tests
         public void TaxClassesAndTheGstRateInForce()
         {
             string head = TestDb.NewId(), sale = TestDb.NewId(), purchase = TestDb.NewId(), trade = TestDb.NewId(), cgst = TestDb.NewId();
-            string old = TestDb.NewId(), now = TestDb.NewId(), group = TestDb.NewId(), act = TestDb.NewId(), rate = (Books.NextNo() / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            string old = TestDb.NewId(), now = TestDb.NewId(), group = TestDb.NewId(), act = TestDb.NewId(), rate = (VoucherBooks.NextNo() / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture);
             TestDb.Execute("INSERT INTO VatClass (VatClassId, Name, Type, VatParentId, TaxRate) VALUES ('" + head + "', 'VAT heads', 2, NULL, 0), " +
                 "('" + sale + "', 'Output " + rate + "', 3, '" + head + "', " + rate + "), ('" + purchase + "', 'Input " + rate + "', 3, '" + head + "', " + rate + "), " +
                 "('" + trade + "', 'GST sales', 1, NULL, 0), ('" + cgst + "', 'CGST', 3, '" + trade + "', 0), " +
@@ -161,14 +161,14 @@ namespace DataAccess.Tests
             Assert.Equal(new[] { sale, purchase, purchase, "" }, new[] { "#3", "#124", "#41", "#1" }.Select(vc => invDB.getVatItClassId(double.Parse(rate, System.Globalization.CultureInfo.InvariantCulture), vc)));
             Assert.Contains("Kerala", invDB.getItVatGrp().Tables[0].Rows.Cast<DataRow>().Select(r => r["Name"].ToString()));
             Assert.Equal(new[] { 9m, 6m }, new[] { "31/05/2090", "01/06/2089" }.Select(dt => (decimal)invDB.getGSTData(act, trade, dt, "32", null).Tables[0].Rows.Cast<DataRow>().Single()["TaxRate"]));
-            using (IDbConnection cn = new DataBase(Books.Login).GetConnection())
+            using (IDbConnection cn = new DataBase(VoucherBooks.Login).GetConnection())
                 Assert.Equal("CGST", invDB.getGSTData(act, trade, "31/05/2090", "32", cn).Tables[0].Rows[0]["Name"]);
         }
 
         [Fact]
         public void TheDailyGoodsListShowsEachNoteWithItsPartyAndType()
         {
-            string loc = Books.Location(), vt = TestDb.NewId(), series = TestDb.NewId(), head = Books.Account(2, "Creditors"), sub = Books.Account(3, "Kumar", head);
+            string loc = VoucherBooks.Location(), vt = TestDb.NewId(), series = TestDb.NewId(), head = VoucherBooks.Account(2, "Creditors"), sub = VoucherBooks.Account(3, "Kumar", head);
             string first = TestDb.NewId(), second = TestDb.NewId();
             TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name, Pfix) VALUES ('" + vt + "', 'Goods receipt', 'GR');" +
                 "INSERT INTO NoMast (NoMastId, Name, Abrv) VALUES ('" + series + "', 'Goods', 'GRN');" +
@@ -187,7 +187,7 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class ConsItemDALHelperDBTests
     {
-        private readonly ConsItemDALHelperDB consDB = new ConsItemDALHelperDB(Books.Login);
+        private readonly ConsItemDALHelperDB consDB = new ConsItemDALHelperDB(VoucherBooks.Login);
 
         [Fact]
         public void ConsumablesAreFoundByCodeOrName()

@@ -179,8 +179,8 @@ namespace DataAccess.Tests
         public void TheGstRateHistoryIsNewestFirstWithItsTaxAccounts()
         {
             string tag = TestDb.NewId(), act = saveTaxAct("1006" + tag, "Rice", "G");
-            MasterRows.Insert("Account", "AcMastId", "IN" + tag, "Account", "Input GST");
-            MasterRows.Insert("Account", "AcMastId", "OUT" + tag, "Account", "Output GST");
+            MasterRows.Insert("AcMast", "AcMastId", "IN" + tag, "Account", "Input GST");
+            MasterRows.Insert("AcMast", "AcMastId", "OUT" + tag, "Account", "Output GST");
             MasterRows.Insert("VatClass", "VatClassId", "H" + tag, "Name", "GST");
             MasterRows.Insert("VatClass", "VatClassId", "C" + tag, "Name", "GST 5%", "InputTaxAcMastId", "IN" + tag, "OutputTaxAcMastId", "OUT" + tag);
             foreach (int year in new[] { 2017, 2022 })

@@ -15,12 +15,12 @@ namespace DataAccess.Tests
     /// </summary>
     internal class StockScene
     {
-        internal readonly string Loc = Books.Location(), Bolt = TestDb.NewId(), Pipe = TestDb.NewId(), Washer = TestDb.NewId();
+        internal readonly string Loc = VoucherBooks.Location(), Bolt = TestDb.NewId(), Pipe = TestDb.NewId(), Washer = TestDb.NewId();
         internal readonly string T1 = TestDb.NewId(), T2 = TestDb.NewId(), T3 = TestDb.NewId(), PriceList = TestDb.NewId(), VcType = TestDb.NewId();
-        internal readonly string Trading = Books.Account(2, "Purchases", balSheet: 2), Supplier = Books.Account(3, "Supplier"), StockAc = TestDb.NewId();
+        internal readonly string Trading = VoucherBooks.Account(2, "Purchases", balSheet: 2), Supplier = VoucherBooks.Account(3, "Supplier"), StockAc = TestDb.NewId();
         internal readonly string Rack = TestDb.NewId(), Purchase1 = TestDb.NewId(), Purchase2 = TestDb.NewId(), Sale = TestDb.NewId();
         internal readonly string Voucher1 = TestDb.NewId(), Voucher3 = TestDb.NewId();
-        internal string Items { get { return Books.In(Bolt, Pipe, Washer); } }
+        internal string Items { get { return VoucherBooks.In(Bolt, Pipe, Washer); } }
 
         internal StockScene()
         {
@@ -98,7 +98,7 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class StockDBTests
     {
-        private readonly StockDB stockDB = new StockDB(Books.Login);
+        private readonly StockDB stockDB = new StockDB(VoucherBooks.Login);
 
         [Fact]
         public void AccountingStockIsSummedFromTheBillsAsOnADate()
@@ -253,22 +253,22 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class StockTrDBTests
     {
-        private readonly StockTrDB stockTrDB = new StockTrDB(Books.Login);
+        private readonly StockTrDB stockTrDB = new StockTrDB(VoucherBooks.Login);
 
         [Fact]
         public void AStockValueEntryIsSavedTouchesTheYearsSumsAndValuesTheStock()
         {
-            string loc = Books.Location(), stock = Books.Account(2, "Closing stock"), sub = Books.Account(3, "Stores", stock), id = TestDb.NewId();
+            string loc = VoucherBooks.Location(), stock = VoucherBooks.Account(2, "Closing stock"), sub = VoucherBooks.Account(3, "Stores", stock), id = TestDb.NewId();
             TestDb.Execute("INSERT INTO Trig_CurAc (Trig_CurAcId, LocId, YearStartYr) VALUES ('" + TestDb.NewId() + "', '" + loc + "', 2090), ('" + TestDb.NewId() + "', '" + loc + "', 2089)");
             StockTrDS ds = new StockTrDS();
             DataRow mast = ds.Tables["StockTrMast"].Rows.Add(id, new DateTime(2090, 9, 30), loc);
-            mast["LocId"] = loc; mast["mid"] = "#MSTOCK"; mast["TNo"] = TranDB.getTranNo(Books.Login);
+            mast["LocId"] = loc; mast["mid"] = "#MSTOCK"; mast["TNo"] = TranDB.getTranNo(VoucherBooks.Login);
             ds.Tables["StockTrDet"].Rows.Add(TestDb.NewId(), id, loc, loc, stock, stock, sub, 4500m, 0m, new DateTime(2090, 9, 30));
             ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), id, "StockTrMast");
 
             Assert.True(stockTrDB.post(ds, EntryEnum.Insert));
 
-            Assert.Equal("1|0", string.Join("|", Books.Column("SELECT count(LastEdt) FROM Trig_CurAc WHERE LocId = '" + loc + "' GROUP BY YearStartYr ORDER BY YearStartYr DESC")));
+            Assert.Equal("1|0", string.Join("|", VoucherBooks.Column("SELECT count(LastEdt) FROM Trig_CurAc WHERE LocId = '" + loc + "' GROUP BY YearStartYr ORDER BY YearStartYr DESC")));
             StockTrDS loaded = new StockTrDS();
             stockTrDB.fillByID(loaded, id);
             Assert.Equal(4500m, loaded.Tables["StockTrDet"].Rows[0]["Dr"]);
@@ -276,14 +276,14 @@ namespace DataAccess.Tests
             Assert.Equal(new DateTime(2090, 9, 30), stockTrDB.getStockTranList("StockTrMast.LocId = '" + loc + "'", 0).Tables[0].Rows[0]["Date"]);
             Assert.Equal("#MSTOCK", stockTrDB.getentityproperty(id).Tables[0].Rows[0]["mid"]);
             Assert.Equal("Stores", stockTrDB.getSubNoValuelistByStockTrMastId(id).Tables[0].Rows[0]["Name"]);
-            Assert.Equal(4500m, new StockDB(Books.Login).manualStockValue("acmastid = '" + stock + "'", "2090-12-31").Tables[0].Rows[0]["amount"]);
+            Assert.Equal(4500m, new StockDB(VoucherBooks.Login).manualStockValue("acmastid = '" + stock + "'", "2090-12-31").Tables[0].Rows[0]["amount"]);
         }
     }
 
     [Collection("db")]
     public class ITStockDBTests
     {
-        private readonly ITStockDB itStockDB = new ITStockDB(Books.Login);
+        private readonly ITStockDB itStockDB = new ITStockDB(VoucherBooks.Login);
 
         [Fact]
         public void ItemStockIsReadFromTheCurrentAndDailySums()
@@ -308,7 +308,7 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class ItBatchDBTests
     {
-        private readonly ItBatchDB itBatchDB = new ItBatchDB(Books.Login);
+        private readonly ItBatchDB itBatchDB = new ItBatchDB(VoucherBooks.Login);
 
         [Fact]
         public void BatchesOfAnItemAreListedAndFoundByNumber()

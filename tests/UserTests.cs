@@ -334,14 +334,14 @@ namespace DataAccess.Tests
             TestDb.Execute("INSERT INTO AcPermission (AcPermissionId, UserMId, MenuItemId, FactTableId) VALUES ('" + grant + "', 'G', '" + m.Purchase + "', '" + bank + "')");
 
             Assert.Equal("Bank accounts", acPermissionDB.getAcAct().Tables[0].Select("AcActId = '" + kind + "'")[0]["Name"]);
-            Assert.Equal(new[] { "Bank " + kind, "Cash " + kind }, acPermissionDB.getAccount().Tables[0].Select("Account LIKE '* " + kind + "'", "Account").Select(r => r["Account"].ToString()).ToArray());
+            Assert.Equal(new[] { "Assets " + kind, "Bank " + kind, "Cash " + kind }, acPermissionDB.getAccount().Tables[0].Select("Account LIKE '* " + kind + "'", "Account").Select(r => r["Account"].ToString()).ToArray());
             Assert.Single(acPermissionDB.getRolemast().Tables[0].Select("RolemastID = '" + m.Role + "'"));
             Assert.Single(acPermissionDB.getAppUser().Tables[0].Select("AppUserID = '" + m.User + "'"));
             Assert.Equal("Clerk", acPermissionDB.getNameByRolemastId(m.Role));
             Assert.Equal(TestDb.Scalar("SELECT AppUserName FROM AppUser WHERE AppUserID = '" + m.User + "'"), acPermissionDB.getNameByAppUserId(m.User));
             Assert.Equal("Bank accounts", acPermissionDB.getNameByAcActId(kind));
             Assert.Equal("Cash " + kind, acPermissionDB.getNameByAcMastId(cash));
-            Assert.Null(acPermissionDB.getNameByAcMastId(group));
+            Assert.Equal("Assets " + kind, acPermissionDB.getNameByAcMastId(group));
 
             DataTable kinds = acPermissionDB.getAcPermissionAct("AcMast", "AcMast.AcParentId = '" + group + "'", "AcAct").Tables[0];
             Assert.Equal(kind, kinds.Rows.Cast<DataRow>().Single()["acactId"]);

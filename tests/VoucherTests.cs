@@ -9,7 +9,7 @@ using Xunit;
 namespace DataAccess.Tests
 {
     /// <summary>The books the voucher and stock jobs work on: a login with its year and SDID filter, a number series, accounts.</summary>
-    internal static class Books
+    internal static class VoucherBooks
     {
         private static LoginModel login;
         private static string series;
@@ -138,17 +138,17 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class VoucherDBTests
     {
-        private readonly VoucherDB voucherDB = new VoucherDB(Books.Login);
+        private readonly VoucherDB voucherDB = new VoucherDB(VoucherBooks.Login);
 
         [Fact]
         public void ASavedVoucherIsNumberedLoadedAndRefusedASecondTime()
         {
-            string cash = Books.Account(2, "Cash"), rent = Books.Account(2, "Rent", balSheet: 3);
-            VoucherDS ds = Books.NewVoucher("#L1", new DateTime(2090, 6, 1), 7001, "#JV", new object[] { rent, null, 500m, 0m }, new object[] { cash, null, 0m, 500m });
+            string cash = VoucherBooks.Account(2, "Cash"), rent = VoucherBooks.Account(2, "Rent", balSheet: 3);
+            VoucherDS ds = VoucherBooks.NewVoucher("#L1", new DateTime(2090, 6, 1), 7001, "#JV", new object[] { rent, null, 500m, 0m }, new object[] { cash, null, 0m, 500m });
             string id = ds.Tables["Billmast"].Rows[0]["BillMastId"].ToString(), refId = TestDb.NewId();
             ds.Tables["AcRefMast"].Rows.Add(refId, "NEW", new DateTime(2090, 6, 1), rent, rent, null, id);
             ds.Tables["AcRefDet"].Rows.Add(TestDb.NewId(), refId, 4, rent, null, id);
-            Books.Save(ds);
+            VoucherBooks.Save(ds);
 
             VoucherDS loaded = new VoucherDS();
             voucherDB.fillByID(loaded, id);
@@ -159,16 +159,16 @@ namespace DataAccess.Tests
             Assert.Equal("JV/7001", loaded.Tables["LogMast"].Rows[0]["LogDesc"]);
             Assert.Equal(loaded.Tables["Billmast"].Rows[0]["TNo"], loaded.Tables["LogMast"].Rows[0]["TNo"]);
 
-            VoucherDS again = Books.NewVoucher("#L1", new DateTime(2090, 6, 2), 7001, "#JV", new object[] { rent, null, 1m, 0m }, new object[] { cash, null, 0m, 1m });
-            DALException error = Assert.Throws<DALException>(() => Books.Save(again));
+            VoucherDS again = VoucherBooks.NewVoucher("#L1", new DateTime(2090, 6, 2), 7001, "#JV", new object[] { rent, null, 1m, 0m }, new object[] { cash, null, 0m, 1m });
+            DALException error = Assert.Throws<DALException>(() => VoucherBooks.Save(again));
             Assert.StartsWith("Duplicate Number", error.Message);
         }
 
         [Fact]
         public void AnEntryModeVoucherIsNumberedAndWaitsForApproval()
         {
-            string cash = Books.Account(2, "Cash");
-            VoucherDS ds = Books.NewVoucher("#L1", new DateTime(2090, 6, 3), 7002, "#JV", new object[] { cash, null, 10m, 0m }, new object[] { cash, null, 0m, 10m });
+            string cash = VoucherBooks.Account(2, "Cash");
+            VoucherDS ds = VoucherBooks.NewVoucher("#L1", new DateTime(2090, 6, 3), 7002, "#JV", new object[] { cash, null, 10m, 0m }, new object[] { cash, null, 0m, 10m });
             Assert.True(voucherDB.postEntryMode(ds, EntryEnum.Insert, 1));
 
             string id = ds.Tables["Billmast"].Rows[0]["BillMastId"].ToString();
@@ -180,14 +180,14 @@ namespace DataAccess.Tests
         [Fact]
         public void VouchersAreFoundByConditionNumberAndId()
         {
-            string vt = TestDb.NewId(), cash = Books.Account(2, "Cash"), head = Books.Account(2, "Members");
-            string sub = Books.Account(3, "Ravi", head);
-            int no = Books.NextNo(), next = Books.NextNo();
-            VoucherDS first = Books.NewVoucher("#L1", new DateTime(2090, 7, 1), no, vt, new object[] { cash, null, 100m, 0m }, new object[] { head, sub, 0m, 100m });
+            string vt = TestDb.NewId(), cash = VoucherBooks.Account(2, "Cash"), head = VoucherBooks.Account(2, "Members");
+            string sub = VoucherBooks.Account(3, "Ravi", head);
+            int no = VoucherBooks.NextNo(), next = VoucherBooks.NextNo();
+            VoucherDS first = VoucherBooks.NewVoucher("#L1", new DateTime(2090, 7, 1), no, vt, new object[] { cash, null, 100m, 0m }, new object[] { head, sub, 0m, 100m });
             first.Tables["Billmast"].Rows[0]["AcSubId"] = sub;
             first.Tables["Billmast"].Rows[0]["FactTableId"] = "#MEMBER";
-            string a = Books.Save(first);
-            string b = Books.Save(Books.NewVoucher("#L1", new DateTime(2090, 7, 5), next, vt, new object[] { cash, null, 40m, 0m }, new object[] { head, null, 0m, 40m }));
+            string a = VoucherBooks.Save(first);
+            string b = VoucherBooks.Save(VoucherBooks.NewVoucher("#L1", new DateTime(2090, 7, 5), next, vt, new object[] { cash, null, 40m, 0m }, new object[] { head, null, 0m, 40m }));
             TestDb.Execute("INSERT INTO NoticeTrMast (NoticeTrMastId, NoticeActId, BillMastId) VALUES ('" + TestDb.NewId() + "', '#NOTICE2', '" + a + "')");
             string condi = "Billmast.VcTypeSubId = '" + vt + "'";
 
@@ -204,21 +204,22 @@ namespace DataAccess.Tests
             Assert.Equal(2, voucherDB.getVoucherByBillMastID(b).Tables[0].Rows.Count);
             Assert.Equal("#NOTICE2", voucherDB.getNoticeActIdByBillMastId(a));
             Assert.Equal(new DateTime(2090, 7, 5), voucherDB.getVchDt(b));
-            using (IDbConnection cn = new DataBase(Books.Login).GetConnection())
+            using (IDbConnection cn = new DataBase(VoucherBooks.Login).GetConnection())
                 Assert.Equal(new DateTime(2090, 7, 1), voucherDB.getVchDt(a, cn));
         }
     
         [Fact]
         public void APrintShowsTheLinesWithTheirAccountsAndTheSubAccountBalance()
         {
-            string loc = Books.Location(), vt = TestDb.NewId(), cash = Books.Account(2, "Cash"), head = Books.Account(2, "Deposits");
-            string party = TestDb.NewId(), sub = Books.Account(3, "Ravi", head);
-            TestDb.Execute("INSERT INTO PartyMast (PartyMastId, MemberNo, Add1) VALUES ('" + party + "', 'M-9', 'Main Road');" +
+            string loc = VoucherBooks.Location(), vt = TestDb.NewId(), cash = VoucherBooks.Account(2, "Cash"), head = VoucherBooks.Account(2, "Deposits");
+            string party = TestDb.NewId(), sub = VoucherBooks.Account(3, "Ravi", head);
+            TestDb.Execute("INSERT INTO PartyMast (PartyMastId, MemberNo) VALUES ('" + party + "', 'M-9');" +
+                "INSERT INTO PartyAdd (PartyAddId, PartyMastId, Add1) VALUES ('" + party + "', '" + party + "', 'Main Road');" +
                 "UPDATE AcMast SET Pfix = 'SB', Pzero = '0', VcNo = 12, Sfix = '', PartyMastId = '" + party + "' WHERE AcMastId = '" + sub + "';" +
                 "INSERT INTO AcMast (AcMastId, Account, Name, Type) VALUES ('#IS', 'IS', 'Inter section', 2) ON CONFLICT DO NOTHING;" +
                 "INSERT INTO AllMast (AllMastId, Name, Pfix, Type) VALUES ('" + vt + "', 'Deposit receipt', 'DR', 2)");
-            Books.Save(Books.NewVoucher(loc, new DateTime(2090, 5, 1), Books.NextNo(), vt, new object[] { cash, null, 300m, 0m }, new object[] { head, sub, 0m, 300m }));
-            string id = Books.Save(Books.NewVoucher(loc, new DateTime(2090, 5, 9), Books.NextNo(), vt,
+            VoucherBooks.Save(VoucherBooks.NewVoucher(loc, new DateTime(2090, 5, 1), VoucherBooks.NextNo(), vt, new object[] { cash, null, 300m, 0m }, new object[] { head, sub, 0m, 300m }));
+            string id = VoucherBooks.Save(VoucherBooks.NewVoucher(loc, new DateTime(2090, 5, 9), VoucherBooks.NextNo(), vt,
                 new object[] { "#IS", null, 200m, 0m }, new object[] { head, sub, 0m, 200m }, new object[] { cash, null, 5m, 5m }));
 
             DataTable bill = voucherDB.getByBillID(id).Tables[0];
@@ -243,15 +244,15 @@ namespace DataAccess.Tests
         [Fact]
         public void ReferencesAndCurrentSumsOfAVoucher()
         {
-            string cash = Books.Account(2, "Cash"), head = Books.Account(2, "Debtors"), sub = Books.Account(3, "Mohan", head);
+            string cash = VoucherBooks.Account(2, "Cash"), head = VoucherBooks.Account(2, "Debtors"), sub = VoucherBooks.Account(3, "Mohan", head);
             TestDb.Execute("UPDATE AcMast SET BillToBill = 1 WHERE AcMastId = '" + head + "';" +
                 "INSERT INTO PLCodeMast (PLCodeMastId, PLEntityId, IntCode, PLCodeName, Type) VALUES ('#REFTYPE4', '#REFTYPE', 4, 'New reference', 2), " +
                 "('#REFTYPE1', '#REFTYPE', 1, 'Against reference', 2), ('#REFTYPE', NULL, 0, 'Reference types', 1) ON CONFLICT DO NOTHING");
-            VoucherDS ds = Books.NewVoucher("#L1", new DateTime(2090, 8, 1), Books.NextNo(), "#JV", new object[] { head, sub, 250m, 0m },
+            VoucherDS ds = VoucherBooks.NewVoucher("#L1", new DateTime(2090, 8, 1), VoucherBooks.NextNo(), "#JV", new object[] { head, sub, 250m, 0m },
                 new object[] { head, sub, 50m, 0m }, new object[] { cash, null, 0m, 300m });
             string id = ds.Tables["Billmast"].Rows[0]["BillMastId"].ToString(), line = ds.Tables["Voucher"].Rows[0]["VoucherId"].ToString();
             ds.Tables["AcRefMast"].Rows.Add(TestDb.NewId(), "INV-1", new DateTime(2090, 8, 1), head, head, sub, id, line, 250m);
-            Books.Save(ds);
+            VoucherBooks.Save(ds);
 
             Assert.Equal("INV-1", voucherDB.getRefNo(head, id, line).Tables[0].Rows[0]["RefNo"]);
             Assert.Equal(new[] { 1, 4 }, voucherDB.getRefType().Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["IntCode"])).Where(c => c == 1 || c == 4));
@@ -260,7 +261,7 @@ namespace DataAccess.Tests
 
             DataRow sum = voucherDB.getSummerisedCurVoucher(id, head, head, sub, null, null).Tables[0].Rows[0];
             Assert.Equal(new[] { 300m, 0m, -300m }, new[] { sum["DR"], sum["CR"], sum["BALANCE"] }.Select(Convert.ToDecimal));
-            DataBase dataBase = new DataBase(Books.Login);
+            DataBase dataBase = new DataBase(VoucherBooks.Login);
             using (IDbConnection cn = dataBase.GetConnection())
             {
                 Assert.Equal(300m, voucherDB.getSummerisedCurVoucher(id, cash, null, null, cn, null).Tables[0].Rows[0]["CR"]);
@@ -272,20 +273,20 @@ namespace DataAccess.Tests
         [Fact]
         public void CountsAndTotalsOfTheVouchersOfALocation()
         {
-            string loc = Books.Location(), cash = "#C", bank = Books.Account(2, "Bank");
-            Books.Save(Books.NewVoucher(loc, new DateTime(2090, 9, 1), Books.NextNo(), "#JV", new object[] { cash, null, 70m, 0m }, new object[] { bank, null, 0m, 70m }));
-            Books.Save(Books.NewVoucher(loc, new DateTime(2090, 9, 3), Books.NextNo(), "#JV", new object[] { bank, null, 30m, 0m }, new object[] { cash, null, 0m, 30m }));
-            VoucherDS odd = Books.NewVoucher(loc, new DateTime(2090, 9, 2), Books.NextNo(), "#JV", new object[] { bank, null, 9m, 0m }, new object[] { bank, null, 0m, 9m });
+            string loc = VoucherBooks.Location(), cash = "#C", bank = VoucherBooks.Account(2, "Bank");
+            VoucherBooks.Save(VoucherBooks.NewVoucher(loc, new DateTime(2090, 9, 1), VoucherBooks.NextNo(), "#JV", new object[] { cash, null, 70m, 0m }, new object[] { bank, null, 0m, 70m }));
+            VoucherBooks.Save(VoucherBooks.NewVoucher(loc, new DateTime(2090, 9, 3), VoucherBooks.NextNo(), "#JV", new object[] { bank, null, 30m, 0m }, new object[] { cash, null, 0m, 30m }));
+            VoucherDS odd = VoucherBooks.NewVoucher(loc, new DateTime(2090, 9, 2), VoucherBooks.NextNo(), "#JV", new object[] { bank, null, 9m, 0m }, new object[] { bank, null, 0m, 9m });
             odd.Tables["Billmast"].Rows[0]["VoFormType"] = 5;
             odd.Tables["Billmast"].Rows[0]["VcTypeId"] = "#2";
-            Books.Save(odd);
+            VoucherBooks.Save(odd);
             string atLoc = "LocId = '" + loc + "'";
 
             Assert.Equal(1, voucherDB.getTotExceptionalTrans("Billmast.LocId = '" + loc + "'", "Billmast.Dt >= '2090-09-01'"));
             Assert.Equal(6, voucherDB.getNumberOfAcTransactions(atLoc, null));
             Assert.Equal(new DateTime(2090, 9, 3), DateTime.Parse(voucherDB.getLastVoucherTranDt(loc)));
             Assert.Equal(string.Empty, voucherDB.getLastVoucherTranDt(TestDb.NewId()));
-            using (IDbConnection cn = new DataBase(Books.Login).GetConnection())
+            using (IDbConnection cn = new DataBase(VoucherBooks.Login).GetConnection())
                 Assert.Equal(100m, voucherDB.getVoucherTotCashAmount(atLoc, cn));
             DataRow tot = voucherDB.getTotVouchers(atLoc).Tables[0].Rows[0];
             Assert.Equal(new[] { 3m, 109m, 109m }, new[] { tot["totno"], tot["totdr"], tot["totcr"] }.Select(Convert.ToDecimal));
@@ -296,8 +297,8 @@ namespace DataAccess.Tests
         [Fact]
         public void LockingMarksTheOpenVouchersOfTheDaysOnce()
         {
-            string loc = Books.Location(), cash = Books.Account(2, "Cash");
-            string[] ids = new[] { 3, 10, 20 }.Select(d => Books.Save(Books.NewVoucher(loc, new DateTime(2090, 10, d), Books.NextNo(), "#JV",
+            string loc = VoucherBooks.Location(), cash = VoucherBooks.Account(2, "Cash");
+            string[] ids = new[] { 3, 10, 20 }.Select(d => VoucherBooks.Save(VoucherBooks.NewVoucher(loc, new DateTime(2090, 10, d), VoucherBooks.NextNo(), "#JV",
                 new object[] { cash, null, 1m, 0m }, new object[] { cash, null, 0m, 1m }))).ToArray();
 
             voucherDB.lockAllTransactions("2090-10-01", "2090-10-10", loc, "#U1", "first");
@@ -313,13 +314,13 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class ProvTranDBTests
     {
-        private readonly ProvTranDB provTranDB = new ProvTranDB(Books.Login);
+        private readonly ProvTranDB provTranDB = new ProvTranDB(VoucherBooks.Login);
 
         /// <summary>A provision entry: '#401' a provision of a period, '#403' a provision voucher (its BillMast is the fact).</summary>
         private static ProvTrDS newProvision(string vcType, int vcNo, string balSheetSub, string incomeSub)
         {
             ProvTrDS ds = new ProvTrDS();
-            string id = TestDb.NewId(), billId = vcType == "#403" ? TestDb.NewId() : null, tno = TranDB.getTranNo(Books.Login);
+            string id = TestDb.NewId(), billId = vcType == "#403" ? TestDb.NewId() : null, tno = TranDB.getTranNo(VoucherBooks.Login);
             DataRow mast = ds.Tables["ProvTrMast"].Rows.Add(id, billId, vcType, new DateTime(2090, 4, 1), new DateTime(2091, 3, 31), new DateTime(2091, 3, 31));
             DataRow fact = mast;
             if (billId != null)
@@ -327,7 +328,7 @@ namespace DataAccess.Tests
                 fact = ds.Tables["BillMast"].Rows.Add(billId, id);
                 fact["Dt"] = new DateTime(2091, 3, 31); fact["VcTypeId"] = "#403"; fact["TNo"] = tno;
             }
-            fact["NoMastId"] = Books.Series; fact["NoEntryType"] = 1; fact["Pfix"] = "PR/"; fact["VcNo"] = vcNo; fact["Sfix"] = "";
+            fact["NoMastId"] = VoucherBooks.Series; fact["NoEntryType"] = 1; fact["Pfix"] = "PR/"; fact["VcNo"] = vcNo; fact["Sfix"] = "";
             fact["LocId"] = "#L1"; fact["SecId"] = "#L1";
             mast["TNo"] = tno;
             ds.Tables["ProvTrDet"].Rows.Add(TestDb.NewId(), id, billId, null, balSheetSub, null, incomeSub, 1200m);
@@ -338,8 +339,8 @@ namespace DataAccess.Tests
         [Fact]
         public void ProvisionsAreSavedUnderTheirOwnOrTheVouchersNumberAndLoaded()
         {
-            string payable = Books.Account(3, "Audit fee payable"), expense = Books.Account(3, "Audit fee");
-            int no = Books.NextNo(), voucherNo = Books.NextNo(), modeNo = Books.NextNo();
+            string payable = VoucherBooks.Account(3, "Audit fee payable"), expense = VoucherBooks.Account(3, "Audit fee");
+            int no = VoucherBooks.NextNo(), voucherNo = VoucherBooks.NextNo(), modeNo = VoucherBooks.NextNo();
             ProvTrDS period = newProvision("#401", no, payable, expense);
             Assert.True(provTranDB.post(period, EntryEnum.New));
             ProvTrDS voucher = newProvision("#403", voucherNo, payable, expense);
@@ -365,15 +366,15 @@ namespace DataAccess.Tests
         [Fact]
         public void ProvisionsAreListedWithTheirAccountsAndPrinted()
         {
-            string head = Books.Account(2, "Provisions"), payable = Books.Account(3, "Rent payable", head), expense = Books.Account(3, "Rent", head);
-            ProvTrDS period = newProvision("#401", Books.NextNo(), payable, expense), voucher = newProvision("#403", Books.NextNo(), payable, expense);
+            string head = VoucherBooks.Account(2, "Provisions"), payable = VoucherBooks.Account(3, "Rent payable", head), expense = VoucherBooks.Account(3, "Rent", head);
+            ProvTrDS period = newProvision("#401", VoucherBooks.NextNo(), payable, expense), voucher = newProvision("#403", VoucherBooks.NextNo(), payable, expense);
             provTranDB.post(period, EntryEnum.New);
             provTranDB.post(voucher, EntryEnum.New);
             string provId = period.Tables["ProvTrMast"].Rows[0]["ProvTrMastId"].ToString(), billId = voucher.Tables["BillMast"].Rows[0]["BillMastId"].ToString();
             TestDb.Execute("INSERT INTO Narration (NarrationId, BillMastId, Narration) VALUES ('" + TestDb.NewId() + "', '" + billId + "', 'Rent provided');" +
                 "INSERT INTO Voucher (VoucherId, BillMastId, AcMastId, AcHeadId, AcSubId, Dr, Cr, SlNo) VALUES ('" + TestDb.NewId() + "', '" + billId + "', '" + head + "', '" + head + "', '" + expense + "', 1200, 0, 1), " +
                 "('" + TestDb.NewId() + "', '" + billId + "', '" + head + "', '" + head + "', '" + payable + "', 0, 1200, 2);" +
-                "INSERT INTO AcSubK (AcSubKId, AcMastId, NameK, Lang) VALUES ('" + TestDb.NewId() + "', '" + expense + "', 'Baadige', 'KN')");
+                "INSERT INTO AcMastK (AcMastKId, AcMastId, NameK, Lang) VALUES ('" + TestDb.NewId() + "', '" + expense + "', 'Baadige', 'KN')");
 
             Assert.Equal("#403", provTranDB.getentityproperty(billId).Tables[0].Rows[0]["VcTypeId"]);
             Assert.Equal(provId, provTranDB.getByCondi("ProvTrMast.ProvTrMastId = '" + provId + "'", "#401").Tables[0].Rows[0]["ProvTrMastId"]);
@@ -394,7 +395,7 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class BillSetDBTests
     {
-        private readonly BillSetDB billSetDB = new BillSetDB(Books.Login);
+        private readonly BillSetDB billSetDB = new BillSetDB(VoucherBooks.Login);
 
         private static DataRow add(DataTable table, params object[] namesAndValues)
         {
@@ -433,12 +434,12 @@ namespace DataAccess.Tests
         [Fact]
         public void ABillTypeIsSavedWithItsAncestorsMovedAndRefusedUnderATakenName()
         {
-            string root = group(null), sales = group(root), party = Books.Account(3, "Walk-in");
+            string root = group(null), sales = group(root), party = VoucherBooks.Account(3, "Walk-in");
             string name = "Sales " + TestDb.NewId();
-            BillSetDS ds = NewBillType(name, sales, Books.Account(2, "Sales"), party);
+            BillSetDS ds = NewBillType(name, sales, VoucherBooks.Account(2, "Sales"), party);
             string id = ds.Tables["Allmast"].Rows[0]["AllMastId"].ToString();
             Assert.True(billSetDB.post(ds, EntryEnum.New));
-            Func<string> ancestors = () => string.Join(",", Books.Column("SELECT AllParentId FROM AllList WHERE R = 0 AND AllMastId = '" + id + "' ORDER BY SlNo"));
+            Func<string> ancestors = () => string.Join(",", VoucherBooks.Column("SELECT AllParentId FROM AllList WHERE R = 0 AND AllMastId = '" + id + "' ORDER BY SlNo"));
             Assert.Equal(sales + "," + root, ancestors());
 
             BillSetDS loaded = new BillSetDS();
@@ -458,8 +459,8 @@ namespace DataAccess.Tests
     
         private string saved(out string sales, out string party)
         {
-            sales = Books.Account(2, "Sales");
-            party = Books.Account(3, "Walk-in");
+            sales = VoucherBooks.Account(2, "Sales");
+            party = VoucherBooks.Account(3, "Walk-in");
             BillSetDS ds = NewBillType("Sales " + TestDb.NewId(), group(null), sales, party);
             billSetDB.post(ds, EntryEnum.New);
             return ds.Tables["Allmast"].Rows[0]["AllMastId"].ToString();
@@ -523,7 +524,7 @@ namespace DataAccess.Tests
             Assert.Equal(new[] { 2, 0 }, new[] { billSetDB.getSaveType(id), billSetDB.getSaveType(other) });
             Assert.Equal(TestDb.Scalar("SELECT COUNT(*) FROM BillTypeSet"), billSetDB.getTotBillTypeSetRecs());
             Assert.Equal(1, billSetDB.getLicenceValidationRequired(id, null));
-            using (IDbConnection cn = new DataBase(Books.Login).GetConnection())
+            using (IDbConnection cn = new DataBase(VoucherBooks.Login).GetConnection())
                 Assert.Equal(0, billSetDB.getLicenceValidationRequired(other, cn));
         }
     }
@@ -534,7 +535,7 @@ namespace DataAccess.Tests
     [Collection("db")]
     public class CancelRuleDBTests
     {
-        private readonly CancelRuleDB cancelRuleDB = new CancelRuleDB(Books.Login);
+        private readonly CancelRuleDB cancelRuleDB = new CancelRuleDB(VoucherBooks.Login);
 
         private static string voucherType()
         {
@@ -548,16 +549,16 @@ namespace DataAccess.Tests
         [Fact]
         public void ACancelledVoucherReopensTheAccountItClosedAndIsListedWithItsReason()
         {
-            string vt = voucherType(), cash = Books.Account(2, "Cash"), loan = Books.Account(3, "Loan 7");
-            string id = Books.Save(Books.NewVoucher("#L1", new DateTime(2090, 11, 2), Books.NextNo(), vt, new object[] { cash, null, 900m, 0m }, new object[] { loan, null, 0m, 900m }));
+            string vt = voucherType(), cash = VoucherBooks.Account(2, "Cash"), loan = VoucherBooks.Account(3, "Loan 7");
+            string id = VoucherBooks.Save(VoucherBooks.NewVoucher("#L1", new DateTime(2090, 11, 2), VoucherBooks.NextNo(), vt, new object[] { cash, null, 900m, 0m }, new object[] { loan, null, 0m, 900m }));
             TestDb.Execute("UPDATE AcMast SET BillMastId = '" + id + "', IsClosed = 1 WHERE AcMastId = '" + loan + "'");
-            VoucherDS ds = Books.Load(id);
+            VoucherDS ds = VoucherBooks.Load(id);
             ds.Tables["Billmast"].Rows[0]["T"] = 3;
 
             Assert.True(cancelRuleDB.post(ds, "Billmast", "BillMastId", "INSERT INTO CancelRule (CancelRuleId, FactId, ReasonId, Reason) VALUES ('" + TestDb.NewId() + "', '" + id + "', '#WRONGPARTY', 'Posted to the wrong loan')"));
 
             Assert.Equal(3, Convert.ToInt32(TestDb.Scalar("SELECT T FROM Billmast WHERE BillMastId = '" + id + "'")));
-            Assert.Equal("0|", string.Join("|", Books.Column("SELECT IsClosed || '|' || coalesce(BillMastId, '') FROM AcMast WHERE AcMastId = '" + loan + "'")));
+            Assert.Equal("0|", string.Join("|", VoucherBooks.Column("SELECT IsClosed || '|' || coalesce(BillMastId, '') FROM AcMast WHERE AcMastId = '" + loan + "'")));
             DataRow cancelled = cancelRuleDB.getCancelTranMastlst("CanceledBillMast.BillMastId = '" + id + "'").Tables[0].Rows[0];
             Assert.Equal(new[] { "Receipt", "Journal", "900.00" }, new[] { cancelled["VcTypeSubName"], cancelled["MenuName"], cancelled["TotCr"] }.Select(v => v.ToString()));
             DataRow reason = cancelRuleDB.getByFactID(id).Tables[0].Rows[0];
@@ -568,14 +569,14 @@ namespace DataAccess.Tests
         [Fact]
         public void ADeletedVoucherIsListedWithWhoDeletedItAndWhy()
         {
-            string vt = voucherType(), cash = Books.Account(2, "Cash"), sub = Books.Account(3, "Gopal");
+            string vt = voucherType(), cash = VoucherBooks.Account(2, "Cash"), sub = VoucherBooks.Account(3, "Gopal");
             TestDb.Execute("INSERT INTO AppUser (AppUserId, AppUserName, FullName) VALUES ('#ADMIN', 'admin', 'Administrator') ON CONFLICT (AppUserId) DO UPDATE SET FullName = 'Administrator'");
-            VoucherDS ds = Books.NewVoucher("#L1", new DateTime(2090, 11, 3), Books.NextNo(), vt, new object[] { cash, null, 60m, 0m }, new object[] { cash, sub, 0m, 60m });
+            VoucherDS ds = VoucherBooks.NewVoucher("#L1", new DateTime(2090, 11, 3), VoucherBooks.NextNo(), vt, new object[] { cash, null, 60m, 0m }, new object[] { cash, sub, 0m, 60m });
             ds.Tables["Billmast"].Rows[0]["AcSubId"] = sub;
-            string id = Books.Save(ds);
-            VoucherDS loaded = Books.Load(id);
+            string id = VoucherBooks.Save(ds);
+            VoucherDS loaded = VoucherBooks.Load(id);
             loaded.Tables["Billmast"].Rows[0]["R"] = 2;
-            Books.Save(loaded, EntryEnum.Delete);
+            VoucherBooks.Save(loaded, EntryEnum.Delete);
 
             Assert.True(cancelRuleDB.postDeleteReason("INSERT INTO CancelRule (CancelRuleId, FactId, Reason) VALUES ('" + TestDb.NewId() + "', '" + id + "', 'Entered twice')"));
 

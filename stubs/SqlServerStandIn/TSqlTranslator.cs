@@ -13,7 +13,7 @@ namespace SqlServerStandIn
         private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
         private static readonly Regex quoted = new Regex("'(?:[^']|'')*'|\"[^\"]*\"", Options);
         private static readonly Regex literal = new Regex("\u0001(\\d+)\u0001", Options);
-        private static readonly Regex lockHint = new Regex(@"\b(?:WITH\s*)?\(\s*(?:NOLOCK|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK|XLOCK|PAGLOCK|TABLOCK|READUNCOMMITTED)(?:\s*,?\s*(?:NOLOCK|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK|XLOCK|PAGLOCK|TABLOCK|READUNCOMMITTED))*\s*\)", Options);
+        private static readonly Regex lockHint = new Regex(@"(?:\bWITH\s*)?\(\s*(?:NOLOCK|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK|XLOCK|PAGLOCK|TABLOCK|READUNCOMMITTED)(?:\s*,?\s*(?:NOLOCK|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK|XLOCK|PAGLOCK|TABLOCK|READUNCOMMITTED))*\s*\)", Options);
         private static readonly HashSet<string> reserved = new HashSet<string>(new[] { "from", "to", "user", "order", "group", "desc", "asc", "end", "default", "check", "table", "all", "where", "select", "new", "old", "limit", "offset", "column" });
         private static readonly Regex bracketName = new Regex(@"\[([^\]\u0001]+)\]", Options);
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
@@ -67,6 +67,10 @@ namespace SqlServerStandIn
             code = spacedComparison.Replace(code, "$1=");
             code = crossApply.Replace(code, "CROSS JOIN LATERAL");
             code = convertToCast(code);
+            code = Regex.Replace(code, "\\bAS\\s+\u0001(\\d+)\u0001", m => "AS \"" + literals[int.Parse(m.Groups[1].Value)].Trim('\'').Replace("''", "'") + "\"", Options);
+            code = Regex.Replace(code, @"\bDATEDIFF\s*\(\s*(\w+)\s*,", "DATEDIFF('$1',", Options);
+            code = updateFromSelf(code);
+            code = tempTables(code);
             code = numberGluedToKeyword.Replace(code, "$1 ");
             // a table's checksum: the XOR of the hashes of its rows' text
             code = tableChecksum.Replace(code, "bit_xor(hashtext($2::text))$1$2");
@@ -76,6 +80,52 @@ namespace SqlServerStandIn
                 code = code.TrimEnd().TrimEnd(';') + " FOR UPDATE";
 
             return literal.Replace(prefix + code, m => literals[int.Parse(m.Groups[1].Value)]);
+        }
+
+        private static readonly Regex updateFrom = new Regex(@"^\s*UPDATE\s+(\w+)\s+(SET\s.*?)\s+FROM\s+(\w+)\s+(?:INNER\s+)?JOIN\s+(\w+)\s+ON\s+(.*?)(?:\s+WHERE\s+(.*))?$", Options | RegexOptions.Singleline);
+
+        /// <summary>UPDATE t SET ... FROM t JOIN x ON c WHERE w (or FROM x JOIN t) becomes UPDATE t SET ... FROM x WHERE (c) AND w.</summary>
+        private static string updateFromSelf(string code)
+        {
+            Match m = updateFrom.Match(code);
+            if (!m.Success)
+                return code;
+            // the target is the FROM table or the joined one: the other table stays in FROM
+            string other = m.Groups[1].Value.Equals(m.Groups[3].Value, System.StringComparison.OrdinalIgnoreCase) ? m.Groups[4].Value
+                         : m.Groups[1].Value.Equals(m.Groups[4].Value, System.StringComparison.OrdinalIgnoreCase) ? m.Groups[3].Value : null;
+            if (other == null)
+                return code;
+            return "UPDATE " + m.Groups[1].Value + " " + m.Groups[2].Value + " FROM " + other + " WHERE (" + m.Groups[5].Value + ")"
+                   + (m.Groups[6].Success ? " AND " + m.Groups[6].Value : "");
+        }
+
+        /// <summary>
+        /// SELECT ... INTO #t: a temporary table made anew (dropped first); the next query of the batch, written
+        /// without a separator, gets one.
+        /// </summary>
+        private static string tempTables(string code)
+        {
+            MatchCollection into = Regex.Matches(code, @"\bINTO\s+#(\w+)", Options);
+            if (into.Count == 0)
+                return code;
+            string drops = string.Concat(into.Cast<Match>().Select(m => "DROP TABLE IF EXISTS " + m.Groups[1].Value + "; "));
+            code = Regex.Replace(code, @"\bINTO\s+#(\w+)", "INTO TEMP $1", Options);
+            code = Regex.Replace(code, @"#(\w+)", "$1", Options);
+            StringBuilder sb = new StringBuilder();
+            int depth = 0;
+            for (int i = 0; i < code.Length; i++)
+            {
+                char c = code[i];
+                if (c == '(') depth++;
+                else if (c == ')') depth--;
+                else if (depth == 0 && i > 0 && string.Compare(code, i, "SELECT", 0, 6, System.StringComparison.OrdinalIgnoreCase) == 0
+                         && !char.IsLetterOrDigit(code[i - 1]) && (i + 6 >= code.Length || !char.IsLetterOrDigit(code[i + 6]))
+                         && !Regex.IsMatch(code.Substring(0, i), @"(UNION|ALL|EXCEPT|INTERSECT|;)\s*$", Options)
+                         && sb.ToString().Trim().Length > 0)
+                    sb.Append("; ");
+                sb.Append(c);
+            }
+            return drops + sb;
         }
 
         /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n at the end of its own query (statement or parenthesis).</summary>

@@ -37,3 +37,11 @@ CREATE FUNCTION serverproperty(text) RETURNS citext LANGUAGE sql STABLE AS $$
 -- style 120, yyyy-mm-dd hh:mi:ss, the one the code uses
 CREATE FUNCTION tsql_style(timestamp, integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$
     SELECT to_char($1, CASE $2 WHEN 120 THEN 'YYYY-MM-DD HH24:MI:SS' END) $$;
+CREATE FUNCTION space(integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT repeat(' ', $1) $$;
+-- DATEDIFF(d, a, b): the stand-in quotes the date part
+CREATE FUNCTION datediff(part text, a timestamp, b timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+    SELECT CASE lower(part) WHEN 'yy' THEN extract(year FROM b)::integer - extract(year FROM a)::integer
+                            WHEN 'year' THEN extract(year FROM b)::integer - extract(year FROM a)::integer
+                            WHEN 'mm' THEN (extract(year FROM b)::integer - extract(year FROM a)::integer) * 12 + extract(month FROM b)::integer - extract(month FROM a)::integer
+                            WHEN 'month' THEN (extract(year FROM b)::integer - extract(year FROM a)::integer) * 12 + extract(month FROM b)::integer - extract(month FROM a)::integer
+                            ELSE b::date - a::date END $$;
