@@ -161,6 +161,21 @@ namespace DataAccess.Tests
         }
 
         [Fact]
+        public void APakageIsSavedAndReadThroughAGivenConnectionString()
+        {
+            string cs = System.Configuration.ConfigurationManager.ConnectionStrings["DefaultDB"].ConnectionString, name = "Pakage " + TestDb.NewId(), id = TestDb.NewId();
+            MenuPakageDS ds = new MenuPakageDS();
+            ds.Tables["PakageMast"].Rows.Add(id, name);
+            ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), id, "PakageMast");
+
+            Assert.True(menuPakageDB.post(ds, EntryEnum.Insert, cs));
+            Assert.Equal(id, menuPakageDB.getByPakageName(name, cs));
+            MenuPakageDS loaded = new MenuPakageDS();
+            menuPakageDB.fillByID(loaded, id, cs);
+            Assert.Equal(name, loaded.Tables["PakageMast"].Rows[0]["Name"]);
+        }
+
+        [Fact]
         public void ThePakageScreenListsTheDesignedMenuItems()
         {
             string software, group, item;
