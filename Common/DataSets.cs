@@ -99,7 +99,9 @@ namespace Common
     {
         public ChangeMastDS()
         {
-            Tables.Add("ChangeMast"); Tables.Add("changedet");
+            Schema.FactTable(this, "ChangeMast", "ChangeMastId", "BillNo", "FactTable", "FactPkeyName", "FactId", "ChangeMetaId", "FactEdt:DateTime",
+                "FactRowver:Byte[]", "XmlDS", "SystemId", "SystemName", "UId", "UN");
+            Schema.Table(this, "changedet", "ChangeDetId", "ChangeMastId", "Tbl", "TblPrimary", "Fld", "Old", "New", "ChangeMetaDetId", "LocId");
         }
     }
 
@@ -147,7 +149,8 @@ namespace Common
     {
         public DataForBrDS()
         {
-            Tables.Add("DataForBR"); Tables.Add("DataForBRDet");
+            Schema.Table(this, "DataForBR", "DataForBRId", "NotifyID", "FactTable", "FactTableId", "FactEdt:DateTime", "ByteData:Byte[]", "SeqNo", "LocId");
+            Schema.Table(this, "DataForBRDet", "DataForBRDetId", "DataForBRId", "DistLocId", "IsSync:Int16", "LocId");
         }
     }
 

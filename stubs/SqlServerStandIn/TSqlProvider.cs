@@ -38,7 +38,9 @@ namespace SqlServerStandIn
         private static string toNpgsql(string sqlServerConnectionString)
         {
             DbConnectionStringBuilder from = new DbConnectionStringBuilder { ConnectionString = sqlServerConnectionString };
-            NpgsqlConnectionStringBuilder to = new NpgsqlConnectionStringBuilder();
+            // no enlisting in an ambient System.Transactions transaction: the code never opens one, but Mono's WCF
+            // leaves one on the thread after a net.tcp call (the head-office sync)
+            NpgsqlConnectionStringBuilder to = new NpgsqlConnectionStringBuilder { Enlist = false };
             foreach (string key in from.Keys)
             {
                 string value = from[key].ToString();

@@ -18,6 +18,7 @@ namespace SqlServerStandIn
         private static readonly Regex bracketName = new Regex(@"\[([^\]\u0001]+)\]", Options);
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
         private static readonly Regex numberGluedToKeyword = new Regex(@"(?<![\w.])(\d+(?:\.\d+)?)(?=(?:where|and|or|order|group|from|then|else|end|when)\b)", Options);
+        private static readonly Regex convertToText = new Regex(@"\bCONVERT\s*\(\s*(n?)(var)?char\s*(?:\(\s*(\d+)\s*\))?\s*,", Options);
         private static readonly Regex top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text.</summary>
@@ -37,7 +38,10 @@ namespace SqlServerStandIn
                 string glue = m.Index > 0 && (char.IsLetterOrDigit(code[m.Index - 1]) || code[m.Index - 1] == ')') ? " " : "";
                 return glue + (Regex.IsMatch(name, @"^\w+$") && !reserved.Contains(name.ToLowerInvariant()) ? name : "\"" + name + "\"");
             });
+            code = Regex.Replace(code, @"\b\w+\.dbo\.(?=\w)", "", Options);
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
+            code = Regex.Replace(code, @"\bINFORMATION_SCHEMA\.TABLE_CONSTRAINTS\b", "tsql_information_schema.table_constraints", Options);
+            code = convertToText.Replace(code, m => "tsql_convert_text(" + (m.Groups[3].Success ? m.Groups[3].Value : "30") + ", " + (m.Groups[2].Success ? "false" : "true") + ", ");
             code = Regex.Replace(code, @"\bISNULL\s*\(", "COALESCE(", Options);
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
             code = moveTopToLimit(code);

@@ -96,7 +96,7 @@ namespace DataAccess
            {
            }
 
-           return result != null && result!=DBNull.Value ? true : false;
+           return result != null && result!=DBNull.Value && Convert.ToInt32(result) > 0 ? true : false;
        }
 
        public void setChangeMastCommand(DataSet ds,
@@ -474,7 +474,7 @@ namespace DataAccess
                     IDbTransaction transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
                     dataBase.prepareDsForUpdation(changeMastDS, factTable, entry);
                     dataBase.TrackUpdate(changeMastDS, entry, transaction, factTable, factTableId);
-                    changeMastDS.ExtendedProperties.Add("PrepareDSForUpdation", true);
+                    changeMastDS.ExtendedProperties["PrepareDSForUpdation"] = true;
                     dataBase.UpdateDataset(changeMastDS, entry, transaction);
                     transaction.Commit();
                 }

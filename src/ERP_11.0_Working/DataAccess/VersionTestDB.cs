@@ -108,7 +108,7 @@ namespace DataAccess
         public string getPrimaryKeyCONSTRAINT_NAME(string tablename)
         {
             string aSqlString = "SELECT CONSTRAINT_NAME FROM INFORMATION_SCHEMA.TABLE_CONSTRAINTS " +
- " WHERE CONSTRAINT_TYPE = 'PRIMARY KEY' AND TABLE_NAME = '" + (tablename ?? "").Replace("'", "''") + "' AND TABLE_SCHEMA ='" + Settings.dbFuncPfix + "'";
+ " WHERE CONSTRAINT_TYPE = 'PRIMARY KEY' AND TABLE_NAME = '" + (tablename ?? "").Replace("'", "''") + "' AND TABLE_SCHEMA ='" + Settings.dbFuncPfix.TrimEnd('.') + "'";
 
             DataBase db = new DataBase(_loginModel);
             object aCONSTRAINT_NAME;
