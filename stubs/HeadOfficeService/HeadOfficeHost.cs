@@ -9,8 +9,12 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Threading.Tasks;
 using Common;
 using Common.Model;
 using DataAccess;
@@ -22,6 +26,7 @@ namespace HeadOfficeService
     public sealed class HeadOfficeHost : IDisposable
     {
         private readonly ServiceHost host;
+        private readonly List<TcpListener> doors = new List<TcpListener>();
 
         private HeadOfficeHost(string url)
         {
@@ -29,15 +34,75 @@ namespace HeadOfficeService
             host = new ServiceHost(typeof(ConnectionServiceStandIn));
             foreach (string address in new[] { url, PullUrl(url) }.Distinct())
             {
-                NetTcpBinding binding = new NetTcpBinding(SecurityMode.None)
-                {
-                    MaxReceivedMessageSize = int.MaxValue,
-                    MaxBufferSize = int.MaxValue,
-                    ReceiveTimeout = TimeSpan.FromMinutes(20)
-                };
-                host.AddServiceEndpoint(typeof(IConnectionService), binding, address);
+                NetTcpBinding binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue };
+                Uri door = new Uri(address);
+                int inner = freePort();
+                host.AddServiceEndpoint(typeof(IConnectionService), binding, address, new Uri("net.tcp://127.0.0.1:" + inner + door.PathAndQuery));
+                IPAddress ip;
+                TcpListener listener = new TcpListener(IPAddress.TryParse(door.Host, out ip) ? ip : IPAddress.Loopback, door.Port);
+                listener.Start();
+                doors.Add(listener);
+                Task accepting = accept(listener, inner);
             }
+            // the branch side never closes its channels: room for many open sessions
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentCalls = 64, MaxConcurrentSessions = 100000, MaxConcurrentInstances = 100000 });
             host.Open();
+        }
+
+        private static int freePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// The public door of an endpoint: a connection is passed on to the service once it sends its first byte.
+        /// Mono's client connects when a channel is created and speaks at its first call, and Mono's service reads the
+        /// connections it accepts one after the other: a channel that is created and never used (the branch side makes
+        /// one when its queue is empty) would hold up every later connection.
+        /// </summary>
+        private static async Task accept(TcpListener listener, int inner)
+        {
+            while (true)
+            {
+                TcpClient branch;
+                try
+                {
+                    branch = await listener.AcceptTcpClientAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                Task relaying = relay(branch, inner);
+            }
+        }
+
+        private static async Task relay(TcpClient branch, int inner)
+        {
+            using (branch)
+            using (TcpClient service = new TcpClient())
+            {
+                try
+                {
+                    NetworkStream fromBranch = branch.GetStream();
+                    byte[] first = new byte[1];
+                    if (await fromBranch.ReadAsync(first, 0, 1) == 0)
+                    {
+                        return;
+                    }
+                    await service.ConnectAsync(IPAddress.Loopback, inner);
+                    NetworkStream toService = service.GetStream();
+                    await toService.WriteAsync(first, 0, 1);
+                    await Task.WhenAny(fromBranch.CopyToAsync(toService), toService.CopyToAsync(fromBranch));
+                }
+                catch (Exception)
+                {
+                }
+            }
         }
 
         /// <summary>Opens the service at url (a net.tcp address on this machine) and at its pull address.</summary>
@@ -54,6 +119,7 @@ namespace HeadOfficeService
 
         public void Dispose()
         {
+            doors.ForEach(d => d.Stop());
             host.Close();
         }
 
