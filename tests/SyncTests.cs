@@ -119,6 +119,11 @@ namespace DataAccess.Tests
             object[] notSynced = { "N-" + pulled, pulled };
             Assert.False(vpn.getServerBoolValue("BusinessRules.VPN_Helper", "isDataSyncToHo", ref notSynced));
 
+            string holiday = HolidayMDBTests.SaveHoliday(new DateTime(2098, 4, 1), new DateTime(2098, 4, 1), "#L1"), notify = TestDb.NewId();
+            DataSet dist = vpn.prepareDsForDataForBR(Load(holiday), "HoliDayMast", "HoliDayMastID", notify);
+            Assert.Equal("OK", vpn.saveToBusiness("BusinessRules.VPN_Helper", "updateDataForBR", new object[] { dist }));
+            Assert.True(vpn.isDataSyncToHo(notify, holiday));
+
             Exception refused = Assert.ThrowsAny<Exception>(() => vpn.getDataSetFromHO("BusinessRules.Nothing", "getList", new object[] { id }));
             Assert.Contains("The head office has no BusinessRules.Nothing.getList", refused.Message);
         }
@@ -237,9 +242,9 @@ namespace DataAccess.Tests
             IntegStatusDB integStatusDB = new IntegStatusDB(TestDb.Login);
 
             DataTable status = integStatusDB.getIntegrationStatusByCondi("SyncMast.LocId IN ('" + first + "', '" + second + "')").Tables[0];
-            Assert.Equal(new[] { "South:2031-01-15 09:30:00:0", "North:2031-02-28 18:00:00:1" }, status.Rows.Cast<DataRow>().Select(r => r["Name"] + ":" + r["ToDate"] + ":" + r["ViaVPN"]));
+            Assert.Equal(new[] { "South:Jan 15 2031  9:30AM:0", "North:Feb 28 2031  6:00PM:1" }, status.Rows.Cast<DataRow>().Select(r => r["Name"] + ":" + r["ToDate"] + ":" + r["ViaVPN"]));
             DataTable photo = integStatusDB.getIntegrationStatus_P_ByCondi("PhSyncMast.LocId = '" + first + "'").Tables[0];
-            Assert.Equal(new[] { "North:2031-01-20 00:00:00" }, photo.Rows.Cast<DataRow>().Select(r => r["Name"] + ":" + r["ToDate"]));
+            Assert.Equal(new[] { "North:Jan 20 2031 12:00AM" }, photo.Rows.Cast<DataRow>().Select(r => r["Name"] + ":" + r["ToDate"]));
         }
     }
 }

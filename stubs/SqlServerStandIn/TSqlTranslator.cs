@@ -19,6 +19,8 @@ namespace SqlServerStandIn
         private static readonly Regex insertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w""])", Options);
         private static readonly Regex numberGluedToKeyword = new Regex(@"(?<![\w.])(\d+(?:\.\d+)?)(?=(?:where|and|or|order|group|from|then|else|end|when)\b)", Options);
         private static readonly Regex convertToText = new Regex(@"\bCONVERT\s*\(\s*(n?)(var)?char\s*(?:\(\s*(\d+)\s*\))?\s*,", Options);
+        private static readonly Regex castOpen = new Regex(@"\bCAST\s*\(", Options);
+        private static readonly Regex asVarchar = new Regex(@"\s+AS\s+N?VARCHAR\s*$", Options);
         private static readonly Regex top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", Options);
 
         /// <summary>The PostgreSQL text of a T-SQL command text.</summary>
@@ -42,6 +44,7 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, @"\bdbo\.", "", Options);
             code = Regex.Replace(code, @"\bINFORMATION_SCHEMA\.TABLE_CONSTRAINTS\b", "tsql_information_schema.table_constraints", Options);
             code = convertToText.Replace(code, m => "tsql_convert_text(" + (m.Groups[3].Success ? m.Groups[3].Value : "30") + ", " + (m.Groups[2].Success ? "false" : "true") + ", ");
+            code = castToVarchar(code);
             code = Regex.Replace(code, @"\bISNULL\s*\(", "COALESCE(", Options);
             code = insertWithoutInto.Replace(code, "INSERT INTO ");
             code = moveTopToLimit(code);
@@ -50,6 +53,27 @@ namespace SqlServerStandIn
                 code = code.TrimEnd().TrimEnd(';') + " FOR UPDATE";
 
             return literal.Replace(code, m => literals[int.Parse(m.Groups[1].Value)]);
+        }
+
+        /// <summary>CAST(x AS VARCHAR) without a length: SQL Server's text of x (a date in its default style), 30 characters at most.</summary>
+        private static string castToVarchar(string code)
+        {
+            Match m;
+            int from = 0;
+            while ((m = castOpen.Match(code, from)).Success)
+            {
+                int start = m.Index + m.Length, depth = 0, end = -1;
+                for (int i = start; i < code.Length && end < 0; i++)
+                {
+                    if (code[i] == '(') depth++;
+                    else if (code[i] == ')' && depth-- == 0) end = i;
+                }
+                from = start;
+                Match type = end < 0 ? Match.Empty : asVarchar.Match(code.Substring(start, end - start));
+                if (type.Success)
+                    code = code.Substring(0, m.Index) + "tsql_convert_text(30, false, " + code.Substring(start, type.Index) + ")" + code.Substring(end + 1);
+            }
+            return code;
         }
 
         /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n at the end of its own query (statement or parenthesis).</summary>

@@ -12,14 +12,20 @@ CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = integer, FUNCTION = tsql_date
 -- string + string
 CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);
 
--- CONVERT(char(n) | varchar(n), value, style): the translator sends tsql_convert_text(n, fixed, value, style)
+-- CONVERT(char(n) | varchar(n), value, style) and CAST(value AS VARCHAR): the translator sends tsql_convert_text(n, fixed, value, style);
+-- a date in the style asked for (0, SQL Server's default: "Jan  5 2031  9:30AM")
 CREATE FUNCTION tsql_convert_text(n integer, fixed boolean, val timestamp, style integer DEFAULT 0) RETURNS text LANGUAGE sql IMMUTABLE AS $$
     SELECT CASE WHEN fixed THEN rpad(s, n) ELSE left(s, n) END
-    FROM (SELECT to_char(val, CASE style WHEN 120 THEN 'YYYY-MM-DD HH24:MI:SS' WHEN 121 THEN 'YYYY-MM-DD HH24:MI:SS.MS'
-                                         WHEN 23 THEN 'YYYY-MM-DD' WHEN 103 THEN 'DD/MM/YYYY' WHEN 101 THEN 'MM/DD/YYYY'
-                                         WHEN 108 THEN 'HH24:MI:SS' ELSE 'Mon DD YYYY HH12:MIAM' END) AS s) v $$;
+    FROM (SELECT CASE style WHEN 120 THEN to_char(val, 'YYYY-MM-DD HH24:MI:SS') WHEN 121 THEN to_char(val, 'YYYY-MM-DD HH24:MI:SS.MS')
+                            WHEN 23 THEN to_char(val, 'YYYY-MM-DD') WHEN 103 THEN to_char(val, 'DD/MM/YYYY') WHEN 101 THEN to_char(val, 'MM/DD/YYYY')
+                            WHEN 108 THEN to_char(val, 'HH24:MI:SS')
+                            ELSE to_char(val, 'Mon ') || lpad(to_char(val, 'FMDD'), 2) || to_char(val, ' YYYY ') || lpad(to_char(val, 'FMHH12'), 2) || to_char(val, ':MIAM') END AS s) v $$;
 CREATE FUNCTION tsql_convert_text(n integer, fixed boolean, val text, style integer DEFAULT 0) RETURNS text LANGUAGE sql IMMUTABLE AS $$
     SELECT CASE WHEN fixed THEN rpad(val, n) ELSE left(val, n) END $$;
+CREATE FUNCTION tsql_convert_text(n integer, fixed boolean, val numeric, style integer DEFAULT 0) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+    SELECT tsql_convert_text(n, fixed, val::text) $$;
+CREATE FUNCTION tsql_convert_text(n integer, fixed boolean, val double precision, style integer DEFAULT 0) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+    SELECT tsql_convert_text(n, fixed, val::text) $$;
 
 -- the system catalogue of SQL Server: tables ('U') and views ('V') of the database, and their columns
 CREATE VIEW sysobjects AS
