@@ -213,11 +213,13 @@ CREATE FUNCTION GetGQField(pReportId text)
     WHERE r.GQRptMastID = pReportId AND r.R = 0 AND r.T = 0
     ORDER BY r.SlNo, f.SlNo, f.DisplayName $$;
 
--- the columns of the database's tables and views (tbltype as sysobjects.xtype: U table, V view, S system)
+-- the columns of the database's tables and views (tbltype as sysobjects.xtype: U table, V view, S system),
+-- with their description
 CREATE VIEW fieldlist AS
     SELECT a.attname::citext AS Name, c.relname::citext AS tblname,
            (CASE WHEN n.nspname IN ('pg_catalog', 'information_schema') THEN 'S' WHEN c.relkind = 'v' THEN 'V' ELSE 'U' END)::citext AS tbltype,
-           format_type(a.atttypid, a.atttypmod)::citext AS FieldType, a.attnum AS ColOrder
+           format_type(a.atttypid, a.atttypmod)::citext AS FieldType, a.attnum AS ColOrder,
+           col_description(c.oid, a.attnum)::citext AS FldDesc, a.attnum AS FldOrder
     FROM pg_attribute a
     JOIN pg_class c ON c.oid = a.attrelid AND c.relkind IN ('r', 'v')
     JOIN pg_namespace n ON n.oid = c.relnamespace AND n.nspname NOT LIKE 'pg_toast%'
