@@ -145,15 +145,7 @@ namespace DataAccess
         //To Execute the Insert,Update Scheme Data and Command Object and connection property are AND
         public int ExecuteNonQuery(IDbConnection connection, DbCommand command)
         {
-            if (connection == null)
-                throw new ArgumentNullException("connection");
-
-            if (connection.State == ConnectionState.Closed)
-            {
-                connection.Open();
-            }
-
-            command.Connection = (DbConnection)connection;
+            attachConnection(connection, command);
             return command.ExecuteNonQuery();
         }
 
@@ -200,15 +192,7 @@ namespace DataAccess
         //To Connection and Command Properties are AND. Execute the Command Object and Return a Dataset
         public DataSet ExecuteDataset(IDbConnection connection, DbCommand command)
         {
-            if (connection == null)
-                throw new ArgumentNullException("connection");
-
-            if (connection.State == ConnectionState.Closed)
-            {
-                connection.Open();
-            }
-
-            command.Connection = (DbConnection)connection;
+            attachConnection(connection, command);
             return fillNewDataset(command);
         }
 
@@ -405,15 +389,7 @@ namespace DataAccess
 
         public IDataReader ExecuteReader(IDbConnection connection, IDbCommand command)
         {
-            if (connection == null)
-                throw new ArgumentNullException("connection");
-
-            if (connection.State == ConnectionState.Closed)
-            {
-                connection.Open();
-            }
-
-            command.Connection = connection;
+            attachConnection(connection, command);
             return command.ExecuteReader();
         }
 
@@ -757,15 +733,7 @@ namespace DataAccess
 
         public object ExecuteScalar(IDbConnection connection, IDbCommand command)
         {
-            if (connection == null)
-                throw new ArgumentNullException("connection");
-
-            if (connection.State == ConnectionState.Closed)
-            {
-                connection.Open();
-            }
-
-            command.Connection = connection;
+            attachConnection(connection, command);
             return command.ExecuteScalar();
         }
 
@@ -908,17 +876,9 @@ namespace DataAccess
 
         public void FillDataset(IDbConnection connection, IDbCommand command, DataSet dataSet, string tableName)
         {
-            if (connection == null)
-                throw new ArgumentNullException("connection");
             if (dataSet == null)
                 throw new ArgumentNullException("dataSet");
-
-            if (connection.State == ConnectionState.Closed)
-            {
-                connection.Open();
-            }
-
-            command.Connection = connection;
+            attachConnection(connection, command);
             using (DbDataAdapter da = db.GetDataAdapter())
             {
                 da.SelectCommand = (DbCommand)command;
@@ -1687,6 +1647,20 @@ namespace DataAccess
             DbCommand dbCommand = commandType == CommandType.StoredProcedure ? getStoredProcCommand(commandText) : getSqlStringCommand(commandText);
             dbCommand.CommandType = commandType;
             return dbCommand;
+        }
+
+        /// <summary>The command runs on the connection, opened if it is closed</summary>
+        private static void attachConnection(IDbConnection connection, IDbCommand command)
+        {
+            if (connection == null)
+                throw new ArgumentNullException("connection");
+
+            if (connection.State == ConnectionState.Closed)
+            {
+                connection.Open();
+            }
+
+            command.Connection = connection;
         }
 
         private static void checkTransaction(IDbTransaction transaction)
