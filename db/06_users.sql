@@ -14,6 +14,8 @@ ALTER TABLE AppUser
     ADD COLUMN IF NOT EXISTS SecurePwd smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS EmailConfirmed smallint DEFAULT 0, ADD COLUMN IF NOT EXISTS MobileConfirmed smallint DEFAULT 0,
     ADD COLUMN IF NOT EXISTS isPWDSet smallint DEFAULT 0,
     ADD COLUMN IF NOT EXISTS mid citext, ADD COLUMN IF NOT EXISTS LocId citext, ADD COLUMN IF NOT EXISTS uid citext, ADD COLUMN IF NOT EXISTS BID citext;
+-- the administrator, the user a host logs in as first
+INSERT INTO AppUser (AppUserID, AppUserName) VALUES ('#ADMIN', 'admin');
 
 -- roles ('#ADMINROLE' sees everything, '#GR' groups vouchers, '#MVR' verifies modified vouchers) and the users in them
 CREATE TABLE Rolemast (

@@ -41,7 +41,6 @@ namespace DataAccess.Tests
             TestDb.Execute("INSERT INTO NoMast (NoMastId, Name, Abrv) VALUES ('" + Vouchers + "', 'Vouchers', 'VC') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO LocSec (LocSecId, Name, BrPfix, IsLoc) VALUES ('#L1', 'Main', 'MN', 1) ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO LocSecK (LocSecKId, LocSecId, NameK) VALUES ('#L1K', '#L1', 'Main K') ON CONFLICT DO NOTHING");
-            TestDb.Execute("INSERT INTO AppUser (AppUserID, AppUserName) VALUES ('#ADMIN', 'Admin') ON CONFLICT DO NOTHING");
             TestDb.Execute("INSERT INTO FinPeriod (FinPeriodId, YearStartDt, YearEndDt) VALUES ('#FY2030', '2030-04-01', '2031-03-31') ON CONFLICT DO NOTHING");
         }
 

@@ -128,6 +128,15 @@ namespace DataAccess.Tests
                 Assert.Contains("\"MethodName\": \"ExecuteNonQuery\"", api.Host.Server.LastRequest);
                 Assert.Equal("South", db.ExecuteScalar(db.getSqlStringCommand("SELECT Name FROM LocSec WHERE LocSecId = '" + second + "'")));
                 Assert.Null(db.ExecuteScalar(db.getSqlStringCommand("SELECT Name FROM LocSec WHERE LocSecId = 'no such'")));
+
+                // a DataSet and a DataTable come back, also through a DataBase made for a connection key
+                string sql = "SELECT Name FROM LocSec WHERE LocSecId IN ('" + first + "', '" + second + "') ORDER BY Name";
+                DataBase keyed = new DataBase("DefaultDB", TestDb.Login);
+                DataSet ds = keyed.ExecuteDataset(keyed.getSqlStringCommand(sql));
+                Assert.Equal(new object[] { "North", "South" }, new[] { ds.Tables[0].Rows[0]["Name"], ds.Tables[0].Rows[1]["Name"] });
+                Assert.Contains("\"MethodName\": \"ExecuteDataset\"", api.Host.Server.LastRequest);
+                DataTable table = keyed.ExecuteDatatable(keyed.getSqlStringCommand(sql));
+                Assert.Equal(new object[] { "North", "South" }, new[] { table.Rows[0]["Name"], table.Rows[1]["Name"] });
             });
             Assert.Equal(2, TestDb.Scalar("SELECT COUNT(*) FROM LocSec WHERE AcActId = '#BRAC' AND LocSecId IN ('" + first + "', '" + second + "')"));
         }
@@ -182,10 +191,6 @@ namespace DataAccess.Tests
             InApiMode(api.Token, () =>
             {
                 DataBase db = new DataBase(TestDb.Login);
-                // the API runs the query and answers the DataSet; the client's Convert.ChangeType cannot take it
-                Assert.Equal("ExecuteDataset execution failed\nObject must implement IConvertible.",
-                    Assert.Throws<Exception>(() => db.ExecuteDataset(db.getSqlStringCommand("SELECT Name FROM LocSec"))).Message);
-
                 // of a SqlClient command's parameters only the names are sent: the API cannot run it
                 System.Data.SqlClient.SqlCommand command = new System.Data.SqlClient.SqlCommand("SELECT Name FROM LocSec WHERE LocSecId = @id");
                 command.Parameters.AddWithValue("@id", "#L1-by-value");

@@ -113,12 +113,12 @@ namespace DataAccess.Tests
         public void ModifiedAndDeletedEntriesAreListedFromTheBackLogWithTheirMenuAndUser()
         {
             BackLogDB backLogDB = new BackLogDB(TestDb.Login);
-            string menu = TestDb.NewId(), user = UserDBTests.SaveUser(UserDBTests.NewName()), role = TestDb.NewId();
+            string menu = TestDb.NewId(), userName = UserDBTests.NewName(), user = UserDBTests.SaveUser(userName), role = TestDb.NewId();
             TestDb.Execute("INSERT INTO MenuItem (MenuItemID, MenuName) VALUES ('" + menu + "', 'Roles')");
             UserRoleDS ds = new UserRoleDS();
             DataRow row = ds.Tables["Rolemast"].Rows.Add(role, "Auditor");
             row["mid"] = menu;
-            row["uid"] = user;
+            row["uid"] = TestDb.Login.UserId;
             ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), role, "Rolemast");
             new UserRoleDB(TestDb.Login).post(ds, EntryEnum.BeforeSave);
             ds.Tables["Rolemast"].Rows[0]["RoleName"] = "Auditors";
@@ -129,6 +129,8 @@ namespace DataAccess.Tests
             Assert.Equal(new[] { "Delete", "Modification" }, list.Rows.Cast<DataRow>().Select(r => r["LogType"].ToString()).ToArray());
             Assert.Equal("Auditor" + role, list.Rows[1]["IdLogDesc"]);
             Assert.Equal("Roles", list.Rows[1]["MenuName"]);
+            // the modification is the log-in user's (the administrator), the deletion the other user's
+            Assert.Equal(new[] { userName, "admin" }, list.Rows.Cast<DataRow>().Select(r => r["AppUserName"].ToString()).ToArray());
             Assert.Equal(2, backLogDB.getBackLogList().Tables[0].Select("FactId = '" + role + "'").Length);
             Assert.Null(backLogDB.getBackLogLstByCondi("NoSuchColumn = 1"));
             Assert.Equal("Roles", backLogDB.getMenuItemListFromBacklog().Tables[0].Select("MenuItemID = '" + menu + "'")[0]["MenuName"]);

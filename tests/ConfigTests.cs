@@ -141,6 +141,9 @@ namespace DataAccess.Tests
             string config = SaveConfig("Branch date " + loc, 2);
             TestDb.Execute("INSERT INTO ConfigMastForBranch (ConfigMastForBranchID, ConfigMastID, LocID, DtValue) VALUES ('" + TestDb.NewId() + "', '" + config + "', '" + loc + "', '2040-02-02')");
             Assert.Equal(new DateTime(2040, 2, 2), configMastDB.getAcConfigDByAcMastIDForBranch(config, account, "#ADMIN", loc));
+            // the super group's row for every user comes before the branch's own value
+            TestDb.Execute("INSERT INTO UserConfigForBranch (UserConfigForBranchID, ConfigMastID, LocID, AcSuperID, DtValue) VALUES ('" + TestDb.NewId() + "', '" + config + "', '" + loc + "', 'SUP', '2040-03-03')");
+            Assert.Equal(new DateTime(2040, 3, 3), configMastDB.getAcConfigDByAcMastIDForBranch(config, account, "#ADMIN", loc));
             TestDb.Execute("INSERT INTO UserConfigForBranch (UserConfigForBranchID, ConfigMastID, LocID, AcMastID, DtValue, EDT) VALUES ('" + TestDb.NewId() + "', '" + config + "', '" + loc + "', '" + account + "', '2041-03-03', localtimestamp)");
             Assert.Equal(new DateTime(2041, 3, 3), configMastDB.getAcConfigDByAcMastIDForBranch(config, account, "#ADMIN", loc));
 

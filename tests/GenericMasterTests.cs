@@ -58,6 +58,26 @@ namespace DataAccess.Tests
         }
 
         [Fact]
+        public void AMasterIsSavedInTheDatabaseItsConnectionStringNames()
+        {
+            string other = System.Configuration.ConfigurationManager.ConnectionStrings["DefaultDB"].ConnectionString.Replace("Database=backend", "Database=backend2");
+            string id = TestDb.NewId(), name = "Elsewhere " + id;
+            AllmastDS ds = new AllmastDS();
+            DataRow row = ds.Tables["Allmast"].Rows.Add(id, name);
+            row["EntityId"] = id;
+            row["Type"] = 2;
+            row["LocId"] = "#L1";
+            ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), id, "Allmast");
+            Assert.True(allmastDB.post(ds, EntryEnum.NewEntry, other));
+
+            AllmastDS loaded = new AllmastDS();
+            allmastDB.fillByID(loaded, id, other);
+            Assert.Equal(name, loaded.Tables["Allmast"].Rows[0]["Name"]);
+            Assert.Single(allmastDB.getByEntityID(id, other).Tables[0].Rows);
+            Assert.Null(TestDb.Scalar("SELECT Name FROM AllMast WHERE AllMastId = '" + id + "'"));
+        }
+
+        [Fact]
         public void OneMasterIsReadField()
         {
             string entity = TestDb.NewId(), caste = TestDb.NewId(), series = TestDb.NewId();

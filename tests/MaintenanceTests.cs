@@ -190,10 +190,10 @@ namespace DataAccess.Tests
             Assert.NotEqual(before, after);
             Assert.Equal(after, dalHelper.getCheckSumOfTable("ScheduleMast"));
 
-            // no backup or restore history (msdb), no DBCC: the probes fail as the code lets them
-            Assert.ThrowsAny<Exception>(() => dalHelper.getLastBackUpDate());
-            Assert.ThrowsAny<Exception>(() => dalHelper.getLastBackUpLogDate("backend"));
-            Assert.ThrowsAny<Exception>(() => dalHelper.getDbRestoreStatus("backend"));
+            // no backup of the stand-in is taken: no backup or restore to tell of; no DBCC: the probes fail as the code lets them
+            Assert.Equal(string.Empty, dalHelper.getLastBackUpDate());
+            Assert.Equal(string.Empty, dalHelper.getLastBackUpLogDate("backend"));
+            Assert.Empty(dalHelper.getDbRestoreStatus("backend").Tables[0].Rows);
             Assert.Contains("cast", dalHelper.getDBCC_CheckDB("backend"));
             Assert.Contains("cast", dalHelper.getDBCC_FREEPROCCACHE("backend"));
         }

@@ -271,7 +271,7 @@ namespace DataAccess.Tests
         public void AVoucherGetsItsNumberAndAManualNumberIsCheckedForRepeatsInItsYear()
         {
             string auto = SaveSeries("LS", "#NY", "SB", "");
-            string manual = SaveSeries("L", "#NY", "", "", 1, 1);
+            string manual = SaveSeries("L", "#NY", "", "", 1, 1), monthly = SaveSeries("L", "#NT", "", "", 1, 1);
             string loc = Location("V1");
             DataTable bills = Table("SELECT * FROM Billmast WHERE 1 = 0");
             bills.TableName = "Billmast";
@@ -281,8 +281,8 @@ namespace DataAccess.Tests
                 DataRow row = bills.NewRow();
                 row["BillmastId"] = TestDb.NewId();
                 row["NoMastId"] = seriesId;
-                row["NoEntryType"] = seriesId == manual ? 1 : 0;
-                row["Pfix"] = seriesId == manual ? "M" : "";
+                row["NoEntryType"] = seriesId != auto ? 1 : 0;
+                row["Pfix"] = seriesId != auto ? "M" : "";
                 row["Vcno"] = vcno;
                 row["Dt"] = dt;
                 row["LocId"] = loc;
@@ -308,6 +308,13 @@ namespace DataAccess.Tests
             DataRow nextYear = newBill(manual, 7, new DateTime(2025, 4, 10));
             nextYear["BillNo"] = "M7";
             Assert.Equal(new[] { false, true, true }, new[] { valid(again), valid(saved), valid(nextYear) });
+
+            // a number of the next year's (the next month's) first day is no repeat of this year's (this month's)
+            TestDb.Execute("INSERT INTO Billmast (BillmastId, BillNo, NoMastId, Dt, LocId, SecId) VALUES ('" + TestDb.NewId() + "', 'M9', '" + manual + "', '2025-04-01', '" + loc + "', '" + loc + "'), "
+                           + "('" + TestDb.NewId() + "', 'M9', '" + monthly + "', '2024-07-01', '" + loc + "', '" + loc + "')");
+            Func<string, DateTime, DataRow> m9 = (seriesId, dt) => { DataRow row = newBill(seriesId, 9, dt); row["BillNo"] = "M9"; return row; };
+            Assert.Equal(new[] { true, false, true, false }, new[] { valid(m9(manual, new DateTime(2025, 3, 31))), valid(m9(manual, new DateTime(2025, 6, 1))),
+                                                                      valid(m9(monthly, new DateTime(2024, 6, 30))), valid(m9(monthly, new DateTime(2024, 7, 20))) });
             Assert.Single(nomastDB.getLastNo(manual, "Billmast", "NoMastId = '" + manual + "' AND BillNo = 'M7").Tables[0].Rows);
         }
     }

@@ -33,6 +33,10 @@ CREATE FUNCTION serverproperty(text) RETURNS citext LANGUAGE sql STABLE AS $$
     SELECT (CASE lower($1) WHEN 'productversion' THEN split_part(current_setting('server_version'), ' ', 1)
                            WHEN 'edition' THEN 'PostgreSQL (SQL Server stand-in)' END)::citext $$;
 
+-- msdb's backup and restore history: empty, since no backup of the stand-in is taken (msdb.dbo. is dropped from the names)
+CREATE TABLE backupset (database_name citext, type char(1), backup_finish_date timestamp);
+CREATE TABLE restorehistory (destination_database_name citext, restore_date timestamp, restore_type char(1), recovery smallint);
+
 -- the text of a date in a CONVERT style (the translator writes CONVERT(type, x, style) as CAST(tsql_style(x, style) AS type));
 -- style 120, yyyy-mm-dd hh:mi:ss, the one the code uses
 CREATE FUNCTION tsql_style(timestamp, integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$

@@ -19,7 +19,9 @@ if ! as_pg "$bin/pg_ctl" -D "$dir/data" status >/dev/null 2>&1; then
     -o "-k $dir -c listen_addresses='' -c fsync=off" start >/dev/null
 fi
 psql=(psql -h "$dir" -U postgres -v ON_ERROR_STOP=1 -q)
-"${psql[@]}" -d postgres -c "DROP DATABASE IF EXISTS backend WITH (FORCE)" -c "CREATE DATABASE backend"
+"${psql[@]}" -d postgres -c "DROP DATABASE IF EXISTS backend2 WITH (FORCE)" -c "DROP DATABASE IF EXISTS backend WITH (FORCE)" -c "CREATE DATABASE backend"
 "${psql[@]}" -d backend -f "$here/compat.sql"
 for f in "$top"/db/*.sql; do "${psql[@]}" -d backend -f "$f"; done
+# a second database of the same layout, for the calls that name another database in their connection string
+"${psql[@]}" -d postgres -c "CREATE DATABASE backend2 TEMPLATE backend"
 echo "SQL Server stand-in ready: Server=$dir;Database=backend;User ID=postgres"

@@ -950,7 +950,7 @@ namespace DataAccess
                                 if (ds == null || (ds != null && !(ds.Tables[0].Rows.Count > 0)))
                                 {
                                     strSql = "SELECT ValueType,NumValue,DtValue,CharValue FROM UserConfigForBranch WHERE ConfigMastID='"
-                                             + escapeSqlValue(configMastID) + "' AND AcSuperID='" + escapeSqlValue(dsIds.Tables[0].Rows[0]["AcSuperID"]) + "' AND AppUserID='" + escapeSqlValue(userID) + "' AND R=0 AND T=0 and LocID ='" + escapeSqlValue(strLocId) + "'";
+                                             + escapeSqlValue(configMastID) + "' AND AcSuperID='" + escapeSqlValue(dsIds.Tables[0].Rows[0]["AcSuperID"]) + "' AND AppUserID IS NULL AND R=0 AND T=0 and LocID ='" + escapeSqlValue(strLocId) + "'";
                                     ds = db.ExecuteDataset(connection, CommandType.Text, strSql);
                                 }
                             }

@@ -32,7 +32,7 @@ namespace DataAccess
         }
         public bool post(AllmastDS ds, EntryEnum entry, string strConn)
         {
-            DataBase dataBase = new DataBase(_loginModel);
+            DataBase dataBase = strConn != null && strConn != string.Empty ? new DataBase(DataBase.getDefaultProviderName(), strConn, _loginModel) : new DataBase(_loginModel);
             IDbTransaction tran = null;
 
             using (IDbConnection connection = dataBase.GetConnection())
@@ -65,12 +65,12 @@ namespace DataAccess
                             break;
                         //Delete and Prepare AllList Data for Editentry
                         case EntryEnum.EditEntry:
-                            deleteAllList(ds.Tables["Allmast"].Rows[0]["AllmastId"].ToString(), allListDS);
+                            deleteAllList(ds.Tables["Allmast"].Rows[0]["AllmastId"].ToString(), allListDS, strConn);
                             prepareAllList(ds.Tables["Allmast"], allListDS);
                             break;
                         //Delete AllList for Deleteentry
                         case EntryEnum.DeleteEntry:
-                            deleteAllList(ds.Tables["Allmast"].Rows[0]["AllmastId"].ToString(), allListDS);
+                            deleteAllList(ds.Tables["Allmast"].Rows[0]["AllmastId"].ToString(), allListDS, strConn);
                             break;
                     }
                     //Assign Value Available in AllMast for Logging

@@ -104,6 +104,7 @@ namespace DataAccess
         public DataBaseAPI(string connectionKey, LoginModel loginModel)
         {
             _loginModel = loginModel; 
+            ObjUIHelper = new ApiUIHelper(_loginModel);
             string strAppCustId2;
             string cloudPridalinCustId2;
             if (isCloudClient(out strAppCustId2, out cloudPridalinCustId2, connectionKey, _loginModel))
@@ -137,6 +138,7 @@ namespace DataAccess
         public DataBaseAPI(string provider, string connectionString, LoginModel loginModel)
         {
             _loginModel = loginModel; 
+            ObjUIHelper = new ApiUIHelper(_loginModel);
             db = this.CreateDataBase(provider, connectionString);
         }
 

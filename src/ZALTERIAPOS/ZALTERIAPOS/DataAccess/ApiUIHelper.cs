@@ -252,7 +252,7 @@ namespace DataAccess
         {
             APIResponse returnResponse = (APIResponse)JsonConvert.DeserializeObject(JSONResponse, new APIResponse().GetType());
             Type T = Type.GetType((returnResponse.TypeInfo.ToString()) + "," + returnResponse.AssemblyName);
-            object objConverted = System.Convert.ChangeType(returnResponse.Value, T);
+            object objConverted = returnResponse.Value is Newtonsoft.Json.Linq.JToken ? ((Newtonsoft.Json.Linq.JToken)returnResponse.Value).ToObject(T) : System.Convert.ChangeType(returnResponse.Value, T);
             return objConverted;
         }
         

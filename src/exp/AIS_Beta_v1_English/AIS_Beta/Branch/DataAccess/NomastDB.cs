@@ -860,7 +860,7 @@ namespace DataAccess
                             string strDt = Utility.CleanDate(dt.ToString());
                             string strDt1 = Utility.CleanDate(dt1.ToString());
                             curCondi = curCondi + " AND " + myTable + "." + dtFieldName + ">= '" + strDt + "'";
-                            curCondi = curCondi + " AND " + myTable + "." + dtFieldName + "<= '" + strDt1 + "'";
+                            curCondi = curCondi + " AND " + myTable + "." + dtFieldName + "< '" + strDt1 + "'";
                             id = getMastID(myTable, noFieldName, myRow[noFieldName].ToString(), curCondi, tran, dataBase);
                             break;
                         case "#ND":
@@ -893,7 +893,7 @@ namespace DataAccess
                             string strMonthEndDt = Utility.CleanDate(monthEndDt.ToString());
 
                             curCondi = curCondi + " AND " + myTable + "." + dtFieldName + ">= '" + strMonthStartDt + "'";
-                            curCondi = curCondi + " AND " + myTable + "." + dtFieldName + "<= '" + strMonthEndDt + "'";
+                            curCondi = curCondi + " AND " + myTable + "." + dtFieldName + "< '" + strMonthEndDt + "'";
                             id = getMastID(myTable, noFieldName, myRow[noFieldName].ToString(), curCondi, tran, dataBase);
                             break;
                     }
