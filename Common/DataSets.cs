@@ -251,6 +251,7 @@ namespace Common
                 "IsHo:Int16", "IsCore:Int16", "IsExtention:Int16", "IsOnline:Int16", "IsAllLoc:Int16", "IsAllSec:Int16", "BookBeginDt:DateTime",
                 "DayBeginDt:DateTime", "DayEndDt:DateTime", "YearStartDt:DateTime", "YearEndDt:DateTime", "GSTNo", "SDID", "SDSlNo:Int32", "VillageId",
                 "MobileNo", "Email", "PhoneNo", "DoorNo", "Add1", "Add2", "Add3", "Post", "Pincode");
+            Schema.ZeroDefaults(Tables["locSec"]);
             Schema.LogMast(this);
         }
     }
@@ -463,11 +464,11 @@ namespace Common
                 "CqLeafNo", "VoTrTypeId", "SecId", "Dt:DateTime", "VcTypeId", "VcTypeSubId");
             Schema.Table(this, "Narration", "NarrationId", "BillMastId", "Narration", "NarrationK");
             Schema.FactTable(this, "ItRefMast", "ItRefMastId", "BillMastId", "ItMastId", "TrackNo", "Barcode", "Dt:DateTime", "ExpDt:DateTime",
-                "SaleRate:Decimal", "PurchRate:Decimal", "AcMastId", "AcSubId", "VcTypeId");
+                "SaleRate:Decimal", "PurchRate:Decimal", "AcMastId", "AcSubId", "VcTypeId", "SDID");
             Schema.FactTable(this, "AcRefMast", "AcRefMastId", "RefNo", "BillDt:DateTime", "AcMastId", "AcHeadId", "AcSubId", "BillMastId",
                 "VoucherId", "BillAmt:Decimal");
             Schema.Table(this, "AcRefDet", "AcRefDetId", "AcRefMastId", "RefType:Int32", "AcMastId", "AcSubId", "BillMastId", "VoucherId",
-                "Dr:Decimal", "Cr:Decimal", "Dt:DateTime");
+                "VoMastId", "Dr:Decimal", "Cr:Decimal", "Dt:DateTime");
             Schema.LogMast(this);
         }
     }

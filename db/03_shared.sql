@@ -16,6 +16,22 @@ CREATE TABLE AcList (
     AcListId citext PRIMARY KEY, AcMastId citext, AcParentId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     LocId citext, CDT timestamp DEFAULT localtimestamp);
+-- an account's tree: its own row (SlNo 1), then one for its parent (2), its parent's parent (3) ...; kept for each new
+-- account, as the product's trigger keeps it, and rebuilt whole by GenerateAcTree
+CREATE FUNCTION AcTreeRows(acId citext) RETURNS TABLE (ParentId citext, Lvl integer) LANGUAGE sql STABLE AS $$
+    WITH RECURSIVE up (ParentId, Lvl) AS (
+        SELECT acId, 1
+        UNION ALL
+        SELECT p.AcParentId, up.Lvl + 1 FROM up JOIN AcMast p ON p.AcMastId = up.ParentId AND p.R = 0
+        WHERE coalesce(p.AcParentId, '') <> '' AND up.Lvl < 100)
+    SELECT ParentId, Lvl FROM up $$;
+CREATE FUNCTION KeepAcList() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+    INSERT INTO AcList (AcListId, AcMastId, AcParentId, SlNo, R, T, EDT, TNo, LocId)
+        SELECT GetNewPrimaryID('AcList'), NEW.AcMastId, t.ParentId, t.Lvl, 0, 0, NEW.EDT, NEW.TNo, NEW.LocId FROM AcTreeRows(NEW.AcMastId) t;
+    RETURN NULL;
+END $$;
+CREATE TRIGGER AcMastTree AFTER INSERT ON AcMast FOR EACH ROW WHEN (NEW.R = 0) EXECUTE FUNCTION KeepAcList();
 
 -- the generic master (type 1 groups, type 2 items) and its ancestor list
 CREATE TABLE AllMast (

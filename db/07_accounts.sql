@@ -309,10 +309,10 @@ CREATE FUNCTION InLoc(val citext, sel citext) RETURNS boolean LANGUAGE sql IMMUT
 -- 1 when the account (a head, or the head of a sub-account) carries its balance over the years
 CREATE FUNCTION IsBalSheet(acId citext) RETURNS boolean LANGUAGE sql STABLE AS $$
     SELECT coalesce((SELECT coalesce(a.BalSheet, 1) = 1 FROM AcMast a WHERE a.AcMastId = acId), true) $$;
--- the opening balance (AcOp) of an account, Cr - Dr, where the account belongs to the selected location
-CREATE FUNCTION AcOpening(acId citext, loc citext) RETURNS numeric LANGUAGE sql STABLE AS $$
+-- the opening balance (AcOp) of an account, Cr - Dr, where the account belongs to the selected location and section
+CREATE FUNCTION AcOpening(acId citext, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(o.OpCr - o.OpDr), 0) FROM AcOp o JOIN AcMast a ON a.AcMastId = o.AcMastId
-    WHERE o.R = 0 AND o.AcMastId = acId AND InLoc(a.LocId, loc) $$;
+    WHERE o.R = 0 AND o.AcMastId = acId AND InLoc(a.LocId, loc) AND InLoc(a.SecId, sec) $$;
 -- the vouchers' sums of a ledger: which 'M' (AcMastId), 'S' (AcSubId in its head's own ledger), 'L' (AcMastId, AcHeadId,
 -- AcSubId); from fromDt (null: the beginning) to toDt inclusive; part 0 = Cr - Dr, 1 = Dr, 2 = Cr
 CREATE FUNCTION VoSum(which citext, acId citext, headId citext, subId citext, fromDt timestamp, toDt timestamp,
@@ -331,7 +331,7 @@ CREATE FUNCTION BalFrom(headId citext, yrStart timestamp) RETURNS timestamp LANG
 -- an account's closing balance on toDt, its opening balance on fromDt (the balance of the days before)
 CREATE FUNCTION AcClBal(acId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), toDt, loc, sec, 0)
-           + CASE WHEN IsBalSheet(acId) THEN AcOpening(acId, loc) ELSE 0 END $$;
+           + CASE WHEN IsBalSheet(acId) THEN AcOpening(acId, loc, sec) ELSE 0 END $$;
 -- the balance of an account and every head under it (a group adds up its heads)
 CREATE FUNCTION ACBAL(acId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(AcClBal(a.AcMastId, toDt, yrStart, loc, sec)), 0) FROM AcMast a
@@ -362,7 +362,7 @@ CREATE FUNCTION AcTrade(acId citext, fromDt timestamp, toDt timestamp, loc citex
 -- a sub-account's closing and opening balance, under its head
 CREATE FUNCTION SubAcClBal(subId citext, headId citext, toDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('S', NULL, headId, subId, BalFrom(headId, yrStart), toDt, loc, sec, 0)
-           + CASE WHEN IsBalSheet(headId) THEN AcOpening(subId, loc) ELSE 0 END $$;
+           + CASE WHEN IsBalSheet(headId) THEN AcOpening(subId, loc, sec) ELSE 0 END $$;
 CREATE FUNCTION SubAcOpBal(subId citext, headId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT SubAcClBal(subId, headId, fromDt - interval '1 day', yrStart, loc, sec) $$;
 -- a sub-account's balance in a linked (control) account

@@ -249,13 +249,14 @@ CREATE FUNCTION LastPurchaseRate(pItMastId text, pDt timestamp, pLocId text, pSe
       AND (coalesce(pLocId, '') IN ('', '#ALL') OR d.LocId = pLocId)
       AND (coalesce(pSecId, '') IN ('', '#ALL') OR d.SecId = pSecId)
     ORDER BY d.Dt DESC, d.EDT DESC NULLS LAST LIMIT 1 $$;
--- batch items: the purchase rate of the latest batch brought in; other items: the last purchase rate
+-- batch items: the purchase rate of the latest batch brought in (bought or moved in) at the location; other items: the last purchase rate
 CREATE FUNCTION LastPurchaseRateBothItemwiseandRefWise(pItMastId text, pDt timestamp, pLocId text, pSecId text, pIsBatch integer)
 RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT CASE WHEN coalesce(pIsBatch, 0) = 1 THEN
         (SELECT m.PurchRate FROM ItRefMast m
          WHERE m.ItMastId = pItMastId AND m.R = 0 AND m.T = 0 AND m.Dt <= pDt
-           AND (coalesce(pLocId, '') IN ('', '#ALL') OR m.LocId = pLocId)
+           AND (coalesce(pLocId, '') IN ('', '#ALL') OR EXISTS (SELECT 1 FROM ItRefDet d WHERE d.ItRefMastId = m.ItRefMastId
+                AND d.LocId = pLocId AND d.PurchQty > 0 AND d.R = 0 AND d.T = 0 AND d.Dt <= pDt))
          ORDER BY m.Dt DESC, m.EDT DESC NULLS LAST LIMIT 1)
     ELSE LastPurchaseRate(pItMastId, pDt, pLocId, pSecId) END $$;
 -- landed cost: the stock value posted (Dr, charges included) per unit of the latest purchase (a movement in with a value)

@@ -109,18 +109,13 @@ END $$;
 CREATE FUNCTION KeepAccounts() RETURNS trigger LANGUAGE plpgsql AS $$ BEGIN PERFORM RebuildVoucher(); RETURN NULL; END $$;
 CREATE TRIGGER VoucherAccounts AFTER INSERT OR UPDATE OR DELETE ON Voucher FOR EACH STATEMENT EXECUTE FUNCTION KeepAccounts();
 
--- the account tree: a row for each account and each of its ancestors, SlNo 1 for the parent, 2 for its parent ...
+-- the account tree: for each account its own row and one for each of its ancestors (AcTreeRows)
 CREATE FUNCTION GenerateAcTree() RETURNS void LANGUAGE plpgsql AS $$
 BEGIN
     DELETE FROM AcList;
     INSERT INTO AcList (AcListId, AcMastId, AcParentId, SlNo, R, T, EDT, TNo, LocId)
-        WITH RECURSIVE up (AcMastId, AcParentId, SlNo, EDT, TNo, LocId) AS (
-            SELECT AcMastId, AcParentId, 1, EDT, TNo, LocId FROM AcMast WHERE R = 0
-            UNION ALL
-            SELECT up.AcMastId, p.AcParentId, up.SlNo + 1, up.EDT, up.TNo, up.LocId
-            FROM up JOIN AcMast p ON p.AcMastId = up.AcParentId AND p.R = 0
-            WHERE coalesce(p.AcParentId, '') <> '' AND up.SlNo < 100)
-        SELECT GetNewPrimaryID('AcList'), AcMastId, AcParentId, SlNo, 0, 0, EDT, TNo, LocId FROM up;
+        SELECT GetNewPrimaryID('AcList'), a.AcMastId, t.ParentId, t.Lvl, 0, 0, a.EDT, a.TNo, a.LocId
+        FROM AcMast a CROSS JOIN LATERAL AcTreeRows(a.AcMastId) t WHERE a.R = 0;
 END $$;
 
 -- every tree: the accounts' and the general masters' (AllMast)

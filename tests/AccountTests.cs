@@ -69,15 +69,13 @@ namespace DataAccess.Tests
             return value == null ? "NULL" : "'" + value.Replace("'", "''") + "'";
         }
 
-        /// <summary>An account: type 1 group, 2 head, 3 sub-account; a group or head also gets its AcList rows (itself and its ancestors).</summary>
+        /// <summary>An account: type 1 group, 2 head, 3 sub-account (its AcList rows are the database's).</summary>
         public static string Account(int type, string name, string parentId, int balSheet = 1, string actId = null, string partyId = null, int vcno = 0)
         {
             string id = TestDb.NewId();
             TestDb.Execute("INSERT INTO AcMast (AcMastId, Account, AccountK, Name, Pname, AcParentId, Type, HasSubAc, AcActId, BalSheet, DrCr, Pfix, Vcno, PrintOrder, PartyMastId, LocId, SecId, PhId, AcSuperId, AcOpenDt) VALUES ("
                            + q(id) + "," + q(name) + "," + q(name + "K") + "," + q(type == 3 ? name : null) + "," + q(name) + "," + q(parentId) + "," + type + "," + (type == 2 ? 1 : 0) + "," + q(actId) + "," + balSheet
                            + ",0,'P" + type + "'," + vcno + "," + vcno + "," + q(partyId) + ",'#L1','#L1','01',coalesce((SELECT AcSuperId FROM AcMast WHERE AcMastId = " + q(parentId) + ")," + q(id) + "),'" + YearStart + "')");
-            for (string p = type == 3 ? null : id; !string.IsNullOrEmpty(p); p = TestDb.Scalar("SELECT AcParentId FROM AcMast WHERE AcMastId = " + q(p)) as string)
-                TestDb.Execute("INSERT INTO AcList (AcListId, AcParentId, AcMastId) VALUES (" + q(TestDb.NewId()) + "," + q(p) + "," + q(id) + ")");
             return id;
         }
 
@@ -184,7 +182,6 @@ namespace DataAccess.Tests
             AccountGroupDS ds = NewGroup("Moving", oldTop, 1);
             groupDB.post(ds, EntryEnum.New);
             string moving = ds.Tables["Acmast"].Rows[0]["AcMastId"].ToString();
-            TestDb.Execute("INSERT INTO AcList (AcListId, AcParentId, AcMastId) VALUES ('" + TestDb.NewId() + "','" + oldTop + "','" + moving + "'), ('" + TestDb.NewId() + "','" + moving + "','" + moving + "')");
             string head = Books.Account(2, "Under moving", moving, 1, "#ACACTGENERAL");
 
             AccountGroupDS edit = new AccountGroupDS();
@@ -199,6 +196,9 @@ namespace DataAccess.Tests
             Func<string, string[]> under = g => groupDB.getAcListByParentID(g).Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()).Where(x => x != g).OrderBy(x => x == head).ToArray();
             Assert.Equal(new[] { moving, head }, under(newTop));
             Assert.Empty(under(oldTop));
+            // the group's own row and its new ancestor; the head under it, its group's new ancestor too
+            Assert.Equal(new[] { moving, newTop }, VoucherBooks.Column("SELECT AcParentId FROM AcList WHERE AcMastId = '" + moving + "' ORDER BY SlNo"));
+            Assert.Equal(new[] { head, moving, newTop }, VoucherBooks.Column("SELECT AcParentId FROM AcList WHERE AcMastId = '" + head + "' ORDER BY SlNo"));
             Assert.Equal("3 #ACACTEXP " + newTop, TestDb.Scalar("SELECT concat_ws(' ', BalSheet, AcActId, AcSuperId) FROM AcMast WHERE AcMastId = '" + head + "'"));
             Assert.Equal(new[] { moving, head }, groupDB.getChildGroupTreeList(newTop, new DataBase(TestDb.Login), null, "1=1").Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray());
         }

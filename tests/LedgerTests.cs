@@ -133,7 +133,18 @@ namespace DataAccess.Tests
             Assert.Equal(5, accountDB.getCashChittaSummerised("2030-04-01", "2031-03-31", "#ALL", "#ALL", cash, "Billmast.Dt").Tables[0].Rows.Count);
             DataRow detail = accountDB.getCashChittaDetail("2030-07-01", "2030-07-01", "#ALL", "#ALL", "VOUCHER.ACMASTID = '" + b.Rent + "'", "Billmast.Dt").Tables[0].Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { 120m, b.RentName }, new[] { Books.Dec(detail["DR"]), detail["PARITCULARS"] });
-            Assert.Empty(accountDB.getLedgerMonth("2030-07-01", "2030-07-01", "#ALL", "#ALL", "", "").Tables);
+        }
+
+        [Fact]
+        public void AMonthlyLedgerCarriesEachMonthsClosingToTheNext()
+        {
+            TradeBooks b = new TradeBooks();
+            // cash: -100 before the period (a balance sheet head), then Dr 900 in May, Cr 500 in June, Cr 120 in July; sales start again at the year
+            Func<DataSet, string[]> months = ds => ds.Tables[0].Rows.Cast<DataRow>()
+                .Select(r => r["Pname"] + " " + r["MN"] + ": " + string.Join(" ", new[] { "OPBAL", "DR", "CR", "CLBAL" }.Select(c => Books.Dec(r[c]).ToString("0")))).ToArray();
+            Assert.Equal(new[] { "Cash 5: -100 900 0 -1000", "Cash 6: -1000 0 500 -500", "Cash 7: -500 0 120 -380", "Sales 5: 0 0 900 900" },
+                months(accountDB.getLedgerMonth("2030-04-01", "2030-07-31", "#ALL", "#ALL", "Account.AcMastId IN ('" + b.Cash + "','" + b.Sales + "')", "Account.Pname, YR, MN")));
+            Assert.Equal(new[] { "Cash 7: -500 0 120 -380" }, months(accountDB.getLedgerMonth("2030-07-01", "2030-07-31", "#L1", "#L1", "Account.AcMastId = '" + b.Cash + "'", "YR, MN")));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
+using System.Linq;
 using System.Net;
 using Common;
 using DataAccess;
@@ -61,13 +62,13 @@ namespace DataAccess.Tests
             TestDb.Execute("INSERT INTO AcMast (AcMastId, Account, AcParentId) VALUES ('" + root + "', 'Assets', NULL), ('" + group + "', 'Cash in hand', '" + root + "'), ('" + ledger + "', 'Cash', '" + group + "')");
             TestDb.Execute("INSERT INTO AllMast (AllMastId, Name, AllParentId) VALUES ('" + root + "', 'Sales', ''), ('" + ledger + "', 'Retail', '" + root + "')");
 
+            TestDb.Execute("DELETE FROM AcList WHERE AcMastId = '" + ledger + "'");
             maintenanceDB.rebuildAcTree();
             DataTable tree = dalHelper.excuteAnySqlCommandString("SELECT AcParentId FROM AcList WHERE AcMastId = '" + ledger + "' ORDER BY SlNo", TestDb.Login).Tables[0];
-            Assert.Equal(new object[] { group, root }, new[] { tree.Rows[0][0], tree.Rows[1][0] });
-            Assert.Equal(2, tree.Rows.Count);
+            Assert.Equal(new object[] { ledger, group, root }, tree.Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
             maintenanceDB.rebuildAllTree();
             Assert.Equal(root, TestDb.Scalar("SELECT AllParentId FROM AllList WHERE AllMastId = '" + ledger + "'"));
-            Assert.Equal(3, TestDb.Scalar("SELECT count(*) FROM AcList WHERE AcMastId IN ('" + ledger + "', '" + group + "')"));
+            Assert.Equal(5, TestDb.Scalar("SELECT count(*) FROM AcList WHERE AcMastId IN ('" + ledger + "', '" + group + "')"));
 
             // the last number given out for a table rises to the highest its ids carry
             TestDb.Execute("INSERT INTO Control (ControlID, TableName, TblPrefix) VALUES ('ScheduleMast', 'ScheduleMast', '#SCH') ON CONFLICT DO NOTHING");

@@ -375,6 +375,8 @@ namespace DataAccess
                              + " inner join ProvTrDet PTD on PTD.ProvTrMastId = PTM.ProvTrMastID " +
                               " and PTM.FromDt >= @fromDt AND PTM.ToDt <= @toDt " +
                               " where PTD.R = 0 and PTD.T = 0 and PTM.VcTypeId = @vcTypeId {locID}, {secID} group by PTD.EffectCode, {field1}, PTD.IncomeExpAcMastID";
+                if (provType == 2)
+                    strSql = strSql.Replace("and VcTypeId=@vcTypeId ", "{locID}, {secID}");
                 if (isPL)
                 {
                     strSql = strSql.Replace("{field1},", "");

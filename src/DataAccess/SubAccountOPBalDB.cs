@@ -99,7 +99,7 @@ namespace DataAccess
                                 else
                                 {
                                     dr["OpCr"] = 0;
-                                    dr["OpDr"] = dr["OpAmt"];
+                                    dr["OpDr"] = Math.Abs(txtNum);
                                 }
                                 break;
                             case "#ACMASINVINSHARES":
@@ -113,7 +113,7 @@ namespace DataAccess
                                 else
                                 {
                                     dr["OpDr"] = 0;
-                                    dr["OpCr"] = dr["OpAmt"];
+                                    dr["OpCr"] = Math.Abs(txtNum);
                                 }
                                 break;
                             default:

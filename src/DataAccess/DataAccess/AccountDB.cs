@@ -111,7 +111,7 @@ namespace DataAccess
                + "  union "
                + "  SELECT Voucher.AcMastId, Voucher.AcHeadId, Voucher.AcSubId,0 as Cr, 0 as Dr ,sum(dr)- sum(cr) as OpBal,null as dt,'' as Remark, null AS LastReceiptDt "
                + "  FROM Voucher "
-               + "  WHERE  voucher.r =0 and Voucher.T = 0 and " + condiString + "   and  voucher.dt <='" + strFDt + "' AND " + strLocId
+               + "  WHERE  voucher.r =0 and Voucher.T = 0 and " + condiString + "   and  voucher.dt <'" + strFDt + "' AND " + strLocId
                + "  GROUP BY Voucher.AcMastId,Voucher.AcHeadId, Voucher.AcSubId "
                + "  having sum(dr)- sum(cr) <> 0 ) as LinkedLedgBalance "
                + " LEFT JOIN AcSubAll  (NOLOCK)  ON LinkedLedgBalance.AcSubId = AcSubAll.AcmastId "

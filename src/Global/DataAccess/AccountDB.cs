@@ -489,7 +489,45 @@ namespace DataAccess
        /// <returns></returns>
        public DataSet getLedgerMonth(string fromDate, string toDate, string location, string subLocation, string condiString, string orderString)
        {
-           DataSet ds = new DataSet();
+           fromDate = EscapeSql(fromDate);
+           toDate = EscapeSql(toDate);
+           location = EscapeSql(location);
+           subLocation = EscapeSql(subLocation);
+           string yearStartDt = EscapeSql(_loginModel.LocModel.yearStartDt);
+
+           string lockCondi = "1=1";
+           if (location != "#ALL")
+           {
+               lockCondi = lockCondi + " AND Voucher.LocId ='" + location + "'";
+           }
+           if (subLocation != "#ALL")
+           {
+               lockCondi = lockCondi + " AND Voucher.SecId ='" + subLocation + "'";
+           }
+           if ((condiString != null) && (condiString != string.Empty))
+           {
+               lockCondi = lockCondi + " AND " + condiString;
+           }
+
+           // per month: the opening (the balance before the from-date and the months before), the debits and credits, the closing; a balance is Cr - Dr
+           string opBal = "ISNULL(" + Settings.dbFuncPfix + "AcOpBal(LedgerMonth.AcMastId,'" + fromDate + "','" + yearStartDt + "','" + location + "','" + subLocation + "'),0)";
+           string upToMonth = "SUM(LedgerMonth.CR - LedgerMonth.DR) OVER (PARTITION BY LedgerMonth.AcMastId ORDER BY LedgerMonth.YR, LedgerMonth.MN)";
+           string str = "SELECT LedgerMonth.AcMastId, Account.Account, Account.AccountK, Account.Pname, LedgerMonth.YR, LedgerMonth.MN, "
+                      + opBal + " + " + upToMonth + " - (LedgerMonth.CR - LedgerMonth.DR) AS OPBAL, LedgerMonth.DR, LedgerMonth.CR, "
+                      + opBal + " + " + upToMonth + " AS CLBAL "
+                      + " FROM (SELECT Voucher.AcMastId, YEAR(Voucher.Dt) AS YR, MONTH(Voucher.Dt) AS MN, SUM(Voucher.Dr) AS DR, SUM(Voucher.Cr) AS CR "
+                      + " FROM Voucher " + Settings.dbNoLockString + " INNER JOIN Account " + Settings.dbNoLockString + " ON Voucher.AcMastId = Account.AcMastId "
+                      + " WHERE Voucher.R = 0 AND Voucher.T = 0 AND Voucher.Dt >='" + fromDate + "' AND Voucher.Dt <='" + toDate + "' AND " + lockCondi
+                      + " GROUP BY Voucher.AcMastId, YEAR(Voucher.Dt), MONTH(Voucher.Dt)) AS LedgerMonth "
+                      + " INNER JOIN Account " + Settings.dbNoLockString + " ON LedgerMonth.AcMastId = Account.AcMastId "
+                      + " ORDER BY " + orderString;
+
+           DataBase db = new DataBase(_loginModel);
+           DataSet ds;
+           using (IDbConnection cnn = db.GetConnection())
+           {
+               ds = db.ExecuteDataset(cnn, CommandType.Text, str);
+           }
            return ds;
        }
     
