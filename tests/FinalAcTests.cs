@@ -145,6 +145,15 @@ namespace DataAccess.Tests
             Assert.Equal(45m, Books.Dec(latest["Dr"]));
             DataRow summed = finalDB.GetProvisionEntry(from, to, "#ALL", "#ALL", 1).Tables["ProvTrDet"].Rows.Cast<DataRow>().Single(r => r["IncomeExpAcMastID"].ToString() == expense);
             Assert.Equal(75m, Books.Dec(summed["Dr"]));
+
+            // all provision transactions (type 2): the final accounts' and the job costing's, each effect summed, at the location asked
+            string other = TestDb.NewId();
+            TestDb.Execute("INSERT INTO ProvTrMast (ProvTrMastId, FromDt, ToDt, VcTypeId, LocId, SecId) VALUES ('" + other + "', '" + from + "', '" + to + "', '#403', '#L2', '#L2')");
+            TestDb.Execute("INSERT INTO ProvTrDet (ProvTrDetId, ProvTrMastId, EffectCode, IncomeExpAcMastId, BalsheetAcMastId, Dr, Cr) VALUES ('" + TestDb.NewId() + "','" + other + "','E','" + expense + "','" + liability + "', 20, 0)");
+            Func<string, string, string[]> all = (loc, sec) => finalDB.GetProvisionEntry(from, to, loc, sec, 2).Tables["ProvTrDet"].Rows.Cast<DataRow>()
+                .Where(r => r["IncomeExpAcMastID"].ToString() == expense).Select(r => r["EffectCode"] + " " + Books.Dec(r["Dr"]).ToString("0")).OrderBy(x => x).ToArray();
+            Assert.Equal(new[] { "E 150", "J 75" }, all("#L1", "#L1"));
+            Assert.Equal(new[] { "E 170", "J 75" }, all("#ALL", "#ALL"));
         }
     }
 

@@ -40,6 +40,10 @@ namespace DataAccess.Tests
             Assert.Equal(new[] { -200m }, Books.Rows(detail, "AcSubId", b.Ravi).Select(r => Books.Dec(r["OpBal"])).ToArray());
             DataRow sita = Books.Rows(detail, "AcSubId", b.Sita).Single();
             Assert.Equal(new object[] { 80m, "2030-09-02" }, new[] { Books.Dec(sita["Cr"]), sita["LastReceiptDt"] });
+            // a voucher of the period's first day is in the period, not in the opening too
+            DataSet firstDay = accountDB.getLinkedAcBalanceDetail(mine, "voucher.dt >= '2030-09-02'", "1=1", "2030-09-02", "2031-03-31", "#ALL", "#ALL", "");
+            Assert.Equal(new[] { "0 80" }, Books.Rows(firstDay, "AcSubId", b.Sita).Select(r => Books.Dec(r["OpBal"]).ToString("0") + " " + Books.Dec(r["Cr"]).ToString("0")).ToArray());
+            Assert.Equal(new[] { "-200 0" }, Books.Rows(firstDay, "AcSubId", b.Ravi).Select(r => Books.Dec(r["OpBal"]).ToString("0") + " " + Books.Dec(r["Cr"]).ToString("0")).ToArray());
 
             Assert.Equal(280m, Books.Dec(accountDB.getLinkedAcHeadBalanceList("Trig_DayAc.AcMastId = '" + control + "'").Tables[0].Rows.Cast<DataRow>().Single()["Cr"]));
             Assert.Equal(280m, Books.Dec(accountDB.getALLLinkedAcGroupBalanceList("Account.AcMastId = '" + control + "'").Tables[0].Rows.Cast<DataRow>().Single()["Cr"]));
@@ -90,6 +94,14 @@ namespace DataAccess.Tests
             DataRow loc = Books.Row(accountDB.getLocWiseRandDWithOp(b.Cash, "2030-06-01", "2031-03-31", "#ALL"), "LocSecId", "#L1");
             Assert.Equal(new[] { -1500m, 0m, 300m }, new[] { Books.Dec(loc["OPBAL"]), Books.Dec(loc["DR"]), Books.Dec(loc["CR"]) });
             Assert.Single(Books.Rows(accountDB.getSecWiseRandDWithOp(b.Cash, Books.YearStart, "2030-06-01", "2031-03-31", "#ALL", "#ALL"), "LocSecId", "#L1"));
+            // an opening (a debit of 40) counts once, in the section the account belongs to
+            string counter = TestDb.NewId();
+            TestDb.Execute("INSERT INTO LocSec (LocSecId, Name, BrPfix) VALUES ('" + counter + "', 'Counter', 'CT'); INSERT INTO LocSecK (LocSecKId, LocSecId, NameK) VALUES ('" + counter + "K', '" + counter + "', 'Counter K')");
+            TestDb.Execute("INSERT INTO AcOp (AcOpId, AcMastId, OpDr) VALUES ('" + TestDb.NewId() + "','" + b.Cash + "', 40)");
+            DataSet secWise = accountDB.getSecWiseBalance(b.Cash, Books.YearStart, "2031-03-31", "#L1", "#ALL");
+            Assert.Equal(new[] { -1240m, 0m }, new[] { "#L1", counter }.Select(s => Books.Dec(Books.Row(secWise, "LocSecId", s)["clBAL"])));
+            DataSet secOpening = accountDB.getSecWiseRandDWithOp(b.Cash, Books.YearStart, "2030-06-01", "2031-03-31", "#L1", "#ALL");
+            Assert.Equal(new[] { -1540m, 0m }, new[] { "#L1", counter }.Select(s => Books.Dec(Books.Row(secOpening, "LocSecId", s)["OPBAL"])));
             TestDb.Execute("UPDATE AcMast SET TaxActId = '#GST18' WHERE AcMastId = '" + b.Head + "'");
             Assert.Equal("#GST18", accountDB.getTaxActID(b.Head, null));
 

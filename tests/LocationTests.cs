@@ -110,6 +110,9 @@ namespace DataAccess.Tests
             Assert.Equal("#L1", TestDb.Scalar("SELECT LocId FROM FinPeriod WHERE FinPeriodId = '#F8182' AND YearEndDt = '2082-03-31'"));
             Assert.Equal("N1-Kochi", locDB.getLocSecByID(id).Tables[0].Rows[0]["Name"]);
             Assert.Equal("N1", locDB.getBrPfix(id));
+            // the flags it was saved without are 0: not core, not online, not an extension
+            Assert.Equal(new[] { 0, 0 }, new[] { locDB.getIsCore(id), locDB.getIsOnline(id) });
+            Assert.Equal(new object[] { id }, MasterRows.Column(locDB.getLocations("LocSecId = '" + id + "'"), "LocSecId"));
 
             loaded.Tables["locSec"].Rows[0]["Name"] = "Cochin";
             Assert.True(locDB.post(loaded, EntryEnum.Modify));

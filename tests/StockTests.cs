@@ -203,6 +203,16 @@ namespace DataAccess.Tests
             Assert.Equal(6m, stockDB.GetLastPurchaseRate(s.Bolt, "2090-05-15", s.Loc, s.Loc));
             Assert.Equal(7m, stockDB.GetPriceListRate(s.Bolt, "2090-05-01", s.PriceList));
             Assert.Equal(new[] { 1200m, 1000m }, new[] { "2090-05-31", "2090-05-15" }.Select(d => Convert.ToDecimal(stockDB.manualStockValue("acmastid = '" + s.StockAc + "'", d).Tables[0].Rows.Cast<DataRow>().Single()["amount"])));
+
+            // godown-wise as on a date: that day's quantity; 3 of batch T1 (bought at 5) moved to godown B on 26 May keep their rate there
+            string godown = VoucherBooks.Location();
+            TestDb.Execute("INSERT INTO ItRefDet (ItRefDetId, ItRefMastId, ItMastId, Dt, LocId, SecId, RackId, PurchQty, SalesQty, PhyPurchQty, PhySalesQty, VcTypeId) VALUES "
+                           + "('" + TestDb.NewId() + "', '" + s.T1 + "', '" + s.Bolt + "', '2090-05-26', '" + s.Loc + "', '" + s.Loc + "', '" + s.Rack + "', 0, 3, 0, 3, '#57'), "
+                           + "('" + TestDb.NewId() + "', '" + s.T1 + "', '" + s.Bolt + "', '2090-05-26', '" + godown + "', '" + godown + "', '" + s.Rack + "', 3, 0, 3, 0, '#57')");
+            Func<string, string[]> byGodown = dt => stockDB.GetAccountedQtyLocWiseWithLastPurchRate("Trig_DayItem.ItMastId = '" + s.Bolt + "'", "Trig_DayItem.LocId", "", "", dt).Tables[0].Rows.Cast<DataRow>()
+                .Select(r => (r["LocId"].ToString() == godown ? "B " : "A ") + Convert.ToDecimal(r["BALQty"]).ToString("0") + " at " + Convert.ToDecimal(r["Rate"]).ToString("0.##")).OrderBy(x => x).ToArray();
+            Assert.Equal(new[] { "A 20 at 6" }, byGodown("2090-05-15"));
+            Assert.Equal(new[] { "A 14 at 6", "B 3 at 5" }, byGodown("2090-05-31"));
         }
 
         [Fact]
@@ -330,8 +340,11 @@ namespace DataAccess.Tests
         public void TrackNumbersComeWithTheirBalanceEmptyOnesLast()
         {
             StockScene s = new StockScene();
-            string empty = TestDb.NewId();
-            TestDb.Execute("INSERT INTO ItRefMast (ItRefMastId, ItMastId, TrackNo, Dt, LocId, SDID) VALUES ('" + empty + "', '" + s.Bolt + "', 'T0', '2090-01-01', '" + s.Loc + "', 'A')");
+            // a batch saved with a bill, in the login's shard
+            VoucherDS bill = VoucherBooks.NewVoucher(s.Loc, new DateTime(2090, 1, 1), VoucherBooks.NextNo(), "#JV", new object[] { s.Trading, null, 1m, 0m }, new object[] { VoucherBooks.Account(2, "Cash"), null, 0m, 1m });
+            DataRow batch = bill.Tables["ItRefMast"].Rows.Add(TestDb.NewId(), bill.Tables["Billmast"].Rows[0]["BillMastId"], s.Bolt, "T0");
+            batch["Dt"] = new DateTime(2090, 1, 1); batch["LocId"] = s.Loc; batch["SDID"] = "A";
+            VoucherBooks.Save(bill);
 
             DataTable one = itBatchDB.getItTrackNoList(s.Bolt, s.Loc, "T1").Tables[0];
             Assert.Equal(new[] { "T1:4.000" }, one.Rows.Cast<DataRow>().Select(r => r["TrackNo"] + ":" + r["PhyBalQty"]));

@@ -321,9 +321,18 @@ namespace DataAccess.Tests
 
             DataRow ravi = opDB.getAcopProperties(b.Ravi).Tables[0].Rows[0];
             Assert.Equal(new[] { 250m, 0m }, new[] { Books.Dec(ravi["OpCr"]), Books.Dec(ravi["OpDr"]) });
-            Assert.Equal(0m, Books.Dec(opDB.getAcopProperties(b.Sita).Tables[0].Rows[0]["OpCr"]));
             Assert.Equal("BMR-1", TestDb.Scalar("SELECT BmrNo FROM AcExtra WHERE AcMastId = '" + b.Ravi + "'"));
             Assert.Equal(950m, new SubAccountDB(TestDb.Login).getAcSubClbal(b.Ravi, b.Head, "2030-12-31", "#ALL", "#ALL", Books.YearStart));
+            // a negative opening is the other side, without its sign: Sita's share capital opens with a debit of 40, 500 - 40 in all
+            Func<string[]> sitaOp = () => new[] { "OpCr", "OpDr" }.Select(c => Books.Dec(opDB.getAcopProperties(b.Sita).Tables[0].Rows[0][c]).ToString("0")).ToArray();
+            Assert.Equal(new[] { "0", "40" }, sitaOp());
+            Assert.Equal(460m, new SubAccountDB(TestDb.Login).getAcSubClbal(b.Sita, b.Head, "2030-12-31", "#ALL", "#ALL", Books.YearStart));
+            // for an investment a negative opening is a credit
+            TestDb.Execute("UPDATE AcMast SET AcSuperId = '#ACMASINVESTMENTS' WHERE AcMastId = '" + b.Sita + "'");
+            list = opDB.getAcSubOpBalList("AcSub.AcMastId = '" + b.Sita + "'", "AcSub.Vcno");
+            list.Tables[0].Rows[0]["OpAmt"] = -40m;
+            Assert.True(opDB.updateOpBal(list));
+            Assert.Equal(new[] { "40", "0" }, sitaOp());
         }
     }
 }

@@ -251,8 +251,13 @@ namespace DataAccess.Tests
             VoucherDS ds = VoucherBooks.NewVoucher("#L1", new DateTime(2090, 8, 1), VoucherBooks.NextNo(), "#JV", new object[] { head, sub, 250m, 0m },
                 new object[] { head, sub, 50m, 0m }, new object[] { cash, null, 0m, 300m });
             string id = ds.Tables["Billmast"].Rows[0]["BillMastId"].ToString(), line = ds.Tables["Voucher"].Rows[0]["VoucherId"].ToString();
-            ds.Tables["AcRefMast"].Rows.Add(TestDb.NewId(), "INV-1", new DateTime(2090, 8, 1), head, head, sub, id, line, 250m);
+            string refId = TestDb.NewId();
+            ds.Tables["AcRefMast"].Rows.Add(refId, "INV-1", new DateTime(2090, 8, 1), head, head, sub, id, line, 250m);
+            DataRow refLine = ds.Tables["AcRefDet"].Rows.Add(TestDb.NewId(), refId, 1, head, sub, id, line);
+            refLine["VoMastId"] = id;
             VoucherBooks.Save(ds);
+            TestDb.Execute("INSERT INTO VoucherBillType (VoucherBillTypeId, Name, Pfix) VALUES ('#1', 'Receipts', 'RC') ON CONFLICT DO NOTHING");
+            Assert.Equal("INV-1", new AcRefDB(VoucherBooks.Login).getAcReferenceListByBillMastID(id, id).Tables[0].Rows.Cast<DataRow>().Single()["RefNo"]);
 
             Assert.Equal("INV-1", voucherDB.getRefNo(head, id, line).Tables[0].Rows[0]["RefNo"]);
             Assert.Equal(new[] { 1, 4 }, voucherDB.getRefType().Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["IntCode"])).Where(c => c == 1 || c == 4));
