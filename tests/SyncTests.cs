@@ -182,9 +182,13 @@ namespace DataAccess.Tests
             DataSet received = new DataSet();
             received.ReadXml(new MemoryStream((byte[])forFirst.Rows[0]["ByteData"]), XmlReadMode.ReadSchema);
             Assert.Equal(id, received.Tables["HoliDayMast"].Rows[0]["HoliDayMastID"]);
-            DALException merge = Assert.Throws<DALException>(() => vpn.MergeDistData(received));
-            Assert.IsType<InvalidCastException>(merge.InnerException.InnerException.InnerException);
+            // the branch has the master with a stale remark and lacks its day: the merge updates the one and inserts the other
+            TestDb.Execute("UPDATE HoliDayMast SET Remark = 'Stale' WHERE HoliDayMastID = '" + id + "'");
+            TestDb.Execute("DELETE FROM HoliDayDet WHERE HoliDayMastID = '" + id + "'");
+            Assert.True(vpn.MergeDistData(received));
             Assert.StartsWith("MERGE HoliDayMast  as target USING (VALUES (@HoliDayMastID,", (string)received.Tables["HoliDayMast"].ExtendedProperties["MergeStatment"]);
+            Assert.Equal("Holiday " + new DateTime(2098, 2, 1).ToShortDateString(), TestDb.Scalar("SELECT Remark FROM HoliDayMast WHERE HoliDayMastID = '" + id + "'"));
+            Assert.Equal("day:2098-02-01", TestDb.Scalar("SELECT Remark || ':' || to_char(Dt, 'YYYY-MM-DD') FROM HoliDayDet WHERE HoliDayMastID = '" + id + "'"));
 
             Assert.True(vpn.setSyncStatusById(forFirst.Rows[0]["DataForBRDetID"].ToString()));
             Func<string[]> mine = () => vpn.getDataForBRList(notify, id).Tables[0].Select("DistLocId IN ('" + first + "', '" + second + "')", "Name")

@@ -2175,9 +2175,9 @@ namespace DataAccess
             int effected = 0;
             try
             {
-                using (SqlConnection ot_SqlConnection = (SqlConnection)GetConnection())
+                using (DbConnection ot_SqlConnection = (DbConnection)GetConnection())
                 {
-                    SqlTransaction ot_SqlTransaction = ot_SqlConnection.BeginTransaction();
+                    DbTransaction ot_SqlTransaction = ot_SqlConnection.BeginTransaction();
 
                     IDbConnection ot_MyConnection = CreateConnection();
 
@@ -2188,17 +2188,17 @@ namespace DataAccess
                             if (dr.RowState != DataRowState.Added) dr.SetAdded();
                         }
 
-                        SqlDataAdapter sqlDataAdapter = new SqlDataAdapter();
-                        SqlCommandBuilder builder = new SqlCommandBuilder(sqlDataAdapter);
-                        sqlDataAdapter.SelectCommand = new SqlCommand((string)tbl.ExtendedProperties["selectStat"], (SqlConnection)ot_MyConnection);
+                        DbDataAdapter sqlDataAdapter = (DbDataAdapter)GetDataAdapter();
+                        DbCommandBuilder builder = DbProviderFactories.GetFactory(ot_SqlConnection).CreateCommandBuilder(); builder.DataAdapter = sqlDataAdapter;
+                        sqlDataAdapter.SelectCommand = (DbCommand)ot_MyConnection.CreateCommand(); sqlDataAdapter.SelectCommand.CommandText = (string)tbl.ExtendedProperties["selectStat"];
 
-                        SqlCommand cmd = builder.GetInsertCommand(true);
+                        DbCommand cmd = builder.GetInsertCommand(true);
                         cmd.CommandText = (string)tbl.ExtendedProperties["MergeStatment"];
                         cmd.Connection = ot_SqlConnection;
                         cmd.Transaction = ot_SqlTransaction;
                         cmd.CommandTimeout = 100000;
 
-                        SqlDataAdapter dataAdapter = new SqlDataAdapter();
+                        DbDataAdapter dataAdapter = (DbDataAdapter)GetDataAdapter();
                         dataAdapter.InsertCommand = cmd;
                         effected = dataAdapter.Update(tbl);
                     }

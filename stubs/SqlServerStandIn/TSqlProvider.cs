@@ -83,6 +83,19 @@ namespace SqlServerStandIn
 
         protected override DbCommand CreateDbCommand() { return new TSqlCommand { Connection = this }; }
 
+        /// <summary>SQL Server's parameter naming (@name, 128 characters): a command builder then names its parameters after the columns.</summary>
+        public override DataTable GetSchema(string collectionName)
+        {
+            if (collectionName != DbMetaDataCollectionNames.DataSourceInformation)
+                return base.GetSchema(collectionName);
+            DataTable info = new DataTable(collectionName);
+            info.Columns.Add(DbMetaDataColumnNames.ParameterMarkerFormat);
+            info.Columns.Add(DbMetaDataColumnNames.ParameterNamePattern);
+            info.Columns.Add(DbMetaDataColumnNames.ParameterNameMaxLength, typeof(int));
+            info.Rows.Add("{0}", @"^[\p{L}_][\p{L}\p{Nd}_@#$]*$", 128);
+            return info;
+        }
+
         public object Clone() { return new TSqlConnection(connectionString); }
 
         protected override void Dispose(bool disposing)

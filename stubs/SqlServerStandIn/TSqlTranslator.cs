@@ -77,6 +77,7 @@ namespace SqlServerStandIn
             code = Regex.Replace(code, "\\bAS\\s+\u0001(\\d+)\u0001", m => "AS \"" + literals[int.Parse(m.Groups[1].Value)].Trim('\'').Replace("''", "'") + "\"", Options);
             code = Regex.Replace(code, @"\bDATEDIFF\s*\(\s*(\w+)\s*,", "DATEDIFF('$1',", Options);
             code = updateFromSelf(code);
+            code = mergeValues(code);
             code = tempTables(code);
             code = numberGluedToKeyword.Replace(code, "$1 ");
             // a table's checksum: the XOR of the hashes of its rows' text
@@ -104,6 +105,26 @@ namespace SqlServerStandIn
                 return code;
             return "UPDATE " + m.Groups[1].Value + " " + m.Groups[2].Value + " FROM " + other + " WHERE (" + m.Groups[5].Value + ")"
                    + (m.Groups[6].Success ? " AND " + m.Groups[6].Value : "");
+        }
+
+        private static readonly Regex merge = new Regex(@"^\s*MERGE\s+(?:INTO\s+)?(\w+)\s+(?:AS\s+)?(\w+)\s+USING\s*\(\s*VALUES\s*\((.*?)\)\s*\)\s*(?:AS\s+)?(\w+)\s*\((.*?)\)\s*ON\s+(.*?)\s+WHEN\s+MATCHED\s+THEN\s+UPDATE\s+SET\s+(.*?)\s+WHEN\s+NOT\s+MATCHED\s+THEN\s+INSERT\s*\((.*?)\)\s*VALUES\s*\((.*?)\)\s*;?\s*$", Options | RegexOptions.Singleline);
+
+        /// <summary>
+        /// MERGE t AS target USING (VALUES (v, ...)) AS source (c, ...) ON ... WHEN MATCHED THEN UPDATE SET target.c = source.c ...
+        /// WHEN NOT MATCHED THEN INSERT (...) VALUES (source.c ...): PostgreSQL's MERGE INTO over one row, each source.c written as its
+        /// value (an untyped parameter so takes the type of the column it meets) and the SET columns unqualified.
+        /// </summary>
+        private static string mergeValues(string code)
+        {
+            Match m = merge.Match(code);
+            if (!m.Success)
+                return code;
+            List<string> values = m.Groups[3].Value.Split(',').Select(v => v.Trim()).ToList();
+            List<string> columns = m.Groups[5].Value.Split(',').Select(c => c.Trim().ToLowerInvariant()).ToList();
+            System.Func<string, string> bind = text => Regex.Replace(text, @"\b" + m.Groups[4].Value + @"\.(\w+)", c => values[columns.IndexOf(c.Groups[1].Value.ToLowerInvariant())], Options);
+            string set = Regex.Replace(m.Groups[7].Value, @"\b" + m.Groups[2].Value + @"\.(?=\w+\s*=)", "", Options);
+            return "MERGE INTO " + m.Groups[1].Value + " AS " + m.Groups[2].Value + " USING (SELECT 1) AS " + m.Groups[4].Value + " ON " + bind(m.Groups[6].Value)
+                   + " WHEN MATCHED THEN UPDATE SET " + bind(set) + " WHEN NOT MATCHED THEN INSERT (" + m.Groups[8].Value + ") VALUES (" + bind(m.Groups[9].Value) + ")";
         }
 
         /// <summary>
