@@ -123,6 +123,13 @@ namespace DataAccess.Tests
             DataSet dist = vpn.prepareDsForDataForBR(Load(holiday), "HoliDayMast", "HoliDayMastID", notify);
             Assert.Equal("OK", vpn.saveToBusiness("BusinessRules.VPN_Helper", "updateDataForBR", new object[] { dist }));
             Assert.True(vpn.isDataSyncToHo(notify, holiday));
+            // a typed DataSet is filled as the head office left it
+            HolidayMDS asked = new HolidayMDS();
+            object[] byId = { asked, holiday };
+            vpn.fillServerData("BusinessRules.HolidayM", "FillByID", ref byId);
+            Assert.Same(asked, byId[0]);
+            Assert.Equal(new DateTime(2098, 4, 1), asked.Tables["HoliDayMast"].Rows[0]["FromDt"]);
+            Assert.Equal("day", asked.Tables["HoliDayDet"].Select("HoliDayMastID = '" + holiday + "'").Single()["Remark"]);
 
             Exception refused = Assert.ThrowsAny<Exception>(() => vpn.getDataSetFromHO("BusinessRules.Nothing", "getList", new object[] { id }));
             Assert.Contains("The head office has no BusinessRules.Nothing.getList", refused.Message);

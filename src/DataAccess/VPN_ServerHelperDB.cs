@@ -268,9 +268,10 @@ namespace DataAccess
             int objCount = 0;
             foreach (Object param in objParameters)
             {
-                if (param.GetType() == typeof(System.Data.DataSet))
+                if ((param.GetType() == typeof(System.Data.DataSet)) || (param.GetType().BaseType == typeof(DataSet)))
                 {
-                    objParameters[objCount] = (parameterTransfer.DataSetArray[dsCount]);
+                    if (param.GetType() == typeof(System.Data.DataSet)) objParameters[objCount] = (parameterTransfer.DataSetArray[dsCount]);
+                    else { ((DataSet)param).Clear(); ((DataSet)param).Merge(parameterTransfer.DataSetArray[dsCount]); }
                     dsCount++;
                 }
                 else if (param.GetType() == typeof(string))
