@@ -53,6 +53,25 @@ namespace DataAccess.Tests
             Assert.Single(waiting.Rows);
             Assert.Equal("Ravi K", amendmentDB.getChangeMastDet(waiting.Rows[0]["ChangeMastId"].ToString()).Tables[0].Rows[0]["New"]);
         }
+
+        [Fact]
+        public void AnAmendmentOfAMasterAndItsDetailKeepsTheChangesOfBothTables()
+        {
+            string holiday = HolidayMDBTests.SaveHoliday(new DateTime(2097, 5, 1), new DateTime(2097, 5, 1), "#L1"), meta = TestDb.NewId();
+            TestDb.Execute("INSERT INTO ChangeMeta (ChangeMetaId, FormId) VALUES ('" + meta + "', 'HOLIDAY')");
+            TestDb.Execute("INSERT INTO ChangeMetaDet (ChangeMetaDetId, ChangeMetaId, FactTbl, Tbl, Fld) VALUES ('" + meta + "M', '" + meta + "', 'HoliDayMast', 'HoliDayMast', 'Remark'), ('" + meta + "G', '" + meta + "', 'HoliDayMast', 'HoliDayDet', 'IsGeneralHoliday')");
+            HolidayMDS ds = new HolidayMDS();
+            new HolidayMDB(TestDb.Login).FillByID(ds, holiday);
+            ds.Tables["HoliDayMast"].Rows[0]["Remark"] = "Fair";
+            // the fourth column of both tables: the change rows of the two tables are told apart
+            ds.Tables["HoliDayDet"].Rows[0]["IsGeneralHoliday"] = (short)1;
+
+            Assert.True(amendmentDB.post("HoliDayMast", "HoliDayMastID", holiday, meta, ds, new ErrorData()));
+            DataTable changes = amendmentDB.getChangeMastDet(amendmentDB.getChangeMastId("HoliDayMast", holiday, meta)).Tables[0];
+            Assert.Equal(new[] { "HoliDayDet.IsGeneralHoliday:0:1:" + meta + "G", "HoliDayMast.Remark:Holiday " + new DateTime(2097, 5, 1).ToShortDateString() + ":Fair:" + meta + "M" },
+                changes.Rows.Cast<DataRow>().Select(r => r["Tbl"] + "." + r["Fld"] + ":" + r["Old"] + ":" + r["New"] + ":" + r["ChangeMetaDetId"]).OrderBy(s => s));
+        }
+
         /// <summary>A party and its amendment waiting for approval; the amendment's id.</summary>
         private string Submit(string party, string meta, string name)
         {

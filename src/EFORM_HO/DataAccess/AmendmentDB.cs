@@ -335,7 +335,7 @@ namespace DataAccess
                                 else
                                 {
                                     dr = ds.Tables["changedet"].NewRow();
-                                    dr["changedetid"] = changeMastId + "_" + rowCount.ToString() + "x" + colCount.ToString();
+                                    dr["changedetid"] = changeMastId + "_" + temDs.Tables.IndexOf(table).ToString() + "_" + rowCount.ToString() + "x" + colCount.ToString();
                                     dr["changemastid"] = changeMastId;
                                     dr["tbl"] = table.TableName;
                                     dr["tblPrimary"] = row[priColName].ToString();
