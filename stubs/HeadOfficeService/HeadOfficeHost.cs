@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -81,26 +82,117 @@ namespace HeadOfficeService
             }
         }
 
+        /// <summary>
+        /// Passes a branch's connection on to the service. What the branch sends before the service's preamble ack (its
+        /// preamble: it waits for the ack before it sends its call) is kept and sent again on a new connection when the service
+        /// has not taken the first one up within two seconds: Mono's listener now and then loses a connection it accepted.
+        /// </summary>
         private static async Task relay(TcpClient branch, int inner)
         {
+            TcpClient service = null;
             using (branch)
-            using (TcpClient service = new TcpClient())
             {
                 try
                 {
-                    NetworkStream fromBranch = branch.GetStream();
-                    byte[] first = new byte[1];
-                    if (await fromBranch.ReadAsync(first, 0, 1) == 0)
+                    NetworkStream fromBranch = branch.GetStream(), toService = null;
+                    MemoryStream preamble = new MemoryStream();
+                    byte[] buffer = new byte[81920], ack = new byte[1];
+                    Task<int> branchRead = fromBranch.ReadAsync(buffer, 0, buffer.Length), ackRead = null;
+                    Task late = null;
+                    while (ackRead == null || !ackRead.IsCompleted)
+                    {
+                        if (branchRead.IsCompleted)
+                        {
+                            if (branchRead.Result == 0)
+                            {
+                                return;
+                            }
+                            preamble.Write(buffer, 0, branchRead.Result);
+                            if (toService != null)
+                            {
+                                await toService.WriteAsync(buffer, 0, branchRead.Result);
+                            }
+                            branchRead = fromBranch.ReadAsync(buffer, 0, buffer.Length);
+                        }
+                        else if (toService == null && preamble.Length > 0)
+                        {
+                            service = new TcpClient();
+                            await service.ConnectAsync(IPAddress.Loopback, inner);
+                            toService = service.GetStream();
+                            await toService.WriteAsync(preamble.GetBuffer(), 0, (int)preamble.Length);
+                            ackRead = toService.ReadAsync(ack, 0, 1);
+                            late = Task.Delay(2000);
+                        }
+                        else if (await Task.WhenAny(branchRead, ackRead ?? branchRead, late ?? branchRead) == late)
+                        {
+                            service.Dispose();
+                            toService = null;
+                            ackRead = null;
+                            late = null;
+                        }
+                    }
+                    if (await ackRead == 0)
                     {
                         return;
                     }
-                    await service.ConnectAsync(IPAddress.Loopback, inner);
-                    NetworkStream toService = service.GetStream();
-                    await toService.WriteAsync(first, 0, 1);
-                    await Task.WhenAny(fromBranch.CopyToAsync(toService), toService.CopyToAsync(fromBranch));
+                    await fromBranch.WriteAsync(ack, 0, 1);
+                    await Task.WhenAny(pass(branchRead, fromBranch, toService, buffer), passReply(toService, fromBranch));
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    if (service != null)
+                    {
+                        service.Dispose();
+                    }
+                }
+            }
+        }
+
+        /// <summary>Passes the branch's bytes on to the service, from the read under way.</summary>
+        private static async Task pass(Task<int> reading, Stream branch, Stream service, byte[] buffer)
+        {
+            int read;
+            while ((read = await reading) > 0)
+            {
+                await service.WriteAsync(buffer, 0, read);
+                reading = branch.ReadAsync(buffer, 0, buffer.Length);
+            }
+        }
+
+        /// <summary>
+        /// Passes the service's bytes on to the branch until its reply is through (one sized envelope record: 0x06, the
+        /// length in 7-bit groups low first, the message); the session then ends.
+        /// The branch opens a channel a call and never closes it, and Mono's service keeps a pool thread reading each
+        /// open session: sessions left open starve the thread pool until calls wait on it without end.
+        /// </summary>
+        private static async Task passReply(Stream service, Stream branch)
+        {
+            byte[] buffer = new byte[81920];
+            int phase = 0, shift = 0;
+            long left = 0;
+            int read;
+            while ((read = await service.ReadAsync(buffer, 0, buffer.Length)) > 0)
+            {
+                await branch.WriteAsync(buffer, 0, read);
+                for (int i = 0; i < read; i++)
+                {
+                    if (phase == 0 && buffer[i] == 0x06)
+                    {
+                        phase = 1;
+                    }
+                    else if (phase == 1)
+                    {
+                        left |= (long)(buffer[i] & 0x7F) << shift;
+                        shift += 7;
+                        phase = buffer[i] < 0x80 ? 2 : 1;
+                    }
+                    else if (phase == 2 && --left == 0)
+                    {
+                        return;
+                    }
                 }
             }
         }
