@@ -123,6 +123,13 @@ namespace DataAccess.Tests
             DataSet dist = vpn.prepareDsForDataForBR(Load(holiday), "HoliDayMast", "HoliDayMastID", notify);
             Assert.Equal("OK", vpn.saveToBusiness("BusinessRules.VPN_Helper", "updateDataForBR", new object[] { dist }));
             Assert.True(vpn.isDataSyncToHo(notify, holiday));
+            // a typed DataSet is filled as the head office left it
+            HolidayMDS asked = new HolidayMDS();
+            object[] byId = { asked, holiday };
+            vpn.fillServerData("BusinessRules.HolidayM", "FillByID", ref byId);
+            Assert.Same(asked, byId[0]);
+            Assert.Equal(new DateTime(2098, 4, 1), asked.Tables["HoliDayMast"].Rows[0]["FromDt"]);
+            Assert.Equal("day", asked.Tables["HoliDayDet"].Select("HoliDayMastID = '" + holiday + "'").Single()["Remark"]);
 
             Exception refused = Assert.ThrowsAny<Exception>(() => vpn.getDataSetFromHO("BusinessRules.Nothing", "getList", new object[] { id }));
             Assert.Contains("The head office has no BusinessRules.Nothing.getList", refused.Message);
@@ -182,9 +189,13 @@ namespace DataAccess.Tests
             DataSet received = new DataSet();
             received.ReadXml(new MemoryStream((byte[])forFirst.Rows[0]["ByteData"]), XmlReadMode.ReadSchema);
             Assert.Equal(id, received.Tables["HoliDayMast"].Rows[0]["HoliDayMastID"]);
-            DALException merge = Assert.Throws<DALException>(() => vpn.MergeDistData(received));
-            Assert.IsType<InvalidCastException>(merge.InnerException.InnerException.InnerException);
+            // the branch has the master with a stale remark and lacks its day: the merge updates the one and inserts the other
+            TestDb.Execute("UPDATE HoliDayMast SET Remark = 'Stale' WHERE HoliDayMastID = '" + id + "'");
+            TestDb.Execute("DELETE FROM HoliDayDet WHERE HoliDayMastID = '" + id + "'");
+            Assert.True(vpn.MergeDistData(received));
             Assert.StartsWith("MERGE HoliDayMast  as target USING (VALUES (@HoliDayMastID,", (string)received.Tables["HoliDayMast"].ExtendedProperties["MergeStatment"]);
+            Assert.Equal("Holiday " + new DateTime(2098, 2, 1).ToShortDateString(), TestDb.Scalar("SELECT Remark FROM HoliDayMast WHERE HoliDayMastID = '" + id + "'"));
+            Assert.Equal("day:2098-02-01", TestDb.Scalar("SELECT Remark || ':' || to_char(Dt, 'YYYY-MM-DD') FROM HoliDayDet WHERE HoliDayMastID = '" + id + "'"));
 
             Assert.True(vpn.setSyncStatusById(forFirst.Rows[0]["DataForBRDetID"].ToString()));
             Func<string[]> mine = () => vpn.getDataForBRList(notify, id).Tables[0].Select("DistLocId IN ('" + first + "', '" + second + "')", "Name")
