@@ -510,12 +510,11 @@ namespace DataAccess
            }
 
            // per month: the opening (the balance before the from-date and the months before), the debits and credits, the closing; a balance is Cr - Dr
-           string opBal = "ISNULL(" + Settings.dbFuncPfix + "AcOpBal(LedgerMonth.AcMastId,'" + fromDate + "','" + yearStartDt + "','" + location + "','" + subLocation + "'),0)";
-           string upToMonth = "SUM(LedgerMonth.CR - LedgerMonth.DR) OVER (PARTITION BY LedgerMonth.AcMastId ORDER BY LedgerMonth.YR, LedgerMonth.MN)";
+           string upToMonth = "LedgerMonth.OPBAL + SUM(LedgerMonth.CR - LedgerMonth.DR) OVER (PARTITION BY LedgerMonth.AcMastId ORDER BY LedgerMonth.YR, LedgerMonth.MN)";
            string str = "SELECT LedgerMonth.AcMastId, Account.Account, Account.AccountK, Account.Pname, LedgerMonth.YR, LedgerMonth.MN, "
-                      + opBal + " + " + upToMonth + " - (LedgerMonth.CR - LedgerMonth.DR) AS OPBAL, LedgerMonth.DR, LedgerMonth.CR, "
-                      + opBal + " + " + upToMonth + " AS CLBAL "
-                      + " FROM (SELECT Voucher.AcMastId, YEAR(Voucher.Dt) AS YR, MONTH(Voucher.Dt) AS MN, SUM(Voucher.Dr) AS DR, SUM(Voucher.Cr) AS CR "
+                      + upToMonth + " - (LedgerMonth.CR - LedgerMonth.DR) AS OPBAL, LedgerMonth.DR, LedgerMonth.CR, " + upToMonth + " AS CLBAL "
+                      + " FROM (SELECT Voucher.AcMastId, YEAR(Voucher.Dt) AS YR, MONTH(Voucher.Dt) AS MN, SUM(Voucher.Dr) AS DR, SUM(Voucher.Cr) AS CR, "
+                      + " ISNULL(" + Settings.dbFuncPfix + "AcOpBal(Voucher.AcMastId,'" + fromDate + "','" + yearStartDt + "','" + location + "','" + subLocation + "'),0) AS OPBAL "
                       + " FROM Voucher " + Settings.dbNoLockString + " INNER JOIN Account " + Settings.dbNoLockString + " ON Voucher.AcMastId = Account.AcMastId "
                       + " WHERE Voucher.R = 0 AND Voucher.T = 0 AND Voucher.Dt >='" + fromDate + "' AND Voucher.Dt <='" + toDate + "' AND " + lockCondi
                       + " GROUP BY Voucher.AcMastId, YEAR(Voucher.Dt), MONTH(Voucher.Dt)) AS LedgerMonth "
