@@ -341,10 +341,12 @@ CREATE FUNCTION AcOpBal(acId citext, fromDt timestamp, yrStart timestamp, loc ci
 -- the debit and the credit side of the opening
 CREATE FUNCTION AcOpDr(acId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), fromDt - interval '1 day', loc, sec, 1)
-           + CASE WHEN IsBalSheet(acId) THEN (SELECT coalesce(sum(OpDr), 0) FROM AcOp WHERE R = 0 AND AcMastId = acId) ELSE 0 END $$;
+           + CASE WHEN IsBalSheet(acId) THEN (SELECT coalesce(sum(o.OpDr), 0) FROM AcOp o JOIN AcMast a ON a.AcMastId = o.AcMastId
+                                         WHERE o.R = 0 AND o.AcMastId = acId AND InLoc(a.LocId, loc) AND InLoc(a.SecId, sec)) ELSE 0 END $$;
 CREATE FUNCTION AcOpCr(acId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT VoSum('M', acId, NULL, NULL, BalFrom(acId, yrStart), fromDt - interval '1 day', loc, sec, 2)
-           + CASE WHEN IsBalSheet(acId) THEN (SELECT coalesce(sum(OpCr), 0) FROM AcOp WHERE R = 0 AND AcMastId = acId) ELSE 0 END $$;
+           + CASE WHEN IsBalSheet(acId) THEN (SELECT coalesce(sum(o.OpCr), 0) FROM AcOp o JOIN AcMast a ON a.AcMastId = o.AcMastId
+                                         WHERE o.R = 0 AND o.AcMastId = acId AND InLoc(a.LocId, loc) AND InLoc(a.SecId, sec)) ELSE 0 END $$;
 -- the opening balance in the old (migrated) system's vouchers
 CREATE FUNCTION AcOpBalold(acId citext, fromDt timestamp, yrStart timestamp, loc citext, sec citext) RETURNS numeric LANGUAGE sql STABLE AS $$
     SELECT coalesce(sum(m.Cr - m.Dr), 0) FROM Mig_AllVoucher m

@@ -40,6 +40,14 @@ namespace DataAccess.Tests
             Assert.Empty(Books.Rows(accountDB.getGeneralLedger("2030-06-01", "2031-03-31", "#ALL", "#ALL", mine, "", false), "AcMastId", b.Cash));
             DataSet asOne = accountDB.getGeneralLedgerGroupAsLedger("2030-04-01", "2031-03-31", "#ALL", "#ALL", "'" + b.Sales + "','" + b.Rent + "'", "", true, Books.YearStart);
             Assert.Equal(new[] { 900m, 120m }, new[] { asOne.Tables[0].Rows.Cast<DataRow>().Sum(r => Books.Dec(r["CR"])), asOne.Tables[0].Rows.Cast<DataRow>().Sum(r => Books.Dec(r["DR"])) });
+            // an opening of 5000 Dr where Cash belongs (#L1) and a receipt of 300 at #L2: #L2's opening is that receipt alone
+            TestDb.Execute("INSERT INTO AcOp (AcOpId, AcMastId, OpDr) VALUES ('" + TestDb.NewId() + "','" + b.Cash + "', 5000)");
+            TestDb.Execute("UPDATE Voucher SET LocId = '#L2' WHERE BillMastId = '" + Books.Bill("2030-05-20", Books.Receipt, null, Books.Line(b.Cash, 300, 0), Books.Line(b.Sales, 0, 300)) + "'");
+            foreach (var loc in new[] { new { Id = "#L2", Dr = 300m }, new { Id = "#L1", Dr = 6000m }, new { Id = "#ALL", Dr = 6300m } })
+            {
+                DataRow opening = Books.Rows(accountDB.getGeneralLedger("2030-06-01", "2031-03-31", loc.Id, "#ALL", mine, "", true, Books.YearStart), "AcMastId", b.Cash).First();
+                Assert.Equal(new[] { -loc.Dr, loc.Dr, 0m }, new[] { Books.Dec(opening["OPBAL"]), Books.Dec(opening["OPDR"]), Books.Dec(opening["OPCR"]) });
+            }
         }
 
         [Fact]
