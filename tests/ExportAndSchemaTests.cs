@@ -46,7 +46,7 @@ namespace DataAccess.Tests
 
             Assert.Equal("Tally ledgers", exportDB.getExportMasterList().Tables[0].Select("IntExportMastID = '" + id + "'")[0]["Name"]);
             Assert.Equal(new[] { "Date", "Amount", "Account" }, exportDB.getExportMapDetList(id).Tables[0].Rows.Cast<DataRow>().Select(r => r["ColName"].ToString()));
-            Assert.Equal("Amount", exportDB.getExportMasterListByID(id + "_1").Tables[0].Rows[0]["ColName"]);
+            Assert.Equal("Tally ledgers", exportDB.getExportMasterListByID(id).Tables[0].Rows[0]["Name"]);
 
             DataSet loaded = ExportMap("", null);
             loaded.Clear();

@@ -66,7 +66,7 @@ namespace DataAccess
         public DataSet getExportMasterListByID(string exportMastID)
         {
             DataBase db = new DataBase(_loginModel);
-            string sql = "SELECT * FROM IntExportDet WHERE R=0 AND T=0 AND IntExportDetID ='" + (exportMastID ?? string.Empty).Replace("'", "''") + "'";
+            string sql = "SELECT * FROM IntExportMast WHERE R=0 AND T=0 AND IntExportMastID ='" + (exportMastID ?? string.Empty).Replace("'", "''") + "'";
 
             DataSet ds;
             using (IDbConnection cn = db.GetConnection())
