@@ -180,7 +180,7 @@ namespace DataAccess
             {
                 returnValue = dataBase.ExecuteScalar(myconnection, CommandType.Text, strSql);
             }
-            return returnValue.ToString();
+            return returnValue == null || returnValue == DBNull.Value ? string.Empty : returnValue.ToString();
         }
 
         public DataSet getFactTableID(string billmastID)
@@ -284,7 +284,8 @@ namespace DataAccess
 
             using (IDbConnection myconnection = dataBase.GetConnection())
             {
-                positionUsed = (int)dataBase.ExecuteScalar(myconnection, CommandType.Text, strSql);
+                object scalarValue = dataBase.ExecuteScalar(myconnection, CommandType.Text, strSql);
+                positionUsed = scalarValue == null || scalarValue == DBNull.Value ? 0 : (int)scalarValue;
             }
             return positionUsed;
         }
