@@ -57,7 +57,7 @@ namespace DataAccess
             DataSet ds = new DataSet();
             using (IDbConnection connection = SqlHelper.GetConnection())
             {
-                ds = SqlHelper.ExecuteDataset(connection, CommandType.Text, "Select GQOperatorId,OperatorSymbol,OperatorName from GQOperator where GQOperator.R=0 and GQOperator.T=0 and GQOperatorID='#Opt1' or GQOperatorID='#Opt2'  ");
+                ds = SqlHelper.ExecuteDataset(connection, CommandType.Text, "Select GQOperatorId,OperatorSymbol,OperatorName from GQOperator where GQOperator.R=0 and GQOperator.T=0 and (GQOperatorID='#Opt1' or GQOperatorID='#Opt2')  ");
             }
             return ds;
         }
