@@ -114,6 +114,7 @@ namespace DataAccess.Tests
             Assert.Equal(row["ywiseId"], finalDB.getProfitNextYearByDtLoc(year + "-03-31", loc));
             Assert.Single(finalDB.getProfitNextYearList("LocId = '" + loc + "'").Tables[0].Rows);
             Assert.Equal(280m, finalDB.opNetProfitAtYearStart(year + "-04-01", "#ALL", "#ALL", "2020-04-01"));
+            Assert.Equal(280m, finalDB.opNetProfitAtYearStart(year + "-04-01", loc + ",#L2", "#ALL", "2020-04-01"));
             finalDB.executeUpdateCmd("UPDATE ywise SET Cr = 300 WHERE LocId = '" + loc + "'");
             Assert.Equal(300m, Books.Dec(finalDB.getProfitNextYearList("LocId = '" + loc + "'").Tables[0].Rows[0]["Cr"]));
             using (IDbConnection cn = db.GetConnection())

@@ -39,7 +39,7 @@ namespace DataAccess
 
             if (strLocID != "#ALL")
             {
-                strCond = "LocId in ('" + strLocID + "')";
+                strCond = "LocId in ('" + strLocID.Replace(",", "','") + "')";
             }
 
             if (strSecID != "#ALL")
@@ -82,7 +82,7 @@ namespace DataAccess
 
         public string getYearstartDt(string date)
         {
-            string strSql = " select yearstartdt from finperiod   " + Common.Settings.dbNoLockString + " where yearstartdt<='" + date + "' and yearenddt>='" + date + "'";
+            string strSql = " select yearstartdt from finperiod   " + Common.Settings.dbNoLockString + " where yearstartdt<='" + date.Replace("'", "''") + "' and yearenddt>='" + date.Replace("'", "''") + "'";
 
             DataBase dataBase = new DataBase(_loginModel);
             string strYearStartDt = string.Empty;
@@ -500,7 +500,7 @@ namespace DataAccess
         public void DeleteYwisebyLocid(string strYrEndDt, string strLocID, IDbTransaction tran)
         {
             DataBase dataBase = new DataBase(this._loginModel);
-            string strSql = " delete from ywise  where locid= '" + strLocID + "' and dt='" + strYrEndDt + "'";
+            string strSql = " delete from ywise  where locid= '" + strLocID.Replace("'", "''") + "' and dt='" + strYrEndDt.Replace("'", "''") + "'";
             dataBase.ExecuteNonQuery(tran,CommandType.Text, strSql);
         }
 
