@@ -61,7 +61,7 @@ namespace DataAccess
         public string getFormIDIsExist(string formId)
         {
             DataBase dataBase = new DataBase(_loginModel);
-            string strSql = "SELECT FormId,Remark FROM Form where Form.R=0 and Form.T=0 and Form.FormId='" + formId + "'";
+            string strSql = "SELECT FormId,Remark FROM Form where Form.R=0 and Form.T=0 and Form.FormId='" + (formId ?? string.Empty).Replace("'", "''") + "'";
 
             string strFormID = string.Empty;
             using (IDbConnection dbConnection = dataBase.GetConnection())
