@@ -141,8 +141,8 @@ namespace DataAccess
             lastLogDate = Utility.CleanDate(lastLogDate);
 
             String updateCmdString =
-                "UPDATE AppUser SET LastLogDt ='" + lastLogDate + "' " +
-                "WHERE AppUserId ='" + appUserID + "'";
+                "UPDATE AppUser SET LastLogDt ='" + Utility.CleanString(lastLogDate) + "' " +
+                "WHERE AppUserId ='" + Utility.CleanString(appUserID) + "'";
 
             DataBase database = new DataBase(_loginModel);
 
@@ -156,8 +156,8 @@ namespace DataAccess
         {
 
             String updateCmdString =
-                "UPDATE AppUser SET Captcha ='" + captcha + "' " +
-                "WHERE AppUserId ='" + appUserID + "' and R=0 and IsInActive=0";
+                "UPDATE AppUser SET Captcha ='" + Utility.CleanString(captcha) + "' " +
+                "WHERE AppUserId ='" + Utility.CleanString(appUserID) + "' and R=0 and IsInActive=0";
 
             DataBase database = new DataBase(_loginModel);
 
@@ -224,7 +224,7 @@ namespace DataAccess
         private string getAppUserID(string userName, IDbTransaction tran, DataBase dataBase)
         {
             string qry =  "SELECT AppUser.AppUserId FROM AppUser " + Settings.dbNoLockString +" WHERE AppUser.R=0 and AppUser.T=0 and AppUser.AppUserName = '" 
-                                + userName + "'";
+                                + Utility.CleanString(userName) + "'";
 
             string location = (string)dataBase.ExecuteScalar(tran, CommandType.Text, qry);
 
@@ -648,7 +648,7 @@ namespace DataAccess
             if (strAppUserId.ToLower() != "#admin")
             {
                 DataBase database = new DataBase(_loginModel);
-                string qry = "SELECT UserRoleID FROM UserRole " + Settings.dbNoLockString +" where T=0 and R=0 and RolemastID =  '#ADMINROLE' and AppUserID='" + strAppUserId + "'";
+                string qry = "SELECT UserRoleID FROM UserRole " + Settings.dbNoLockString +" where T=0 and R=0 and RolemastID =  '#ADMINROLE' and AppUserID='" + Utility.CleanString(strAppUserId) + "'";
                 DataSet ds;
                 using (IDbConnection myConnection = database.GetConnection())
                 {
