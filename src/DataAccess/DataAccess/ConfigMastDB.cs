@@ -670,6 +670,8 @@ namespace DataAccess
                     {
                         strSql = "SELECT AcActID,AcSuperID FROM AcMast " + Settings.dbNoLockString + "  WHERE AcMastID='" + escapeSqlValue(acMastID) + "' AND R=0 AND T=0";
                         DataSet dsIds = db.ExecuteDataset(connection, CommandType.Text, strSql);
+                        if (dsIds.Tables[0].Rows.Count > 0)
+                        {
                         strSql = "SELECT ValueType,NumValue,DtValue,CharValue,CharSubValue  FROM UserConfig " + Settings.dbNoLockString + "  WHERE ConfigMastID='"
                                  + escapeSqlValue(configMastID) + "' AND AcActID='" + escapeSqlValue(dsIds.Tables[0].Rows[0]["AcActID"]) + "' AND AppUserID='" + escapeSqlValue(userID) + "' AND R=0 AND T=0";
                         ds = db.ExecuteDataset(connection, CommandType.Text, strSql);
@@ -690,6 +692,7 @@ namespace DataAccess
                                     ds = db.ExecuteDataset(connection, CommandType.Text, strSql);
                                 }
                             }
+                        }
                         }
                     }
                 }
@@ -1328,6 +1331,7 @@ namespace DataAccess
             {
                 string errFile = System.IO.Path.GetTempPath() + "\\" + "SmartError.txt";
                 System.IO.File.WriteAllText(errFile, "Error : " + ex.Message + ex.InnerException);
+                throw;
             }
 
             return ds;
