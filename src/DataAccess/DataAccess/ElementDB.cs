@@ -204,7 +204,7 @@ namespace DataAccess
                 obj = dataBase.ExecuteScalar(myconnection, System.Data.CommandType.Text, strSql);
             }
 
-            return obj.ToString();
+            return obj == null ? string.Empty : obj.ToString();
         }
 
         public int getElementOrd(string elementID)
