@@ -177,7 +177,7 @@ namespace DataAccess
             string condiString = "SELECT PakageMast.PakageMastId,PakageMast.Name " +
                                     "FROM PakageMast " +
                                     "where PakageMast.R=0 and PakageMast.T=0 and " + commonCondiString +
-                                    " ORDER BY " + commonOrderString ?? "";
+                                    (string.IsNullOrEmpty(commonOrderString) ? "" : " ORDER BY " + commonOrderString);
 
             if (strConn != null && strConn != string.Empty)
                 myDataBase = new DataBase(DataBase.getDefaultProviderName(), strConn, _loginModel);
