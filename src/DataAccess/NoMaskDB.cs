@@ -104,7 +104,7 @@ namespace DataAccess
             }
             else
             {
-                if(myconnection == null)
+                if(mytran != null)
                 {
                     result = myDataBase.ExecuteScalar(mytran, CommandType.Text, cmdText);
                 }
@@ -132,7 +132,7 @@ namespace DataAccess
             }
             else
             {
-                if (myConnection == null)
+                if (mytran != null)
                 {
                     myDataSet = myDataBase.ExecuteDataset(mytran, CommandType.Text, cmdText);
                 }
