@@ -112,7 +112,7 @@ namespace DataAccess
                     NomastDB myNomastDB = new NomastDB(_loginModel);
                     myNomastDB.createNewTransactionNumber(provTrDS.Tables[strFactTableName].Rows[0],"BillNO", "dt", tran, myData);
                     myData.UpdateDataset(provTrDS, entry, tran);
-                    myData.UpdateDataForHO(provTrDS, entry, tran, "ProvTrMast", "ProvTrMastId");
+                    myData.UpdateDataForHO(provTrDS, entry, tran, strFactTableName, strFactTableName + "Id");
                     tran.Commit();
                     return true;
                 }
