@@ -1609,7 +1609,7 @@ namespace DataAccess
             strSubOpCond = strSubOpCond.Replace("ACSUBALL", "ACSUBSUM");
 
             string strOpBal = "(SELECT AcSubSum.AcSubId, SUM(AcSubSum.bal) As OpBal FROM AcSubSum " + Settings.dbNoLockString + " " 
-                + " WHERE " + strOpCond + " AND AcSubSum.AcmastId IN(" + strAcParentIDINLIST + ") AND AcSubSum.Dt <'" + escapeSql(strFromDt) + "' " 
+                + " WHERE " + strOpCond + " AND " + strSubOpCond + " AND AcSubSum.AcmastId IN(" + strAcParentIDINLIST + ") AND AcSubSum.Dt <'" + escapeSql(strFromDt) + "' " 
                 + " GROUP BY AcSubSum.AcSubId) AS SUBOPBAL";
             
             string strRandD = "(SELECT AcSubId, SUM(Dr) AS Dr, SUM(Cr) AS Cr FROM AcSubSum " 
