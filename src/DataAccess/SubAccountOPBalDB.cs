@@ -147,7 +147,7 @@ namespace DataAccess
                             sqlStr += ",LastTranDt = '" + Utility.CleanDate(dr["LastTranDt"].ToString()) + "'";
                         }
 
-                        sqlStr += " WHERE R = 0 AND T = 0 AND AcmastId ='" + dr["AcmastId"] + "'";
+                        sqlStr += " WHERE R = 0 AND T = 0 AND AcmastId ='" + Convert.ToString(dr["AcmastId"]).Replace("'", "''") + "'";
 
                         db.ExecuteNonQuery(trans, CommandType.Text, sqlStr);
 
@@ -160,7 +160,7 @@ namespace DataAccess
                                 sqlStr1 += ",BMRDT = '" + Utility.CleanDate(dr["BMRDT"].ToString()) + "'";
                             }
 
-                            sqlStr1 += " WHERE R = 0 AND T = 0 AND AcmastId ='" + dr["AcmastId"] + "'";
+                            sqlStr1 += " WHERE R = 0 AND T = 0 AND AcmastId ='" + Convert.ToString(dr["AcmastId"]).Replace("'", "''") + "'";
                             db.ExecuteNonQuery(trans, CommandType.Text, sqlStr1);
                         }
                     }
