@@ -179,7 +179,13 @@ namespace DataAccess.Tests
 
             DataSet sales = tradeDB.cmdRun("SELECT BillMastId, AcSubId FROM Billmast WHERE BillMastId IN ('" + sale + "','" + p1 + "') ORDER BY Dt");
             tradeDB.fillCostValue(sales, "Cost");
-            Assert.Equal(new[] { 100, 120 }, sales.Tables[0].Rows.Cast<DataRow>().Select(r => (int)r["Cost"]).ToArray());
+            Assert.Equal(new[] { 100d, 120d }, sales.Tables[0].Rows.Cast<DataRow>().Select(r => (double)r["Cost"]).ToArray());
+            string other = TestDb.NewId(), bought = Bill("#4", "2036-01-02", null), sold = Bill("#3", "2036-01-10", null);
+            Det(bought, other, 4, 10, 0);
+            Det(sold, other, 1, 0, 5);
+            DataSet oneSale = tradeDB.cmdRun("SELECT '" + sold + "' AS BillMastId");
+            tradeDB.fillCostValue(oneSale, "Cost");
+            Assert.Equal(2.5, (double)oneSale.Tables[0].Rows[0]["Cost"]);
 
             DataSet parties = tradeDB.cmdRun("SELECT '" + party + "' AS acsubid");
             tradeDB.fillDSAsonDtPartyWisePurchase(parties, "2036-01-05", "Qty", "Amt");

@@ -60,7 +60,7 @@ namespace DataAccess
             }
             else
             {
-                ds.Tables[0].Columns.Add(columnName, typeof(int));
+                ds.Tables[0].Columns.Add(columnName, typeof(double));
             }
             using (IDbConnection connection = dataBase.GetConnection())
             {
