@@ -179,11 +179,11 @@ namespace DataAccess
                 }
                 if (string.IsNullOrEmpty(myIdList))
                 {
-                    myIdList = "'" + dr["AcSubId"] + "'";
+                    myIdList = "'" + escapeQuote(dr["AcSubId"].ToString()) + "'";
                 }
                 else
                 {
-                    myIdList = myIdList + ",'" + dr["AcSubId"] + "'";
+                    myIdList = myIdList + ",'" + escapeQuote(dr["AcSubId"].ToString()) + "'";
                 }
             }
             return myIdList;
@@ -255,11 +255,11 @@ namespace DataAccess
                 }
                 if (string.IsNullOrEmpty(myIdList))
                 {
-                    myIdList = "'" + dr["ItMastId"] + "'";
+                    myIdList = "'" + escapeQuote(dr["ItMastId"].ToString()) + "'";
                 }
                 else
                 {
-                    myIdList = myIdList + ",'" + dr["ItmastId"] + "'";
+                    myIdList = myIdList + ",'" + escapeQuote(dr["ItmastId"].ToString()) + "'";
                 }
             }
             return myIdList;
@@ -320,11 +320,11 @@ namespace DataAccess
                 }
                 if (string.IsNullOrEmpty(myIdList))
                 {
-                    myIdList = "'" + dr[myIDColumn] + "'";
+                    myIdList = "'" + escapeQuote(dr[myIDColumn].ToString()) + "'";
                 }
                 else
                 {
-                    myIdList = myIdList + ",'" + dr[myIDColumn] + "'";
+                    myIdList = myIdList + ",'" + escapeQuote(dr[myIDColumn].ToString()) + "'";
                 }
             }
             return myIdList;
@@ -393,11 +393,11 @@ namespace DataAccess
                 }
                 if (string.IsNullOrEmpty(myIdList))
                 {
-                    myIdList = "'" + dr["ConsItemID"] + "'";
+                    myIdList = "'" + escapeQuote(dr["ConsItemID"].ToString()) + "'";
                 }
                 else
                 {
-                    myIdList = myIdList + ",'" + dr["ConsItemID"] + "'";
+                    myIdList = myIdList + ",'" + escapeQuote(dr["ConsItemID"].ToString()) + "'";
                 }
             }
             return myIdList;
