@@ -99,7 +99,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     ds = myDatabase.ExecuteDataset(mytran, CommandType.Text, cmdStr);
                 }
