@@ -48,6 +48,7 @@ namespace DataAccess
             {
                 throw new Exception(ex.ToString());
             }
+            finally { closeChannel(vpn); }
             return isSent;
         }
         internal bool sendDataPForHO(DataSet dataPForHODS)
@@ -77,6 +78,7 @@ namespace DataAccess
             {
                 throw new Exception(ex.ToString());
             }
+            finally { closeChannel(vpn); }
             return isSent;
         }
         #endregion
@@ -86,7 +88,9 @@ namespace DataAccess
         {
             VPNConnectionService.IConnectionService vpn = getVPN_PULLConnectionService(60, 1200);
             VPNConnectionService.ParameterTransfer vpnParam = setVPN_Params(objParameters);
-            DataSet ds = vpn.getDataSet(classWithNamespace, methodName, vpnParam, loginModel: _loginModel);
+            DataSet ds;
+            try { ds = vpn.getDataSet(classWithNamespace, methodName, vpnParam, loginModel: _loginModel); }
+            finally { closeChannel(vpn); }
             return ds;
         }
         internal void fillServerData(string classWithNamespace, string methodName, ref object[] objParameters)
@@ -131,7 +135,8 @@ namespace DataAccess
         internal DataSet getServerDataSet(string classWithNamespace, string methodName)
         {
             VPNConnectionService.IConnectionService vpn = getVPN_PULLConnectionService(120, 1200);
-            return vpn.getDataSetWithoutParam(classWithNamespace, methodName, loginModel: _loginModel);
+            try { return vpn.getDataSetWithoutParam(classWithNamespace, methodName, loginModel: _loginModel); }
+            finally { closeChannel(vpn); }
 
         }
         internal DateTime getServerDateTime(string classWithNamespace, string methodName, ref object[] objParameters)
@@ -158,7 +163,8 @@ namespace DataAccess
         {
             VPNConnectionService.IConnectionService vpn = getVPN_PULLConnectionService(120, 1200);
             VPNConnectionService.ParameterTransfer vpnParam = setVPN_Params(objParameters);
-            vpn.getServerData(classWithNamespace, methodName, ref vpnParam, loginModel: loginModel);
+            try { vpn.getServerData(classWithNamespace, methodName, ref vpnParam, loginModel: loginModel); }
+            finally { closeChannel(vpn); }
             return vpnParam;
         }
         private VPNConnectionService.ParameterTransfer setVPN_Params(object[] objParameters)
@@ -314,14 +320,18 @@ namespace DataAccess
         {
             VPNConnectionService.IConnectionService vpn = getVPN_PULLConnectionService(120, 600);
             VPNConnectionService.ParameterTransfer vpnParam = setVPN_Params(objParameters);
-            string aString = vpn.getString(classWithNamespace, methodName, vpnParam, _loginModel);
+            string aString;
+            try { aString = vpn.getString(classWithNamespace, methodName, vpnParam, _loginModel); }
+            finally { closeChannel(vpn); }
             return aString;
         }
         internal int getIntegerFromHO(string classWithNamespace, string methodName, object[] objParameters)
         {
             VPNConnectionService.IConnectionService vpn = getVPN_PULLConnectionService(120, 120);
             VPNConnectionService.ParameterTransfer vpnParam = setVPN_Params(objParameters);
-            int aInteger = vpn.getInteger(classWithNamespace, methodName, vpnParam, _loginModel);
+            int aInteger;
+            try { aInteger = vpn.getInteger(classWithNamespace, methodName, vpnParam, _loginModel); }
+            finally { closeChannel(vpn); }
             return aInteger;
         }
         #endregion
@@ -376,7 +386,8 @@ namespace DataAccess
         internal string checkBranch(DateTime dtEntryDt)
         {
             VPNConnectionService.IConnectionService vpn = getVPN_PULLConnectionService(30, 60);
-            return vpn.CheckBranch(TimeZone.CurrentTimeZone.StandardName, dtEntryDt, Settings.companyInfo.ActivePHID, _loginModel);
+            try { return vpn.CheckBranch(TimeZone.CurrentTimeZone.StandardName, dtEntryDt, Settings.companyInfo.ActivePHID, _loginModel); }
+            finally { closeChannel(vpn); }
         }
 
         #endregion
@@ -385,6 +396,17 @@ namespace DataAccess
         private VPNConnectionService.IConnectionService getVPNConnectionService()
         {
             return getVPNConnectionService(60, 60);
+        }
+        private static void closeChannel(object vpn)
+        {
+            ICommunicationObject channel = vpn as ICommunicationObject;
+            if (channel == null) return;
+            try
+            {
+                if (channel.State == CommunicationState.Faulted) channel.Abort();
+                else channel.Close();
+            }
+            catch (Exception) { channel.Abort(); }
         }
         private VPNConnectionService.IConnectionService getVPNConnectionService(int seconds, int operationSecs)
         {
@@ -447,7 +469,8 @@ namespace DataAccess
             try
             {
                 VPNConnectionService.IConnectionService vpn = getVPN_PULLConnectionService(20, 60);
-                return vpn.isAvailable();
+                try { return vpn.isAvailable(); }
+                finally { closeChannel(vpn); }
             }
             catch (Exception ex)
             {
@@ -471,7 +494,8 @@ namespace DataAccess
             {
                 VPNConnectionService.IConnectionService vpn = getVPNConnectionService(120, 1200);
                 VPNConnectionService.ParameterTransfer vpnParam = setVPN_Params(objParameters);
-                return vpn.saveToBusiness(classWithNamespace, methodName, vpnParam, Settings.companyInfo.ActivePHID, Settings.companyInfo.aiscustomerID, _loginModel.UserModel.today, _loginModel.LocModel.locationID, _loginModel);
+                try { return vpn.saveToBusiness(classWithNamespace, methodName, vpnParam, Settings.companyInfo.ActivePHID, Settings.companyInfo.aiscustomerID, _loginModel.UserModel.today, _loginModel.LocModel.locationID, _loginModel); }
+                finally { closeChannel(vpn); }
             }
             catch (Exception ex)
             {

@@ -45,7 +45,7 @@ namespace HeadOfficeService
                 doors.Add(listener);
                 Task accepting = accept(listener, inner);
             }
-            // the branch side never closes its channels: room for many open sessions
+            // the branch side opens a channel a call: room for many sessions
             host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentCalls = 64, MaxConcurrentSessions = 100000, MaxConcurrentInstances = 100000 });
             host.Open();
         }
@@ -165,8 +165,8 @@ namespace HeadOfficeService
         /// <summary>
         /// Passes the service's bytes on to the branch until its reply is through (one sized envelope record: 0x06, the
         /// length in 7-bit groups low first, the message); the session then ends.
-        /// The branch opens a channel a call and never closes it, and Mono's service keeps a pool thread reading each
-        /// open session: sessions left open starve the thread pool until calls wait on it without end.
+        /// The branch opens a channel a call, and Mono's service keeps a pool thread reading each open session: sessions
+        /// left open starve the thread pool until calls wait on it without end.
         /// </summary>
         private static async Task passReply(Stream service, Stream branch)
         {
