@@ -323,7 +323,7 @@ namespace DataAccess
                         {
                             colCount ++;
                             
-                            if (row.RowState == DataRowState.Added)
+                            if (row.RowState == DataRowState.Added || row.RowState == DataRowState.Deleted)
                             {
                             }
                             else if (!row[col, DataRowVersion.Current].Equals(row[col, DataRowVersion.Original]))
