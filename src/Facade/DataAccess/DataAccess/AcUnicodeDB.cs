@@ -68,7 +68,7 @@ namespace DataAccess
             DataBase dbOp = new DataBase(_loginModel);
             DataSet dsAcUnicodeList;
             string strQry = " Select AcUnicode.AcUnicodeId, AcMast.Account as Name from Acmast " + Common.Settings.dbNoLockString  +  
-            " right join AcUnicode on AcUnicode.acmastid=AcMast.acmastid and acmast.R=0 and AcUnicode.R=0 ";
+            " right join AcUnicode on AcUnicode.acmastid=AcMast.acmastid and acmast.R=0 where AcUnicode.R=0 ";
             using (IDbConnection conn = dbOp.GetConnection())
             {
                 dsAcUnicodeList = dbOp.ExecuteDataset(conn, CommandType.Text, strQry);
