@@ -65,6 +65,11 @@ namespace DataAccess.Tests
             LangDictDS again = new LangDictDS();
             MasterRows.Entry(again, "LangDict", "EngWord", word, "LangWord", "Neer", "Lang", "ML");
             Assert.Equal("DUPLICATE : THIS ENGLISH WORD ALREADY FOUND", Assert.ThrowsAny<Exception>(() => langDictDB.post(again, EntryEnum.ADD)).Message);
+
+            LangDictDS otherLanguage = new LangDictDS();
+            MasterRows.Entry(otherLanguage, "LangDict", "EngWord", word, "LangWord", "Paani", "Lang", "HI");
+            Assert.True(langDictDB.post(otherLanguage, EntryEnum.ADD));
+            Assert.Equal("Paani", langDictDB.getByWord(word, "HI"));
         }
     }
 

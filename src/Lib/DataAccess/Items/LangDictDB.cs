@@ -84,7 +84,7 @@ namespace DataAccess
            bool status = true;
            if (myLangDictRow["EngWord"].ToString() != string.Empty)
            {
-               string strLangDictId = getLangDictIdByEngWord(Utility.CleanString(myLangDictRow["EngWord"].ToString()), tran, dataBase);
+               string strLangDictId = getLangDictIdByEngWord(Utility.CleanString(myLangDictRow["EngWord"].ToString()), Utility.CleanString(myLangDictRow["Lang"].ToString()), tran, dataBase);
                if (strLangDictId != null && strLangDictId != string.Empty)
                {
                    if (entry == EntryEnum.ADD)
@@ -99,12 +99,12 @@ namespace DataAccess
            }
            return status;
        }
-       private string getLangDictIdByEngWord(string engWord, IDbTransaction tran, DataBase dataBase)
+       private string getLangDictIdByEngWord(string engWord, string lang, IDbTransaction tran, DataBase dataBase)
        {
            string queryString =
                "SELECT LangDictId " +
                "FROM LangDict " + Settings.dbNoLockString +
-               " WHERE  EngWord ='" + engWord + "'";
+               " WHERE R = 0 AND T = 0 AND EngWord ='" + engWord + "' AND Lang ='" + lang + "'";
            return (string)dataBase.ExecuteScalar(tran, CommandType.Text, queryString);
        }
        public String getByWord(string engWord,string langCode)
