@@ -85,9 +85,9 @@ namespace DataAccess
           string queryString = " SELECT     PipeDim.PipeDimId, PipeDim.Code, PipeDim.Name, PipeDim.Type, PipeDim.ParentId," +
                                     "ItMast.MakeMastId as makeId, ItMast.pipeProductId AS productId, ItMast.pipegaugeid as gaugeId,ItMast.pipesizeid as sizeId, ItMast.pipeDimId as dimId " +
                                     " FROM ItMast RIGHT OUTER JOIN" +
-                                      " PipeDim ON ItMast.pipedimid = PipeDim.PipeDimId AND PipeDim.R = 0 AND " +
-                                      " PipeDim.T = 0" +
-                               " WHERE  (ItMast.R = 0) AND (ItMast.T = 0) " +
+                                      " PipeDim ON ItMast.pipedimid = PipeDim.PipeDimId AND ItMast.R = 0 AND " +
+                                      " ItMast.T = 0" +
+                               " WHERE  (PipeDim.R = 0) AND (PipeDim.T = 0) " +
                               " GROUP BY PipeDim.PipeDimId, PipeDim.Code, PipeDim.Name, PipeDim.Type, PipeDim.ParentId," +
                                             "ItMast.MakeMastId , ItMast.pipeProductId , ItMast.pipegaugeid,ItMast.pipesizeid , ItMast.pipeDimId";
           using (IDbConnection dbConnection = dataBase.GetConnection())
@@ -102,9 +102,9 @@ namespace DataAccess
           string queryString = " SELECT     PipeSize.PipeSizeId, PipeSize.Code, PipeSize.Name, PipeSize.Type, PipeSize.ParentId," +
                                     "ItMast.MakeMastId as makeId, ItMast.pipeProductId AS productId, ItMast.pipegaugeid as gaugeId,ItMast.pipesizeid as sizeId, ItMast.pipeDimId as dimId " +
                                     " FROM ItMast RIGHT OUTER JOIN" +
-                                      " PipeSize ON ItMast.pipesizeid = PipeSize.PipeSizeId AND PipeSize.R = 0 AND " +
-                                      " PipeSize.T = 0" +
-                               " WHERE  (ItMast.R = 0) AND (ItMast.T = 0) " +
+                                      " PipeSize ON ItMast.pipesizeid = PipeSize.PipeSizeId AND ItMast.R = 0 AND " +
+                                      " ItMast.T = 0" +
+                               " WHERE  (PipeSize.R = 0) AND (PipeSize.T = 0) " +
                               " GROUP BY PipeSize.PipeSizeId, PipeSize.Code, PipeSize.Name, PipeSize.Type, PipeSize.ParentId," +
                                             "ItMast.MakeMastId , ItMast.pipeProductId , ItMast.pipegaugeid,ItMast.pipesizeid , ItMast.pipeDimId";
           using (IDbConnection dbConnection = dataBase.GetConnection())
@@ -119,9 +119,9 @@ namespace DataAccess
           string queryString = " SELECT     Pipegauge.PipeGaugeId, Pipegauge.Code, Pipegauge.Name, Pipegauge.Type, Pipegauge.ParentId," +
                                     "ItMast.MakeMastId as makeId, ItMast.pipeProductId AS productId, ItMast.pipegaugeid as gaugeId,ItMast.pipesizeid as sizeId, ItMast.pipeDimId as dimId " +
                                     " FROM ItMast RIGHT OUTER JOIN" +
-                                      " Pipegauge ON ItMast.pipegaugeid = Pipegauge.PipeGaugeId AND Pipegauge.R = 0 AND " +
-                                      " Pipegauge.T = 0" +
-                               " WHERE  (ItMast.R = 0) AND (ItMast.T = 0) " +
+                                      " Pipegauge ON ItMast.pipegaugeid = Pipegauge.PipeGaugeId AND ItMast.R = 0 AND " +
+                                      " ItMast.T = 0" +
+                               " WHERE  (Pipegauge.R = 0) AND (Pipegauge.T = 0) " +
                               " GROUP BY Pipegauge.PipeGaugeId, Pipegauge.Code, Pipegauge.Name, Pipegauge.Type, Pipegauge.ParentId," +
                                             "ItMast.MakeMastId ,ItMast.pipeProductId , ItMast.pipegaugeid,ItMast.pipesizeid , ItMast.pipeDimId";
           using (IDbConnection dbConnection = dataBase.GetConnection())
@@ -136,9 +136,9 @@ namespace DataAccess
           string queryString = " SELECT     MakeMast.MakeMastId, MakeMast.Code, MakeMast.Name, MakeMast.Type, MakeMast.ParentId," +
                                     "ItMast.MakeMastId as makeId, ItMast.pipeProductId AS productId, ItMast.pipegaugeid as gaugeId,ItMast.pipesizeid as sizeId, ItMast.pipeDimId as dimId " +
                                     " FROM ItMast RIGHT OUTER JOIN" +
-                                      " MakeMast ON ItMast.MakeMastId = MakeMast.MakeMastId AND MakeMast.R = 0 AND " +
-                                      " MakeMast.T = 0" +
-                               " WHERE  (ItMast.R = 0) AND (ItMast.T = 0) " +
+                                      " MakeMast ON ItMast.MakeMastId = MakeMast.MakeMastId AND ItMast.R = 0 AND " +
+                                      " ItMast.T = 0" +
+                               " WHERE  (MakeMast.R = 0) AND (MakeMast.T = 0) " +
                               " GROUP BY MakeMast.MakeMastId, MakeMast.Code, MakeMast.Name, MakeMast.Type, MakeMast.ParentId," +
                                              "ItMast.MakeMastId , ItMast.pipeProductId , ItMast.pipegaugeid,ItMast.pipesizeid , ItMast.pipeDimId";
           using (IDbConnection dbConnection = dataBase.GetConnection())
