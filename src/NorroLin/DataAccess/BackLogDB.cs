@@ -36,7 +36,7 @@ namespace DataAccess
 
                     dbName = dbName + "." + Settings.dbFuncPfix;
                     condiStr = condiStr.ToUpper();
-                    condiStr = condiStr.Replace("BACKLOG", dbName + "BACKLOG");
+                    condiStr = condiStr.Replace("BACKLOG.", dbName + "BACKLOG.");
 
                     String strQry = "SELECT " + dbName + "BackLog.BackLogId," + dbName + "BackLog.FactId," + dbName + "BackLog.mid," + dbName + "BackLog.uid, "
                                         + "" + dbName + "BackLog.LogDesc," + dbName + "BackLog.CDt," + dbName + "BackLog.LocId," + dbName + "BackLog.xmlDs," + dbName + "BackLog.EDT, "
