@@ -319,8 +319,9 @@ namespace DataAccess
         {
             if (connectionString == null || connectionString.Length == 0) throw new ArgumentNullException("connectionString");
             db = CreateDataBase(getDefaultProviderName(), connectionString);
-            using (IDbConnection conn = GetConnection())
+            using (IDbConnection conn = db.CreateConnection())
             {
+                conn.Open();
                 return ExecuteNonQuery(conn, commandType, commandText);
             }
         }
@@ -838,7 +839,11 @@ namespace DataAccess
                             {
                                 myDrString = myDrString + " , ";
                             }
-                            if (drCol.DataType.ToString() == "System.DateTime")
+                            if (dr[drCol] == System.DBNull.Value)
+                            {
+                                myDrString = myDrString + " " + drCol.ColumnName + "= null ";
+                            }
+                            else if (drCol.DataType.ToString() == "System.DateTime")
                             {
                                 DateTime dt = new DateTime();
                                 dt = DateTime.Parse(dr[drCol].ToString());
@@ -1282,7 +1287,7 @@ namespace DataAccess
                 DataRow newdr = modifiedTbl.NewRow();
 
                 if (!dr.HasVersion(DataRowVersion.Original))
-                { return; }
+                { continue; }
                 foreach (DataColumn dc in oldtbl.Columns)
                 {
                     if (dc.ToString().ToLower() == "oldid")
@@ -1457,7 +1462,7 @@ namespace DataAccess
                 DataRow newdr = modifiedTbl.NewRow();
 
                 if (!dr.HasVersion(DataRowVersion.Current))
-                { return; }
+                { continue; }
                 foreach (DataColumn dc in oldtbl.Columns)
                 {
                     newdr[dc.ToString()] = dr[dc, DataRowVersion.Current];
