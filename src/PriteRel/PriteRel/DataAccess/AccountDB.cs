@@ -14,7 +14,7 @@ namespace DataAccess
             object objValue;
             string strSQL = "SELECT AcExtra.AcMastId " +
                             "FROM AcExtra  " + Settings.dbNoLockString + " WHERE AcExtra.R = 0 "+
-                            "AND AcExtra.DpAcParentId = '" + strDpAcParentId + "' and AcExtra.DpAcMastId = '"+ strDpAcSubId +"'";
+                            "AND AcExtra.DpAcParentId = '" + EscapeSql(strDpAcParentId) + "' and AcExtra.DpAcMastId = '"+ EscapeSql(strDpAcSubId) +"'";
             using (IDbConnection cn = objDataBase.GetConnection())
             {
                 objValue = (object)objDataBase.ExecuteScalar(cn, CommandType.Text, strSQL);
@@ -26,18 +26,18 @@ namespace DataAccess
             string strWhere = "1=1";
             if (locId != "#ALL")
             {
-                strWhere = "LocId ='" + locId + "'";
+                strWhere = "LocId ='" + EscapeSql(locId) + "'";
             }
             if (secId != "#ALL")
             {
-                strWhere = strWhere + " AND SecId ='" + secId + "'";
+                strWhere = strWhere + " AND SecId ='" + EscapeSql(secId) + "'";
             }
             string strNoLock = Settings.dbNoLockString;
             LocDB objLocDB = new LocDB(_loginModel);
             int isCore = objLocDB.getIsCore(locId);
             string strSQL =
                             " SELECT DAYBOOKVIEW.* FROM DAYBOOKVIEW " + strNoLock +
-                            " WHERE Dt >= '" + fromDate + "' AND Dt<='" + toDate + "' AND " + strWhere +
+                            " WHERE Dt >= '" + EscapeSql(fromDate) + "' AND Dt<='" + EscapeSql(toDate) + "' AND " + strWhere +
                             " ORDER BY BILLTYPEPNAME,BILLPFIX,BILLVCNO,BILLSFIX";
             if(isCore==1)
             {
@@ -57,11 +57,11 @@ namespace DataAccess
             string strWhere = "1=1";
             if (locId != "#ALL")
             {
-                strWhere = "LocId ='" + locId + "'";
+                strWhere = "LocId ='" + EscapeSql(locId) + "'";
             }
             if (secId != "#ALL")
             {
-                strWhere = strWhere + " AND SecId ='" + secId + "'";
+                strWhere = strWhere + " AND SecId ='" + EscapeSql(secId) + "'";
             }
             string strNoLock = Settings.dbNoLockString;
 
@@ -76,14 +76,14 @@ namespace DataAccess
             "CASE DescAcActId WHEN '#ACACTCASH' THEN CR ELSE 0.00 END AS RCR, " +
             "CASE DescAcActId WHEN '#ACACTCASH' THEN 0.00 ELSE CR END AS ACR, " +
             " 0.00 AS PDR,0.00 AS ADR " +
-            " FROM DAYBOOKVIEW " + strNoLock + " WHERE Dt >= '" + fromDate + "' AND Dt<='" + toDate + "' AND " + strWhere +
+            " FROM DAYBOOKVIEW " + strNoLock + " WHERE Dt >= '" + EscapeSql(fromDate) + "' AND Dt<='" + EscapeSql(toDate) + "' AND " + strWhere +
             " AND CR>0 " +
             " ORDER BY billno,Pname";
             string strSQL1 =
             " SELECT '#D' AS RPTID, DAYBOOKVIEW.*,0.00 AS RCR,0.00 AS ACR, " +
             "CASE DescAcActId WHEN '#ACACTCASH' THEN DR ELSE 0.00 END AS PDR, " +
             "CASE DescAcActId WHEN '#ACACTCASH' THEN 0.00 ELSE DR END AS ADR " +
-            " FROM DAYBOOKVIEW " + strNoLock + " WHERE Dt >= '" + fromDate + "' AND Dt<='" + toDate + "' AND " + strWhere +
+            " FROM DAYBOOKVIEW " + strNoLock + " WHERE Dt >= '" + EscapeSql(fromDate) + "' AND Dt<='" + EscapeSql(toDate) + "' AND " + strWhere +
             " AND DR>0 " +
             " ORDER BY billno,Pname";
             if (isCore == 1)
@@ -120,7 +120,7 @@ namespace DataAccess
                 "INNER JOIN LocSec AS LocSec_1 ON voucher.LocId = LocSec_1.LocSecId " +
                 "INNER JOIN VoucherBillType ON Billmast.VcTypeSubId = VoucherBillType.VoucherbilltypeId " +
                 "LEFT OUTER JOIN Narration ON Billmast.BillmastId = Narration.BillMastId " +
-                "WHERE BILLMAST.LOCID ='" + locId + "' AND VOUCHER.LOCID <>'" + locId + "' AND BILLMAST.DT ='" + dt + "' " +
+                "WHERE BILLMAST.LOCID ='" + EscapeSql(locId) + "' AND VOUCHER.LOCID <>'" + EscapeSql(locId) + "' AND BILLMAST.DT ='" + EscapeSql(dt) + "' " +
                 "AND VOUCHER.AcMastId ='#IS' " +
                 "AND Billmast.R = 0 AND Voucher.R = 0 " +
 
@@ -140,7 +140,7 @@ namespace DataAccess
                 "INNER JOIN LocSec AS LocSec_1 ON voucher.LocId = LocSec_1.LocSecId " +
                 "INNER JOIN VoucherBillType ON Billmast.VcTypeSubId = VoucherBillType.VoucherbilltypeId " +
                 "LEFT OUTER JOIN Narration ON Billmast.BillmastId = Narration.BillMastId  " +
-                "WHERE BILLMAST.LOCID <>'" + locId + "' AND VOUCHER.LOCID ='" + locId + "' AND BILLMAST.DT ='" + dt + "' " +
+                "WHERE BILLMAST.LOCID <>'" + EscapeSql(locId) + "' AND VOUCHER.LOCID ='" + EscapeSql(locId) + "' AND BILLMAST.DT ='" + EscapeSql(dt) + "' " +
                 "AND VOUCHER.AcMastId ='#IS' " +
                 "AND Billmast.R = 0 AND Voucher.R = 0) AS ISLIST " +
                 " ORDER BY ISLIST.BILLNO";
@@ -179,9 +179,9 @@ namespace DataAccess
             " (AcSubK.PartyLang IS NULL OR AcSubK.PartyLang ='" + Settings.generalSetting.lang.Trim() + "') " +
             " INNER JOIN LocSec ON Voucher.LocId = LocSec.LocSecID " +
             " WHERE BillExtra.R = 0 AND Voucher.R = 0 AND " +
-            " (VOUCHER.T = 0 OR VOUCHER.T = -1 OR VOUCHER.T = -2) AND BILLMAST.DT ='" + dt + "'";
+            " (VOUCHER.T = 0 OR VOUCHER.T = -1 OR VOUCHER.T = -2) AND BILLMAST.DT ='" + EscapeSql(dt) + "'";
             strSQL = strSQL + " AND BILLMAST.BILLMASTID IN(SELECT BILLMASTID FROM VOUCHER WHERE ACMASTID ='#IS' AND (T = 0 OR T = -1 OR T = -2) AND " +
-                " VOUCHER.LOCID ='" + locId + "' AND VOUCHER.DT ='" + dt + "')";
+                " VOUCHER.LOCID ='" + EscapeSql(locId) + "' AND VOUCHER.DT ='" + EscapeSql(dt) + "')";
             strSQL += " ORDER BY BILLMAST.PFIX,BILLMAST.VCNO,BILLMAST.Sfix,Voucher.slno,CASE WHEN Voucher.AcmastId = '#IS' THEN 1 ELSE 0 END";
 
 
