@@ -298,12 +298,12 @@ namespace DataAccess
         }
         public String getDBCC_FREEPROCCACHE(string dbName)
         {
-            String dbccCmd = "USE " + dbName + " DBCC FREEPROCCACHE";
+            String dbccCmd = "USE [" + (dbName ?? string.Empty).Replace("]", "]]") + "] DBCC FREEPROCCACHE";
             return getDBCCStatus(dbccCmd);
         }
         public String getDBCC_DROPCLEANBUFFERS(string dbName)
         {
-            String dbccCmd = "USE " + dbName + " DBCC DROPCLEANBUFFERS";
+            String dbccCmd = "USE [" + (dbName ?? string.Empty).Replace("]", "]]") + "] DBCC DROPCLEANBUFFERS";
             return getDBCCStatus(dbccCmd);
         }
 
@@ -388,7 +388,7 @@ namespace DataAccess
             {
                 oCheckSUm = dataBase.ExecuteScalar(cnn, CommandType.Text, cmdString);
             }
-            return oCheckSUm == null ? 0 : decimal.Parse(oCheckSUm.ToString());
+            return (oCheckSUm == null || oCheckSUm == DBNull.Value) ? 0 : decimal.Parse(oCheckSUm.ToString());
         }
 
         public DataSet getDbRestoreStatus(string strDB)
