@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 
 using Common;
 using Common.DictionaryServices;
@@ -214,7 +215,7 @@ namespace DataAccess
       DataBase objDB = new DataBase(_loginModel);
       using (IDbConnection myConnection = objDB.GetConnection())
       {
-        tblPrfix = (string)objDB.ExecuteScalar(myConnection, CommandType.Text, controlSelect);
+        tblPrfix = objDB.ExecuteScalar(myConnection, CommandType.Text, controlSelect) as string;
       }
       return tblPrfix;
     }
@@ -229,7 +230,7 @@ namespace DataAccess
         transaction = connection.BeginTransaction(IsolationLevel.ReadCommitted);
         foreach (DataRow row in controltbl.Rows)
         {
-          updateStr = "update control set lastNo =" + decimal.Parse(row["LastNo"].ToString()) + "where controlid ='" + escapeSql(row["id"].ToString()) + "'";
+          updateStr = "update control set lastNo =" + decimal.Parse(row["LastNo"].ToString()).ToString(CultureInfo.InvariantCulture) + " where controlid ='" + escapeSql(row["id"].ToString()) + "'";
           objDB.ExecuteNonQuery(transaction, CommandType.Text, updateStr);
         }
         transaction.Commit();
