@@ -109,7 +109,7 @@ namespace DataAccess
         {
             DataBase dbOp = new DataBase(_loginModel);
             if (acSubId == null) { acSubId = string.Empty; } else { acSubId = " And AcRefSum.AcSubId='" + escapeQuote(acSubId) + "'"; }
-            string sqlStatement = "SELECT AcRefSum.AcMastId, AcRefSum.AcSubId, AcRefSum.AcRefMastid, AcRefSum.Bal FROM  " + Common.Settings.dbNoLockString + "  AcRefSum" +
+            string sqlStatement = "SELECT AcRefSum.AcMastId, AcRefSum.AcSubId, AcRefSum.AcRefMastid, AcRefSum.Bal FROM AcRefSum  " + Common.Settings.dbNoLockString +
                                   " Where AcRefSum.AcMastId='" + escapeQuote(acMastId) + "' " + acSubId + " And Bal<>0 and AcRefSum.AcRefMastid IS NULL";
 
             using (IDbConnection conn = dbOp.GetConnection())
@@ -371,12 +371,12 @@ namespace DataAccess
                                     " AcMast.Name as RepresentativeName" +
                                     " FROM Billmast " + nlock + " INNER JOIN AcRefDet " + nlock + " ON Billmast.BillmastId = AcRefDet.BillmastId AND AcRefDet.R = 0 " +
                                     "INNER JOIN AcRefMast " + nlock + " ON AcRefmast.AcRefMastId = AcRefDet.AcRefMastId AND AcRefMast.R = 0 " +
-                                    "LEFT OUTER JOIN Narration " + nlock + " ON Billmast.BillmastId = Narration.BillMastId " +
+                                    "LEFT OUTER JOIN Narration " + nlock + " ON Billmast.BillmastId = Narration.BillMastId AND Narration.R = 0 " +
                                     "INNER JOIN  VoucherBillType  " + nlock + " ON Billmast.VcTypeSubId = VoucherBillType.VoucherbilltypeId " +
                                     " left join billextra on billmast.billmastid = billextra.BillMastId and billextra.R = 0 " + 
                                     " Left join AcMast on billExtra.CollectorsubId = acmast.acmastid" +
                                     " WHERE Billmast.R = 0 " +
-                                    "AND Billmast.T = 0 AND Narration.R = 0 AND " + filterExpr +
+                                    "AND Billmast.T = 0 AND " + filterExpr +
                                     " ORDER BY Billmast.Dt,Billmast.TNo,AcRefMast.AcRefMastId";
             DataSet dsSource;
             DataBase dbOp = new DataBase(_loginModel);
