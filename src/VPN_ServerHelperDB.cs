@@ -565,7 +565,7 @@ namespace DataAccess
                     DateTime EntryDate = objDataBase.GetEntrydt();
                     var memoryStream = new MemoryStream();
                     tempDS.WriteXml(memoryStream, System.Data.XmlWriteMode.WriteSchema);
-                    byte[] byteData = memoryStream.GetBuffer();
+                    byte[] byteData = memoryStream.ToArray();
 
                     System.Data.DataRow newDataWFRow = ((System.Data.DataSet)dataForBrds).Tables["DataForBR"].NewRow();
                     newDataWFRow["DataForBrId"] = dataForBrId;
