@@ -154,7 +154,7 @@ namespace DataAccess
                     x.Value = new System.Text.StringBuilder(item.ToString());
                     x.Order = i;
                 }
-                else if (item.GetType().BaseType.Equals(new System.Data.DataSet().GetType()))
+                else if (item is System.Data.DataSet)
                 {
                     x.TypeInfo = item.GetType().ToString();
                     x.AssemblyName = item.GetType().Assembly.FullName;
