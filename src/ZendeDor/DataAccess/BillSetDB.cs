@@ -78,7 +78,10 @@ namespace DataAccess
             }
             finally
             {
-                trans.Dispose();
+                if (trans != null)
+                {
+                    trans.Dispose();
+                }
             }
         }
 
@@ -178,7 +181,7 @@ namespace DataAccess
 
             using (IDbConnection conn = dataBase.GetConnection())
             {
-                AcmastId = (String)dataBase.ExecuteScalar(conn, CommandType.Text, cmdText);
+                AcmastId = dataBase.ExecuteScalar(conn, CommandType.Text, cmdText) as String;
             }
             return AcmastId;
         }
@@ -329,7 +332,7 @@ namespace DataAccess
             {
                 returnValue = dataBase.ExecuteScalar(conn, CommandType.Text, cmdText);
             }
-            return returnValue == null ? decimal.Zero : decimal.Parse(returnValue.ToString());
+            return (returnValue == null || returnValue == DBNull.Value) ? decimal.Zero : decimal.Parse(returnValue.ToString());
 
         }
 
@@ -539,7 +542,7 @@ namespace DataAccess
 
             using (IDbConnection conn = dataBase.GetConnection())
             {
-                returnValue = (int)dataBase.ExecuteScalar(conn, CommandType.Text, cmdString);
+                returnValue = (int)(dataBase.ExecuteScalar(conn, CommandType.Text, cmdString) ?? 0);
             }
 
             return returnValue == 1 ? true : false;
