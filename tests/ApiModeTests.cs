@@ -154,6 +154,9 @@ namespace DataAccess.Tests
                 using (IDbConnection cn = db.GetConnection())
                     ds = db.ExecuteDataset(cn, CommandType.Text, "SELECT Name FROM LocSec WHERE LocSecId IN ('" + first + "', '" + second + "') ORDER BY Name");
                 Assert.Equal(new object[] { "East", "West" }, new[] { ds.Tables[0].Rows[0][0], ds.Tables[0].Rows[1][0] });
+                using (IDbConnection cn = db.GetConnection())
+                using (IDataReader reader = db.ExecuteReader(cn, CommandType.Text, "SELECT Name FROM LocSec WHERE LocSecId = '" + second + "'"))
+                    Assert.True(reader.Read() && "West".Equals(reader[0]));
                 Assert.Equal(calls, api.Host.Server.Calls);
             });
         }

@@ -772,7 +772,9 @@ namespace DataAccess
             if (connection == null)
                 throw new ArgumentNullException("connection");
 
-            return this.ExecuteReader(connection, commandType, commandText);
+            DbCommand dbCommand = commandType == CommandType.StoredProcedure ? getStoredProcCommand(commandText) : getSqlStringCommand(commandText);
+            dbCommand.CommandType = commandType;
+            return this.ExecuteReader(connection, dbCommand);
         }
 
         public IDataReader ExecuteReader(IDbTransaction transaction, CommandType commandType, string commandText)
@@ -815,7 +817,8 @@ namespace DataAccess
                 connection.Open();
             }
 
-            return db.ExecuteReader((System.Data.Common.DbCommand)command);
+            command.Connection = connection;
+            return command.ExecuteReader();
         }
 
         public IDataReader ExecuteReader(IDbTransaction transaction, IDbCommand command)
@@ -1161,7 +1164,11 @@ namespace DataAccess
                                 lockSql += " , ";
                             }
 
-                            if (dc.DataType.ToString() == "System.DateTime")
+                            if (dr[dc] == DBNull.Value)
+                            {
+                                lockSql = lockSql + " " + dc.ColumnName + "= null ";
+                            }
+                            else if (dc.DataType.ToString() == "System.DateTime")
                             {
                                 DateTime dateTimeValue = new DateTime();
                                 dateTimeValue = DateTime.Parse(dr[dc].ToString());
@@ -1941,7 +1948,7 @@ namespace DataAccess
                     DataRow newRow = modifiedTbl.NewRow();
                     if (!oldrow.HasVersion(DataRowVersion.Original))
                     {
-                        return;
+                        continue;
                     }
                     foreach (DataColumn dc in oldtbl.Columns)
                     {
@@ -2044,7 +2051,7 @@ namespace DataAccess
                     dataForHoDS.WriteXml(memoryStream, System.Data.XmlWriteMode.WriteSchema);
                     #region SQL code Sample
                     //Init
-                    byte[] bytes = memoryStream.GetBuffer(); // Array to save the image data into the database
+                    byte[] bytes = memoryStream.ToArray(); // Array to save the image data into the database
                     sql = "Insert into DataForHO (DataForHoId,FactTableId,EDT,LocId,PhId,FactTable,FactCode,IsNewData,TNo,FactEdt,ByteData,SeqNo) values (@DataForHoId, @strFactTableIdVal, @strEDt,  @strLocID, @strPhID, @factTableName, @strFactCode, @strIsNewData, @strTno, @strFactEdt, @bytes, @strSeqNo)";
 
                     System.Data.Common.DbCommand cmd = getSqlStringCommand(sql);
@@ -2199,7 +2206,7 @@ string strUserID, string factTableName, string logDesc)
                     dataPForHoDS.WriteXml(memoryStream, System.Data.XmlWriteMode.WriteSchema);
                     //Save OFForiginalDS into the Database(DataForH0)
                     //Init
-                    byte[] bytes = memoryStream.GetBuffer(); // Array to save the image data into the database
+                    byte[] bytes = memoryStream.ToArray(); // Array to save the image data into the database
                     sql = "Insert into DataPForHO (DataPForHoId,FactTableId,EDT,LocId,PhId,FactTable,FactCode,IsNewData,TNo,FactEdt,ByteData,SeqNo) values (@DataPForHoId, @strFactTableIdVal, @strEDt,  @strLocID, @strPhID, @factTableName, @strFactCode, @strIsNewData, @strTno, @strFactEdt, @bytes, @SeqNo)";
 
                     System.Data.Common.DbCommand cmd = getSqlStringCommand(sql);
@@ -2338,7 +2345,7 @@ string strUserID, string factTableName, string logDesc)
                 DataRow newRow = modifiedTbl.NewRow();
                 if (!oldrow.HasVersion(DataRowVersion.Current))
                 {
-                    return;
+                    continue;
                 }
                 foreach (DataColumn dc in oldtbl.Columns)
                 {
@@ -2688,8 +2695,12 @@ string strUserID, string factTableName, string logDesc)
 
         public IDbConnection GetConnection()
         {
+            return GetConnection(0);
+        }
+
+        private IDbConnection GetConnection(int retry)
+        {
             IDbConnection iDConn = null;
-            int retry = 0;
             try
             {
                 iDConn = CreateConnection();
@@ -2704,10 +2715,11 @@ string strUserID, string factTableName, string logDesc)
                     {
                         retry++;
                         DataBaseAPI dataB = new DataBaseAPI(_loginModel);
-                        GetConnection();
+                        return GetConnection(retry);
 
                     }
                 }
+                throw;
 
             }
             return iDConn;
