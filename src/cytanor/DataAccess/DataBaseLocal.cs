@@ -1551,7 +1551,7 @@ namespace DataAccess
                 DataRow newRow = modifiedTbl.NewRow();
                 if (!oldrow.HasVersion(DataRowVersion.Current))
                 {
-                    return;
+                    continue;
                 }
                 foreach (DataColumn dc in oldtbl.Columns)
                 {
