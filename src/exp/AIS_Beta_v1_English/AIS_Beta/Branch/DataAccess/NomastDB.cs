@@ -210,7 +210,7 @@ namespace DataAccess
 
             using (IDbConnection Conn = dataBase.GetConnection())
             {
-                brPrefixType = (int)dataBase.ExecuteScalar(Conn, CommandType.Text, strSql);
+                brPrefixType = Convert.ToInt32(dataBase.ExecuteScalar(Conn, CommandType.Text, strSql));
             }
             return brPrefixType;
         }
@@ -713,7 +713,7 @@ namespace DataAccess
                 shortAc = string.Empty;
                 sqSaparator = (dr["Saparator"] != null && dr["Saparator"] != DBNull.Value) ? dr["Saparator"].ToString() : string.Empty;
                 sqSaparatorPosition = (dr["SaparatorPosition"] != null && dr["SaparatorPosition"] != DBNull.Value) ? int.Parse(dr["SaparatorPosition"].ToString()) : 0;
-                if (dr["PrefixChar"].ToString() != "")
+                if (dr["PrefixChar"].ToString().Trim() != "")
                 {
                     paddingChar = char.Parse(dr["PrefixChar"].ToString().Trim());
                 }
