@@ -122,7 +122,8 @@ namespace DataAccess
             }
             finally
             {
-                tran.Dispose();
+                if (tran != null)
+                    tran.Dispose();
             }
         }
         public DataSet GetHolidayRanges(string Filter)

@@ -51,7 +51,8 @@ namespace DataAccess
             }
             finally
             {
-                tran.Dispose();
+                if (tran != null)
+                    tran.Dispose();
 
             }
         }

@@ -141,7 +141,7 @@ namespace DataAccess
             {
                 throw exc;
             }
-            finally { tran.Dispose(); }
+            finally { if (tran != null) tran.Dispose(); }
         }
         public void setSMSMailLastEdtTNo(string strNewTNo, string strCondi)
         {

@@ -50,7 +50,7 @@ namespace DataAccess
                     return true;
                 }
             }
-            catch { throw; } finally { tran.Dispose(); }
+            catch { throw; } finally { if (tran != null) tran.Dispose(); }
         }
 
         public DataSet getById(string strId)

@@ -54,7 +54,8 @@ namespace DataAccess
             }
             finally
             {
-                trans.Dispose();
+                if (trans != null)
+                    trans.Dispose();
             }
         }
 

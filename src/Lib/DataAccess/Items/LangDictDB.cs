@@ -40,7 +40,8 @@ namespace DataAccess
            }
            finally
            {
-               tran.Dispose();
+               if (tran != null)
+                   tran.Dispose();
            }
        }
        public void fillByID(LangDictDS langDictDS, string langDictId)
