@@ -1793,7 +1793,7 @@ namespace DataAccess
 			}
 			else
 			{
-				if(myconnection == null)
+				if(mytran != null)
 				{
 					obj = my.ExecuteScalar(mytran, CommandType.Text, strSQL);
 				}
@@ -2022,7 +2022,7 @@ namespace DataAccess
 			}
 			else
 			{
-				if(myconnection == null)
+				if(mytran != null)
 				{
 					obj = my.ExecuteScalar(mytran, CommandType.Text, strSQL);
 				}

@@ -348,7 +348,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     pMastID = myDB.ExecuteScalar(mytran, CommandType.Text, strSQL);
                 }
@@ -992,7 +992,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     outPanNo = myDB.ExecuteScalar(mytran, CommandType.Text, getPanNo);
                 }
@@ -1080,7 +1080,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     outAadharNo = myDB.ExecuteScalar(mytran, CommandType.Text, getAadharno);
                 }

@@ -314,7 +314,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     dsCur = dataBase.ExecuteDataset(mytran, CommandType.Text, strSqlCur);
                 }

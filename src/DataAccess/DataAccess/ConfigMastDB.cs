@@ -368,7 +368,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     obj = db.ExecuteScalar(mytran, CommandType.Text, strSql);
                 }
@@ -474,7 +474,7 @@ namespace DataAccess
             }
             else
             {
-                if (myConnection == null)
+                if (mytran != null)
                 {
                     ds = db.ExecuteDataset(mytran, CommandType.Text, strSql);
 
@@ -1317,7 +1317,7 @@ namespace DataAccess
                     db.addInParameter(cmd, "@rolemastid", DbType.String, rolemastid);
                     db.addInParameter(cmd, "@dt", DbType.DateTime, dt);
 
-                    if (myconnection == null)
+                    if (mytran != null)
                     {
                         ds = db.ExecuteDataset(mytran, cmd);
                     }

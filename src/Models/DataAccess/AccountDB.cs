@@ -120,7 +120,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     obj = _DataBase.ExecuteScalar(mytran, CommandType.Text, commandString);
 
@@ -213,7 +213,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     obj = _DataBase.ExecuteScalar(mytran, CommandType.Text, qryString);
 
@@ -248,7 +248,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     obj = _DataBase.ExecuteScalar(mytran, CommandType.Text, chkDeposit);
 

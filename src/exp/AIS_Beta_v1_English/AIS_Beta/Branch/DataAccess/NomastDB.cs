@@ -394,7 +394,7 @@ namespace DataAccess
             }
             else
             {
-                if (myconnection == null)
+                if (mytran != null)
                 {
                     return getNoConfigByParam(nomastID, dt, strLocID, strSecID, null, mytran);
                 }
@@ -416,7 +416,7 @@ namespace DataAccess
             dataBase.addInParameter(dbCommand, "@LocID", DbType.String, strLocID);
             dataBase.addInParameter(dbCommand, "@SecID", DbType.String, strSecID);
             DataSet ds = null;
-            if (connection == null)
+            if (tran != null)
             {
                 ds = dataBase.ExecuteDataset(tran, dbCommand);
             }
