@@ -489,7 +489,7 @@ END $$;
 
 -- ===================== tables of other groups that these jobs read =====================
 
--- shared with issue 4: a location's prefix and financial year
+-- shared with 04_locations.sql: a location's prefix and financial year
 ALTER TABLE LocSec
     ADD COLUMN IF NOT EXISTS BrPfix citext, ADD COLUMN IF NOT EXISTS YearStartDt timestamp, ADD COLUMN IF NOT EXISTS YearEndDt timestamp;
 

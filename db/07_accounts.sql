@@ -4,7 +4,7 @@ SET check_function_bodies = off;
 -- A balance is credit less debit (Cr - Dr). A balance-sheet account (BalSheet = 1) carries its balance over the
 -- years; the others (trading 2, profit and loss 3) start afresh at the year start.
 
--- ============ voucher tables ============ -- shared with issue 8
+-- ============ voucher tables ============ -- shared with 08_vouchers.sql
 ALTER TABLE Billmast ADD COLUMN IF NOT EXISTS refno citext, ADD COLUMN IF NOT EXISTS daybookdt timestamp, ADD COLUMN IF NOT EXISTS tm citext, ADD COLUMN IF NOT EXISTS pzero citext, ADD COLUMN IF NOT EXISTS vctypeid citext, ADD COLUMN IF NOT EXISTS vctypesubid citext, ADD COLUMN IF NOT EXISTS acmastid citext, ADD COLUMN IF NOT EXISTS acsubid citext, ADD COLUMN IF NOT EXISTS shrinktype smallint NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS un citext, ADD COLUMN IF NOT EXISTS uc citext, ADD COLUMN IF NOT EXISTS ap citext;
 ALTER TABLE Voucher ADD COLUMN IF NOT EXISTS descacmastid citext, ADD COLUMN IF NOT EXISTS descacsubid citext, ADD COLUMN IF NOT EXISTS prefixid citext, ADD COLUMN IF NOT EXISTS remark citext, ADD COLUMN IF NOT EXISTS cqleafno citext, ADD COLUMN IF NOT EXISTS vctypeid citext, ADD COLUMN IF NOT EXISTS vctypesubid citext;
 CREATE TABLE Narration (
@@ -48,7 +48,7 @@ CREATE TABLE ProvTrDet (
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 
--- ============ number series ============ -- shared with issue 5
+-- ============ number series ============ -- shared with 05_config.sql
 -- the generic master (here: the voucher sub-types named in the outstanding reports)
 -- AllMast: see the earlier file
 -- NoMast: see the earlier file
@@ -59,7 +59,7 @@ CREATE TABLE ProvTrDet (
 -- NoMaskDet: see the earlier file
 
 
--- ============ places and locations ============ -- shared with issue 4
+-- ============ places and locations ============ -- shared with 04_locations.sql
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS BrPfix citext;
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS IsSec smallint DEFAULT 0;
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS IsCore smallint DEFAULT 0;

@@ -128,14 +128,14 @@ CREATE TABLE VatItClass (
     VatItClassId citext PRIMARY KEY, Name citext, TaxRate numeric(9,2) DEFAULT 0, SaleClassId citext, PurchaseClassId citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
--- shared with issue 4 (TaxActDB reads VatClass and ItVatGrpDet)
+-- shared with 04_locations.sql (TaxActDB reads VatClass and ItVatGrpDet)
 ALTER TABLE VatClass ADD COLUMN IF NOT EXISTS type integer DEFAULT 3, ADD COLUMN IF NOT EXISTS vatparentid citext, ADD COLUMN IF NOT EXISTS vattype citext, ADD COLUMN IF NOT EXISTS taxgroup citext, ADD COLUMN IF NOT EXISTS taxrate numeric(9,2) DEFAULT 0, ADD COLUMN IF NOT EXISTS inputtaxacsubid citext, ADD COLUMN IF NOT EXISTS outputtaxacsubid citext, ADD COLUMN IF NOT EXISTS slno integer, ADD COLUMN IF NOT EXISTS phid citext, ADD COLUMN IF NOT EXISTS edt timestamp, ADD COLUMN IF NOT EXISTS tno citext;
 CREATE TABLE ItVatGrp (
     ItVatGrpId citext PRIMARY KEY, Name citext, StateCode citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 ALTER TABLE ItVatGrpDet ADD COLUMN IF NOT EXISTS slno integer, ADD COLUMN IF NOT EXISTS phid citext, ADD COLUMN IF NOT EXISTS edt timestamp, ADD COLUMN IF NOT EXISTS tno citext;
--- end shared with issue 4
+-- end shared with 04_locations.sql
 
 -- ===================================================================== stock
 CREATE TABLE Rack (
@@ -277,16 +277,16 @@ CREATE FUNCTION RateByItMastid(pItMastId text, pDt timestamp, pLocId text, OUT R
     WHERE d.ItMastId = pItMastId AND d.R = 0 AND d.T = 0 AND d.PurchQty > 0 AND d.Dr > 0 AND d.Dt <= pDt
       AND (coalesce(pLocId, '') IN ('', '#ALL') OR d.LocId = pLocId) $$;
 
--- ===================================================================== shared with issue 7 (accounts): the minimal forms these jobs read
+-- ===================================================================== shared with 07_accounts.sql (accounts): the minimal forms these jobs read
 -- AcMast: Type 1 groups, 2 accounts (heads), 3 sub-accounts under a head (AcParentId)
 ALTER TABLE AcMast ADD COLUMN IF NOT EXISTS shortac citext, ADD COLUMN IF NOT EXISTS balsheet integer DEFAULT 1, ADD COLUMN IF NOT EXISTS billtobill integer DEFAULT 0, ADD COLUMN IF NOT EXISTS contactperson citext, ADD COLUMN IF NOT EXISTS billmastid citext, ADD COLUMN IF NOT EXISTS isclosed integer DEFAULT 0;
 -- AcSubK: a view of the regional-language names, db/07_accounts.sql
 ALTER TABLE PartyMast ADD COLUMN IF NOT EXISTS memberno citext, ADD COLUMN IF NOT EXISTS memhdpfix citext, ADD COLUMN IF NOT EXISTS memshortac citext, ADD COLUMN IF NOT EXISTS gstno citext, ADD COLUMN IF NOT EXISTS prelation citext, ADD COLUMN IF NOT EXISTS pname citext, ADD COLUMN IF NOT EXISTS doorno citext, ADD COLUMN IF NOT EXISTS add1 citext, ADD COLUMN IF NOT EXISTS add2 citext, ADD COLUMN IF NOT EXISTS add3 citext, ADD COLUMN IF NOT EXISTS pincode citext, ADD COLUMN IF NOT EXISTS post citext, ADD COLUMN IF NOT EXISTS eccno citext;
 -- the running account sums of a location and year (touched by StockTrDB)
 -- Trig_CurAc: see the earlier file
--- end shared with issue 7
+-- end shared with 07_accounts.sql
 
--- ===================================================================== shared with issue 5 (numbering): what the manual-number check reads
+-- ===================================================================== shared with 05_config.sql (numbering): what the manual-number check reads
 -- NoMast: see the earlier file
 -- the number configuration of a series from a date on: period type (#NR no reset, #NY year, #NF financial year, #NT month,
 -- #ND day), manual entry, duplicate check, scope (L location, S section, LS both)
@@ -295,26 +295,26 @@ ALTER TABLE NoConfig ADD COLUMN IF NOT EXISTS secid citext, ADD COLUMN IF NOT EX
 -- NoMaskDet: see the earlier file
 -- the configuration of a series in force on a date, the location's or section's own before the general one
 -- GetNoConfigDetailByNomastid: db/05_config.sql
--- end shared with issue 5
+-- end shared with 05_config.sql
 
--- ===================================================================== shared with issue 6 (menus): the menu of a bill's entry form
+-- ===================================================================== shared with 06_users.sql (menus): the menu of a bill's entry form
 ALTER TABLE MenuItem ADD COLUMN IF NOT EXISTS menuitemid citext, ADD COLUMN IF NOT EXISTS menuname citext, ADD COLUMN IF NOT EXISTS parentid citext, ADD COLUMN IF NOT EXISTS formid citext, ADD COLUMN IF NOT EXISTS authenticationmodule citext, ADD COLUMN IF NOT EXISTS r smallint NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t smallint NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS slno integer, ADD COLUMN IF NOT EXISTS phid citext, ADD COLUMN IF NOT EXISTS edt timestamp, ADD COLUMN IF NOT EXISTS tno citext, ADD COLUMN IF NOT EXISTS cdt timestamp DEFAULT localtimestamp;
--- end shared with issue 6
+-- end shared with 06_users.sql
 
--- ===================================================================== shared with issue 5 (AllMast, PLCodeMast)
+-- ===================================================================== shared with 05_config.sql (AllMast, PLCodeMast)
 -- AllMast: see the earlier file
 -- the ancestors of each AllMast node (Slno 1 its parent, 2 the parent's parent ...)
 -- AllList: see the earlier file
 -- PLCodeMast: see the earlier file
--- end shared with issue 5
+-- end shared with 05_config.sql
 
--- ===================================================================== shared with issue 7: the sub-account balance the voucher print shows
+-- ===================================================================== shared with 07_accounts.sql: the sub-account balance the voucher print shows
 -- the closing balance (credit less debit) of a sub-account under a head up to a date, at a location and section ('#ALL': every one)
 -- SubAcClBal: db/07_accounts.sql
--- end shared with issue 7
+-- end shared with 07_accounts.sql
 
--- shared with issue 4 (locations): the branch prefix of a location or section, and the location a section belongs to
+-- shared with 04_locations.sql (locations): the branch prefix of a location or section, and the location a section belongs to
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS BrPfix citext;
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS LocId citext;
--- shared with issue 6 (users): the full name of a user
+-- shared with 06_users.sql (users): the full name of a user
 ALTER TABLE AppUser ADD COLUMN IF NOT EXISTS FullName citext;

@@ -37,13 +37,13 @@ CREATE TABLE DataForBRDet (
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, SlNo integer, PhId citext, EDT timestamp, TNo citext,
     CDT timestamp DEFAULT localtimestamp);
 
--- shared with issue 4: the branch prefix and the extension counters of LocSec
+-- shared with 04_locations.sql: the branch prefix and the extension counters of LocSec
 ALTER TABLE LocSec ADD COLUMN IF NOT EXISTS BrPfix citext, ADD COLUMN IF NOT EXISTS IsExtention smallint DEFAULT 0;
 
--- shared with issue 5: the sub-options of a configuration ('#CM644' CURL / NURL: the head office's sync and notify URLs)
+-- shared with 05_config.sql: the sub-options of a configuration ('#CM644' CURL / NURL: the head office's sync and notify URLs)
 -- ConfigSub: see the earlier file
 
--- shared with issue 7: the party master (SlNo -1 while an amendment of the party waits for approval)
+-- shared with 07_accounts.sql: the party master (SlNo -1 while an amendment of the party waits for approval)
 ALTER TABLE PartyMast ADD COLUMN IF NOT EXISTS panno citext;
 
 -- amendments: which fields of which tables a form may amend

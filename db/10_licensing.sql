@@ -44,7 +44,7 @@ CREATE TABLE ScheduleMast (
     ScheduleMastId citext PRIMARY KEY, Name citext, Status citext,
     R smallint NOT NULL DEFAULT 0, T smallint NOT NULL DEFAULT 0, CDT timestamp DEFAULT localtimestamp);
 
--- shared with issue 5: the SMS / mail sender and its last run; the data-send file path (#CM763)
+-- shared with 05_config.sql: the SMS / mail sender and its last run; the data-send file path (#CM763)
 ALTER TABLE SMSMast ADD COLUMN IF NOT EXISTS lastexdt timestamp;
 ALTER TABLE SMSMast ADD COLUMN IF NOT EXISTS LastExDt timestamp;
 INSERT INTO ConfigMast (ConfigMastID, ConfigName, ValueType, CharValue, AnyValue) VALUES ('#CM763', 'Data send file path', 'C', '', '')

@@ -1,4 +1,4 @@
--- Accounts, parties and ledgers: the views over the vouchers (issue 8's tables), loaded after every table exists.
+-- Accounts, parties and ledgers: the views over the vouchers (the tables of 08_vouchers.sql), loaded after every table exists.
 -- the bill-type groups
 CREATE VIEW VoucherBillTypeGrp AS SELECT * FROM VoucherBillType;
 
