@@ -19,75 +19,75 @@ namespace DataAccess
         }
         public DataSet DSField(string ReportId)
         {
-            DataBase SqlHelper = new DataBase(_loginModel);
+            DataBase dataBase = new DataBase(_loginModel);
             DataSet ds = new DataSet();
-            using (IDbConnection connection = SqlHelper.GetConnection())
+            using (IDbConnection connection = dataBase.GetConnection())
             {
                 DbCommand cmd;
-                cmd = SqlHelper.getStoredProcCommand("GetGQField");
+                cmd = dataBase.getStoredProcCommand("GetGQField");
                 cmd.CommandType = CommandType.StoredProcedure;
-                SqlHelper.addInParameter(cmd, "@ReportId", DbType.String, ReportId);
-                ds = SqlHelper.ExecuteDataset(connection, cmd);
+                dataBase.addInParameter(cmd, "@ReportId", DbType.String, ReportId);
+                ds = dataBase.ExecuteDataset(connection, cmd);
             }
             return ds;
         }
         public DataSet DSType(string  QueryString)
         {
-            DataBase SqlHelper = new DataBase(_loginModel);
+            DataBase dataBase = new DataBase(_loginModel);
             DataSet ds = new DataSet();
-            using (IDbConnection connection = SqlHelper.GetConnection())
+            using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = SqlHelper.ExecuteDataset(connection, CommandType.Text, QueryString);
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, QueryString);
             }
             return ds;
         }
         public DataSet DSOperator()
         {
-            DataBase SqlHelper = new DataBase(_loginModel);
+            DataBase dataBase = new DataBase(_loginModel);
             DataSet ds = new DataSet();
-            using (IDbConnection connection = SqlHelper.GetConnection())
+            using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = SqlHelper.ExecuteDataset(connection, CommandType.Text, "Select GQOperatorId,OperatorSymbol,OperatorName from GQOperator where GQOperator.R=0 and GQOperator.T=0");
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, "Select GQOperatorId,OperatorSymbol,OperatorName from GQOperator where GQOperator.R=0 and GQOperator.T=0");
             }
             return ds;
         }
         public DataSet DSOperatorForId()
         {
-            DataBase SqlHelper = new DataBase(_loginModel);
+            DataBase dataBase = new DataBase(_loginModel);
             DataSet ds = new DataSet();
-            using (IDbConnection connection = SqlHelper.GetConnection())
+            using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = SqlHelper.ExecuteDataset(connection, CommandType.Text, "Select GQOperatorId,OperatorSymbol,OperatorName from GQOperator where GQOperator.R=0 and GQOperator.T=0 and (GQOperatorID='#Opt1' or GQOperatorID='#Opt2')  ");
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, "Select GQOperatorId,OperatorSymbol,OperatorName from GQOperator where GQOperator.R=0 and GQOperator.T=0 and (GQOperatorID='#Opt1' or GQOperatorID='#Opt2')  ");
             }
             return ds;
         }
         public DataSet DSReport(string QueryString)
         {
-            DataBase SqlHelper = new DataBase(_loginModel);
+            DataBase dataBase = new DataBase(_loginModel);
             DataSet ds = new DataSet();
-            using (IDbConnection connection = SqlHelper.GetConnection())
+            using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = SqlHelper.ExecuteDataset(connection, CommandType.Text, QueryString);
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, QueryString);
             }
             return ds;
         }
         public DataSet DSQuery(string QueryFilename, string reportType)
         {
-            DataBase SqlHelper = new DataBase(_loginModel);
+            DataBase dataBase = new DataBase(_loginModel);
             DataSet ds = new DataSet();
-            using (IDbConnection connection = SqlHelper.GetConnection())
+            using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = SqlHelper.ExecuteDataset(connection, CommandType.Text, "Select GQDetID,QJoin,QOpenBracket,QFields,QOperator,Qvalue,QCloseBracket from GQDet INNER JOIN GQMast ON GQMast.GQMastID=GQDet.GQMastID and GQMast.T=0 and GQMast.R=0 where GQMast.Queryfilename='" + SqlLiteral(QueryFilename) + "' and GQMast.GQRptMastID='" + SqlLiteral(reportType) + "'  and GQDet.R=0 and GQDet.T=0 order by GQDet.SlNo ASC ");
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, "Select GQDetID,QJoin,QOpenBracket,QFields,QOperator,Qvalue,QCloseBracket from GQDet INNER JOIN GQMast ON GQMast.GQMastID=GQDet.GQMastID and GQMast.T=0 and GQMast.R=0 where GQMast.Queryfilename='" + SqlLiteral(QueryFilename) + "' and GQMast.GQRptMastID='" + SqlLiteral(reportType) + "'  and GQDet.R=0 and GQDet.T=0 order by GQDet.SlNo ASC ");
             }
             return ds;
         }
         public DataSet DSOrder(string QueryFilename, string reportType)
         {
-            DataBase SqlHelper = new DataBase(_loginModel);
+            DataBase dataBase = new DataBase(_loginModel);
             DataSet ds = new DataSet();
-            using (IDbConnection connection = SqlHelper.GetConnection())
+            using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = SqlHelper.ExecuteDataset(connection, CommandType.Text, "Select GQOrderDetID,GQFields,GQOrderBy from GQOrderDet INNER JOIN GQMast ON GQMast.GQMastID=GQOrderDet.GQMastID and GQMast.T=0 and GQMast.R=0 where GQMast.Queryfilename='" + SqlLiteral(QueryFilename) + "' and GQMast.GQRptMastID='" + SqlLiteral(reportType) + "'  and GQOrderDet.R=0 and GQOrderDet.T=0");
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, "Select GQOrderDetID,GQFields,GQOrderBy from GQOrderDet INNER JOIN GQMast ON GQMast.GQMastID=GQOrderDet.GQMastID and GQMast.T=0 and GQMast.R=0 where GQMast.Queryfilename='" + SqlLiteral(QueryFilename) + "' and GQMast.GQRptMastID='" + SqlLiteral(reportType) + "'  and GQOrderDet.R=0 and GQOrderDet.T=0");
             }
             return ds;
         }
