@@ -106,7 +106,7 @@ namespace DataAccess.Tests
             return ds.Tables["Billmast"].Rows[0]["BillMastId"].ToString();
         }
 
-        private static int lastNo = (int)(DateTime.UtcNow.Ticks / 10000 % 100000000);
+        private static int lastNo = (int)(DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond % 100000000);
 
         /// <summary>A number no other run has used (runs are more than a second apart and use fewer than a thousand).</summary>
         internal static int NextNo()

@@ -122,13 +122,12 @@ namespace DataAccess
             string strSql;
             strSql = "SELECT RoleName,RolemastID FROM Rolemast  " + Common.Settings.dbNoLockString + "  WHERE R=0 AND T=0 AND RolemastID='" + sqlValue(rolemastId) + "' ";   // NoTag
             Object result;
-            string resultstr;
 
             using (IDbConnection myConnection = dataBase.GetConnection())
             {
                 result = dataBase.ExecuteScalar(myConnection, CommandType.Text, strSql);
             }
-            return resultstr = (string)result;
+            return (string)result;
         }
 
         /// <summary>
@@ -142,13 +141,12 @@ namespace DataAccess
             string strSql;
             strSql = "SELECT AppUserName,AppUserID FROM AppUser  " + Common.Settings.dbNoLockString + "  WHERE R=0 AND T=0 AND AppUserID='" + sqlValue(appUserId) + "' ";       // NoTag
             Object result;
-            string resultstr;
 
             using (IDbConnection myConnection = dataBase.GetConnection())
             {
                 result = dataBase.ExecuteScalar(myConnection, CommandType.Text, strSql);
             }
-            return resultstr = (string)result;
+            return (string)result;
         }
 
         /// <summary>
@@ -200,13 +198,12 @@ namespace DataAccess
             string strSql;
             strSql = "SELECT Name,AcActId FROM AcAct  " + Common.Settings.dbNoLockString + "  WHERE R=0 AND T=0 AND AcActId='" + sqlValue(acActId) + "' ";    // NoTag
             Object result;
-            string resultstr;
 
             using (IDbConnection myConnection = dataBase.GetConnection())
             {
                 result = dataBase.ExecuteScalar(myConnection, CommandType.Text, strSql);
             }
-            return resultstr = (string)result;
+            return (string)result;
         }
 
         /// <summary>
@@ -220,13 +217,12 @@ namespace DataAccess
             string strSql;
             strSql = "SELECT Account,AcMastId FROM Account  " + Common.Settings.dbNoLockString + "  WHERE R=0 AND T=0 AND AcMastId='" + sqlValue(acMastId) + "' ";   // NoTag
             Object result;
-            string resultstr;
 
             using (IDbConnection myConnection = dataBase.GetConnection())
             {
                 result = dataBase.ExecuteScalar(myConnection, CommandType.Text, strSql);
             }
-            return resultstr = (string)result;
+            return (string)result;
         }
 
         /// <summary>

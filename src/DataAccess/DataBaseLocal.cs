@@ -2075,7 +2075,7 @@ namespace DataAccess
         /// </summary>
         public void prepareDsForUpdation(DataSet ds, EntryEnum entry, DateTime eDt, string strTNo)
         {
-            prepareDsForUpdation(ds, entry, eDt, strTNo, (IDbConnection)null);
+            prepareDsForUpdation(ds, entry, eDt, strTNo, null);
         }
 
         public void prepareDsForUpdation(DataSet ds, EntryEnum entry, DateTime eDt, string strTNo, IDbConnection connection)
@@ -2101,7 +2101,7 @@ namespace DataAccess
         /// </summary>
         public void prepareDsForUpdation(DataSet ds, string factTableName, EntryEnum entry)
         {
-            prepareDsForUpdation(ds, factTableName, entry, (IDbConnection)null);
+            prepareDsForUpdation(ds, factTableName, entry, null);
         }
 
         public void prepareDsForUpdation(DataSet ds, string factTableName, EntryEnum entry, IDbConnection connection)

@@ -88,7 +88,7 @@ namespace DataAccess
                 using (IDbConnection connection = dataBase.GetConnection())
                 {
                     tran = connection.BeginTransaction(IsolationLevel.Serializable);
-                    ds = (DataSet)dataBase.ExecuteDataset(tran, CommandType.Text, STSPName_Phy);
+                    ds = dataBase.ExecuteDataset(tran, CommandType.Text, STSPName_Phy);
                     Common.TestDataSet.ShowGrid(ds);
                     tran.Commit();
                     tran.Dispose();
@@ -129,7 +129,7 @@ namespace DataAccess
                 using (IDbConnection connection = dataBase.GetConnection())
                 {
                     tran = connection.BeginTransaction(IsolationLevel.Serializable);
-                    ds = (DataSet)dataBase.ExecuteDataset(tran, CommandType.Text, STSPName_Phy);
+                    ds = dataBase.ExecuteDataset(tran, CommandType.Text, STSPName_Phy);
                     Common.TestDataSet.ShowGrid(ds);
                     tran.Commit();
                     tran.Dispose();
@@ -167,7 +167,7 @@ namespace DataAccess
                     connection.ConnectionString = strConStr;
                     connection.Open();
                     tran = connection.BeginTransaction(IsolationLevel.Serializable);
-                    ds = (DataSet)dataBase.ExecuteDataset(tran, CommandType.Text, STSPName_Phy);
+                    ds = dataBase.ExecuteDataset(tran, CommandType.Text, STSPName_Phy);
                     tran.Commit();
                     tran.Dispose();
                 }

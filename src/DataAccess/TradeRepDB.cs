@@ -25,7 +25,7 @@ namespace DataAccess
             DataSet ds;
             using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = (DataSet)dataBase.ExecuteDataset(connection, CommandType.Text, cmdstring);
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, cmdstring);
             }
             return ds;
         }
@@ -36,7 +36,7 @@ namespace DataAccess
             DataSet ds;
             using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = (DataSet)dataBase.ExecuteDataset(connection, CommandType.Text, STSPName_Phy);
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, STSPName_Phy);
             }
             return ds;
         }
@@ -47,7 +47,7 @@ namespace DataAccess
             DataSet ds;
             using (IDbConnection connection = dataBase.GetConnection())
             {
-                ds = (DataSet)dataBase.ExecuteDataset(connection, CommandType.Text, STSPName_Phy);
+                ds = dataBase.ExecuteDataset(connection, CommandType.Text, STSPName_Phy);
             }
             return ds;
         }
@@ -111,7 +111,7 @@ namespace DataAccess
                                        + " where billmast.dt='" + TranDB.escapeQuote(strToDate) + "' and billmast.acsubid = '" + TranDB.escapeQuote(pty) + "'"
                                        + " and (billmast.vctypeid = '#4' or billmast.vctypeid = '#20' or billmast.vctypeid = '#124' )  and (billmast.R = 0) AND (billmast.T = 0) and (billdet.R= 0) and (billDet.T = 0) " +
                                        " GROUP BY billmast.acsubid ";
-                    dsresult = (DataSet)dataBase.ExecuteDataset(connection, CommandType.Text, cmdString2);
+                    dsresult = dataBase.ExecuteDataset(connection, CommandType.Text, cmdString2);
                     if (dsresult.Tables[0].Rows.Count != 0)
                     {
 
