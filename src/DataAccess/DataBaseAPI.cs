@@ -1298,7 +1298,7 @@ namespace DataAccess
                 connection.Open();
             }
 
-            command.Connection = (IDbConnection)connection as System.Data.Common.DbConnection;
+            command.Connection = connection as System.Data.Common.DbConnection;
             return command.ExecuteScalar();
 
         }
@@ -1476,7 +1476,7 @@ namespace DataAccess
                 connection.Open();
             }
 
-            command.Connection = (IDbConnection)connection as System.Data.Common.DbConnection;
+            command.Connection = connection as System.Data.Common.DbConnection;
             DbDataAdapter da = db.GetDataAdapter();
             da.SelectCommand = (DbCommand)command;
             //If DataType mismatch in dataReader and Datatable Schema, loading via Datareader fails,
@@ -3143,7 +3143,7 @@ string strUserID, string factTableName, string logDesc)
         /// <param name="strTNo"></param>
         public void prepareDsForUpdation(DataSet ds, EntryEnum entry, DateTime eDt, string strTNo)
         {
-            prepareDsForUpdation(ds, entry, eDt, strTNo, (IDbConnection)null);
+            prepareDsForUpdation(ds, entry, eDt, strTNo, null);
         }
 
         public void prepareDsForUpdation(DataSet ds, EntryEnum entry, DateTime eDt, string strTNo, IDbConnection connection)
@@ -3172,7 +3172,7 @@ string strUserID, string factTableName, string logDesc)
         public void prepareDsForUpdation(DataSet ds, string factTableName, EntryEnum entry)
         {
 
-            prepareDsForUpdation(ds, factTableName, entry, (IDbConnection)null);
+            prepareDsForUpdation(ds, factTableName, entry, null);
 
         }
 

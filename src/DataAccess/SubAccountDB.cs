@@ -305,7 +305,7 @@ namespace DataAccess
 		#region getAccountNo
 		public string getAccountNo(string acmastID) 
 		{
-			return getAccountNo(acmastID,(IDbConnection)null);
+			return getAccountNo(acmastID,null);
 		}
 
         public string getAccountNo(string acmastID, IDbConnection myconnection)

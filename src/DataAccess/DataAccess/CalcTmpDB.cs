@@ -40,7 +40,7 @@ namespace DataAccess
             }
             catch (Exception ex)
             {
-                throw new DALException("Updataion failure", ex, (DataSet)calcTmpDS);
+                throw new DALException("Updataion failure", ex, calcTmpDS);
             }
             finally
             {
