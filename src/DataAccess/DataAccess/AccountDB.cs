@@ -253,14 +253,14 @@ namespace DataAccess
                             " account.account  as AcMastName, achead.account as AcHeadName,acmast.account as acno, vctype,vctypeName  from Mig_AllVoucher " + dbFunc +
                             " left join  account  " + dbFunc + " on Mig_AllVoucher.acmastid =  account.acmastid " +
                             " left join account as AcHead " + dbFunc + " on Mig_AllVoucher.AcHeadId  = achead.acmastid " +
-                            " left join acmast " + dbFunc + "on Mig_AllVoucher.acsubid = acmast.acmastid Where mig_allvoucher.lp = '" + (lp ?? string.Empty).Replace("'", "''") + "'";
+                            " left join acmast " + dbFunc + "on Mig_AllVoucher.acsubid = acmast.acmastid Where mig_allvoucher.lp = '" + EscapeSql(lp) + "'";
             if (strDT != string.Empty && strDT != null)
             {
-                strSql = strSql + " and   dt = '" + strDT.Replace("'", "''") + "'";
+                strSql = strSql + " and   dt = '" + EscapeSql(strDT) + "'";
             }
             if (strLocID != string.Empty && strLocID != null)
             {
-                strSql = strSql + " and   Mig_AllVoucher.locid = '" + strLocID.Replace("'", "''") + "'";
+                strSql = strSql + " and   Mig_AllVoucher.locid = '" + EscapeSql(strLocID) + "'";
             }
             DataSet ds = new DataSet();
             DataBase db = new DataBase(_loginModel);
