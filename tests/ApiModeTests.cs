@@ -212,7 +212,7 @@ namespace DataAccess.Tests
         }
 
         [Fact]
-        public void AnAddressGivenToTheHelperServesUntilADataBaseIsMade()
+        public void AnAddressGivenToTheHelperServesTheDataBasesMadeAfterIt()
         {
             ApiUIHelper helper = new ApiUIHelper("", api.Host.Server.BaseUrl, TestDb.Login);
             ApiUIHelper.MyToken = api.Token;
@@ -221,9 +221,9 @@ namespace DataAccess.Tests
                 Assert.True(ApiUIHelper.IsAPICall());
                 DateTime india = DateTime.UtcNow.AddHours(5.5);
                 Assert.InRange((DateTime)helper.PostData("GetEntrydt", "DataAccess.DataBaseAPI"), india.AddMinutes(-2), india.AddMinutes(2));
-                // the DataBase is in API mode, but its own helper clears the address: its post has nowhere to go
-                Assert.StartsWith("GetEntrydt execution failed", Assert.Throws<Exception>(() => new DataBase(TestDb.Login).GetEntrydt()).Message);
-                Assert.False(ApiUIHelper.IsAPICall());
+                // the DataBase is in API mode, and its own helper (made without an address) posts to the same one
+                Assert.InRange(new DataBase(TestDb.Login).GetEntrydt(), india.AddMinutes(-2), india.AddMinutes(2));
+                Assert.True(ApiUIHelper.IsAPICall());
             }
             finally
             {

@@ -30,12 +30,10 @@ namespace DataAccess
         {
             _loginModel = loginModel;
             _API_Method_Name = API_Method_Name;
-            _RuntimeBaseURI = string.Empty;
         }
         public ApiUIHelper(LoginModel loginModel)
         {
             _loginModel = loginModel;
-            _RuntimeBaseURI = string.Empty;
             _API_Method_Name = string.Empty;
         }
         private String GetURI(string ApiMethodName)
