@@ -13,7 +13,7 @@ namespace DataAccess.Tests
         private readonly AllmastDB allmastDB = new AllmastDB(TestDb.Login);
 
         /// <summary>A generic master saved through AllmastDB.post as a new entry.</summary>
-        internal static string SaveMaster(string entityId, string name, string parentId, short type = 2, Action<DataRow> fill = null)
+        internal static string SaveMaster(string entityId, string name, string parentId, short type = 2, Action<DataRow> fill = null, string strConn = null)
         {
             AllmastDS ds = new AllmastDS();
             string id = TestDb.NewId();
@@ -25,7 +25,7 @@ namespace DataAccess.Tests
             if (fill != null)
                 fill(row);
             ds.Tables["LogMast"].Rows.Add(TestDb.NewId(), id, "Allmast");
-            Assert.True(new AllmastDB(TestDb.Login).post(ds, EntryEnum.NewEntry));
+            Assert.True(strConn == null ? new AllmastDB(TestDb.Login).post(ds, EntryEnum.NewEntry) : new AllmastDB(TestDb.Login).post(ds, EntryEnum.NewEntry, strConn));
             return id;
         }
 
@@ -75,6 +75,12 @@ namespace DataAccess.Tests
             Assert.Equal(name, loaded.Tables["Allmast"].Rows[0]["Name"]);
             Assert.Single(allmastDB.getByEntityID(id, other).Tables[0].Rows);
             Assert.Null(TestDb.Scalar("SELECT Name FROM AllMast WHERE AllMastId = '" + id + "'"));
+
+            // the list of a master two levels down names its parent and grandparent, both read in that database
+            string item = SaveMaster(id, "Item", SaveMaster(id, "Middle", id, 1, null, other), 2, null, other);
+            DataBase otherDb = new DataBase(DataBase.getDefaultProviderName(), other, TestDb.Login);
+            using (IDbConnection cn = otherDb.GetConnection())
+                Assert.Equal(2, Convert.ToInt32(otherDb.ExecuteScalar(cn, CommandType.Text, "SELECT count(*) FROM AllList WHERE AllMastId = '" + item + "'")));
         }
 
         [Fact]

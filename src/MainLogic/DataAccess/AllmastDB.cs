@@ -42,7 +42,7 @@ namespace DataAccess
                     AllListDS allListDS = new AllListDS();
                     if (entry == EntryEnum.NewEntry)
                     {
-                        replanceTranNo(ds);
+                        replanceTranNo(ds, strConn);
                     }
 
                     dataBase.prepareDsForUpdation(ds, "AllMast", entry);
@@ -61,12 +61,12 @@ namespace DataAccess
                     {
                         //Prepare Data for Allist Updation for Newentry
                         case EntryEnum.NewEntry:
-                            prepareAllList(ds.Tables["Allmast"], allListDS);
+                            prepareAllList(ds.Tables["Allmast"], allListDS, strConn);
                             break;
                         //Delete and Prepare AllList Data for Editentry
                         case EntryEnum.EditEntry:
                             deleteAllList(ds.Tables["Allmast"].Rows[0]["AllmastId"].ToString(), allListDS, strConn);
-                            prepareAllList(ds.Tables["Allmast"], allListDS);
+                            prepareAllList(ds.Tables["Allmast"], allListDS, strConn);
                             break;
                         //Delete AllList for Deleteentry
                         case EntryEnum.DeleteEntry:
@@ -124,6 +124,17 @@ namespace DataAccess
 
         public void prepareAllList(DataTable allmastTbl, AllListDS allListDS)
         {
+            prepareAllList(allmastTbl, allListDS, string.Empty);
+        }
+        public void prepareAllList(DataTable allmastTbl, AllListDS allListDS, string strConn)
+        {
+            using (IDbConnection connection = strConn != null && strConn != string.Empty ? new DataBase(DataBase.getDefaultProviderName(), strConn, _loginModel).GetConnection() : null)
+            {
+                prepareAllList(allmastTbl, allListDS, connection);
+            }
+        }
+        private void prepareAllList(DataTable allmastTbl, AllListDS allListDS, IDbConnection connection)
+        {
             DataRow myAllListRow;
             string pAllParentId;
             string pAllMastId;
@@ -138,7 +149,7 @@ namespace DataAccess
 
             ControlDB controlDB = new ControlDB(_loginModel);
 
-            myAllListRow["AllListId"] = controlDB.NewPrimaryId("AllList");
+            myAllListRow["AllListId"] = connection == null ? controlDB.NewPrimaryId("AllList") : controlDB.NewPrimaryId(connection, "AllList");
             myAllListRow["AllParentId"] = allmastTbl.Rows[0]["AllParentId"];
             myAllListRow["AllMastId"] = allmastTbl.Rows[0]["AllmastId"];
             myAllListRow["Slno"] = slno;
@@ -149,14 +160,14 @@ namespace DataAccess
             myAllListRow["LocId"] = allmastTbl.Rows[0]["LocId"];
             allListTable.Rows.Add(myAllListRow);
 
-            pAllParentId = getParentById(allmastTbl.Rows[0]["AllParentId"].ToString());
+            pAllParentId = getParentById(allmastTbl.Rows[0]["AllParentId"].ToString(), connection);
             pAllMastId = allmastTbl.Rows[0]["AllmastId"].ToString();
             while (pAllParentId != string.Empty)
             {
                 slno++;
 
                 myAllListRow = allListTable.NewRow();
-                myAllListRow["AllListId"] = controlDB.NewPrimaryId("AllList");
+                myAllListRow["AllListId"] = connection == null ? controlDB.NewPrimaryId("AllList") : controlDB.NewPrimaryId(connection, "AllList");
                 myAllListRow["AllParentId"] = pAllParentId;
                 myAllListRow["AllMastId"] = pAllMastId;
                 myAllListRow["Slno"] = slno;
@@ -166,7 +177,7 @@ namespace DataAccess
                 myAllListRow["LocId"] = allmastTbl.Rows[0]["LocId"];
                 myAllListRow["TNO"] = allmastTbl.Rows[0]["TNO"];
                 allListTable.Rows.Add(myAllListRow);
-                pAllParentId = getParentById(pAllParentId);
+                pAllParentId = getParentById(pAllParentId, connection);
             }
         }
 
@@ -194,10 +205,10 @@ namespace DataAccess
             }
         }
 
-        private void replanceTranNo(AllmastDS ds)
+        private void replanceTranNo(AllmastDS ds, string strConn)
         {
             string strTranNo;
-            strTranNo = TranDB.getTranNo(_loginModel);
+            strTranNo = strConn != null && strConn != string.Empty ? TranDB.getTranNo(DataBase.getDefaultProviderName(), strConn, _loginModel) : TranDB.getTranNo(_loginModel);
             DataRow myRow = ds.Tables["AllMast"].Rows[0];
             myRow["TNo"] = strTranNo;
         }
