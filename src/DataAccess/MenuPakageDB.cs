@@ -134,7 +134,7 @@ namespace DataAccess
 
             using (IDbConnection conn = myDataBase.GetConnection())
             {
-                myDataSet = myDataBase.ExecuteDataset(conn, CommandType.Text, condiString);
+                myDataSet = condiString == string.Empty ? new DataSet() : myDataBase.ExecuteDataset(conn, CommandType.Text, condiString);
             }
 
             return myDataSet;

@@ -128,7 +128,7 @@ namespace DataAccess
 
       using (IDbConnection cn = db.GetConnection())
       {
-        ds = db.ExecuteDataset(cn, CommandType.Text, strQuery);
+        ds = strQuery == string.Empty ? new DataSet() : db.ExecuteDataset(cn, CommandType.Text, strQuery);
       }
       return ds;
     }
@@ -152,7 +152,7 @@ namespace DataAccess
 
       using (IDbConnection cn = db.GetConnection())
       {
-        ds = db.ExecuteDataset(cn, CommandType.Text, strQuery);
+        ds = strQuery == string.Empty ? new DataSet() : db.ExecuteDataset(cn, CommandType.Text, strQuery);
       }
       return ds;
     }
