@@ -99,8 +99,8 @@ namespace DataAccess.Tests
             Assert.True(Convert.ToInt32(Books.Rows(accountDB.getAccountCounts(), "Account", "Purchase").Single(r => r["locid"].ToString() == "#L1")["NoofAc"]) >= 1);
             Assert.Equal(b.Sales, accountDB.getByCommandString("SELECT AcMastId FROM AcMast WHERE AcMastId = '" + b.Sales + "'").Tables[0].Rows[0][0]);
 
-            accountDB.updateNpaLnCode(b.Purchase, "NPA3");
-            Assert.Equal("NPA3", TestDb.Scalar("SELECT NpaLnCode FROM Loan WHERE AcMastId = '" + sub + "'"));
+            accountDB.updateNpaLnCode(b.Purchase, "NPA'3");
+            Assert.Equal("NPA'3", TestDb.Scalar("SELECT NpaLnCode FROM Loan WHERE AcMastId = '" + sub + "'"));
             DataSet untouched = new DataSet();
             accountDB.fillDS(untouched);
             Assert.Empty(untouched.Tables);

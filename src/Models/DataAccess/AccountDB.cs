@@ -17,11 +17,16 @@ namespace DataAccess
         public DataSet getTradingAccount(string fromDate, string toDate, string strLocID, string strSecID, string condiString,string orderString)
         {
             DataBase _DataBase = new DataBase(_loginModel);
-            string commandString = "SELECT AcMastId, Account, AcSuperId, BalSheet, AcActId, AcParentId, Pfix, AcParentPrintOrder, Type, PrintOrder, AcparentName,  ISNULL(" + Settings.dbFuncPfix + "AcTrade(AcmastId,'" + fromDate + "','" + toDate + "','" + strLocID + "','" + strSecID + "',0),0) AS Balance  FROM Account  " + Settings.dbNoLockString + "  WHERE BalSheet = 2 ORDER BY AcParentPrintOrder,PrintOrder";
+            string commandString = "SELECT AcMastId, Account, AcSuperId, BalSheet, AcActId, AcParentId, Pfix, AcParentPrintOrder, Type, PrintOrder, AcparentName,  ISNULL(" + Settings.dbFuncPfix + "AcTrade(AcmastId,@fromDate,@toDate,@strLocID,@strSecID,0),0) AS Balance  FROM Account  " + Settings.dbNoLockString + "  WHERE BalSheet = 2 ORDER BY AcParentPrintOrder,PrintOrder";
             DataSet ds;
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+            _DataBase.addInParameter(dbCommand, "@fromDate", DbType.String, fromDate);
+            _DataBase.addInParameter(dbCommand, "@toDate", DbType.String, toDate);
+            _DataBase.addInParameter(dbCommand, "@strLocID", DbType.String, strLocID);
+            _DataBase.addInParameter(dbCommand, "@strSecID", DbType.String, strSecID);
             using (IDbConnection connection = _DataBase.GetConnection())
             {
-                ds = _DataBase.ExecuteDataset(connection, System.Data.CommandType.Text, commandString);
+                ds = _DataBase.ExecuteDataset(connection, dbCommand);
             }
             return ds;
 
@@ -30,11 +35,16 @@ namespace DataAccess
         public DataSet getPandL(string fromDate, string toDate, string strLocID, string strSecID, string condiString, string orderSting)
         {
             DataBase _DataBase = new DataBase(_loginModel);
-            string commandString = "SELECT AcMastId, Account, AcSuperId, BalSheet, AcActId, AcParentId, Pfix, AcParentPrintOrder, Type, PrintOrder, AcparentName,  ISNULL(" + Settings.dbFuncPfix + "AcTrade(AcmastId,'" + fromDate + "','" + toDate + "','" + strLocID + "','" + strSecID + "',0),0) AS Balance  FROM Account  " + Settings.dbNoLockString + " WHERE BalSheet = 3 ORDER BY AcParentPrintOrder,PrintOrder";
+            string commandString = "SELECT AcMastId, Account, AcSuperId, BalSheet, AcActId, AcParentId, Pfix, AcParentPrintOrder, Type, PrintOrder, AcparentName,  ISNULL(" + Settings.dbFuncPfix + "AcTrade(AcmastId,@fromDate,@toDate,@strLocID,@strSecID,0),0) AS Balance  FROM Account  " + Settings.dbNoLockString + " WHERE BalSheet = 3 ORDER BY AcParentPrintOrder,PrintOrder";
             DataSet ds;
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+            _DataBase.addInParameter(dbCommand, "@fromDate", DbType.String, fromDate);
+            _DataBase.addInParameter(dbCommand, "@toDate", DbType.String, toDate);
+            _DataBase.addInParameter(dbCommand, "@strLocID", DbType.String, strLocID);
+            _DataBase.addInParameter(dbCommand, "@strSecID", DbType.String, strSecID);
             using (IDbConnection connection = _DataBase.GetConnection())
             {
-                ds = _DataBase.ExecuteDataset(connection, System.Data.CommandType.Text, commandString);
+                ds = _DataBase.ExecuteDataset(connection, dbCommand);
             }
             return ds;
         }
@@ -42,11 +52,13 @@ namespace DataAccess
         public string getAcNameByAcSubId(string acSubID)
         {
             DataBase _DataBase = new DataBase(_loginModel);
-            string commandString = "SELECT AcMast.Account FROM AcMast  " + Settings.dbNoLockString + " WHERE  AcMast.AcmastId ='" + acSubID + "'";
+            string commandString = "SELECT AcMast.Account FROM AcMast  " + Settings.dbNoLockString + " WHERE  AcMast.AcmastId =@acSubID";
             object obj;
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+            _DataBase.addInParameter(dbCommand, "@acSubID", DbType.String, acSubID);
             using (IDbConnection connection = _DataBase.GetConnection())
             {
-                obj = _DataBase.ExecuteScalar(connection, System.Data.CommandType.Text, commandString);
+                obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
             }
             return obj == null ? string.Empty : obj.ToString ();
@@ -58,15 +70,20 @@ namespace DataAccess
         {
             DataBase _DataBase = new DataBase(_loginModel);
             string saleFilter = condiString + " AND VatClass.VatType = 'SALE'";
-            string strSales = "(SELECT Account.vatClassId,Account.Account,VatClass.TaxGroup, ISNULL(" + Settings.dbFuncPfix + "AcTrade(Account.AcmastId,'" + fromDate + "','" + toDate + "','" + strLocID + "','" + strSecID + "',0),0) AS Amount  FROM Account  " + Settings.dbNoLockString + "  INNER JOIN  VatClass  " + Settings.dbNoLockString + "  ON Account.vatClassId = VatClass.VatClassId  WHERE " + saleFilter + " ) AS TOTSALES";
+            string strSales = "(SELECT Account.vatClassId,Account.Account,VatClass.TaxGroup, ISNULL(" + Settings.dbFuncPfix + "AcTrade(Account.AcmastId,@fromDate,@toDate,@strLocID,@strSecID,0),0) AS Amount  FROM Account  " + Settings.dbNoLockString + "  INNER JOIN  VatClass  " + Settings.dbNoLockString + "  ON Account.vatClassId = VatClass.VatClassId  WHERE " + saleFilter + " ) AS TOTSALES";
             
             string outPutFilter = condiString + " AND VatClass.VatType IN ('OUTPUT','OUTPUTCST')";
-            string strOutPut="(SELECT Account.vatClassId,Account.Account,VatClass.TaxGroup, ISNULL(" + Settings.dbFuncPfix + "AcTrade(Account.AcmastId,'" + fromDate + "','" + toDate + "','" + strLocID + "','" + strSecID + "',0),0) AS Amount  FROM Account  " + Settings.dbNoLockString + "  INNER JOIN  VatClass  " + Settings.dbNoLockString + "  ON Account.vatClassId = VatClass.VatClassId  WHERE " + outPutFilter + " ) AS TOTVOUTPUT";
+            string strOutPut="(SELECT Account.vatClassId,Account.Account,VatClass.TaxGroup, ISNULL(" + Settings.dbFuncPfix + "AcTrade(Account.AcmastId,@fromDate,@toDate,@strLocID,@strSecID,0),0) AS Amount  FROM Account  " + Settings.dbNoLockString + "  INNER JOIN  VatClass  " + Settings.dbNoLockString + "  ON Account.vatClassId = VatClass.VatClassId  WHERE " + outPutFilter + " ) AS TOTVOUTPUT";
             string tXMLQS = "SELECT TOTSALES.Account,TOTSALES.TaxGroup,TOTSALES.Amount, TOTVOUTPUT.Account AS Vaccount,TOTVOUTPUT.TaxGroup,TOTVOUTPUT.Amount As Vamount  FROM " + strSales + " LEFT OUTER JOIN " + strOutPut + " ON TOTSALES.TaxGroup = TOTVOUTPUT.TaxGroup ";
             DataSet ds;
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(tXMLQS);
+            _DataBase.addInParameter(dbCommand, "@fromDate", DbType.String, fromDate);
+            _DataBase.addInParameter(dbCommand, "@toDate", DbType.String, toDate);
+            _DataBase.addInParameter(dbCommand, "@strLocID", DbType.String, strLocID);
+            _DataBase.addInParameter(dbCommand, "@strSecID", DbType.String, strSecID);
             using (IDbConnection connection = _DataBase.GetConnection())
             {
-                ds = _DataBase.ExecuteDataset(connection, System.Data.CommandType.Text, tXMLQS);
+                ds = _DataBase.ExecuteDataset(connection, dbCommand);
             }
             return ds;
         }
@@ -77,18 +94,23 @@ namespace DataAccess
             string strFilter = "1=1";
             if (strLocID != "#ALL")
             {
-                strFilter = "Billmast.LocId ='" + strLocID + "'";
+                strFilter = "Billmast.LocId =@strLocID";
             }
             if (strSecID != "#ALL")
             {
-                strFilter = strFilter + " AND Billmast.SecId ='" + strSecID + "'";
+                strFilter = strFilter + " AND Billmast.SecId =@strSecID";
             }
-            string tXMLQS = "SELECT Billmast.BillmastId, Billmast.Dt, Billmast.BillNo, Billmast.VcNo,  Billmast.RefNo, Billmast.LocId,  Billmast.SecId, Billmast.VcTypeId,  Billmast.VcTypeSubId,  CASE WHEN VatClass.VatType = 'OUTPUT' OR VatClass.Vattype = 'OUTPUTCST' THEN Voucher.Dr else 0 end As Vdr,  CASE WHEN VatClass.VatType = 'OUTPUT' OR VatClass.Vattype = 'OUTPUTCST' THEN Voucher.Cr else 0 end As VCr,  CASE WHEN VatClass.VatType is null or (VatClass.VatType != 'OUTPUT' AND VatClass.Vattype != 'OUTPUTCST') THEN Voucher.Dr else 0 end As dr,  CASE WHEN VatClass.VatType is null or (VatClass.VatType != 'OUTPUT' AND VatClass.Vattype != 'OUTPUTCST') THEN Voucher.Cr else 0 end As Cr,  voucher.AcMastId, AccountGrp.PrintOrder As PrintOrderGrp, Account.Account, Account.vatClassId,Account.PrintOrder,  CASE WHEN VatClass.VatClassId IS NULL THEN Account.Account ELSE VatClass.TaxGroup END AS TaxGroup,  VoucherBillType.Name AS VoucherBillTypeName,Nomast.Abrv AS NoAbrv FROM Billmast  " + Settings.dbNoLockString + " INNER JOIN voucher  " + Settings.dbNoLockString + "  ON Billmast.BillmastId = voucher.BillMastId  AND VOUCHER.ACMASTID <> BILLMAST.ACMASTID AND Voucher.R = 0   INNER JOIN Account  " + Settings.dbNoLockString + "  ON voucher.AcMastId = Account.AcMastId  INNER JOIN AccountGrp  " + Settings.dbNoLockString + "  ON Account.AcParentId = AccountGrp.AcmastId  LEFT OUTER JOIN  VatClass  " + Settings.dbNoLockString + "  ON Account.vatClassId = VatClass.VatClassId  INNER JOIN BilltypeSet  " + Settings.dbNoLockString + "  ON  Billmast.VctypesUBID = BillTypeSet.AllmastID AND BillTypeSet.R = 0  INNER JOIN VoucherBillType  " + Settings.dbNoLockString + "  ON Billmast.VcTypeSubId = VoucherBillType.VoucherBillTypeID  INNER JOIN  NoMast " + Settings.dbNoLockString + " ON Billmast.NomastId = Nomast.NomastId AND Nomast.R = 0   WHERE Billmast.R = 0 AND Billmast.T = 0 AND Billmast.Dt >='" + fromDate + "' AND  Billmast.Dt <='" + toDate + "' AND " + strFilter + " AND (Billmast.VcTypeiD = '#3' or Billmast.VcTypeiD='#123' )  ORDER BY Billmast.VcTypeiD desc ,Billmast.Dt,Billmast.Vcno,AccountGrp.PrintOrder,Account.PrintOrder ";
+            string tXMLQS = "SELECT Billmast.BillmastId, Billmast.Dt, Billmast.BillNo, Billmast.VcNo,  Billmast.RefNo, Billmast.LocId,  Billmast.SecId, Billmast.VcTypeId,  Billmast.VcTypeSubId,  CASE WHEN VatClass.VatType = 'OUTPUT' OR VatClass.Vattype = 'OUTPUTCST' THEN Voucher.Dr else 0 end As Vdr,  CASE WHEN VatClass.VatType = 'OUTPUT' OR VatClass.Vattype = 'OUTPUTCST' THEN Voucher.Cr else 0 end As VCr,  CASE WHEN VatClass.VatType is null or (VatClass.VatType != 'OUTPUT' AND VatClass.Vattype != 'OUTPUTCST') THEN Voucher.Dr else 0 end As dr,  CASE WHEN VatClass.VatType is null or (VatClass.VatType != 'OUTPUT' AND VatClass.Vattype != 'OUTPUTCST') THEN Voucher.Cr else 0 end As Cr,  voucher.AcMastId, AccountGrp.PrintOrder As PrintOrderGrp, Account.Account, Account.vatClassId,Account.PrintOrder,  CASE WHEN VatClass.VatClassId IS NULL THEN Account.Account ELSE VatClass.TaxGroup END AS TaxGroup,  VoucherBillType.Name AS VoucherBillTypeName,Nomast.Abrv AS NoAbrv FROM Billmast  " + Settings.dbNoLockString + " INNER JOIN voucher  " + Settings.dbNoLockString + "  ON Billmast.BillmastId = voucher.BillMastId  AND VOUCHER.ACMASTID <> BILLMAST.ACMASTID AND Voucher.R = 0   INNER JOIN Account  " + Settings.dbNoLockString + "  ON voucher.AcMastId = Account.AcMastId  INNER JOIN AccountGrp  " + Settings.dbNoLockString + "  ON Account.AcParentId = AccountGrp.AcmastId  LEFT OUTER JOIN  VatClass  " + Settings.dbNoLockString + "  ON Account.vatClassId = VatClass.VatClassId  INNER JOIN BilltypeSet  " + Settings.dbNoLockString + "  ON  Billmast.VctypesUBID = BillTypeSet.AllmastID AND BillTypeSet.R = 0  INNER JOIN VoucherBillType  " + Settings.dbNoLockString + "  ON Billmast.VcTypeSubId = VoucherBillType.VoucherBillTypeID  INNER JOIN  NoMast " + Settings.dbNoLockString + " ON Billmast.NomastId = Nomast.NomastId AND Nomast.R = 0   WHERE Billmast.R = 0 AND Billmast.T = 0 AND Billmast.Dt >=@fromDate AND  Billmast.Dt <=@toDate AND " + strFilter + " AND (Billmast.VcTypeiD = '#3' or Billmast.VcTypeiD='#123' )  ORDER BY Billmast.VcTypeiD desc ,Billmast.Dt,Billmast.Vcno,AccountGrp.PrintOrder,Account.PrintOrder ";
 
             DataSet ds;
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(tXMLQS);
+            _DataBase.addInParameter(dbCommand, "@strLocID", DbType.String, strLocID);
+            _DataBase.addInParameter(dbCommand, "@strSecID", DbType.String, strSecID);
+            _DataBase.addInParameter(dbCommand, "@fromDate", DbType.String, fromDate);
+            _DataBase.addInParameter(dbCommand, "@toDate", DbType.String, toDate);
             using (IDbConnection connection = _DataBase.GetConnection())
             {
-                ds = _DataBase.ExecuteDataset(connection, System.Data.CommandType.Text, tXMLQS);
+                ds = _DataBase.ExecuteDataset(connection, dbCommand);
 
 
             }
@@ -108,13 +130,15 @@ namespace DataAccess
         public int getBalSheetByAcmastID(string acmastID, IDbConnection myconnection, IDbTransaction mytran)
         {
             DataBase _DataBase = new DataBase(_loginModel);
-            string commandString = "SELECT BalSheet FROM Account  " + Settings.dbNoLockString + " WHERE AcmastID ='" + acmastID + "'";
+            string commandString = "SELECT BalSheet FROM Account  " + Settings.dbNoLockString + " WHERE AcmastID =@acmastID";
             object obj;
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+            _DataBase.addInParameter(dbCommand, "@acmastID", DbType.String, acmastID);
             if (myconnection == null && mytran == null)
             {
                 using (IDbConnection connection = _DataBase.GetConnection())
                 {
-                    obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+                    obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
                 }
             }
@@ -122,12 +146,12 @@ namespace DataAccess
             {
                 if (mytran != null)
                 {
-                    obj = _DataBase.ExecuteScalar(mytran, CommandType.Text, commandString);
+                    obj = _DataBase.ExecuteScalar(mytran, dbCommand);
 
                 }
                 else
                 {
-                    obj = _DataBase.ExecuteScalar(myconnection, CommandType.Text, commandString);
+                    obj = _DataBase.ExecuteScalar(myconnection, dbCommand);
 
                 }
 
@@ -173,24 +197,24 @@ namespace DataAccess
         {
             DataBase _DataBase = new DataBase(_loginModel);
             int balSheet = getBalSheetByAcmastID(acmastID, myconnection, mytran);
-            string strWhere = "AcmastId ='" + acmastID + "'";
+            string strWhere = "AcmastId =@acmastID";
             bool isSubAc = false;
             if (acHeadID != null && acHeadID.ToString () != string.Empty && acHeadID.ToString() != "")
             {
-                strWhere = strWhere + " AND AcHeadId ='" + acHeadID + "'";
+                strWhere = strWhere + " AND AcHeadId =@acHeadID";
             }
             if (acSubID != null && acSubID.ToString() != string.Empty && acSubID.ToString() != "")
             {
                 isSubAc = true;
-                strWhere = strWhere + " AND AcSubID ='" + acSubID + "'";
+                strWhere = strWhere + " AND AcSubID =@acSubID";
             }
             if (!isSubAc && locID != null && locID != string.Empty  && locID != "" && locID != "#ALL")
             {
-                strWhere = strWhere + " AND LocID = '" + locID + "'";
+                strWhere = strWhere + " AND LocID = @locID";
             }
             if (!isSubAc && secID != null && secID != string.Empty && secID != "" && secID != "#ALL")
             {
-                strWhere = strWhere + " AND SecId ='" + secID + "'";
+                strWhere = strWhere + " AND SecId =@secID";
             }
             string bTbl = "Trig_CurSubAc";
             if (acSubID == null || acSubID.ToString() == string.Empty || acSubID.ToString() == "")
@@ -203,11 +227,17 @@ namespace DataAccess
             }
             string qryString = "select sum(cr)-sum(dr) As Balance from " + bTbl + Settings.dbNoLockString + " where " + strWhere;
             object obj;
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(qryString);
+            _DataBase.addInParameter(dbCommand, "@acmastID", DbType.String, acmastID);
+            _DataBase.addInParameter(dbCommand, "@acHeadID", DbType.String, acHeadID);
+            _DataBase.addInParameter(dbCommand, "@acSubID", DbType.String, acSubID);
+            _DataBase.addInParameter(dbCommand, "@locID", DbType.String, locID);
+            _DataBase.addInParameter(dbCommand, "@secID", DbType.String, secID);
             if (myconnection == null && mytran == null)
             {
                 using (IDbConnection connection = _DataBase.GetConnection())
                 {
-                    obj = _DataBase.ExecuteScalar(connection, CommandType.Text, qryString);
+                    obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
                 }
             }
@@ -215,12 +245,12 @@ namespace DataAccess
             {
                 if (mytran != null)
                 {
-                    obj = _DataBase.ExecuteScalar(mytran, CommandType.Text, qryString);
+                    obj = _DataBase.ExecuteScalar(mytran, dbCommand);
 
                 }
                 else
                 {
-                    obj = _DataBase.ExecuteScalar(myconnection, CommandType.Text, qryString);
+                    obj = _DataBase.ExecuteScalar(myconnection, dbCommand);
                 }
 
             }
@@ -228,34 +258,38 @@ namespace DataAccess
         }
         public decimal getTotDPAcBalanceByAcsubBaseID(string acsubbaseID, string locID, string secID, IDbConnection myconnection, IDbTransaction mytran)
         {
-            string chkDeposit = "select sum(cr)-sum(dr) As Balance from  Trig_CurSubAc "+Settings.dbNoLockString +" INNER JOIN DEPOSITVIEWALL "+Settings.dbNoLockString +" ON Trig_CurSubAc.ACSUBID = DEPOSITVIEWALL.ACMASTID  WHERE Trig_CurSubAc.ACMASTID ='#FSD' AND DEPOSITVIEWALL.ACSUBBASEID ='" + acsubbaseID + "'";
+            string chkDeposit = "select sum(cr)-sum(dr) As Balance from  Trig_CurSubAc "+Settings.dbNoLockString +" INNER JOIN DEPOSITVIEWALL "+Settings.dbNoLockString +" ON Trig_CurSubAc.ACSUBID = DEPOSITVIEWALL.ACMASTID  WHERE Trig_CurSubAc.ACMASTID ='#FSD' AND DEPOSITVIEWALL.ACSUBBASEID =@acsubbaseID";
             if (!string.IsNullOrEmpty(locID) && locID != "#ALL")
             {
-                chkDeposit = chkDeposit + " AND Trig_CurSubAc.LOCID ='" + locID + "'";
+                chkDeposit = chkDeposit + " AND Trig_CurSubAc.LOCID =@locID";
             }
             if (!string.IsNullOrEmpty(secID) && secID != "#ALL")
             {
-                chkDeposit = chkDeposit + " AND Trig_CurSubAc.secID ='" + secID + "'";
+                chkDeposit = chkDeposit + " AND Trig_CurSubAc.secID =@secID";
             }
             DataBase _DataBase = new DataBase(_loginModel);
             object obj;
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(chkDeposit);
+            _DataBase.addInParameter(dbCommand, "@acsubbaseID", DbType.String, acsubbaseID);
+            _DataBase.addInParameter(dbCommand, "@locID", DbType.String, locID);
+            _DataBase.addInParameter(dbCommand, "@secID", DbType.String, secID);
             if (myconnection == null && mytran == null)
             {
                 using (IDbConnection connection = _DataBase.GetConnection())
                 {
-                    obj = _DataBase.ExecuteScalar(connection, CommandType.Text, chkDeposit);
+                    obj = _DataBase.ExecuteScalar(connection, dbCommand);
                 }
             }
             else
             {
                 if (mytran != null)
                 {
-                    obj = _DataBase.ExecuteScalar(mytran, CommandType.Text, chkDeposit);
+                    obj = _DataBase.ExecuteScalar(mytran, dbCommand);
 
                 }
                 else
                 {
-                    obj = _DataBase.ExecuteScalar(myconnection, CommandType.Text, chkDeposit);
+                    obj = _DataBase.ExecuteScalar(myconnection, dbCommand);
                 }
 
             }
@@ -279,12 +313,14 @@ namespace DataAccess
         }
        public bool isHasSubAc(string acmastId)
         {
-            string commandString = "SELECT Account.HasSubAc FROM Account  " + Settings.dbNoLockString + " WHERE Account.AcmastId ='" + acmastId + "'";
+            string commandString = "SELECT Account.HasSubAc FROM Account  " + Settings.dbNoLockString + " WHERE Account.AcmastId =@acmastId";
             object obj;
             DataBase _DataBase = new DataBase(_loginModel);
+            DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+            _DataBase.addInParameter(dbCommand, "@acmastId", DbType.String, acmastId);
             using (IDbConnection connection = _DataBase.GetConnection())
             {
-                obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+                obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
 
             }
@@ -298,12 +334,14 @@ namespace DataAccess
        public bool isAcmastId(string acmastId)
        {
 
-           string commandString = "SELECT Acmast.AcmastId FROM Acmast  " + Settings.dbNoLockString + " WHERE R=0 AND T = 0 AND  Acmast.AcmastId ='" + acmastId + "'";
+           string commandString = "SELECT Acmast.AcmastId FROM Acmast  " + Settings.dbNoLockString + " WHERE R=0 AND T = 0 AND  Acmast.AcmastId =@acmastId";
            object obj;
            DataBase _DataBase = new DataBase(_loginModel); 
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+           _DataBase.addInParameter(dbCommand, "@acmastId", DbType.String, acmastId);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+               obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
 
            }
@@ -313,12 +351,14 @@ namespace DataAccess
        }
        public bool isLinkSub(string acmastId)
        {
-           string commandString = "SELECT Account.LinkSub FROM Account  " + Settings.dbNoLockString + " WHERE Account.AcmastId ='" + acmastId + "'";
+           string commandString = "SELECT Account.LinkSub FROM Account  " + Settings.dbNoLockString + " WHERE Account.AcmastId =@acmastId";
            object obj;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+           _DataBase.addInParameter(dbCommand, "@acmastId", DbType.String, acmastId);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+               obj = _DataBase.ExecuteScalar(connection, dbCommand);
            }
            return int.Parse(obj.ToString()) == 1;
        }
@@ -326,20 +366,22 @@ namespace DataAccess
        #region IsBillToBill
        public bool isBillToBill(string acmastId, IDbConnection myconnection)
        {
-           string commandString = "SELECT  BillToBill FROM Account  " + Settings.dbNoLockString + " WHERE Account.AcmastId ='" + acmastId + "'";
+           string commandString = "SELECT  BillToBill FROM Account  " + Settings.dbNoLockString + " WHERE Account.AcmastId =@acmastId";
            object obj;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+           _DataBase.addInParameter(dbCommand, "@acmastId", DbType.String, acmastId);
            if (myconnection == null)
            {
                using (IDbConnection connection = _DataBase.GetConnection())
                {
-                   obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+                   obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
                }
            }
            else
            {
-               obj = _DataBase.ExecuteScalar(myconnection, CommandType.Text, commandString);
+               obj = _DataBase.ExecuteScalar(myconnection, dbCommand);
 
            }
            return int.Parse(obj.ToString()) == 0 ? false : true ;
@@ -349,20 +391,22 @@ namespace DataAccess
 
        public bool isLnUsedMast(string acmastID, IDbConnection myconnection)
        {
-           string commandString = "select achdextra.IsLnUsedMast FROM Account INNER JOIN ACHDEXTRA  ON Account.ACMASTID = ACHDEXTRA.ACMASTID AND ACHDEXTRA.R = 0  WHERE Account.ACMASTID ='" + acmastID + "'";
+           string commandString = "select achdextra.IsLnUsedMast FROM Account INNER JOIN ACHDEXTRA  ON Account.ACMASTID = ACHDEXTRA.ACMASTID AND ACHDEXTRA.R = 0  WHERE Account.ACMASTID =@acmastID";
            object obj;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+           _DataBase.addInParameter(dbCommand, "@acmastID", DbType.String, acmastID);
            if (myconnection == null)
            {
                using (IDbConnection connection = _DataBase.GetConnection())
                {
-                   obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+                   obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
                }
            }
            else
            {
-               obj = _DataBase.ExecuteScalar(myconnection, CommandType.Text, commandString);
+               obj = _DataBase.ExecuteScalar(myconnection, dbCommand);
 
            }
            if (obj == null)
@@ -383,12 +427,14 @@ namespace DataAccess
         /// <returns></returns>
        public int balSheet(string acmastId)
        {
-           string commandString = "SELECT BalSheet FROM Account  " + Settings.dbNoLockString + " WHERE AcmastId ='" + acmastId + "'";
+           string commandString = "SELECT BalSheet FROM Account  " + Settings.dbNoLockString + " WHERE AcmastId =@acmastId";
            object obj;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+           _DataBase.addInParameter(dbCommand, "@acmastId", DbType.String, acmastId);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+               obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
 
            }
@@ -398,12 +444,14 @@ namespace DataAccess
        #region get PaySalDmdMastID (acmastId)
        public string getPaySalDmdMastID(string acmastId)
        {
-           string commandString = "SELECT Account.PaySalDmdMastID FROM Account  " + Settings.dbNoLockString + " WHERE Account.AcmastId ='" + acmastId + "'";
+           string commandString = "SELECT Account.PaySalDmdMastID FROM Account  " + Settings.dbNoLockString + " WHERE Account.AcmastId =@acmastId";
            object obj;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+           _DataBase.addInParameter(dbCommand, "@acmastId", DbType.String, acmastId);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+               obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
 
            }
@@ -452,12 +500,14 @@ namespace DataAccess
        #region To Get Deposit Interest Calc Type
        public int getDpIntCalcType(string acmastID)
        {
-           string commandString = "SELECT DpIntCalcType FROM Account " + Settings.dbNoLockString + " WHERE AcmastId ='" + acmastID + "'";
+           string commandString = "SELECT DpIntCalcType FROM Account " + Settings.dbNoLockString + " WHERE AcmastId =@acmastID";
            object obj;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+           _DataBase.addInParameter(dbCommand, "@acmastID", DbType.String, acmastID);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               obj = _DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+               obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
            }
            return obj == null ? 0 : int.Parse(obj.ToString());
@@ -480,13 +530,15 @@ namespace DataAccess
 
        public int getTypeByAcmastID(string acmastID)
        {
-           string commandString = "SELECT Type FROM Acmast " + Settings.dbNoLockString + "WHERE AcmastId ='" + acmastID + "'";
+           string commandString = "SELECT Type FROM Acmast " + Settings.dbNoLockString + "WHERE AcmastId =@acmastID";
            int type;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(commandString);
+           _DataBase.addInParameter(dbCommand, "@acmastID", DbType.String, acmastID);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
 
-               type = (int)_DataBase.ExecuteScalar(connection, CommandType.Text, commandString);
+               type = (int)_DataBase.ExecuteScalar(connection, dbCommand);
 
            }
            return type;
@@ -495,11 +547,14 @@ namespace DataAccess
 
        public void updateNpaLnCode(string acParentId, string npaLnCode)
        {
-           string qryString = "UPDATE Loan SET NpaLnCode ='" + npaLnCode + "' FROM Acmast INNER JOIN Loan ON ACMAST.ACMASTID = LOAN.ACMASTID  WHERE ACMAST.ACPARENTID = '" + acParentId + "'";
+           string qryString = "UPDATE Loan SET NpaLnCode =@npaLnCode FROM Acmast INNER JOIN Loan ON ACMAST.ACMASTID = LOAN.ACMASTID  WHERE ACMAST.ACPARENTID = @acParentId";
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(qryString);
+           _DataBase.addInParameter(dbCommand, "@npaLnCode", DbType.String, npaLnCode);
+           _DataBase.addInParameter(dbCommand, "@acParentId", DbType.String, acParentId);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               _DataBase.ExecuteNonQuery(connection, CommandType.Text, qryString);
+               _DataBase.ExecuteNonQuery(connection, dbCommand);
 
            }
        }
@@ -549,11 +604,17 @@ namespace DataAccess
        public DataSet getLedgerLocationwise(string CondiString, string strFromDate, string toDate, string strLocID, string strSecID,string strYrStartDt)
        {
            DataBase _DataBase = new DataBase(_loginModel);
-           string qryString = " SELECT Account.AcMastId , Account.Account,Account.AcParentPrintOrder, Account.PrintOrder,Account.Pname , ISNULL(" + Settings.dbFuncPfix + "AcOpBal(Account.AcmastId,'" + strFromDate + "','" + strYrStartDt + "','" + strLocID + "','" + strSecID + "' ),0) AS OpBAL , ISNULL(" + Settings.dbFuncPfix + "CrBal(Account.AcmastId,'" + strFromDate + "','" + toDate + "','" + strLocID + "','" + strSecID + "' ),0) AS CrBAL , ISNULL(" + Settings.dbFuncPfix + "DrBal(Account.AcmastId,'" + strFromDate + "','" + toDate + "','" + strLocID + "','" + strSecID + "' ),0) AS DrBAL , ISNULL(" + Settings.dbFuncPfix + "AcCLBal(Account.AcmastId,'" + toDate + "','" + strYrStartDt + "','" + strLocID + "','" + strSecID + "' ),0) AS BAL  FROM Account  " + Settings.dbNoLockString + " Where " + CondiString + "";
+           string qryString = " SELECT Account.AcMastId , Account.Account,Account.AcParentPrintOrder, Account.PrintOrder,Account.Pname , ISNULL(" + Settings.dbFuncPfix + "AcOpBal(Account.AcmastId,@strFromDate,@strYrStartDt,@strLocID,@strSecID ),0) AS OpBAL , ISNULL(" + Settings.dbFuncPfix + "CrBal(Account.AcmastId,@strFromDate,@toDate,@strLocID,@strSecID ),0) AS CrBAL , ISNULL(" + Settings.dbFuncPfix + "DrBal(Account.AcmastId,@strFromDate,@toDate,@strLocID,@strSecID ),0) AS DrBAL , ISNULL(" + Settings.dbFuncPfix + "AcCLBal(Account.AcmastId,@toDate,@strYrStartDt,@strLocID,@strSecID ),0) AS BAL  FROM Account  " + Settings.dbNoLockString + " Where " + CondiString + "";
            DataSet ds;
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(qryString);
+           _DataBase.addInParameter(dbCommand, "@strFromDate", DbType.String, strFromDate);
+           _DataBase.addInParameter(dbCommand, "@strYrStartDt", DbType.String, strYrStartDt);
+           _DataBase.addInParameter(dbCommand, "@strLocID", DbType.String, strLocID);
+           _DataBase.addInParameter(dbCommand, "@strSecID", DbType.String, strSecID);
+           _DataBase.addInParameter(dbCommand, "@toDate", DbType.String, toDate);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               ds = _DataBase.ExecuteDataset(connection, CommandType.Text, qryString);
+               ds = _DataBase.ExecuteDataset(connection, dbCommand);
            }
            return ds;
        }
@@ -562,11 +623,13 @@ namespace DataAccess
        public string getHomeLocIdByAcMastId(string strAcMastID)
        {
            DataBase _DataBase = new DataBase(_loginModel);
-           string qryString = " SELECT  HomeLocId FROM Acextra  " + Settings.dbNoLockString + " Where  r = 0 and t = 0 and AcMastId = '" + strAcMastID + "'";
+           string qryString = " SELECT  HomeLocId FROM Acextra  " + Settings.dbNoLockString + " Where  r = 0 and t = 0 and AcMastId = @strAcMastID";
            object obj;
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(qryString);
+           _DataBase.addInParameter(dbCommand, "@strAcMastID", DbType.String, strAcMastID);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               obj = _DataBase.ExecuteScalar(connection, CommandType.Text, qryString);
+               obj = _DataBase.ExecuteScalar(connection, dbCommand);
            }
            return obj == null ? string.Empty : obj.ToString();
        }
@@ -575,12 +638,14 @@ namespace DataAccess
 
        public string getLnsCalcTmpId(string acmastID)
        {
-           string qryString = "SELECT LnsCalcTmpId FROM Account WHERE Account.acmastid ='" + acmastID + "'";
+           string qryString = "SELECT LnsCalcTmpId FROM Account WHERE Account.acmastid =@acmastID";
            object obj;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(qryString);
+           _DataBase.addInParameter(dbCommand, "@acmastID", DbType.String, acmastID);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               obj = _DataBase.ExecuteScalar(connection, CommandType.Text, qryString);
+               obj = _DataBase.ExecuteScalar(connection, dbCommand);
 
            }
            return obj == null ? string.Empty : obj.ToString();
@@ -666,12 +731,17 @@ namespace DataAccess
        public DataSet getLocWiseBalance(string acmastID, string toDt, string secID,string strYrStartDt)
        {
            toDt = Common.Utility.CleanDate(toDt);
-           string qryString = "SELECT LocSec.LocSecId, LocSec.name AS LocName, LocSec.BrPfix, LocSecK.Namek AS LocNameK,  ISNULL(" + Settings.dbFuncPfix + "AcClBal('" + acmastID + "','" + toDt + "','" + strYrStartDt + "',LocSec.LocSecId,'" + secID + "'),0) AS CLBAL  FROM LocSec " + Settings.dbNoLockString + " INNER JOIN LocSecK " + Settings.dbNoLockString + " ON LocSec.LocSecId = LocSecK.LocSecID WHERE LocSec.IsLoc = 1 AND LocSec.R =0 AND LocSec.T = 0 ORDER BY LocSec.BrPfix";
+           string qryString = "SELECT LocSec.LocSecId, LocSec.name AS LocName, LocSec.BrPfix, LocSecK.Namek AS LocNameK,  ISNULL(" + Settings.dbFuncPfix + "AcClBal(@acmastID,@toDt,@strYrStartDt,LocSec.LocSecId,@secID),0) AS CLBAL  FROM LocSec " + Settings.dbNoLockString + " INNER JOIN LocSecK " + Settings.dbNoLockString + " ON LocSec.LocSecId = LocSecK.LocSecID WHERE LocSec.IsLoc = 1 AND LocSec.R =0 AND LocSec.T = 0 ORDER BY LocSec.BrPfix";
            DataSet ds;
            DataBase _DataBase = new DataBase(_loginModel);
+           DbCommand dbCommand = _DataBase.getSqlStringCommand(qryString);
+           _DataBase.addInParameter(dbCommand, "@acmastID", DbType.String, acmastID);
+           _DataBase.addInParameter(dbCommand, "@toDt", DbType.String, toDt);
+           _DataBase.addInParameter(dbCommand, "@strYrStartDt", DbType.String, strYrStartDt);
+           _DataBase.addInParameter(dbCommand, "@secID", DbType.String, secID);
            using (IDbConnection connection = _DataBase.GetConnection())
            {
-               ds = _DataBase.ExecuteDataset(connection, CommandType.Text, qryString);
+               ds = _DataBase.ExecuteDataset(connection, dbCommand);
            }
            return ds;
 
