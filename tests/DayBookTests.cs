@@ -77,9 +77,10 @@ namespace DataAccess.Tests
 
             DataSet locations = new DataSet();
             locations.Tables.Add().Columns.AddRange(new[] { new DataColumn("LocSecId"), new DataColumn("name") });
-            locations.Tables[0].Rows.Add("#L1", "Main");
+            locations.Tables[0].Rows.Add("#L1", "St. Mary's Road");
             DataRow withOp = Books.Row(accountDB.getRanDALLWITHOP("2030-06-01", "2031-03-31", locations, Books.YearStart), "AcMastId", b.Rent);
             Assert.Equal(new[] { 0m, 120m }, new[] { Books.Dec(withOp["OPBAL"]), Books.Dec(withOp["DR"]) });
+            Assert.Equal("St. Mary's Road", withOp["LocSecName"]);
             Assert.Equal(500m, Books.Dec(Books.Row(accountDB.getRanDALLWITHOP("2030-06-01", "2031-03-31", locations), "AcMastId", b.Purchase)["DR"]));
 
             Assert.Equal(new[] { 900m }, accountDB.getMonthWiseRandD("2030-04-01", "2031-03-31", "#L1", "#ALL", b.Sales, "", "").Tables[0].Rows.Cast<DataRow>().Select(r => Books.Dec(r["CR"])).ToArray());
